@@ -1,0 +1,12 @@
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+
+/// <summary>
+/// Represents the down scroll button for the <see cref="RibbonGallery"/>.
+/// </summary>
+[System.ComponentModel.ToolboxItem(false)]
+public class RibbonGalleryScrollDownButton : RepeatButton {
+	
+	static RibbonGalleryScrollDownButton() {
+		ScreenTipService.ConfigureScreenTipProperties<RibbonGalleryScrollDownButton>();
+	}
+}

@@ -1,0 +1,12 @@
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+
+/// <summary>
+/// Represents the up scroll button for the <see cref="RibbonGallery"/>.
+/// </summary>
+[System.ComponentModel.ToolboxItem(false)]
+public class RibbonGalleryScrollUpButton : RepeatButton {
+	
+	static RibbonGalleryScrollUpButton() {
+		ScreenTipService.ConfigureScreenTipProperties<RibbonGalleryScrollUpButton>();
+	}	
+}
