@@ -70,7 +70,7 @@ public class SegmentedBarItem : ContentControl, ISelectable {
 
     if (!e.Handled) {
       // Get source segmented bar
-      var segmentedBar = ItemsControlFromItemContainer(this) as SegmentedBar;
+      var segmentedBar = ItemsControl.ItemsControlFromItemContainer(this) as SegmentedBar;
       if (segmentedBar != null) {
         var point = e.GetCurrentPoint(this);
         var updateKind = point.Properties.PointerUpdateKind;
@@ -117,7 +117,7 @@ public class SegmentedBarItem : ContentControl, ISelectable {
       rect = new Rect(rect.Size);
 
       if (rect.ContainsExclusive(point.Position) && tapRect.ContainsExclusive(point.Position)) {
-        var segmentedBar = ItemsControlFromItemContainer(this) as SegmentedBar;
+        var segmentedBar = ItemsControl.ItemsControlFromItemContainer(this) as SegmentedBar;
         if (segmentedBar != null && segmentedBar.UpdateSelectionFromPointerEvent(this, e)) {
           // Forward non-mouse releases to the segmented bar
           if (e.Pointer.Type != PointerType.Mouse)

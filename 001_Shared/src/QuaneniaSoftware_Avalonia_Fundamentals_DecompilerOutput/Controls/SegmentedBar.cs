@@ -23,6 +23,7 @@ using Avalonia.Threading;
 using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Animation;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 
 #nullable enable

@@ -1,3 +1,10 @@
+using System;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Media;
+using QuaneniaSoftware.Extensions;
+
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 /// <summary>

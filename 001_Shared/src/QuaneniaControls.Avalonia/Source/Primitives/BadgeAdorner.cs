@@ -1,3 +1,11 @@
+using System;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Layout;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.UI.Avalonia.Controls;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;

@@ -26,7 +26,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Animation
 		/// <param name="toSetters">The to values.</param>
 		/// <param name="duration">The animation duration, or <see langword="null "/> to specify <see cref="AnimationSettings.ValueChangeDuration"/>.</param>
 		/// <param name="easing">The animation easing, or <see langword="null "/> to specify <see cref="AnimationSettings.ValueChangeEasing"/>.</param>
-		public async Task RunAsync(Control animationTarget, IEnumerable<Setter>? fromSetters, IEnumerable<Setter>? toSetters, TimeSpan? duration = null, Easing? easing = null)
+		public async Task RunAsync(Animatable animationTarget, IEnumerable<Setter>? fromSetters, IEnumerable<Setter>? toSetters, TimeSpan? duration = null, Easing? easing = null)
 		{
 			// Build the animation
 			var animation = new global::Avalonia.Animation.Animation()

@@ -35,7 +35,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 [PseudoClasses(":checked")]
 [PseudoClasses(":expanded")]
 [TemplatePart(Name = "PART_ButtonItemsControl", Type = typeof(UserPromptButtonItemsControl))]
-public class UserPromptControl : HeaderedContentControl {
+public partial class UserPromptControl : HeaderedContentControl {
 	#region Static Fields
 
 	private static readonly Logger? _logger = Logger.Get(LogCategories.Controls, typeof(UserPromptControl), nameof(UserPromptControl));

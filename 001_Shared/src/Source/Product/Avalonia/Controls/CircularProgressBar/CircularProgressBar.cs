@@ -12,7 +12,6 @@ using Avalonia.Media;
 using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Media;
-using QuaneniaSoftware.Windows.Media;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls {
 	/// <summary>

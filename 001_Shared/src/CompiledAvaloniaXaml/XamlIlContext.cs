@@ -1,0 +1,18 @@
+using System;
+
+namespace CompiledAvaloniaXaml;
+
+/// <summary>
+/// Holds the service context of the decompiled XAML builders (Avalonia's own copy is internal to Avalonia).
+/// </summary>
+internal static class XamlIlContext
+{
+	/// <summary>
+	/// The service context of a builder whose XAML root is a <typeparamref name="TTarget"/>; it passes service requests to the parent provider.
+	/// </summary>
+	internal sealed class Context<TTarget>(IServiceProvider? parentServices) : IServiceProvider
+	{
+		/// <inheritdoc/>
+		public object? GetService(Type serviceType) => parentServices?.GetService(serviceType);
+	}
+}
