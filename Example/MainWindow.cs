@@ -7,7 +7,7 @@ namespace Example;
 /// <summary>
 /// The example's main window: a panel that puts the controls of each part to work.
 /// </summary>
-public class MainWindow : Window
+public partial class MainWindow : Window
 {
 	public MainWindow()
 	{
@@ -23,13 +23,25 @@ public class MainWindow : Window
 			CanClose = true,
 		};
 
-		this.Content = new ScrollViewer
+		this.Content = new TabControl
 		{
-			Content = new StackPanel
+			Items =
 			{
-				Margin = new(16),
-				Spacing = 12,
-				Children = { this.InfoBar },
+				new TabItem
+				{
+					Header = "Fundamentals",
+					Content = new ScrollViewer
+					{
+						Content = new StackPanel
+						{
+							Margin = new(16),
+							Spacing = 12,
+							Children = { this.InfoBar, this.CreateBadgeAndCardDemos(), this.CreateSettingsAndProgressDemos() },
+						},
+					},
+				},
+				new TabItem { Header = "Windows and prompts", Content = this.CreatePromptDemos() },
+				new TabItem { Header = "Tabs", Content = this.CreateTabDemos() },
 			},
 		};
 	}

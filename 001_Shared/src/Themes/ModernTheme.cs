@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Reflection;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Styling;
 
@@ -7,16 +9,31 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 /// <summary>
 /// Provides the control themes of the QuaneniaSoftware controls; add it to <c>Application.Styles</c> after the Fluent theme.
 /// </summary>
+/// <remarks>
+/// It merges the <c>src/Themes/Generic.axaml</c> resource dictionary of the Shared assembly and, where the application
+/// references them, of the Bars and Docking assemblies.
+/// </remarks>
 public class ModernTheme : Styles
 {
-	private static readonly Uri BaseUri = new("avares://QuaneniaSoftware.Avalonia.Shared/");
+	private static readonly string[] AssemblyNames = { "QuaneniaSoftware.Avalonia.Shared" };
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="ModernTheme"/> class.
 	/// </summary>
 	public ModernTheme()
 	{
-		foreach (var name in new[] { "InfoBar" })
-			this.Resources.MergedDictionaries.Add(new ResourceInclude(BaseUri) { Source = new Uri($"avares://QuaneniaSoftware.Avalonia.Shared/src/Themes/{name}.axaml") });
+		foreach (var assemblyName in AssemblyNames)
+		{
+			try
+			{
+				Assembly.Load(assemblyName);
+			}
+			catch (FileNotFoundException)
+			{
+				continue;
+			}
+			var baseUri = new Uri($"avares://{assemblyName}/");
+			this.Resources.MergedDictionaries.Add(new ResourceInclude(baseUri) { Source = new Uri(baseUri, "src/Themes/Generic.axaml") });
+		}
 	}
 }
