@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Example;
+
+public partial class PromptsDemo : UserControl
+{
+	public PromptsDemo()
+	{
+		this.InitializeComponent();
+	}
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Example;
+
+public partial class SettingsAndProgressDemo : UserControl
+{
+	public SettingsAndProgressDemo()
+	{
+		this.InitializeComponent();
+	}
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Example;
+
+public partial class TabsDemo : UserControl
+{
+	public TabsDemo()
+	{
+		this.InitializeComponent();
+	}
+}
