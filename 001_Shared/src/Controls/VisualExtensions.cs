@@ -6,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
+using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Threading;
@@ -29,7 +30,7 @@ public static class VisualExtensions
 	/// <param name="converter">The optional value converter.</param>
 	/// <param name="converterParameter">The optional converter parameter.</param>
 	/// <returns>An <see cref="IDisposable"/> that removes the binding when disposed.</returns>
-	public static IDisposable BindToProperty(this AvaloniaObject target, AvaloniaProperty targetProperty, AvaloniaObject source, AvaloniaProperty sourceProperty,
+	public static IDisposable BindToProperty(this AvaloniaObject target, AvaloniaProperty targetProperty, object source, AvaloniaProperty sourceProperty,
 		BindingMode mode = BindingMode.OneWay, IValueConverter? converter = null, object? converterParameter = null)
 	{
 		var path = new CompiledBindingPathBuilder()
@@ -61,6 +62,33 @@ public static class VisualExtensions
 	/// <returns>The focused element, if any.</returns>
 	public static Task<IInputElement?> GetFocusedElementAsync(this TopLevel topLevel)
 		=> Dispatcher.UIThread.InvokeAsync<IInputElement?>(() => topLevel.FocusManager?.GetFocusedElement()).GetTask();
+
+	/// <summary>
+	/// Invalidates the measure of the visual and of its ancestors up to its templated parent.
+	/// </summary>
+	public static void InvalidateMeasureForAllVisualsInSameTemplate(Visual visual)
+	{
+		var templatedParent = visual.TemplatedParent;
+		for (Visual? current = visual; current is not null && current != templatedParent; current = current.GetVisualParent())
+			(current as Layoutable)?.InvalidateMeasure();
+		(templatedParent as Layoutable)?.InvalidateMeasure();
+	}
+
+	/// <summary>
+	/// Invalidates the measure of the visual and of its ancestors up to the first one of type <typeparamref name="T"/>,
+	/// which is invalidated too when <paramref name="inclusive"/>.
+	/// </summary>
+	public static void InvalidateMeasureForVisualAncestorPath<T>(this Visual visual, bool inclusive)
+	{
+		for (Visual? current = visual; current is not null; current = current.GetVisualParent())
+		{
+			var isEnd = current is T && current != visual;
+			if (!isEnd || inclusive)
+				(current as Layoutable)?.InvalidateMeasure();
+			if (isEnd)
+				break;
+		}
+	}
 
 	/// <summary>
 	/// Returns whether all radii of a <see cref="CornerRadius"/> are zero.

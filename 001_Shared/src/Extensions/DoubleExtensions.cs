@@ -25,6 +25,11 @@ public static class DoubleExtensions
 	public static double ClampToRange(this double value, double minimum, double maximum) => Math.Max(minimum, Math.Min(maximum, value));
 
 	/// <summary>
+	/// Returns whether the value is zero or more (and not NaN).
+	/// </summary>
+	public static bool IsNonnegative(this double value) => value >= 0;
+
+	/// <summary>
 	/// Rounds the value to a number of fractional digits, midpoints away from zero.
 	/// </summary>
 	public static double Round(this double value, int digits) => Math.Round(value, digits, MidpointRounding.AwayFromZero);
@@ -38,6 +43,8 @@ public static class DoubleExtensions
 		return mode switch
 		{
 			RoundMode.Passive => Math.Abs(value - rounded) < PassiveRoundTolerance ? rounded : value,
+			RoundMode.AwayFromZero => Math.Round(value, MidpointRounding.AwayFromZero),
+			RoundMode.CeilingToEven => Math.Ceiling(value / 2) * 2,
 			_ => throw new ArgumentOutOfRangeException(nameof(mode)),
 		};
 	}

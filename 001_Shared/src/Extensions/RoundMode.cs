@@ -7,4 +7,10 @@ public enum RoundMode
 {
 	/// <summary>Rounds only a value that is within a tiny tolerance of an integer, removing floating-point noise; other values are kept.</summary>
 	Passive,
+
+	/// <summary>Rounds to the nearest integer; a value midway between two integers goes away from zero.</summary>
+	AwayFromZero,
+
+	/// <summary>Rounds up to the next even integer.</summary>
+	CeilingToEven,
 }

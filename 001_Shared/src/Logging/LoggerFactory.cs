@@ -1,3 +1,5 @@
+using System;
+
 namespace QuaneniaSoftware.Logging;
 
 /// <summary>
@@ -17,5 +19,15 @@ public sealed class LoggerFactory
 	/// </summary>
 	/// <typeparam name="T">The type whose messages are logged.</typeparam>
 	/// <returns>The logger.</returns>
-	public Logger CreateLogger<T>() => Logger.Get(LogCategories.Controls, typeof(T), typeof(T).Name);
+	public Logger CreateLogger<T>() => this.CreateLogger(typeof(T));
+
+	/// <summary>
+	/// Creates a logger of the <see cref="LogCategories.Controls"/> category for the type.
+	/// </summary>
+	public Logger CreateLogger(Type type) => Logger.Get(LogCategories.Controls, type, type.Name);
+
+	/// <summary>
+	/// Creates a logger of the <see cref="LogCategories.Controls"/> category with the name.
+	/// </summary>
+	public Logger CreateLogger(string name) => Logger.Get(LogCategories.Controls, typeof(LoggerFactory), name);
 }

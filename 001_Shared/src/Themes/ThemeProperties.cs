@@ -1,3 +1,4 @@
+using System.Linq;
 using Avalonia;
 
 namespace QuaneniaSoftware.UI.Avalonia.Themes;
@@ -7,6 +8,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 /// </summary>
 public static class ThemeProperties
 {
+	/// <summary>
+	/// Identifies the <c>CopyClassesFrom</c> attached property: the element whose style classes the element takes on.
+	/// </summary>
+	public static readonly AttachedProperty<StyledElement?> CopyClassesFromProperty =
+		AvaloniaProperty.RegisterAttached<StyledElement, StyledElement?>("CopyClassesFrom", typeof(ThemeProperties));
+
 	/// <summary>
 	/// Identifies the <c>IsActive</c> attached property, which tells whether the element (e.g. its window) is active.
 	/// </summary>
@@ -24,6 +31,15 @@ public static class ThemeProperties
 	/// </summary>
 	public static readonly AttachedProperty<bool> IsOverflowedProperty =
 		AvaloniaProperty.RegisterAttached<AvaloniaObject, bool>("IsOverflowed", typeof(ThemeProperties));
+
+	static ThemeProperties()
+	{
+		CopyClassesFromProperty.Changed.AddClassHandler<StyledElement>((element, e) =>
+		{
+			if (e.NewValue is StyledElement source)
+				element.Classes.AddRange(source.Classes.Where(c => !c.StartsWith(':')));
+		});
+	}
 
 	/// <summary>
 	/// Sets the value of the <see cref="IsActiveProperty"/> attached property.

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using QuaneniaSoftware.UI.Avalonia.Media;
 using QuaneniaSoftware.Properties.Bars;
-using Avalonia.Media;
+using global::Avalonia.Media;
 using QuaneniaSoftware.UI.Avalonia;
 
 /// <summary>Represents a utility class to generate shades based on an input color.</summary>

@@ -433,7 +433,7 @@ public class StandaloneToolBar : ItemsControl, IOrientedElement, IOverflowingBar
 		if (e.Cancel)
 			return false;
 
-		if (menu is not ContextMenu)
+		if (menu is not global::Avalonia.Controls.ContextMenu)
 			return true;
 
 		return (menuFlyout?.Items.Count ?? 0) > 0;

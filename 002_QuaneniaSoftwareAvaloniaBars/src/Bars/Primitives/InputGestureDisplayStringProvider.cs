@@ -2,10 +2,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 using System;
 using System.Globalization;
-using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Controls.Converters;
-using Avalonia.Input;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Controls.Converters;
+using global::Avalonia.Input;
 
 /// <summary>Represents a class that provides the ability to derive a friendly display string based on the specified object's input gesture.</summary>
 public class InputGestureDisplayStringProvider : IInputGestureDisplayStringProvider

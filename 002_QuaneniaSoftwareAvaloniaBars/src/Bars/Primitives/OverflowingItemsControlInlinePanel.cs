@@ -1,5 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
+using System;
 
 /// <summary>Arranges children of an overflowing items control host based on control visibility.</summary>
 public class OverflowingItemsControlInlinePanel : global::Avalonia.Controls.Panel, QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement {

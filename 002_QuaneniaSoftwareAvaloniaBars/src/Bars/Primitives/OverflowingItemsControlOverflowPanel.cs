@@ -1,5 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
+using System;
 
 /// <summary>Represents an overflowed panel that automatically arranges separator controls.</summary>
 public class OverflowingItemsControlOverflowPanel : global::Avalonia.Controls.Panel, QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement {

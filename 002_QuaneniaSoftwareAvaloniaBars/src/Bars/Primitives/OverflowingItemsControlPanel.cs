@@ -1,5 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
+using System;
 
 /// <summary>Represents a panel that hosts the items of an overflowing bar control and moves the items that do not fit into its overflow panel.</summary>
 public class OverflowingItemsControlPanel : QuaneniaSoftware.UI.Avalonia.Controls.Primitives.OverflowingItemsControlPanelBase, QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement {

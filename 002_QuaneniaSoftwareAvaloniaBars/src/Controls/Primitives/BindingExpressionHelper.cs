@@ -1,8 +1,8 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 using System;
-using Avalonia;
-using Avalonia.Data;
+using global::Avalonia;
+using global::Avalonia.Data;
 
 /// <summary>
 /// Represents a class to help evaluate <see cref="IBinding"/> instances to determine their resulting values.

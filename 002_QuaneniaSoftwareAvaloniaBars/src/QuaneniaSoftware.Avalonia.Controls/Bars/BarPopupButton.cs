@@ -70,7 +70,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
             BarControlService.ItemLayoutOrientationProperty.Changed.AddClassHandler<BarPopupButton>(
                 (x, e) => x.OnVariantRelatedPropertyChanged());
             Ribbon.LayoutModeProperty.Changed.AddClassHandler<BarPopupButton>((x, e) => {
-                 BarControlService.RequestCoerceIconResolvedPropertyValue(x, refreshIfCurrentIsNull: false);
+                 BarControlService.RequestCoerceIconResolvedPropertyValue(x, force: false);
             });
 
             ScreenTipService.ConfigureScreenTipProperties<BarPopupButton>();
@@ -247,7 +247,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
             // During load we just want to refresh our icon, which will have updated to the current layout mode.
             if ((this.IconResolved == null) && (!this.HasLabel)) {
-                BarControlService.RequestCoerceIconResolvedPropertyValue(this, refreshIfCurrentIsNull: false);
+                BarControlService.RequestCoerceIconResolvedPropertyValue(this, force: false);
             }
         }
 

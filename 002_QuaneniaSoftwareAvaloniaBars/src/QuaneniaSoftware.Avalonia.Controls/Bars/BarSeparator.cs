@@ -20,7 +20,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         {
             BarControlService.IsVerticalLayoutOrientationSupportedProperty.OverrideDefaultValue<BarSeparator>(true);
 
-            BarControlService.IsVerticalLayoutOrientationSupportedProperty.Changed.AddClassHandler<BarSeparator>((x, e) => x.OnItemLayoutOrientationChanged());
+            BarControlService.ItemLayoutOrientationProperty.Changed.AddClassHandler<BarSeparator>((x, e) => x.OnItemLayoutOrientationChanged());
         }
 
         public BarSeparator()
@@ -30,7 +30,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
         private void OnItemLayoutOrientationChanged()
         {
-            var isVertical = true;
+            var isVertical = BarControlService.GetItemLayoutOrientation(this) == global::Avalonia.Layout.Orientation.Vertical;
             this.PseudoClasses.SetWorkaround(":vertical", !isVertical);
             this.PseudoClasses.SetWorkaround(":horizontal", isVertical);
         }

@@ -5,10 +5,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using QuaneniaSoftware.Logging;
-using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Styling;
-using Avalonia.VisualTree;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Styling;
+using global::Avalonia.VisualTree;
 
 /// <summary>Represents the ability to resolve keyed objects by searching the logical tree.</summary>
 internal abstract class BarKeyedObjectResolver

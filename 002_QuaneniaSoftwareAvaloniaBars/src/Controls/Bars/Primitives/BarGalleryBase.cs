@@ -173,7 +173,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		/// Identifies the <see cref="UseAccentedItemBorder" /> property.
 		/// </summary>
 		public static readonly StyledProperty<bool> UseAccentedItemBorderProperty =
-			AvaloniaProperty.Register<BarGalleryItem, bool>(nameof(UseAccentedItemBorder), false);
+			AvaloniaProperty.Register<BarGalleryBase, bool>(nameof(UseAccentedItemBorder), false);
 
 		#endregion
 
@@ -269,7 +269,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		/// <summary>
 		/// Gets or sets whether the command allows the control to be enabled.
 		/// </summary>
-		private bool IsEnabledCore {
+		private bool IsCommandEnabled {
 			get => controlAllowsSelection;
 			set {
 				if (controlAllowsSelection == value)
@@ -359,9 +359,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		/// </summary>
 		private void UpdateIsEnabled() {
 			if (this.Command == null)
-				this.IsEnabledCore = true;
+				this.IsCommandEnabled = true;
 			else
-				this.IsEnabledCore = QuaneniaSoftware.UI.Avalonia.Input.CommandHelper.CanExecute(this.Command, base.SelectedItem);
+				this.IsCommandEnabled = QuaneniaSoftware.UI.Avalonia.Input.CommandHelper.CanExecute(this.Command, base.SelectedItem);
 		}
 
 		#endregion

@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
-using QuaneniaSoftware.UI.Avalonia.Utility;
 using System;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives

@@ -1,6 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
 using global::Avalonia.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 /// <summary>
 /// Represents the automation peer for the <see cref="StandaloneToolBarOverflowButton"/> control.

@@ -6,7 +6,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Interactivity;
-using Avalonia.Shapes;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -655,7 +654,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <param name="value">The new value of the IsInWindowTitleBar <b>AttachedProperty</b>.</param>
 		internal static void SetIsInWindowTitleBar(global::Avalonia.AvaloniaObject obj, bool value)
 		{
-			obj.SetValue<bool>(IsInRibbonQuickAccessToolBarProperty, value);
+			obj.SetValue<bool>(IsInWindowTitleBarProperty, value);
 		}
 
 		/// <summary>Gets the value of the IsLabelVisible <b>AttachedProperty</b> for a specified <b>AvaloniaObject</b>.</summary>

@@ -137,7 +137,7 @@ internal static class BarsHelper
 	/// <param name="itemsControl">The parent <see cref="ItemsControl"/> whose <see cref="ItemsControl.Items"/> and/or <see cref="ItemsControl.ContainerFromIndex"/> to execute the action for.</param>
 	/// <param name="action">A delegate to the <see cref="Action{T}"/> method to execute that accepts the child <see cref="T"/> element as a parameter.</param>
 	public static void ExecuteOnItemsControlChildren<T>(
-		ItemsControl? itemsControl,
+		this ItemsControl? itemsControl,
 		Action<T>? action)
 		where T : Control {
 		if (action != null && itemsControl != null) {
@@ -304,7 +304,7 @@ internal static class BarsHelper
 	/// </summary>
 	/// <param name="container">The container to validate.</param>
 	/// <remarks>Throws an exception if the specified <see cref="Control"/> cannot be used in the menu context.</remarks>
-	public static void ValidateContainerForMenuContext(Control container) {
+	public static void ValidateContainerForMenuContext(this Control container) {
 		// Determine if the container can't be used in the menu context
 		Type? prohibitedInMenuContext = default;
 

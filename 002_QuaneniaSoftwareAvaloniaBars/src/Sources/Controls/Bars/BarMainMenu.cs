@@ -1,5 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using global::Avalonia;
+using global::Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;

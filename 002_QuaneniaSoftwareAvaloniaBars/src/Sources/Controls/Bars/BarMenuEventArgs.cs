@@ -1,5 +1,9 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Interactivity;
+
 /// <summary>
 /// Provides event data for a <see cref="BarMenuFlyout"/> or <see cref="BarMainMenu"/> related event.
 /// </summary>

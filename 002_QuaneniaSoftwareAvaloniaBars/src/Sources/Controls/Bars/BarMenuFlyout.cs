@@ -1,5 +1,8 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Data;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Themes;

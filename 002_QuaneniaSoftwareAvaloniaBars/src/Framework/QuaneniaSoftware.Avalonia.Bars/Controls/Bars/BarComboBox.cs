@@ -894,7 +894,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 
 		switch (e.Key)
 		{
-			case Key.Enter:
+			case global::Avalonia.Input.Key.Enter:
 				// Force binding sources to be updated
 				this.CommitText();
 
@@ -907,7 +907,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 				e.Handled = true;
 				break;
 
-			case Key.Escape:
+			case global::Avalonia.Input.Key.Escape:
 				if (e.KeyModifiers == KeyModifiers.None)
 				{
 					// Revert the text
@@ -921,8 +921,8 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 				}
 				break;
 
-			case Key.Up:
-			case Key.Down:
+			case global::Avalonia.Input.Key.Up:
+			case global::Avalonia.Input.Key.Down:
 				if (!this.IsPopupOpen)
 				{
 					this.WasPopupOpenedWithKeyboard = true;
@@ -931,7 +931,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 				else
 				{
 					// Update the highlighted item
-					var highlightedItem = this.NextHighlight(e.Key == Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
+					var highlightedItem = this.NextHighlight(e.Key == global::Avalonia.Input.Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
 					if (highlightedItem is not null)
 					{
 						this.setIsUpdatingText(this.getTextForItem(highlightedItem));
@@ -941,11 +941,11 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 				e.Handled = true;
 				break;
 
-			case Key.Left:
-			case Key.Right:
+			case global::Avalonia.Input.Key.Left:
+			case global::Avalonia.Input.Key.Right:
 				if (this.IsPopupOpen && this.MaxMenuColumnCount > 1)
 				{
-					var highlightedItem = this.NextHighlight(e.Key == Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
+					var highlightedItem = this.NextHighlight(e.Key == global::Avalonia.Input.Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
 					if (highlightedItem is not null)
 					{
 						this.setIsUpdatingText(this.getTextForItem(highlightedItem));
@@ -1376,7 +1376,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 		{
 			switch (e.Key)
 			{
-				case Key.Back:
+				case global::Avalonia.Input.Key.Back:
 					e.Handled = true;
 					if (!String.IsNullOrEmpty(this._textInputBuffer))
 					{
@@ -1386,8 +1386,8 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 					}
 					break;
 
-				case Key.Enter:
-				case Key.Space:
+				case global::Avalonia.Input.Key.Enter:
+				case global::Avalonia.Input.Key.Space:
 					if (!this.IsPopupOpen)
 					{
 						this.WasPopupOpenedWithKeyboard = true;
@@ -1396,8 +1396,8 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 					}
 					break;
 
-				case Key.Up:
-				case Key.Down:
+				case global::Avalonia.Input.Key.Up:
+				case global::Avalonia.Input.Key.Down:
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))
 					{
 						if (!this.IsPopupOpen)

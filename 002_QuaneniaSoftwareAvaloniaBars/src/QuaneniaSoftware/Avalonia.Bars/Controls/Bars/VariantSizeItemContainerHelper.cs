@@ -195,13 +195,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						}
 
 						if (multiStepSizeVariants is not null) {
-							foreach (var sizeVariant in multiStepSizeVariants) {
-								var index = items.FindIndex(x => x.Key == sizeVariant.TargetKey);
+							foreach (var multiStepSizeVariant in multiStepSizeVariants) {
+								var index = items.FindIndex(x => x.Key == multiStepSizeVariant.TargetKey);
 								var item = items[index];
 
-								var maxStepIndex = Math.Max(1, item.GetVariantStepCount(sizeVariant.Size)) - 2;  // Start with -2 because variant has already been added
+								var maxStepIndex = Math.Max(1, item.GetVariantStepCount(multiStepSizeVariant.Size)) - 2;  // Start with -2 because variant has already been added
 								for (var i = maxStepIndex; i >= 0; i--)
-									result.Add(new SizeVariantInternal(variantIndex++, sizeVariant.Size, i, index, sizeVariant.TargetKey));
+									result.Add(new SizeVariantInternal(variantIndex++, multiStepSizeVariant.Size, i, index, multiStepSizeVariant.TargetKey));
 							}
 						}
 					}

@@ -63,7 +63,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls {
 		/// The <see cref="Separator" /> instance.
 		/// </returns>
 		public override Separator CreateMenuSeparator() {
-			return new BarSeparator();
+			return new BarMenuSeparator();
 		}
 		
 	}

@@ -6,6 +6,7 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
 using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.UI.Input {
 	/// <summary>Provides extension methods for <see cref="INavigableContainer" /> instances.</summary>

@@ -2,7 +2,6 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Layout;
 using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Automation.Peers;
@@ -222,7 +221,7 @@ public abstract class BarPopupButtonBase : MenuBase, ICommandSource {
 	/// Called when a command affecting the <see cref="BarPopupButtonBase"/> changes.
 	/// </summary>
 	private void OnCommandChanged(AvaloniaPropertyChangedEventArgs e) {
-		if (this.IsAttachedToLogicalTree) {
+		if (((ILogical)this).IsAttachedToLogicalTree) {
 			var (oldValue, newValue) = e.GetOldAndNewValue<ICommand?>();
 			if (oldValue != null)
 				oldValue.CanExecuteChanged -= this.OnCanExecuteChanged;
@@ -295,7 +294,7 @@ public abstract class BarPopupButtonBase : MenuBase, ICommandSource {
 	}
 
 	private void OnPopupOpeningCommandChanged(AvaloniaPropertyChangedEventArgs e) {
-		if (this.IsAttachedToLogicalTree) {
+		if (((ILogical)this).IsAttachedToLogicalTree) {
 
 			// Unsubscribe/Subscribe the CanExecuteChanged event
 			var oldValue = e.OldValue as ICommand;

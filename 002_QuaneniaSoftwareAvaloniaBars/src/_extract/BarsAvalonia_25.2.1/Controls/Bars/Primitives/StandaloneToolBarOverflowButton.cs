@@ -51,7 +51,7 @@ public class StandaloneToolBarOverflowButton : BarButton
 		base.OnFlyoutClosed();
 		if (flyoutContent != null)
 		{
-			KeyTipService.Current.UpdateAttachedInputEvents(flyoutContent, isAttached: false);
+			KeyTipService.Current.UpdateAttachedInputEvents(flyoutContent, attach: false);
 			flyoutContent = null;
 		}
 	}
@@ -62,7 +62,7 @@ public class StandaloneToolBarOverflowButton : BarButton
 		if (base.Flyout is Flyout { Content: Control control })
 		{
 			flyoutContent = control;
-			KeyTipService.Current.UpdateAttachedInputEvents(flyoutContent, isAttached: true);
+			KeyTipService.Current.UpdateAttachedInputEvents(flyoutContent, attach: true);
 		}
 	}
 

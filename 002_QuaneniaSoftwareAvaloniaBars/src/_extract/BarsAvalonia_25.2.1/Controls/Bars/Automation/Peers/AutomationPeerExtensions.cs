@@ -7,6 +7,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
 internal static class AutomationPeerExtensions
 {
+	/// <summary>Gets whether automation peers are in use; the callers are peers, so one exists.</summary>
+	internal static bool IsAutomationPeerInitialized => true;
+
 	public static string GetStringPropertyValue(this ControlAutomationPeer elementPeer, AvaloniaProperty property)
 	{
 		object obj;

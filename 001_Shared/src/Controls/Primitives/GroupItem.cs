@@ -1,0 +1,10 @@
+using Avalonia.Controls;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+
+/// <summary>
+/// Represents the container of a group of items (a category header with its items).
+/// </summary>
+public class GroupItem : HeaderedItemsControl
+{
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Windows.Input;
+using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Input;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+
+/// <summary>
+/// Represents a menu item in bar menus: the menu counterpart of <see cref="BarButton"/>, <see cref="BarPopupButton"/> and <see cref="BarToggleButton"/>.
+/// </summary>
+public class BarMenuItem : MenuItem, ISupportsCoerceLabel
+{
+	/// <summary>Identifies the <see cref="Key"/> property.</summary>
+	public static readonly StyledProperty<string?> KeyProperty = BarControlService.KeyProperty.AddOwner<BarMenuItem>();
+
+	/// <summary>Identifies the <see cref="Label"/> property.</summary>
+	public static readonly StyledProperty<string?> LabelProperty = BarControlService.LabelProperty.AddOwner<BarMenuItem>();
+
+	/// <summary>Identifies the <see cref="PopupOpeningCommand"/> property.</summary>
+	public static readonly StyledProperty<ICommand?> PopupOpeningCommandProperty =
+		AvaloniaProperty.Register<BarMenuItem, ICommand?>(nameof(PopupOpeningCommand));
+
+	/// <summary>Identifies the <see cref="SmallIcon"/> property.</summary>
+	public static readonly StyledProperty<object?> SmallIconProperty = BarControlService.SmallIconProperty.AddOwner<BarMenuItem>();
+
+	private bool canEffectivelyExecute = true;
+	private bool canEffectivelyOpenPopup;
+	private ICommand? subscribedCommand;
+
+	/// <summary>
+	/// Initializes a new instance of the class.
+	/// </summary>
+	public BarMenuItem()
+	{
+		// The label and the small icon show as the header and the icon, unless those are set
+		this.Bind(HeaderProperty, this.GetObservable(LabelProperty));
+		this.Bind(IconProperty, this.GetObservable(SmallIconProperty));
+	}
+
+	/// <summary>
+	/// Initializes a new instance of the class with a label.
+	/// </summary>
+	public BarMenuItem(string label) : this() => this.Label = label;
+
+	#region Properties
+
+	/// <summary>Gets whether the item's command can execute.</summary>
+	public bool CanEffectivelyExecute
+	{
+		get => this.canEffectivelyExecute;
+		protected set { this.canEffectivelyExecute = value; this.UpdateIsEffectivelyEnabled(); }
+	}
+
+	/// <summary>Gets whether the item's submenu can open.</summary>
+	public bool CanEffectivelyOpenPopup
+	{
+		get => this.canEffectivelyOpenPopup;
+		protected set { this.canEffectivelyOpenPopup = value; this.UpdateIsEffectivelyEnabled(); }
+	}
+
+	/// <summary>Gets whether a click toggles <see cref="MenuItem.IsChecked"/> here, where the menu does not do it (items with a submenu).</summary>
+	protected virtual bool CanExplicitlyToggleOnClick => false;
+
+	/// <summary>Gets whether the item can be checked.</summary>
+	public bool IsCheckable => this.ToggleType != MenuItemToggleType.None;
+
+	/// <inheritdoc/>
+	protected override bool IsEnabledCore => this.IsEnabled && (this.CanEffectivelyExecute || this.CanEffectivelyOpenPopup);
+
+	/// <summary>Gets or sets the key that identifies the item.</summary>
+	public string? Key
+	{
+		get => this.GetValue(KeyProperty);
+		set => this.SetValue(KeyProperty, value);
+	}
+
+	/// <summary>Gets or sets the label; generated from <see cref="Key"/> when not set.</summary>
+	public string? Label
+	{
+		get => this.GetValue(LabelProperty);
+		set => this.SetValue(LabelProperty, value);
+	}
+
+	/// <summary>Gets or sets the command that runs when the submenu opens (e.g. to fill it).</summary>
+	public ICommand? PopupOpeningCommand
+	{
+		get => this.GetValue(PopupOpeningCommandProperty);
+		set => this.SetValue(PopupOpeningCommandProperty, value);
+	}
+
+	/// <summary>Gets or sets the small icon.</summary>
+	public object? SmallIcon
+	{
+		get => this.GetValue(SmallIconProperty);
+		set => this.SetValue(SmallIconProperty, value);
+	}
+
+	#endregion
+
+	/// <inheritdoc/>
+	protected override Control CreateContainerForItemOverride(object? item, int index, object? recycleKey)
+	{
+		var itemContainerTemplateSelector = BarControlService.GetItemContainerTemplateSelector(this);
+		return BarMenuControlWrapper.WrapContainer(itemContainerTemplateSelector?.CreateItemsControlContainer(this, item))
+			?? BarMenuControlWrapper.WrapItem(item)
+			?? new BarMenuItem();
+	}
+
+	/// <inheritdoc/>
+	protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
+	{
+		if (!base.NeedsContainerOverride(item, index, out _) || (item is AvaloniaObject avaloniaObject && BarControlService.GetIsMenuControl(avaloniaObject)))
+		{
+			recycleKey = null;
+			return false;
+		}
+
+		recycleKey = DefaultRecycleKey;
+		return true;
+	}
+
+	/// <inheritdoc/>
+	protected override void OnClick(RoutedEventArgs e)
+	{
+		if (this.CanExplicitlyToggleOnClick && this.IsCheckable)
+			this.SetCurrentValue(IsCheckedProperty, !this.IsChecked);
+		base.OnClick(e);
+	}
+
+	/// <inheritdoc/>
+	protected override AutomationPeer OnCreateAutomationPeer() => new BarMenuItemAutomationPeer(this);
+
+	/// <inheritdoc/>
+	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+	{
+		base.OnPropertyChanged(change);
+
+		if (change.Property == CommandProperty)
+		{
+			if (this.subscribedCommand is not null)
+				this.subscribedCommand.CanExecuteChanged -= this.OnCommandCanExecuteChanged;
+			this.subscribedCommand = this.Command;
+			if (this.subscribedCommand is not null)
+				this.subscribedCommand.CanExecuteChanged += this.OnCommandCanExecuteChanged;
+		}
+
+		if (change.Property == CommandProperty || change.Property == CommandParameterProperty
+			|| change.Property == PopupOpeningCommandProperty || change.Property == ItemCountProperty)
+			this.UpdateEnabledProperties();
+		else if (change.Property == IsSubMenuOpenProperty && change.GetNewValue<bool>())
+		{
+			// The root bar control may cancel the opening (e.g. in its MenuOpening event)
+			if (BarControlService.GetRootBarControl(this)?.NotifyMenuOpening(this) == false)
+				this.SetCurrentValue(IsSubMenuOpenProperty, false);
+			else
+				CommandHelper.Invoke(this.PopupOpeningCommand, this.CommandParameter, CommandOperation.Execute);
+		}
+	}
+
+	/// <inheritdoc/>
+	protected override void PrepareContainerForItemOverride(Control container, object? item, int index)
+	{
+		container.ValidateContainerForMenuContext();
+		container.BindToCommonPropertiesFromParentElement(this);
+		base.PrepareContainerForItemOverride(container, item, index);
+	}
+
+	/// <summary>
+	/// Updates <see cref="CanEffectivelyExecute"/> and <see cref="CanEffectivelyOpenPopup"/>.
+	/// </summary>
+	protected virtual void UpdateEnabledProperties()
+	{
+		this.CanEffectivelyExecute = (this.Command is null) || CommandHelper.CanExecute(this.Command, this.CommandParameter);
+		this.CanEffectivelyOpenPopup = this.HasSubMenu
+			&& ((this.PopupOpeningCommand is null) || CommandHelper.CanExecute(this.PopupOpeningCommand, this.CommandParameter));
+	}
+
+	private void OnCommandCanExecuteChanged(object? sender, EventArgs e) => this.UpdateEnabledProperties();
+}
