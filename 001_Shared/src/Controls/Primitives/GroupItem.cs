@@ -1,4 +1,4 @@
-using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 

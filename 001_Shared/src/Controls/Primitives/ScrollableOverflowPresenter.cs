@@ -17,6 +17,11 @@ public class ScrollableOverflowPresenter : ScrollViewer
 	}
 
 	/// <summary>
+	/// Gets or sets the extent of the child content along its orientation, as the child panel measured it.
+	/// </summary>
+	public double ChildExtent { get; set; }
+
+	/// <summary>
 	/// Occurs when the scroll offset has changed.
 	/// </summary>
 	public event EventHandler<RoutedEventArgs>? ScrollOffsetChanged;

@@ -95,13 +95,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
         foreach (var galleryScrollBarHeight in this.galleryScrollBarHeights)
           context.DrawRectangle(brush, null, new Rect(0, galleryScrollBarHeight, this.Bounds.Width, 1));
     }
-
-    /// <inheritdoc/>
-    public override void Render(DrawingContext context)
-    {
-      base.Render(context);
-      ((IRenderingControl)this).Render(context);
-    }
     /// <summary>
     /// Arranges the content of the <see cref="Panel" /> element.
     /// </summary>

@@ -93,5 +93,17 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 
 		/// <summary>Gets the type used to identify the style.</summary>
 		protected override Type StyleKeyOverride => typeof(MenuFlyoutPresenter);
+
+		/// <summary>Renders the control and the extra content of its <see cref="BarMenuPanel"/> (gallery separator lines).</summary>
+		public override void Render(global::Avalonia.Media.DrawingContext context)
+		{
+			base.Render(context);
+			if (this.ItemsPanelRoot is QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IRenderingControl renderingControl
+				&& this.ItemsPanelRoot.TransformToVisual(this) is { } transform)
+			{
+				using (context.PushTransform(transform))
+					renderingControl.Render(context);
+			}
+		}
 	}
 }
