@@ -57,10 +57,10 @@ public static class VisualExtensions
 	/// <summary>
 	/// Asynchronously gets the element that has the keyboard focus in a top level.
 	/// </summary>
-	/// <param name="topLevel">The top level.</param>
+	/// <param name="topLevel">The top level; none (a control that has left the tree) has no focused element.</param>
 	/// <returns>The focused element, if any.</returns>
-	public static Task<IInputElement?> GetFocusedElementAsync(this TopLevel topLevel)
-		=> Dispatcher.UIThread.InvokeAsync<IInputElement?>(() => topLevel.FocusManager?.GetFocusedElement()).GetTask();
+	public static Task<IInputElement?> GetFocusedElementAsync(this TopLevel? topLevel)
+		=> Dispatcher.UIThread.InvokeAsync<IInputElement?>(() => topLevel?.FocusManager?.GetFocusedElement()).GetTask();
 
 	/// <summary>
 	/// Returns whether all radii of a <see cref="CornerRadius"/> are zero.

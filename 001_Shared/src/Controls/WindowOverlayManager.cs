@@ -18,14 +18,17 @@ public class WindowOverlayManager
 	private static readonly ConditionalWeakTable<TopLevel, WindowOverlayManager> managers = new();
 
 	private readonly OverlayLayer layer;
+	private readonly TopLevel topLevel;
 	private readonly List<Control> overlays = new();
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="WindowOverlayManager"/> class.
 	/// </summary>
+	/// <param name="topLevel">The top level that the overlays cover.</param>
 	/// <param name="layer">The overlay layer that holds the overlays.</param>
-	private WindowOverlayManager(OverlayLayer layer)
+	private WindowOverlayManager(TopLevel topLevel, OverlayLayer layer)
 	{
+		this.topLevel = topLevel;
 		this.layer = layer;
 		this.layer.SizeChanged += (_, _) => this.overlays.ForEach(this.FitToLayer);
 	}
@@ -37,13 +40,13 @@ public class WindowOverlayManager
 	public IEnumerable<Control> Overlays => this.overlays;
 
 	/// <summary>
-	/// Sizes an overlay to cover the whole overlay layer.
+	/// Sizes an overlay to cover the client area of the top level (a new overlay layer is not laid out yet).
 	/// </summary>
 	/// <param name="overlay">The overlay.</param>
 	private void FitToLayer(Control overlay)
 	{
-		overlay.Width = this.layer.Bounds.Width;
-		overlay.Height = this.layer.Bounds.Height;
+		overlay.Width = this.topLevel.ClientSize.Width;
+		overlay.Height = this.topLevel.ClientSize.Height;
 	}
 
 	/// <summary>
@@ -68,7 +71,7 @@ public class WindowOverlayManager
 		ArgumentNullException.ThrowIfNull(topLevel);
 		ArgumentNullException.ThrowIfNull(overlay);
 
-		var manager = managers.GetValue(topLevel, x => new WindowOverlayManager(
+		var manager = managers.GetValue(topLevel, x => new WindowOverlayManager(x,
 			OverlayLayer.GetOverlayLayer(x) ?? throw new InvalidOperationException("The top level has no overlay layer.")));
 		if (manager.overlays.Contains(overlay))
 			return;

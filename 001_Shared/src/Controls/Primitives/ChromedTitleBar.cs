@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 /// or the hosting <see cref="Window"/> when there is none.
 /// </summary>
 /// <remarks>
-/// A right click or Alt+Space raises <see cref="MenuOpening"/> and then opens the resulting menu.
+/// A right click raises <see cref="MenuOpening"/> and then opens the resulting menu.
 /// </remarks>
 [PseudoClasses(PC_Maximized, PC_Minimized, PC_Normal)]
 public class ChromedTitleBar : TemplatedControl
@@ -37,12 +37,6 @@ public class ChromedTitleBar : TemplatedControl
 	/// </summary>
 	public static readonly StyledProperty<ICommand?> CloseCommandProperty =
 		AvaloniaProperty.Register<ChromedTitleBar, ICommand?>(nameof(CloseCommand));
-
-	/// <summary>
-	/// Identifies the <see cref="Icon"/> styled property.
-	/// </summary>
-	public static readonly StyledProperty<object?> IconProperty =
-		AvaloniaProperty.Register<ChromedTitleBar, object?>(nameof(Icon));
 
 	/// <summary>
 	/// Identifies the <see cref="IsCloseButtonAllowed"/> styled property.
@@ -100,16 +94,6 @@ public class ChromedTitleBar : TemplatedControl
 	{
 		get => this.GetValue(CloseCommandProperty);
 		set => this.SetValue(CloseCommandProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the icon displayed in the title bar.
-	/// </summary>
-	/// <value>The icon displayed in the title bar.</value>
-	public object? Icon
-	{
-		get => this.GetValue(IconProperty);
-		set => this.SetValue(IconProperty, value);
 	}
 
 	/// <summary>
@@ -220,18 +204,12 @@ public class ChromedTitleBar : TemplatedControl
 				return;
 
 			if (this.host is not null)
-			{
 				this.host.PropertyChanged -= this.Host_PropertyChanged;
-				(this.host as InputElement)?.RemoveHandler(KeyDownEvent, this.Host_KeyDown);
-			}
 
 			this.host = value;
 
 			if (this.host is not null)
-			{
 				this.host.PropertyChanged += this.Host_PropertyChanged;
-				(this.host as InputElement)?.AddHandler(KeyDownEvent, this.Host_KeyDown);
-			}
 
 			this.OnHostStateChanged();
 			(this.CloseCommand as DelegateCommand<object?>)?.RaiseCanExecuteChanged();
@@ -274,17 +252,6 @@ public class ChromedTitleBar : TemplatedControl
 			_ => (this.HostStateProperty is { } property) && (this.host!.GetValue(property) != state));
 
 	/// <summary>
-	/// Occurs when a key is pressed within the host.
-	/// </summary>
-	/// <param name="sender">The sender of the event.</param>
-	/// <param name="e">The event arguments.</param>
-	private void Host_KeyDown(object? sender, KeyEventArgs e)
-	{
-		if (!e.Handled && (e.Key == Key.Space) && (e.KeyModifiers == KeyModifiers.Alt) && this.OpenMenu(false))
-			e.Handled = true;
-	}
-
-	/// <summary>
 	/// Occurs when a property of the host has changed.
 	/// </summary>
 	/// <param name="sender">The sender of the event.</param>
@@ -315,43 +282,19 @@ public class ChromedTitleBar : TemplatedControl
 	#region Menu
 
 	/// <summary>
-	/// Creates the default menu of a <see cref="WindowControl"/> host, with an item for each allowed command.
-	/// </summary>
-	/// <returns>The menu.</returns>
-	private ContextMenu CreateDefaultMenu()
-	{
-		var menu = new ContextMenu();
-		void Add(bool isAllowed, string header, ICommand? command)
-		{
-			if (isAllowed)
-				menu.Items.Add(new MenuItem { Header = header, Command = command });
-		}
-
-		Add(this.IsRestoreButtonAllowed, "_Restore", this.RestoreCommand);
-		Add(this.IsMinimizeButtonAllowed, "Mi_nimize", this.MinimizeCommand);
-		Add(this.IsMaximizeButtonAllowed, "Ma_ximize", this.MaximizeCommand);
-		if (this.IsCloseButtonAllowed && (menu.Items.Count > 0))
-			menu.Items.Add(new Separator());
-		Add(this.IsCloseButtonAllowed, "_Close", this.CloseCommand);
-		return menu;
-	}
-
-	/// <summary>
 	/// Raises <see cref="MenuOpening"/> and opens the resulting menu.
 	/// </summary>
-	/// <param name="atPointer">Whether the menu opens at the pointer, rather than below the title bar.</param>
 	/// <returns><see langword="true"/> if the event was handled or a menu opened; otherwise, <see langword="false"/>.</returns>
-	private bool OpenMenu(bool atPointer)
+	private bool OpenMenu()
 	{
-		// A Window has the system menu of the platform, so only a WindowControl gets a default menu
-		var e = new MenuEventArgs { Menu = (this.host is WindowControl) ? this.CreateDefaultMenu() : null };
+		var e = new MenuEventArgs();
 		this.MenuOpening?.Invoke(this, e);
 		if (e.Handled)
 			return true;
 		if (e.Menu is null)
 			return false;
 
-		e.Menu.Placement = atPointer ? PlacementMode.Pointer : PlacementMode.BottomEdgeAlignedLeft;
+		e.Menu.Placement = PlacementMode.Pointer;
 		e.Menu.Open(this);
 		return true;
 	}
@@ -377,7 +320,7 @@ public class ChromedTitleBar : TemplatedControl
 	/// <inheritdoc/>
 	protected override void OnPointerReleased(PointerReleasedEventArgs e)
 	{
-		if (!e.Handled && (e.InitialPressMouseButton == MouseButton.Right) && this.OpenMenu(true))
+		if (!e.Handled && (e.InitialPressMouseButton == MouseButton.Right) && this.OpenMenu())
 			e.Handled = true;
 
 		base.OnPointerReleased(e);
