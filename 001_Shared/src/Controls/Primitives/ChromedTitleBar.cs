@@ -178,7 +178,7 @@ public class ChromedTitleBar : TemplatedControl
 	}
 
 	/// <summary>
-	/// Occurs before the title bar menu opens; handlers can replace <see cref="MenuEventArgs.Menu"/>, or set
+	/// Occurs before the title bar menu opens; handlers can set <see cref="MenuEventArgs.Menu"/>, or set
 	/// <see cref="RoutedEventArgs.Handled"/> to keep it from opening.
 	/// </summary>
 	public event EventHandler<MenuEventArgs>? MenuOpening;

@@ -1721,7 +1721,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 				{
 					// Set width on window
 					if (userPromptWindow != null)
-						Dispatcher.UIThread.Post(() => userPromptWindow.Width = calculatedWidth!.Value);
+						// A window that sizes its width to the content ignores Width
+						Dispatcher.UIThread.Post(() => { userPromptWindow.SizeToContent = SizeToContent.Height; userPromptWindow.Width = calculatedWidth!.Value; });
 				}
 				else
 				{
