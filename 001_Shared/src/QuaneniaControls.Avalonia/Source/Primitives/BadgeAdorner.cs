@@ -237,13 +237,20 @@ internal class BadgeAdorner : Canvas, IDisposable
 		Canvas.SetTop(_badge, y);
 
 		var clip = new Rect(x, y, badgeBounds.Width, badgeBounds.Height);
-		var isClipEnabled = adornedBounds.Contains(clip);
+		var isClipEnabled = new Rect(elementSize).Contains(clip);
 
 		if (AdornerLayer.GetIsClipEnabled(this) == isClipEnabled)
 			return;
 
 		AdornerLayer.SetIsClipEnabled(this, isClipEnabled);
 		_adornerLayer?.InvalidateArrange();
+
+		// The layer reads the clip setting when the adorned element is set, so set it again
+		if (GetValue(AdornerLayer.AdornedElementProperty) != null)
+		{
+			SetValue(AdornerLayer.AdornedElementProperty, null);
+			SetValue(AdornerLayer.AdornedElementProperty, _adorned);
+		}
 	}
 
 	/// <summary>
