@@ -59,6 +59,8 @@ public class SettingsSegmentedProgressTests
 		Assert.False(Part<Border>(expander, "PART_ItemsRegion").IsVisible);
 
 		var toggle = expander.GetVisualDescendants().OfType<SettingsExpanderToggleButton>().Single();
+		toggle.BringIntoView();
+		Dispatcher.UIThread.RunJobs();
 		window.Click(toggle);
 		Assert.True(expander.IsExpanded);
 		Assert.Contains(":expanded", expander.Classes);
