@@ -12,6 +12,11 @@ internal static class XamlIlContext
 	/// </summary>
 	internal sealed class Context<TTarget>(IServiceProvider? parentServices) : IServiceProvider
 	{
+		/// <summary>
+		/// Gets or sets the object that a builder is creating.
+		/// </summary>
+		public object? IntermediateRoot { get; set; }
+
 		/// <inheritdoc/>
 		public object? GetService(Type serviceType) => parentServices?.GetService(serviceType);
 	}

@@ -1,4 +1,5 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
@@ -10,6 +11,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 /// </summary>
 public class ScrollableOverflowPresenter : ScrollViewer
 {
+	/// <summary>
+	/// Identifies the <see cref="IsOverflowed"/> property.
+	/// </summary>
+	public static readonly StyledProperty<bool> IsOverflowedProperty =
+		AvaloniaProperty.Register<ScrollableOverflowPresenter, bool>(nameof(IsOverflowed));
+
 	static ScrollableOverflowPresenter()
 	{
 		HorizontalScrollBarVisibilityProperty.OverrideDefaultValue<ScrollableOverflowPresenter>(ScrollBarVisibility.Hidden);
@@ -21,10 +28,20 @@ public class ScrollableOverflowPresenter : ScrollViewer
 	/// </summary>
 	public event EventHandler<RoutedEventArgs>? ScrollOffsetChanged;
 
+	/// <summary>
+	/// Gets whether the content is larger than the viewport, so that part of it is hidden.
+	/// </summary>
+	public bool IsOverflowed
+	{
+		get => this.GetValue(IsOverflowedProperty);
+		private set => this.SetValue(IsOverflowedProperty, value);
+	}
+
 	/// <inheritdoc/>
 	protected override void OnScrollChanged(ScrollChangedEventArgs e)
 	{
 		base.OnScrollChanged(e);
+		this.IsOverflowed = (this.Extent.Width > this.Viewport.Width + 0.5) || (this.Extent.Height > this.Viewport.Height + 0.5);
 		if (e.OffsetDelta != default)
 			this.ScrollOffsetChanged?.Invoke(this, e);
 	}

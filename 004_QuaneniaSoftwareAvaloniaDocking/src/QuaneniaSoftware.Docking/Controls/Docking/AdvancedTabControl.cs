@@ -28,6 +28,8 @@ using System.Collections;
 using QuaneniaSoftware.Logging;
 using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.Properties.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+using AnimationRunner = QuaneniaSoftware.Internal.AnimationRunner;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 
@@ -1446,11 +1448,10 @@ public class AdvancedTabControl : TabControl
     var handler = TabDragStarting;
     if (handler is not null)
     {
-      var args = new TabDragEventArgs();
+      var args = new TabDragEventArgs { TabItem = tabItem };
       args.DragOffset = moveVector;
       args.PressPoint = pressPoint;
       args.PointerPressedArgs = e;
-      args.TabItem = tabItem;
       handler(this, args);
       return args;
     }

@@ -1,0 +1,12 @@
+using System;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+
+/// <summary>
+/// Represents a tab item of a docking window container, whose content is a docking window.
+/// </summary>
+public class DockingWindowContainerTabItem : AdvancedTabItem
+{
+	/// <inheritdoc/>
+	protected override Type StyleKeyOverride => typeof(AdvancedTabItem);
+}
