@@ -15,7 +15,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 /// </remarks>
 public class ModernTheme : Styles
 {
-	private static readonly string[] AssemblyNames = { "QuaneniaSoftware.Avalonia.Shared" };
+	private static readonly string[] AssemblyNames = { "QuaneniaSoftware.Avalonia.Shared", "QuaneniaSoftware.Avalonia.Docking" };
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="ModernTheme"/> class.

@@ -38,19 +38,15 @@ public abstract class AnimatedPanelBase : Panel
 		var oldBounds = GetArrangeBounds(child);
 		child.SetValue(ArrangeBoundsProperty, bounds);
 		child.Arrange(bounds);
-
-		var transform = child.RenderTransform as TranslateTransform;
-		var offset = (oldBounds.Position - bounds.Position) + (transform is null ? default : new Vector(transform.X, transform.Y));
-		if (!useAnimation || (oldBounds == default) || (offset == default) || !ThemeProperties.GetIsAnimationEnabled(this))
-		{
-			if (transform is not null)
-				StopAnimation(child, transform);
+		if ((oldBounds == bounds) && (child.GetValue(AnimationCancellationProperty) is not null))
 			return;
-		}
 
-		if (transform is null)
-			child.RenderTransform = transform = new TranslateTransform();
-		StopAnimation(child, transform);
+		// Start from where the child is drawn now, which is elsewhere while it still slides
+		var current = child.RenderTransform?.Value ?? Matrix.Identity;
+		var offset = (oldBounds.Position - bounds.Position) + new Vector(current.M31, current.M32);
+		StopAnimation(child);
+		if (!useAnimation || (oldBounds == default) || (offset == default) || !ThemeProperties.GetIsAnimationEnabled(this))
+			return;
 
 		var cancellation = new CancellationTokenSource();
 		child.SetValue(AnimationCancellationProperty, cancellation);
@@ -66,14 +62,12 @@ public abstract class AnimatedPanelBase : Panel
 				new KeyFrame { Cue = new Cue(1d), Setters = { new Setter(TranslateTransform.XProperty, 0d), new Setter(TranslateTransform.YProperty, 0d) } },
 			},
 		};
-		_ = animation.RunAsync(transform, cancellation.Token);
+		_ = animation.RunAsync(child, cancellation.Token);
 	}
 
-	private static void StopAnimation(Control child, TranslateTransform transform)
+	private static void StopAnimation(Control child)
 	{
 		child.GetValue(AnimationCancellationProperty)?.Cancel();
 		child.ClearValue(AnimationCancellationProperty);
-		transform.X = 0;
-		transform.Y = 0;
 	}
 }

@@ -94,7 +94,9 @@ public class AdvancedTabPanel : AnimatedPanelBase, IOrientedElement
 		double extent = 0, ascent = 0;
 		for (var i = 0; i < tabs.Count; i++)
 		{
-			tabs[i].Measure(this.CreateSize(extents[i], availableAscent));
+			// Only tabs that are cut get a narrower constraint; the others keep the open one, so that growing is noticed
+			if (extents[i] < this.GetSizeExtent(tabs[i].DesiredSize))
+				tabs[i].Measure(this.CreateSize(extents[i], availableAscent));
 			extent += extents[i];
 			ascent = Math.Max(ascent, this.GetSizeAscent(tabs[i].DesiredSize));
 		}
