@@ -1,15 +1,17 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Media;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
 
 /// <summary>
-/// Creates the menus that components show (e.g. docking window menus); an app sets <see cref="Current"/> to change their look.
+/// Creates the menus that the controls show; a product replaces <see cref="Current"/> to give them its own menu controls.
 /// </summary>
 public class MenuFactory
 {
 	/// <summary>
-	/// Gets or sets the factory in use.
+	/// Gets or sets the factory that the controls use.
 	/// </summary>
 	public static MenuFactory Current { get; set; } = new();
 
@@ -25,13 +27,32 @@ public class MenuFactory
 	}
 
 	/// <summary>
+	/// Creates a menu flyout holding the items of the options.
+	/// </summary>
+	/// <param name="options">The options.</param>
+	/// <returns>The new menu flyout.</returns>
+	public virtual MenuFlyout CreateMenuFlyout(MenuFactoryCreateMenuFlyoutOptions options)
+	{
+		var menu = this.CreateMenuFlyoutCore();
+		if (options.MenuItems is { } items)
+		{
+			foreach (var item in items)
+				menu.Items.Add(item);
+		}
+		return menu;
+	}
+
+	/// <summary>
 	/// Creates an empty menu flyout.
 	/// </summary>
+	/// <returns>The new menu flyout.</returns>
 	protected virtual MenuFlyout CreateMenuFlyoutCore() => new();
 
 	/// <summary>
-	/// Creates a menu item.
+	/// Creates a menu item as the options describe it.
 	/// </summary>
+	/// <param name="options">The options.</param>
+	/// <returns>The new menu item.</returns>
 	public virtual MenuItem CreateMenuItem(MenuFactoryCreateMenuItemOptions options)
 	{
 		options ??= new MenuFactoryCreateMenuItemOptions();
@@ -42,8 +63,15 @@ public class MenuFactory
 			CommandParameter = options.CommandParameter,
 			Header = this.ResolveHeaderText(options.Text, options.AllowAccessKey),
 			InputGesture = options.InputGesture,
-			Icon = options.IconTemplate is not null ? this.CreateIconControl(options.Icon, options.IconTemplate) : options.Icon,
+			Tag = options.Owner,
 		};
+
+		// A visual icon already has a parent (e.g. a tab), so only non-visual content is presented again
+		if (options.IconTemplate is not null && options.Icon is not Visual)
+			menuItem.Icon = this.CreateIconControl(options.Icon, options.IconTemplate);
+		else if (options.Icon is IImage image)
+			menuItem.Icon = new Image { Source = image };
+
 		if (options.IsChecked.HasValue)
 		{
 			menuItem.IsChecked = options.IsChecked.GetValueOrDefault();
