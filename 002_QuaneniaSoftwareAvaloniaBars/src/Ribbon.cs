@@ -106,7 +106,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	}
 
 
-	private void OnIsMinimizedChanged() {
+	private void RaiseIsMinimizedChangedEvent() {
 		var args = new RoutedEventArgs {
 			RoutedEvent = Ribbon.IsMinimizedChangedEvent,
 			Source = this,
@@ -191,14 +191,14 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	}
 
 
-	private void OnQuickAccessToolBarLocationChanged() {
+	private void RaiseQuickAccessToolBarLocationChangedEvent() {
 		var args = new RoutedEventArgs {
 			RoutedEvent = Ribbon.QuickAccessToolBarLocationChangedEvent,
 			Source = this,
 		};
 		this.OnQuickAccessToolBarLocationChanged(args);
 	}
-	private void OnQuickAccessToolBarModeChanged() {
+	private void RaiseQuickAccessToolBarModeChangedEvent() {
 		var args = new RoutedEventArgs {
 			RoutedEvent = Ribbon.QuickAccessToolBarModeChangedEvent,
 			Source = this,

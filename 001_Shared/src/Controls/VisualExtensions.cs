@@ -91,6 +91,12 @@ public static class VisualExtensions
 	}
 
 	/// <summary>
+	/// Returns whether a visual is attached to a visual tree with a root.
+	/// </summary>
+	/// <param name="visual">The visual.</param>
+	public static bool IsAttachedToVisualTree(Visual visual) => visual.GetVisualRoot() is not null;
+
+	/// <summary>
 	/// Returns whether all radii of a <see cref="CornerRadius"/> are zero.
 	/// </summary>
 	/// <param name="value">The corner radius.</param>

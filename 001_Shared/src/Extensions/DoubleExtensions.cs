@@ -37,7 +37,7 @@ public static class DoubleExtensions
 	/// <summary>
 	/// Rounds the value to an integer in the specified mode.
 	/// </summary>
-	public static double Round(this double value, RoundMode mode)
+	public static double Round(this double value, RoundMode mode = RoundMode.Round)
 	{
 		var rounded = Math.Round(value);
 		return mode switch
@@ -45,6 +45,7 @@ public static class DoubleExtensions
 			RoundMode.Passive => Math.Abs(value - rounded) < PassiveRoundTolerance ? rounded : value,
 			RoundMode.AwayFromZero => Math.Round(value, MidpointRounding.AwayFromZero),
 			RoundMode.CeilingToEven => Math.Ceiling(value / 2) * 2,
+			RoundMode.Round => rounded,
 			_ => throw new ArgumentOutOfRangeException(nameof(mode)),
 		};
 	}

@@ -13,4 +13,7 @@ public enum RoundMode
 
 	/// <summary>Rounds up to the next even integer.</summary>
 	CeilingToEven,
+
+	/// <summary>Rounds to the nearest integer; a value midway between two integers goes to the even one.</summary>
+	Round,
 }

@@ -19,4 +19,12 @@ public class LayoutSettings
 	/// Gets or sets the density of the user interface.
 	/// </summary>
 	public UserInterfaceDensity UserInterfaceDensity { get; set; } = UserInterfaceDensity.Normal;
+
+	/// <summary>
+	/// Scales a value in units to pixels.
+	/// </summary>
+	/// <param name="value">The value in units.</param>
+	/// <param name="scaleUnit">The unit to use instead of <see cref="ScaleUnit"/>.</param>
+	/// <returns>The value in pixels.</returns>
+	public double ScaleDouble(double value, double? scaleUnit = null) => value * (scaleUnit ?? this.ScaleUnit);
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using Avalonia;
 using System.IO;
 using System.Reflection;
 using Avalonia.Markup.Xaml.Styling;
@@ -35,5 +38,21 @@ public class ModernTheme : Styles
 			var baseUri = new Uri($"avares://{assemblyName}/");
 			this.Resources.MergedDictionaries.Add(new ResourceInclude(baseUri) { Source = new Uri(baseUri, "src/Themes/Generic.axaml") });
 		}
+	}
+
+	/// <summary>
+	/// Gets or sets the settings of the theme.
+	/// </summary>
+	public ThemeDefinition? Definition { get; set; }
+
+	/// <summary>
+	/// Finds the <see cref="ModernTheme"/> in the styles of the current application.
+	/// </summary>
+	/// <param name="theme">The theme, if found.</param>
+	/// <returns>Whether the application uses the theme.</returns>
+	public static bool TryGetCurrent([NotNullWhen(true)] out ModernTheme? theme)
+	{
+		theme = Application.Current?.Styles.OfType<ModernTheme>().FirstOrDefault();
+		return theme is not null;
 	}
 }

@@ -1,11 +1,11 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 using System;
-using Avalonia;
-using Avalonia.Automation.Peers;
-using Avalonia.Controls;
-using Avalonia.Input;
-using Avalonia.Interactivity;
+using global::Avalonia;
+using global::Avalonia.Automation.Peers;
+using global::Avalonia.Controls;
+using global::Avalonia.Input;
+using global::Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
 /// <summary>

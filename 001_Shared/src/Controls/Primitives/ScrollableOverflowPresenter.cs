@@ -1,7 +1,9 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
+using Avalonia.VisualTree;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
@@ -32,5 +34,23 @@ public class ScrollableOverflowPresenter : ScrollViewer
 		base.OnScrollChanged(e);
 		if (e.OffsetDelta != default)
 			this.ScrollOffsetChanged?.Invoke(this, e);
+	}
+
+	/// <summary>
+	/// Returns whether a visual is at least partly in view within the nearest <see cref="ScrollableOverflowPresenter"/>
+	/// around it (<see langword="true"/> when there is none).
+	/// </summary>
+	/// <param name="descendant">The visual.</param>
+	public static bool IsDescendantVisibleWithin(Visual descendant)
+	{
+		var presenter = descendant.FindAncestorOfType<ScrollableOverflowPresenter>();
+		if (presenter is null)
+			return true;
+		var transform = descendant.TransformToVisual(presenter);
+		if (transform is null)
+			return false;
+		var bounds = new Rect(descendant.Bounds.Size).TransformToAABB(transform.Value);
+		var intersection = bounds.Intersect(new Rect(presenter.Bounds.Size));
+		return intersection.Width > 0 && intersection.Height > 0;
 	}
 }

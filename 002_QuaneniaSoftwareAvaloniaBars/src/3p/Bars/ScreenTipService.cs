@@ -1,4 +1,6 @@
 using System;
+
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Avalonia;
 using Avalonia.Controls;

@@ -1,6 +1,8 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 using System.Linq;
+using System;
+using global::Avalonia;
 
 /// <summary>
 /// Represents a panel that arranges <see cref="RibbonGallery"/> items.

@@ -1,5 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
+using global::Avalonia.Controls;
+
 /// <summary>
 /// Represents the down scroll button for the <see cref="RibbonGallery"/>.
 /// </summary>

@@ -3,7 +3,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using global::Avalonia.Automation.Peers;
 using global::Avalonia.Threading;
-using Avalonia.Controls.Primitives;
+using global::Avalonia.Controls.Primitives;
+using System;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Input;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 /// <summary>
 /// Represents a bar button for a <see cref="RibbonGroup"/> that is collapsed.
@@ -111,7 +116,7 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements {
 	/// <param name="e">The <see cref="Input.KeyEventArgs"/> that contains the event data.</param>
 	protected override void OnKeyDown(KeyEventArgs e) {
 		switch (e.Key) {
-			case (Key.Up):
+			case (global::Avalonia.Input.Key.Up):
 				if ((e.KeyModifiers & KeyModifiers.Alt) != KeyModifiers.Alt)
 					break;
 				if (this.IsPopupOpen) {
@@ -120,7 +125,7 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements {
 					e.Handled = true;
 				}
 				break;
-			case (Key.Down):
+			case (global::Avalonia.Input.Key.Down):
 				if ((e.KeyModifiers & KeyModifiers.Alt) != KeyModifiers.Alt)
 					break;
 				if (!this.IsPopupOpen) {

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
@@ -17,6 +18,9 @@ public class BarMenuItem : MenuItem, ISupportsCoerceLabel
 {
 	/// <summary>Identifies the <see cref="Key"/> property.</summary>
 	public static readonly StyledProperty<string?> KeyProperty = BarControlService.KeyProperty.AddOwner<BarMenuItem>();
+
+	/// <summary>Identifies the <see cref="IsInputGestureTextVisible"/> property.</summary>
+	public static readonly StyledProperty<bool> IsInputGestureTextVisibleProperty = BarControlService.IsInputGestureTextVisibleProperty.AddOwner<BarMenuItem>();
 
 	/// <summary>Identifies the <see cref="Label"/> property.</summary>
 	public static readonly StyledProperty<string?> LabelProperty = BarControlService.LabelProperty.AddOwner<BarMenuItem>();
@@ -48,6 +52,16 @@ public class BarMenuItem : MenuItem, ISupportsCoerceLabel
 	public BarMenuItem(string label) : this() => this.Label = label;
 
 	#region Properties
+
+	/// <summary>Gets or sets whether the input gesture text is shown.</summary>
+	public bool IsInputGestureTextVisible
+	{
+		get => this.GetValue(IsInputGestureTextVisibleProperty);
+		set => this.SetValue(IsInputGestureTextVisibleProperty, value);
+	}
+
+	/// <summary>Gets the popup of the submenu (template part <c>PART_Popup</c>).</summary>
+	public Popup? Popup { get; private set; }
 
 	/// <summary>Gets whether the item's command can execute.</summary>
 	public bool CanEffectivelyExecute
@@ -181,4 +195,11 @@ public class BarMenuItem : MenuItem, ISupportsCoerceLabel
 	}
 
 	private void OnCommandCanExecuteChanged(object? sender, EventArgs e) => this.UpdateEnabledProperties();
+
+	/// <inheritdoc/>
+	protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
+	{
+		base.OnApplyTemplate(e);
+		this.Popup = e.NameScope.Find<Popup>("PART_Popup");
+	}
 }

@@ -5,6 +5,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 /// </summary>
 public enum VariantSize
 {
+	/// <summary>The item has moved to an overflow menu (simplified layout).</summary>
+	Overflow = -1,
+
 	/// <summary>The item is collapsed.</summary>
 	Collapsed,
 

@@ -1,4 +1,6 @@
 using System;
+
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;

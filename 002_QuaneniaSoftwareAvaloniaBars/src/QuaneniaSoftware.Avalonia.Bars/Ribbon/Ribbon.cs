@@ -243,7 +243,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		{
 			foreach (var item in parentRibbonGroup.GetContainedVariantSizeItems())
 			{
-				if (item.VariantSize == RibbonGroupVariantSize.Overflow)
+				if (item.VariantSize == VariantSize.Overflow)
 				{
 					var cloneableItem = CloneItemForMenuContext(this.CloneService, item, out var disposableList2);
 					if (cloneableItem is not null)
@@ -292,7 +292,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 				}
 			}
 
-			foreach (var itemObj in parent.Items)
+			foreach (var itemObj in ((IVariantSizeItemContainer)parent).Items)
 			{
 				if (itemObj is ISubContainerVariantSizeItem subContainer && subContainer.IsSubContainer)
 				{
@@ -306,7 +306,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 				}
 				else if (group is not null)
 				{
-					if (itemObj.VariantSize != RibbonGroupVariantSize.Overflow)
+					if (itemObj.VariantSize != VariantSize.Overflow)
 						hasMore = true;
 					else if (!group.OverflowsToSelf)
 					{

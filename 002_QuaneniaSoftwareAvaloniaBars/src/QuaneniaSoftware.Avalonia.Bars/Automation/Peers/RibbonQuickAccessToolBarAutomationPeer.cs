@@ -1,5 +1,9 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 using global::Avalonia.Automation.Peers;
 
 /// <summary>

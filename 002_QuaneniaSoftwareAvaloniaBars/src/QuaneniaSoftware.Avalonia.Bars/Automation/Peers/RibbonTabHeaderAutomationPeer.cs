@@ -1,6 +1,11 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 using global::Avalonia.Automation.Peers;
+using global::Avalonia.Controls;
 using global::Avalonia.Automation.Provider;
 
 /// <summary>

@@ -1,5 +1,11 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 using global::Avalonia.Automation.Peers;
 using global::Avalonia.Automation.Provider;
 

@@ -1,5 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+
 using global::Avalonia.Automation.Peers;
 
 /// <summary>

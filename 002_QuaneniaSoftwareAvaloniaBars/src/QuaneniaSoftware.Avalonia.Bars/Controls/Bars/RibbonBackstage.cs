@@ -1,5 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using System;
+
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;

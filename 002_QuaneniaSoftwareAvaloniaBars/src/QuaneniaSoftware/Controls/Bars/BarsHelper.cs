@@ -254,7 +254,7 @@ internal static class BarsHelper
 	/// <param name="property">An <see cref="AvaloniaProperty"/> objects to transfer.</param>
 	/// <param name="elementValueFunc">The delegate callback function that retrieves a property value based on the specified child element.</param>
 	public static void TransferPropertyValueToItemsControlChildren<T>(
-		ItemsControl? itemsControl,
+		this ItemsControl? itemsControl,
 		AvaloniaProperty? property,
 		Func<T, object?> elementValueFunc)
 		where T : Control {

@@ -1,5 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 {
+    using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -536,7 +536,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void UpdateContentVisibility()
 	{
-		var isPopupOpen = this.IsMinimizedPopupOpen();
+		var isPopupOpen = this.IsMinimizedPopupOpen;
 		this.IsContentContainerVisible = !this.IsMinimized || isPopupOpen || this.IsFooterVisible;
 		this.IsQuickAccessToolBarSeparatorVisible = !this.IsMinimized && isPopupOpen;
 		this.IsFooterSeparatorVisible = this.IsFooterVisible && (!this.IsMinimized || isPopupOpen);
@@ -623,14 +623,14 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 				continue;
 
 			realizedCount++;
-			if (index < this.L0Y.Count)
-				this.L0Y[index] = tabItem;
+			if (realizedCount <= this.L0Y.Count)
+				this.L0Y[realizedCount - 1] = tabItem;
 			else
 				this.L0Y.Add(tabItem);
 		}
 
 		for (var index = this.L0Y.Count - 1; index >= realizedCount; index--)
-			this.L0Y.RemoveAt(count);
+			this.L0Y.RemoveAt(index);
 	}
 
 	/// <summary>

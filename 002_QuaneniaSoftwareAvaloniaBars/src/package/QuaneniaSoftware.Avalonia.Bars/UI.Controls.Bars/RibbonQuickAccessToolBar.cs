@@ -811,7 +811,7 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 			BarControlService.IsInWindowTitleBarProperty,
 			ThemeProperties.IsActiveProperty);
 
-		BarsHelper.TransferPropertyValueToControlChild(container, BarControlService.VariantSizeProperty, this.GetVariantSizeForItemContainer(container));
+		BarsHelper.TransferPropertyValueToControlChild<Control>(container, BarControlService.VariantSizeProperty, this.GetVariantSizeForItemContainer(container));
 
 		base.PrepareContainerForItemOverride(container, item, index);
 	}

@@ -51,6 +51,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
             UpdateQuickAccessToolBarHost(true);
             UpdateIsQuickAccessToolBarSeparatorVisible();
             UpdateQuickAccessToolBarLocationState();
+            RaiseQuickAccessToolBarLocationChangedEvent();
         }
 
         /// <summary>
@@ -60,6 +61,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
             UpdateQuickAccessToolBarHost(true);
             UpdateIsQuickAccessToolBarSeparatorVisible();
             UpdateQuickAccessToolBarModeState();
+            RaiseQuickAccessToolBarModeChangedEvent();
         }
 
         /// <summary>
@@ -97,7 +99,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
             Control? host = null;
 
             if (attach && quickAccessToolBar != null && QuickAccessToolBarMode == RibbonQuickAccessToolBarMode.Visible) {
-                if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.AboveRibbon) {
+                if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Above) {
                     host = (Control?)ExternalQuickAccessToolBarHost ?? QuickAccessToolBarAbovePresenter;
                 }
                 else {
@@ -165,7 +167,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
             }
             if (host != ExternalQuickAccessToolBarHost) {
                 ExternalQuickAccessToolBarHost = host;
-                if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.AboveRibbon) {
+                if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Above) {
                     UpdateQuickAccessToolBarHost(true);
                 }
             }

@@ -2,13 +2,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 using System;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
-using Avalonia;
-using Avalonia.Automation.Peers;
-using Avalonia.Controls;
-using Avalonia.Controls.Metadata;
-using Avalonia.Controls.Presenters;
-using Avalonia.Controls.Primitives;
-using Avalonia.Styling;
+using global::Avalonia;
+using global::Avalonia.Automation.Peers;
+using global::Avalonia.Controls;
+using global::Avalonia.Controls.Metadata;
+using global::Avalonia.Controls.Presenters;
+using global::Avalonia.Controls.Primitives;
+using global::Avalonia.Styling;
 using QuaneniaSoftware.Properties.Bars;
 
 /// <summary>Represents a bar with tab-style cells where all cells share the same content area.</summary>

@@ -594,7 +594,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			var lhs = e.OldValue as RibbonBackstage;
 			if (lhs != null)
 			{
-				lhs.CloseInternal(wasForcedClosed: false);
+				lhs.CloseInternal(false);
 				BarsHelper.ClearCommonParentElementPropertyBindings(lhs);
 				if (isBackstageCreatedInternally)
 				{

@@ -1,5 +1,9 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Automation.Peers;
+
 using QuaneniaSoftware.Properties.Bars;
 
 /// <summary>

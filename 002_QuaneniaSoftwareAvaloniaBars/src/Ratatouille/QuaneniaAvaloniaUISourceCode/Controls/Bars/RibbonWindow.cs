@@ -1,5 +1,11 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using System;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Styling;
+using global::Avalonia.Automation.Peers;
+
 using QuaneniaSoftware.Properties.Bars;
 
 /// <summary>

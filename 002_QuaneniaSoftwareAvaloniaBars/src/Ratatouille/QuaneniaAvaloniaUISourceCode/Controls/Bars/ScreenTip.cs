@@ -1,5 +1,11 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
+using System.ComponentModel;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.Controls.Templates;
+using global::Avalonia.LogicalTree;
+
 /// <summary>
 /// Represents a tooltip with a Microsoft Office-style screen tip appearance.
 /// </summary>

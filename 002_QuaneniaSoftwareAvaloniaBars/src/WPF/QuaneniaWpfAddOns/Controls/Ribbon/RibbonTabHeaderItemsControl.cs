@@ -1,4 +1,6 @@
 using Avalonia;
+
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using Avalonia.Automation;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;

@@ -60,7 +60,7 @@ public partial class Ribbon: SelectingItemsControl, ICustomKeyboardNavigation, I
 	/// </summary>
 	private void ResetFocusState() {
 		this.ResetKeyboardMode();
-		s0n = false;
+		hasKeyboardFocusState = false;
 	}
 
 	/// <summary>

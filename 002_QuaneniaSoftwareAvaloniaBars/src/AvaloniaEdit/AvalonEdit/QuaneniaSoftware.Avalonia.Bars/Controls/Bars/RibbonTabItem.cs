@@ -243,7 +243,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 					if (IsSelected && (Ribbon != null) && (Ribbon.SelectedTabItem != this)) {
 						var tabHeader = Ribbon.GetTabHeaderForTabItem(this);
 						if (tabHeader != null)
-							Ribbon.NotifyTabHeaderSelected(tabHeader, TipKind.Automatic);
+							Ribbon.NotifyTabHeaderSelected(tabHeader, 1);
 					}
 				});
 				Dispatcher.UIThread.InvokeAsync(selectedTabItemChangedAction, DispatcherPriority.Loaded);

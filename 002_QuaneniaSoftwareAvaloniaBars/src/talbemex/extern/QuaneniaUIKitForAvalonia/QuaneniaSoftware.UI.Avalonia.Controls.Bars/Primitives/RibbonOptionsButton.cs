@@ -5,13 +5,12 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 	/// <summary>Represents the options button in a <see cref="Ribbon"/>.</summary>
 	[System.ComponentModel.ToolboxItem(false)]
-	public class RibbonOptionsButton : BarPopupButtonBase, Internal.ISupportsCoerceKeyTipText  {
+	public class RibbonOptionsButton : BarPopupButtonBase, ISupportsCoerceKeyTipText  {
 
 		static RibbonOptionsButton() {
 			// Configure any DependencyProperty values

@@ -5,12 +5,11 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 	/// <summary>Represents the button displayed at the end of a <see cref="RibbonQuickAccessToolBar"/> that provides a menu to customize the toolbar.</summary>
-	public class RibbonQuickAccessToolBarCustomizeButton : BarPopupButtonBase, Internal.ISupportsCoerceKeyTipText  {
+	public class RibbonQuickAccessToolBarCustomizeButton : BarPopupButtonBase, ISupportsCoerceKeyTipText  {
 
 		static RibbonQuickAccessToolBarCustomizeButton() {
 			// Configure dependency property values

@@ -62,7 +62,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		protected override void OnKeyDown(KeyEventArgs e) {
 			switch (e.Key) {
 
-				case Key.Up:
+				case global::Avalonia.Input.Key.Up:
 
 					// Close flyout when alt pressed
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt)) {
@@ -72,7 +72,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 
 					break;
 
-				case Key.Down:
+				case global::Avalonia.Input.Key.Down:
 
 					// Open flyout when in this state
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt)) {

@@ -6,7 +6,6 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Data;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Text;
 using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
@@ -369,6 +368,11 @@ public class BarMenuGallery : BarGalleryBase, IDragResizableControl {
 	/// Gets or sets the <see cref="BarMenuGalleryResizablePanel"/> template part.
 	/// </summary>
 	private BarMenuGalleryResizablePanel? ResizablePanel { get; set; }
+
+	/// <summary>
+	/// Gets whether the user has resized the gallery (its resizable panel has a requested size).
+	/// </summary>
+	internal bool HasRequestedSize => this.ResizablePanel?.RequestedSize.HasValue == true;
 
 	/// <summary>
 	/// Gets or sets the maximum width of the surrounding menu items.

@@ -1,4 +1,5 @@
 #pragma warning disable IDE0005 // Using directive is unnecessary.
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using System;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -14,9 +15,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Input;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Extensions;
 using QuaneniaSoftware.UI.Avalonia.Input;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 
