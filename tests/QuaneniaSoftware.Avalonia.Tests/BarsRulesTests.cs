@@ -157,4 +157,17 @@ public class BarsRulesTests
 		Assert.Equal("More Options", SR.GetString(name));
 		Assert.Equal("Font:", SR.GetString(SRName.UIExternalHeaderFormatText, "Font"));
 	}
+
+	[AvaloniaFact]
+	public void Input_gesture_text_comes_from_an_attached_gesture_first_then_the_source_itself()
+	{
+		var provider = new InputGestureDisplayStringProvider();
+		var menuItem = new MenuItem { InputGesture = new KeyGesture(Key.O, KeyModifiers.Control) };
+
+		Assert.Equal("Ctrl+O", provider.GetDisplayString(menuItem));
+		BarControlService.SetInputGesture(menuItem, new KeyGesture(Key.F4, KeyModifiers.Alt));
+		Assert.Equal("Alt+F4", provider.GetDisplayString(menuItem));
+		Assert.Equal("Ctrl+Shift+N", provider.GetDisplayString(new KeyBinding { Gesture = new KeyGesture(Key.N, KeyModifiers.Control | KeyModifiers.Shift) }));
+		Assert.Null(provider.GetDisplayString(new Button()));
+	}
 }

@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Templates;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Data;
+using Xunit;
+
+namespace QuaneniaSoftware.Avalonia.Tests;
+
+public class RibbonRulesTests
+{
+	/// <summary>
+	/// A ribbon template with the parts the ribbon requires (the Bars themes come in a later issue).
+	/// </summary>
+	private static readonly FuncControlTemplate<Ribbon> RibbonTemplate = new((_, ns) =>
+	{
+		var primaryContent = new Border { Name = "PART_PrimaryContent", Child = new ItemsPresenter() }.RegisterInNameScope(ns);
+		return new StackPanel
+		{
+			Children =
+			{
+				new ContentPresenter { Name = "PART_QatAbovePresenter" }.RegisterInNameScope(ns),
+				new ContentPresenter { Name = "PART_ApplicationButtonPresenter" }.RegisterInNameScope(ns),
+				new RibbonContextualTabGroupItemsControl { Name = "PART_ContextualTabGroupItemsControl" }.RegisterInNameScope(ns),
+				new RibbonTabHeaderItemsControl { Name = "PART_TabHeaderItemsControl" }.RegisterInNameScope(ns),
+				new ContentPresenter { Name = "PART_TabRowToolBarPresenter" }.RegisterInNameScope(ns),
+				new Decorator { Name = "PART_PrimaryContentHost", Child = primaryContent }.RegisterInNameScope(ns),
+				new ContentPresenter { Name = "PART_QatBelowPresenter" }.RegisterInNameScope(ns),
+				new ContentPresenter { Name = "PART_FooterPresenter" }.RegisterInNameScope(ns),
+			},
+		};
+	});
+
+	private static (Ribbon Ribbon, BarButton Save) ShowRibbon()
+	{
+		var save = new BarButton { Key = "Save", Label = "Save" };
+		var ribbon = new Ribbon
+		{
+			Template = RibbonTemplate,
+			IsCollapsible = false,
+			Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "File", Items = { save } } } } },
+		};
+		new Window { Width = 800, Height = 600, Content = ribbon }.ShowAndLayout();
+		return (ribbon, save);
+	}
+
+	[AvaloniaFact]
+	public void Serializer_restores_layout_mode_minimized_state_and_quick_access_toolbar()
+	{
+		var (ribbon, save) = ShowRibbon();
+		ribbon.LayoutMode = RibbonLayoutMode.Simplified;
+		ribbon.IsMinimized = true;
+		ribbon.AllowLabelsOnQuickAccessToolBar = true;
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		ribbon.AddToQuickAccessToolBar(save);
+		Assert.True(ribbon.IsMinimized);
+		Assert.Single(ribbon.QuickAccessToolBar.Items);
+
+		var xml = new RibbonSerializer().Serialize(ribbon);
+
+		var (restored, _) = ShowRibbon();
+		new RibbonSerializer().Deserialize(restored, xml);
+		Dispatcher.UIThread.RunJobs();
+
+		Assert.Equal(RibbonLayoutMode.Simplified, restored.LayoutMode);
+		Assert.True(restored.IsMinimized);
+		Assert.True(restored.AllowLabelsOnQuickAccessToolBar);
+		Assert.Equal(RibbonQuickAccessToolBarLocation.Below, restored.QuickAccessToolBarLocation);
+		Assert.Equal(RibbonQuickAccessToolBarMode.Visible, restored.QuickAccessToolBarMode);
+		Assert.Equal("Save", BarControlService.GetKey((AvaloniaObject)restored.QuickAccessToolBar.Items.Single()!));
+	}
+
+	[AvaloniaFact]
+	public void Key_tip_text_comes_from_the_label_unless_set_and_must_be_up_to_three_letters_or_digits()
+	{
+		var paste = new BarButton { Label = "Paste" };
+		var plain = new Button();
+		BarControlService.SetLabel(plain, "Paste");
+
+		Assert.Equal("P", KeyTipService.GetKeyTipText(paste));
+		Assert.Equal(string.Empty, KeyTipService.GetKeyTipText(plain));
+
+		paste.KeyTipText = "V";
+		Assert.Equal("V", KeyTipService.GetKeyTipText(paste));
+		Assert.Throws<ArgumentException>(() => paste.KeyTipText = "ABCD");
+		Assert.Throws<ArgumentException>(() => paste.KeyTipText = "P-");
+	}
+
+	[AvaloniaFact]
+	public void Recent_documents_are_grouped_pinned_today_yesterday_older_and_sorted_newest_first()
+	{
+		var today = DateTime.Now.Date;
+		RecentDocumentItem Doc(string name, DateTime opened, bool pinned = false)
+			=> new() { DocumentName = name, LastOpenedDateTime = opened, IsPinned = pinned };
+		var control = new RecentDocumentControl
+		{
+			Template = new FuncControlTemplate<RecentDocumentControl>((_, _) => new ItemsPresenter()),
+			ItemsSource = new[]
+			{
+				Doc("old", today.AddDays(-5)),
+				Doc("morning", today.AddMinutes(1)),
+				Doc("pinned", today.AddDays(-10), pinned: true),
+				Doc("yesterday", today.AddDays(-1)),
+				Doc("noon", today.AddHours(12)),
+			},
+		};
+		new Window { Content = control }.ShowAndLayout();
+
+		var groups = control.Items.Cast<CollectionViewGroup>().ToList();
+		Assert.Equal(new object[] { "Pinned", "Today", "Yesterday", "Older" }, groups.Select(g => g.Name!));
+		Assert.Equal(new[] { "noon", "morning" }, groups[1].Items.Cast<RecentDocumentItem>().Select(d => d.DocumentName));
+
+		// The pin sorts first; the limit keeps the newest
+		control.MaxDocumentCount = 2;
+		Assert.Equal(new[] { "pinned", "noon" }, control.Items.Cast<CollectionViewGroup>().SelectMany(g => g.Items).Cast<RecentDocumentItem>().Select(d => d.DocumentName));
+	}
+
+	[AvaloniaFact]
+	public void Screen_tip_shows_the_label_with_the_input_gesture_and_keeps_explicit_content_below_it()
+	{
+		var save = new BarButton { Label = "Save...", KeyTipText = "S" };
+		BarControlService.SetInputGesture(save, new KeyGesture(Key.S, KeyModifiers.Control));
+		var provider = new ScreenTipProvider();
+
+		var tip = provider.CreateScreenTipUsingContent(save, null)!;
+		Assert.Null(tip.Header);
+		Assert.Equal("Save (Ctrl+S)", tip.Content);
+
+		tip = provider.CreateScreenTipUsingContent(save, "Saves the document.")!;
+		Assert.Equal("Save (Ctrl+S)", tip.Header);
+		Assert.Equal("Saves the document.", tip.Content);
+
+		Assert.Null(provider.CreateScreenTipUsingContent(new BarButton(), " "));
+	}
+}
