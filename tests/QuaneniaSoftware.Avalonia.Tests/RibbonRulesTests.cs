@@ -44,7 +44,6 @@ public class RibbonRulesTests
 		var ribbon = new Ribbon
 		{
 			Template = RibbonTemplate,
-			IsCollapsible = false,
 			Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "File", Items = { save } } } } },
 		};
 		new Window { Width = 800, Height = 600, Content = ribbon }.ShowAndLayout();
@@ -75,6 +74,27 @@ public class RibbonRulesTests
 		Assert.Equal(RibbonQuickAccessToolBarLocation.Below, restored.QuickAccessToolBarLocation);
 		Assert.Equal(RibbonQuickAccessToolBarMode.Visible, restored.QuickAccessToolBarMode);
 		Assert.Equal("Save", BarControlService.GetKey((AvaloniaObject)restored.QuickAccessToolBar.Items.Single()!));
+	}
+
+	[AvaloniaFact]
+	public void Minimizing_moves_the_tab_content_into_the_tab_row_popup_and_back()
+	{
+		var (ribbon, _) = ShowRibbon();
+		var host = ribbon.GetTemplateChildren().OfType<Decorator>().Single(x => x.Name == "PART_PrimaryContentHost");
+		var tabRow = ribbon.GetTemplateChildren().OfType<RibbonTabHeaderItemsControl>().Single();
+		var content = host.Child;
+		var raised = 0;
+		ribbon.IsMinimizedChanged += (_, _) => raised++;
+
+		ribbon.SetIsMinimizedCommand.Execute(true);
+		Assert.Null(host.Child);
+		Assert.Same(content, tabRow.MinimizedPopupContent);
+		Assert.Contains(":minimized", ribbon.Classes);
+
+		ribbon.ToggleMinimizeCommand!.Execute(null);
+		Assert.Same(content, host.Child);
+		Assert.Null(tabRow.MinimizedPopupContent);
+		Assert.Equal(2, raised);
 	}
 
 	[AvaloniaFact]
