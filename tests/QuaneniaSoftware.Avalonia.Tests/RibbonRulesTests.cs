@@ -77,7 +77,7 @@ public class RibbonRulesTests
 	}
 
 	[AvaloniaFact]
-	public void Minimizing_moves_the_tab_content_into_the_tab_row_popup_and_back()
+	public void Minimizing_moves_the_tab_content_into_the_tab_row_popup_and_hides_the_toolbar_separator()
 	{
 		var (ribbon, _) = ShowRibbon();
 		var host = ribbon.GetTemplateChildren().OfType<Decorator>().Single(x => x.Name == "PART_PrimaryContentHost");
@@ -85,9 +85,12 @@ public class RibbonRulesTests
 		var content = host.Child;
 		var raised = 0;
 		ribbon.IsMinimizedChanged += (_, _) => raised++;
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		Assert.True(ribbon.IsQuickAccessToolBarSeparatorVisible);
 
 		ribbon.SetIsMinimizedCommand.Execute(true);
 		Assert.Null(host.Child);
+		Assert.False(ribbon.IsQuickAccessToolBarSeparatorVisible);
 		Assert.Same(content, tabRow.MinimizedPopupContent);
 		Assert.Contains(":minimized", ribbon.Classes);
 

@@ -427,8 +427,11 @@ public partial class Ribbon
 		this.UpdateLastTabInContextualTabGroupFlags();
 	}
 
+	/// <summary>
+	/// Shows the separator above a quick access toolbar below the ribbon while the tab content shows.
+	/// </summary>
 	private void UpdateIsQuickAccessToolBarSeparatorVisible()
-		=> this.IsQuickAccessToolBarSeparatorVisible = this.IsQuickAccessToolBarVisibleBelow && !this.IsMinimized;
+		=> this.IsQuickAccessToolBarSeparatorVisible = this.IsQuickAccessToolBarVisibleBelow && (!this.IsMinimized || this.IsMinimizedPopupOpen);
 
 	private void UpdateQuickAccessToolBarLocationState()
 	{

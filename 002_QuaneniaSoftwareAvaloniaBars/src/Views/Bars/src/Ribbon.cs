@@ -538,7 +538,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	{
 		var isPopupOpen = this.IsMinimizedPopupOpen;
 		this.IsContentContainerVisible = !this.IsMinimized || isPopupOpen || this.IsFooterVisible;
-		this.IsQuickAccessToolBarSeparatorVisible = !this.IsMinimized && isPopupOpen;
+		this.UpdateIsQuickAccessToolBarSeparatorVisible();
 		this.IsFooterSeparatorVisible = this.IsFooterVisible && (!this.IsMinimized || isPopupOpen);
 	}
 
