@@ -65,6 +65,18 @@ public abstract class AnimatedPanelBase : Panel
 		_ = animation.RunAsync(child, cancellation.Token);
 	}
 
+	/// <summary>
+	/// Forgets the previous positions of the children, so that the next arrange does not animate.
+	/// </summary>
+	public void ResetAnimationState()
+	{
+		foreach (var child in this.Children)
+		{
+			StopAnimation(child);
+			child.ClearValue(ArrangeBoundsProperty);
+		}
+	}
+
 	private static void StopAnimation(Control child)
 	{
 		child.GetValue(AnimationCancellationProperty)?.Cancel();
