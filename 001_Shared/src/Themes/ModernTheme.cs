@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 /// </remarks>
 public class ModernTheme : Styles
 {
-	private static readonly string[] AssemblyNames = { "QuaneniaSoftware.Avalonia.Shared", "QuaneniaSoftware.Avalonia.Docking" };
+	private static readonly string[] AssemblyNames = { "QuaneniaSoftware.Avalonia.Shared", "QuaneniaSoftware.Avalonia.Bars", "QuaneniaSoftware.Avalonia.Docking" };
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="ModernTheme"/> class.

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Example;
+
+public partial class ComboGalleryDemo : UserControl
+{
+	public ComboGalleryDemo()
+	{
+		this.InitializeComponent();
+	}
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Example;
+
+public partial class ToolbarMenusDemo : UserControl
+{
+	public ToolbarMenusDemo()
+	{
+		this.InitializeComponent();
+	}
+}
