@@ -1,4 +1,8 @@
+using System.Windows.Input;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Input;
 
 namespace Example;
 
@@ -6,6 +10,24 @@ public partial class ToolbarMenusDemo : UserControl
 {
 	public ToolbarMenusDemo()
 	{
+		this.RunCommand = new DelegateCommand<object?>(p => this.Status.Text = $"Ran: {p}");
 		this.InitializeComponent();
+	}
+
+	/// <summary>Shows which action ran.</summary>
+	public ICommand RunCommand { get; }
+
+	// Fills the share menu on demand
+	private void OnShareOpening(object? sender, CancelRoutedEventArgs e)
+	{
+		if (this.ShareButton.ItemCount < 4)
+			this.ShareButton.Items.Add(new BarMenuItem("Copy link") { Command = this.RunCommand, CommandParameter = "Copy link" });
+	}
+
+	// Adds an item to the context menu of a toolbar item
+	private void OnToolBarMenuOpening(object? sender, BarMenuEventArgs e)
+	{
+		if (e.Kind == BarMenuKind.ControlContextMenu && e.Menu is MenuFlyout menu && e.Owner is Control owner)
+			menu.Items.Add(new BarMenuItem($"About {BarControlService.GetLabel(owner)}") { Command = this.RunCommand, CommandParameter = "About" });
 	}
 }
