@@ -11,6 +11,7 @@ using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Input;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -91,5 +92,208 @@ public class BarsToolbarMenuTests
 		window.Click(item);
 		Assert.Equal("Ran: Copy link", demo.FindControl<TextBlock>("Status")!.Text);
 		Assert.False(share.IsOpen);
+	}
+
+	[AvaloniaFact]
+	public void Focus_returns_to_the_editor_after_a_toolbar_click()
+	{
+		var (window, demo) = ShowDemo();
+		var editor = demo.FindControl<TextBox>("Editor")!;
+		window.Click(editor);
+		Assert.True(editor.IsFocused);
+
+		window.Click(demo.FindControl<BarButton>("SaveButton")!);
+
+		Assert.True(editor.IsFocused);
+	}
+
+	[AvaloniaFact]
+	public void Vertical_toolbar_stacks_its_items()
+	{
+		var (_, demo) = ShowDemo();
+		var buttons = demo.FindControl<StandaloneToolBar>("VerticalToolBar")!.Items.OfType<BarButton>().ToList();
+
+		Assert.Equal(buttons[0].Bounds.X, buttons[1].Bounds.X);
+		Assert.True(buttons[1].Bounds.Y >= buttons[0].Bounds.Bottom);
+		Assert.Contains(":layout-orientation-vertical", buttons[0].Classes);
+	}
+
+	[AvaloniaFact]
+	public void Alt_down_opens_the_popup_menu_and_escape_closes_it()
+	{
+		var (window, demo) = ShowDemo();
+		var share = demo.FindControl<BarPopupButton>("ShareButton")!;
+		share.Focus();
+
+		window.KeyPress(Key.Down, RawInputModifiers.Alt, PhysicalKey.ArrowDown, null);
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(share.IsOpen);
+		var items = share.Items.OfType<BarMenuItem>().ToList();
+		Assert.True(items[0].IsFocused);
+		window.KeyPress(Key.Down, RawInputModifiers.None, PhysicalKey.ArrowDown, null);
+		Assert.True(items[1].IsFocused);
+
+		window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+		Dispatcher.UIThread.RunJobs();
+		Assert.False(share.IsOpen);
+		Assert.DoesNotContain(":flyout-open", share.Classes);
+	}
+
+	[AvaloniaFact]
+	public void Popup_opening_command_runs_before_the_menu_opens_and_a_canceled_opening_keeps_it_closed()
+	{
+		var (window, demo) = ShowDemo();
+		var share = demo.FindControl<BarPopupButton>("ShareButton")!;
+		var ran = 0;
+		share.PopupOpeningCommand = new DelegateCommand<object?>(_ => ran++);
+
+		window.Click(share);
+		Assert.Equal(1, ran);
+		Assert.True(share.IsOpen);
+		window.Click(share);
+		Assert.False(share.IsOpen);
+
+		share.Opening += (_, e) => e.Cancel = true;
+		window.Click(share);
+		Assert.False(share.IsOpen);
+	}
+
+	[AvaloniaFact]
+	public void Split_button_runs_its_command_from_the_main_part_and_opens_its_menu_from_the_arrow()
+	{
+		var (window, demo) = ShowDemo();
+		var paste = demo.FindControl<BarSplitButton>("PasteButton")!;
+		var clicks = 0;
+		paste.Click += (_, _) => clicks++;
+
+		window.Click(Part<Border>(paste, "PART_Main"));
+		Assert.Equal(1, clicks);
+		Assert.Equal("Ran: Paste", demo.FindControl<TextBlock>("Status")!.Text);
+		Assert.False(paste.IsOpen);
+
+		window.Click(Part<Border>(paste, "PART_PopupToggle"));
+		Assert.True(paste.IsOpen);
+		Assert.Equal(1, clicks);
+	}
+
+	[AvaloniaFact]
+	public void Split_toggle_button_toggles_from_its_main_part()
+	{
+		var (window, demo) = ShowDemo();
+		var highlight = demo.FindControl<BarSplitToggleButton>("HighlightButton")!;
+		var changes = 0;
+		highlight.IsCheckedChanged += (_, _) => changes++;
+
+		window.Click(Part<Border>(highlight, "PART_Main"));
+
+		Assert.True(highlight.IsChecked);
+		Assert.Contains(":checked", highlight.Classes);
+		Assert.Equal(1, changes);
+	}
+
+	[AvaloniaFact]
+	public void Split_menu_item_runs_from_its_main_part_and_opens_its_submenu_from_the_arrow()
+	{
+		var (window, demo) = ShowDemo();
+		var paste = demo.FindControl<BarSplitButton>("PasteButton")!;
+		window.Click(Part<Border>(paste, "PART_PopupToggle"));
+		var special = paste.Items.OfType<BarSplitMenuItem>().Single();
+
+		window.Click(Part<Border>(special, "PART_PopupToggle"));
+		Assert.True(special.IsSubMenuOpen);
+
+		window.Click(Part<Border>(special, "PART_Main"));
+		Assert.Equal("Ran: Paste special", demo.FindControl<TextBlock>("Status")!.Text);
+		Assert.False(paste.IsOpen);
+	}
+
+	[AvaloniaFact]
+	public void Main_menu_opens_a_submenu_and_runs_an_item()
+	{
+		var (window, demo) = ShowDemo();
+		var file = demo.FindControl<BarMainMenu>("MainMenu")!.Items.OfType<BarMenuItem>().First();
+
+		window.Click(file);
+		Assert.True(file.IsSubMenuOpen);
+		var saveAs = file.Items.OfType<BarMenuItem>().First();
+		window.Click(saveAs);
+
+		Assert.Equal("Ran: Save As", demo.FindControl<TextBlock>("Status")!.Text);
+		Assert.False(file.IsSubMenuOpen);
+	}
+
+	[AvaloniaFact]
+	public void A_control_in_a_menu_is_wrapped_and_a_bar_button_in_a_menu_throws()
+	{
+		var textBox = new TextBox();
+		var item = new BarMenuItem("Tools") { Items = { textBox } };
+		var window = new Window { Content = new BarMainMenu { Items = { item } } }.ShowAndLayout();
+		item.Open();
+		Dispatcher.UIThread.RunJobs();
+		Assert.IsType<BarMenuControlWrapper>(item.ContainerFromItem(textBox));
+
+		var badItem = new BarMenuItem("Bad") { Items = { new BarButton { Label = "B" } } };
+		var ex = Assert.Throws<System.ArgumentException>(() => { ((BarMainMenu)window.Content!).Items.Add(badItem); badItem.Open(); Dispatcher.UIThread.RunJobs(); });
+		Assert.Contains("BarMenuItem", ex.Message);
+	}
+
+	[AvaloniaFact]
+	public void Right_click_on_a_toolbar_item_raises_menu_opening_and_shows_the_added_items()
+	{
+		var (window, demo) = ShowDemo();
+		var toolBar = demo.FindControl<StandaloneToolBar>("ToolBar")!;
+		var save = demo.FindControl<BarButton>("SaveButton")!;
+		BarMenuEventArgs? args = null;
+		toolBar.MenuOpening += (_, e) => args = e;
+
+		RightClick(window, save);
+
+		Assert.NotNull(args);
+		Assert.Equal(BarMenuKind.ControlContextMenu, args!.Kind);
+		var menu = Assert.IsType<BarMenuFlyout>(args.Menu);
+		Assert.Same(save, args.Owner);
+		Assert.True(menu.IsOpen);
+		Assert.Contains(menu.Items.OfType<BarMenuItem>(), i => i.Label == "About Save");
+	}
+
+	[AvaloniaFact]
+	public void Canceled_menu_opening_shows_no_context_menu()
+	{
+		var (window, demo) = ShowDemo();
+		var toolBar = demo.FindControl<StandaloneToolBar>("ToolBar")!;
+		BarMenuFlyout? menu = null;
+		toolBar.MenuOpening += (_, e) => { menu = e.Menu as BarMenuFlyout; e.Cancel = true; };
+
+		RightClick(window, demo.FindControl<BarButton>("SaveButton")!);
+
+		Assert.NotNull(menu);
+		Assert.False(menu!.IsOpen);
+	}
+
+	[AvaloniaFact]
+	public void Context_flyout_hides_duplicate_leading_and_trailing_separators()
+	{
+		var (window, demo) = ShowDemo();
+		var editor = demo.FindControl<TextBox>("Editor")!;
+		var flyout = (BarMenuFlyout)editor.ContextFlyout!;
+
+		flyout.ShowAt(editor);
+		Dispatcher.UIThread.RunJobs();
+
+		var separators = flyout.Items.OfType<BarMenuSeparator>().ToList();
+		Assert.Equal(4, separators.Count);
+		// The panel arranges the hidden separators outside of itself
+		var shown = separators.Where(s => s.Bounds.Y >= 0).ToList();
+		Assert.Equal(new[] { separators[2] }, shown);
+		var items = flyout.Items.OfType<BarMenuItem>().ToList();
+		Assert.True(shown[0].Bounds.Y > items[0].Bounds.Bottom - 1 && shown[0].Bounds.Bottom < items[1].Bounds.Y + 1);
+	}
+
+	private static void RightClick(Window window, Visual target)
+	{
+		var point = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+		window.MouseDown(point, MouseButton.Right);
+		window.MouseUp(point, MouseButton.Right);
+		Dispatcher.UIThread.RunJobs();
 	}
 }

@@ -43,7 +43,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 		internal static Control? WrapItem(object item)
 		{
 			if (item is Control container && (container is not null) && !BarControlService.GetIsMenuControl(container))
-				return new BarMenuControlWrapper();
+				return new BarMenuControlWrapper() { Header = container };
 			return null;
 		}
 

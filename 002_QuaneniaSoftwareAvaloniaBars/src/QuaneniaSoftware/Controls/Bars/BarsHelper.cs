@@ -309,7 +309,7 @@ internal static class BarsHelper
 		Type? prohibitedInMenuContext = default;
 
 		// Validate the control that a menu item wraps
-		if (container is MenuItem menuItem && menuItem.Header != null && menuItem.DataContext is Control dataContextControl)
+		if (container is MenuItem menuItem && menuItem.Header is Control dataContextControl)
 			container = dataContextControl;
 
 		if (container is BarButton ||
