@@ -11,7 +11,11 @@ using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Input;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -295,5 +299,158 @@ public class BarsToolbarMenuTests
 		window.MouseDown(point, MouseButton.Right);
 		window.MouseUp(point, MouseButton.Right);
 		Dispatcher.UIThread.RunJobs();
+	}
+
+	[AvaloniaFact]
+	public void Bars_menu_factory_builds_bar_menus_for_other_parts()
+	{
+		var previous = MenuFactory.Current;
+		try
+		{
+			MenuFactory.Current = new BarsMenuFactory();
+			var ran = 0;
+			var factory = MenuFactory.Current;
+			var menu = factory.CreateMenuFlyout(new MenuFactoryCreateMenuFlyoutOptions
+			{
+				MenuItems = new Control[]
+				{
+					factory.CreateMenuItem(new MenuFactoryCreateMenuItemOptions { Name = "Close", Text = "_Close", AllowAccessKey = true, Command = new DelegateCommand<object?>(_ => ran++) }),
+					factory.CreateMenuSeparator(),
+				},
+			});
+			var button = new Button { Content = "Options", Flyout = menu };
+			var window = new Window { Content = button }.ShowAndLayout();
+			window.Click(button);
+
+			Assert.IsType<BarMenuFlyout>(menu);
+			Assert.True(menu.IsOpen);
+			var item = Assert.IsType<BarMenuItem>(menu.Items[0]);
+			Assert.IsType<BarMenuSeparator>(menu.Items[1]);
+			Assert.Equal("_Close", item.Label);
+			Assert.Equal("Close", item.Key);
+			Assert.NotNull(item.FindAncestorOfType<BarMenuFlyoutPresenter>());
+			window.Click(item);
+			Assert.Equal(1, ran);
+			Assert.False(menu.IsOpen);
+		}
+		finally
+		{
+			MenuFactory.Current = previous;
+		}
+	}
+
+	[AvaloniaFact]
+	public void Labels_come_from_the_key_gestures_show_as_text_and_buttons_without_icon_or_label_show_the_missing_icon()
+	{
+		var (window, demo) = ShowDemo();
+		var file = demo.FindControl<BarMainMenu>("MainMenu")!.Items.OfType<BarMenuItem>().ToList();
+		window.Click(file[0]);
+		Assert.Equal("Save As", file[0].Items.OfType<BarMenuItem>().First().Label);
+		window.Click(file[1]);
+		var undo = file[1].Items.OfType<BarMenuItem>().Single();
+		Assert.Equal("Ctrl+Z", Part<TextBlock>(undo, "PART_InputGestureText").Text);
+		Assert.Equal("Ctrl+S", new InputGestureDisplayStringProvider().GetDisplayString(demo.FindControl<BarButton>("SaveButton")));
+
+		var blank = new BarButton();
+		var large = new BarButton { VariantSize = VariantSize.Large };
+		var toolBar = demo.FindControl<StandaloneToolBar>("VerticalToolBar")!;
+		toolBar.Items.Add(blank);
+		Dispatcher.UIThread.RunJobs();
+		Assert.IsType<QuaneniaSoftware.UI.Avalonia.Images.MissingIcon16>(blank.IconResolved);
+		Assert.True(Part<ContentPresenter>(blank, "PART_Icon").IsEffectivelyVisible);
+		Assert.IsType<QuaneniaSoftware.UI.Avalonia.Images.MissingIcon32>(large.IconResolved);
+	}
+
+	[AvaloniaFact]
+	public void Large_button_splits_its_label_in_two_lines_under_a_large_icon()
+	{
+		var button = new BarButton { Label = "Paste Special Options", VariantSize = VariantSize.Large };
+		new Window { Content = button }.ShowAndLayout();
+
+		Assert.Contains(":variant-large", button.Classes);
+		var label = Part<TwoLineLabel>(button, "PART_LargeLabel");
+		Assert.True(label.IsEffectivelyVisible);
+		Assert.False(Part<TextBlock>(button, "PART_Label").IsEffectivelyVisible);
+		Assert.Equal("Paste Special Options", $"{label.Line1Text} {label.Line2Text}");
+		Assert.NotEmpty(label.Line1Text);
+		Assert.NotEmpty(label.Line2Text);
+		Assert.Equal(32, Part<ContentPresenter>(button, "PART_Icon").Bounds.Width);
+	}
+
+	[AvaloniaFact]
+	public void Automation_peers_name_the_controls_and_invoke_toggle_or_expand_them()
+	{
+		var (_, demo) = ShowDemo();
+		var save = ControlAutomationPeer.CreatePeerForElement(demo.FindControl<BarButton>("SaveButton")!);
+		Assert.Equal("Save", save.GetName());
+		Assert.Equal("SaveButton", save.GetAutomationId());
+		((IInvokeProvider)save).Invoke();
+		Assert.Equal("Ran: Save", demo.FindControl<TextBlock>("Status")!.Text);
+
+		var bold = demo.FindControl<BarToggleButton>("BoldButton")!;
+		((IToggleProvider)ControlAutomationPeer.CreatePeerForElement(bold)).Toggle();
+		Assert.True(bold.IsChecked);
+
+		var share = demo.FindControl<BarPopupButton>("ShareButton")!;
+		var sharePeer = ControlAutomationPeer.CreatePeerForElement(share);
+		Assert.Equal("Share", sharePeer.GetName());
+		((IExpandCollapseProvider)sharePeer).Expand();
+		Assert.True(share.IsOpen);
+		((IExpandCollapseProvider)sharePeer).Collapse();
+		Assert.False(share.IsOpen);
+
+		var paste = (IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(demo.FindControl<BarSplitButton>("PasteButton")!);
+		paste.Invoke();
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal("Ran: Paste", demo.FindControl<TextBlock>("Status")!.Text);
+
+		var highlight = demo.FindControl<BarSplitToggleButton>("HighlightButton")!;
+		((IToggleProvider)ControlAutomationPeer.CreatePeerForElement(highlight)).Toggle();
+		Assert.True(highlight.IsChecked);
+
+		var saveAs = demo.FindControl<BarMainMenu>("MainMenu")!.Items.OfType<BarMenuItem>().First().Items.OfType<BarMenuItem>().First();
+		var saveAsPeer = ControlAutomationPeer.CreatePeerForElement(saveAs);
+		Assert.Equal("Save As", saveAsPeer.GetName());
+		Assert.Equal("SaveAs", saveAsPeer.GetAutomationId());
+	}
+
+	[AvaloniaFact]
+	public void Overflow_keeps_a_leading_run_of_items_and_moves_the_rest_in_order()
+	{
+		var buttons = Enumerable.Range(1, 6).Select(i => new BarButton { Label = $"Item {i}", ToolBarItemVariantBehavior = ItemVariantBehavior.AlwaysMedium }).ToList();
+		var toolBar = new StandaloneToolBar();
+		foreach (var button in buttons.Take(3))
+			toolBar.Items.Add(button);
+		var separator = new BarSeparator();
+		toolBar.Items.Add(separator);
+		foreach (var button in buttons.Skip(3))
+			toolBar.Items.Add(button);
+		var window = new Window { Width = 800, Content = toolBar }.ShowAndLayout();
+		var width = buttons[0].Bounds.Width;
+
+		// Room for about three items: the separator after them stays, measured to nothing, and the rest overflows in order
+		window.Width = 3.6 * width + 40;
+		Dispatcher.UIThread.RunJobs();
+
+		Assert.Equal(new Control[] { buttons[0], buttons[1], buttons[2], separator }, toolBar.ItemsPanelRoot!.Children);
+		Assert.Equal(0, separator.Bounds.Width);
+		var overflowPanel = Assert.IsType<StandaloneToolBarOverflowPanel>(buttons[5].GetVisualParent());
+		Assert.Equal(buttons.Skip(3), overflowPanel.Children);
+		Assert.Equal(3, OverflowedItemCount(toolBar));
+	}
+
+	private static int OverflowedItemCount(StandaloneToolBar toolBar)
+		=> toolBar.GetValue(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.OverflowingItemsControlPanelBase.OverflowedItemCountProperty);
+
+	[AvaloniaFact]
+	public void Menu_items_in_a_toolbar_are_refused_with_the_bar_control_to_use()
+	{
+		var toolBar = new StandaloneToolBar { Items = { new BarMenuItem("Plain") } };
+		var ex = Assert.Throws<System.ArgumentException>(() => new Window { Content = toolBar }.ShowAndLayout());
+		Assert.Contains("'BarButton'", ex.Message);
+
+		var withSubMenu = new StandaloneToolBar { Items = { new BarMenuItem("Sub") { Items = { new BarMenuItem("A") } } } };
+		ex = Assert.Throws<System.ArgumentException>(() => new Window { Content = withSubMenu }.ShowAndLayout());
+		Assert.Contains("'BarPopupButton'", ex.Message);
 	}
 }

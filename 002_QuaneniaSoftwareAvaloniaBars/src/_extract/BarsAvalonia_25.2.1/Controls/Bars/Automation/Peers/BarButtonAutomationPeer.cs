@@ -36,4 +36,9 @@ public class BarButtonAutomationPeer : ButtonAutomationPeer
 	{
 		return "bar button";
 	}
+
+	protected override string GetNameCore()
+	{
+		return this.ResolveName(base.GetNameCore);
+	}
 }
