@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Input;
 
@@ -23,6 +24,12 @@ public partial class ToolbarMenusDemo : UserControl
 		if (this.ShareButton.ItemCount < 4)
 			this.ShareButton.Items.Add(new BarMenuItem("Copy link") { Command = this.RunCommand, CommandParameter = "Copy link" });
 	}
+
+	// Makes the menus that other parts build through MenuFactory (e.g. the tab menu) bar menus
+	private static readonly MenuFactory DefaultMenuFactory = MenuFactory.Current;
+
+	private void OnBarsMenuFactoryChanged(object? sender, RoutedEventArgs e)
+		=> MenuFactory.Current = ((CheckBox)sender!).IsChecked == true ? new BarsMenuFactory() : DefaultMenuFactory;
 
 	// Adds an item to the context menu of a toolbar item
 	private void OnToolBarMenuOpening(object? sender, BarMenuEventArgs e)
