@@ -43,7 +43,7 @@ public class BarsToolbarMenuTests
 
 		Assert.Contains(":image-only", @new.Classes);
 		Assert.Contains(":variant-medium", save.Classes);
-		Assert.Contains(":label-only", save.Classes);
+		Assert.Contains(":image-and-label", save.Classes);
 		Assert.True(Part<TextBlock>(save, "PART_Label").IsEffectivelyVisible);
 		Assert.False(Part<TextBlock>(@new, "PART_Label").IsEffectivelyVisible);
 
