@@ -1,21 +1,19 @@
 using System.Linq;
 using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
-using Avalonia.Layout;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
+using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Controls;
-using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -23,10 +21,10 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 public class BarsToolbarMenuTests
 {
 	// Shows the example's toolbar and menu demo in a window
-	private static (Window Window, ToolbarMenusDemo Demo) ShowDemo(double width = 900)
+	private static (Window Window, ToolbarMenusDemo Demo) ShowDemo()
 	{
 		var demo = new ToolbarMenusDemo();
-		var window = new Window { Width = width, Height = 500, Content = demo }.ShowAndLayout();
+		var window = new Window { Width = 900, Height = 500, Content = demo }.ShowAndLayout();
 		return (window, demo);
 	}
 
