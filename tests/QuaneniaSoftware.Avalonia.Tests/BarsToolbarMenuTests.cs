@@ -74,6 +74,10 @@ public class BarsToolbarMenuTests
 
 		window.Click(overflowButton);
 		Assert.True(highlight.IsEffectivelyVisible);
+		Assert.True(overflowButton.Flyout!.IsOpen);
+		var ruler = demo.FindControl<BarCheckBox>("RulerCheckBox")!;
+		window.Click(ruler);
+		Assert.True(ruler.IsChecked);
 
 		window.Width = 900;
 		Dispatcher.UIThread.RunJobs();
