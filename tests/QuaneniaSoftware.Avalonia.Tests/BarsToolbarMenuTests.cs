@@ -69,6 +69,7 @@ public class BarsToolbarMenuTests
 
 		Assert.True(toolBar.IsOverflowed);
 		Assert.True(overflowButton.IsHitTestVisible);
+		Assert.Equal("More Options", Assert.IsType<ScreenTip>(ToolTip.GetTip(overflowButton)).Content);
 		var highlight = demo.FindControl<BarSplitToggleButton>("HighlightButton")!;
 		Assert.IsType<StandaloneToolBarOverflowPanel>(highlight.GetVisualParent());
 
