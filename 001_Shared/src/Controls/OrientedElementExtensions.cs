@@ -34,4 +34,10 @@ public static class OrientedElementExtensions
 	/// </summary>
 	public static double GetSizeExtent(this IOrientedElement element, Size size)
 		=> element.Orientation == Orientation.Horizontal ? size.Width : size.Height;
+
+	/// <summary>
+	/// Gets the length of a rectangle's size along the orientation (primary axis).
+	/// </summary>
+	public static double GetSizeExtent(this IOrientedElement element, Rect rect)
+		=> element.GetSizeExtent(rect.Size);
 }

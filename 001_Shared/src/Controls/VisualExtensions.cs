@@ -56,6 +56,30 @@ public static class VisualExtensions
 			.FirstOrDefault(x => x.Focusable && x.IsEffectivelyEnabled && x.IsEffectivelyVisible);
 
 	/// <summary>
+	/// Returns the first visible, enabled descendant of a visual that is a tab stop, searching depth first.
+	/// </summary>
+	public static InputElement? GetFirstTabStopVisualDescendant(this Visual visual)
+		=> visual.GetVisualDescendants().OfType<InputElement>()
+			.FirstOrDefault(x => x.Focusable && x.IsTabStop && x.IsEffectivelyEnabled && x.IsEffectivelyVisible);
+
+	/// <summary>
+	/// Gets the element that has the keyboard focus in a top level.
+	/// </summary>
+	public static IInputElement? GetFocusedElement(this TopLevel topLevel) => topLevel.FocusManager?.GetFocusedElement();
+
+	/// <summary>
+	/// Returns whether the visual or one of its descendants has the keyboard focus.
+	/// </summary>
+	public static bool IsFocusWithin(this Visual visual)
+		=> TopLevel.GetTopLevel(visual)?.FocusManager?.GetFocusedElement() is Visual focused && (focused == visual || visual.IsVisualAncestorOf(focused));
+
+	/// <summary>
+	/// Converts a size in device-independent units to screen pixels at the visual's scaling.
+	/// </summary>
+	public static PixelSize SizeToScreen(Visual visual, Size size)
+		=> PixelSize.FromSize(size, TopLevel.GetTopLevel(visual)?.RenderScaling ?? 1);
+
+	/// <summary>
 	/// Asynchronously gets the element that has the keyboard focus in a top level.
 	/// </summary>
 	/// <param name="topLevel">The top level; none (a control that has left the tree) has no focused element.</param>

@@ -45,7 +45,23 @@ public static class DoubleExtensions
 			RoundMode.Passive => Math.Abs(value - rounded) < PassiveRoundTolerance ? rounded : value,
 			RoundMode.AwayFromZero => Math.Round(value, MidpointRounding.AwayFromZero),
 			RoundMode.CeilingToEven => Math.Ceiling(value / 2) * 2,
+			RoundMode.Normal => rounded,
 			_ => throw new ArgumentOutOfRangeException(nameof(mode)),
 		};
 	}
+
+	/// <summary>
+	/// Rounds the value to the number of fractional digits in the specified mode.
+	/// </summary>
+	public static double Round(this double value, int digits, RoundMode mode)
+	{
+		var scale = Math.Pow(10, digits);
+		return (value * scale).Round(mode) / scale;
+	}
+
+	/// <summary>
+	/// Returns whether two values are equal within a tiny tolerance.
+	/// </summary>
+	public static bool IsCloseTo(this double value, double other)
+		=> value == other || Math.Abs(value - other) < PassiveRoundTolerance * Math.Max(1, Math.Max(Math.Abs(value), Math.Abs(other)));
 }

@@ -13,4 +13,7 @@ public enum RoundMode
 
 	/// <summary>Rounds up to the next even integer.</summary>
 	CeilingToEven,
+
+	/// <summary>Rounds to the nearest value; a value midway goes to the even one.</summary>
+	Normal,
 }

@@ -546,13 +546,13 @@ internal class DockHostWindowManager : DockHostWindowBase
 			this.initialDragMarkerPosition = null;
 		}
 
-		internal override void OnDragStarted(DragEventArgs2 e)
+		internal override void OnDragStarted(WindowDragEventArgs e)
 		{
 			this.RetrieveSnapTargets();
 			base.OnDragStarted(e);
 		}
 
-		internal override void OnDragMove(DragEventArgs2 e)
+		internal override void OnDragMove(WindowDragEventArgs e)
 		{
 			// Get the updated location
 			var dragLocation = e.GetPosition();
@@ -585,7 +585,7 @@ internal class DockHostWindowManager : DockHostWindowBase
 			base.OnDragMove(e);
 		}
 
-		internal override void OnDragStopped(DragCompletedEventArgs e)
+		internal override void OnDragStopped(WindowDragCompletedEventArgs e)
 		{
 			this.ResetDocking();
 			base.OnDragStopped(e);

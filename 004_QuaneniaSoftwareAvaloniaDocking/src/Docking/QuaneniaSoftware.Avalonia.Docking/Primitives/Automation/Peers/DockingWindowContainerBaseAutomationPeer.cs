@@ -91,7 +91,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers
 			if (this.Owner is DockingWindowContainerBase dockingWindowContainerBase)
 			{
 				// Add the tab control's panel when any of its children is visible
-				var panel = dockingWindowContainerBase.TabControl?.Panel;
+				var panel = dockingWindowContainerBase.TabControl?.ButtonsPanel;
 				if (panel != null && panel.Children.OfType<Visual>().Any(x => x.IsVisible))
 				{
 					var itemPeer = ControlAutomationPeer.CreatePeerForElement(panel);

@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+
+/// <summary>The Ctrl+Tab window switcher. Written minimally here: a grid of items; the switcher job comes with a later issue.</summary>
+public class StandardSwitcher : TemplatedControl
+{
+	private readonly Grid grid = new();
+
+	/// <summary>Returns the grid of items.</summary>
+	internal Panel GetGrid() => this.grid;
+}

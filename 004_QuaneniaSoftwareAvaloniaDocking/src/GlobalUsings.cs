@@ -1,0 +1,1 @@
+global using IOrientedElement = QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement;
