@@ -21,7 +21,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDockNode, DockHostItem, DockContainer, IDockTarget
 {
 	private readonly DockingWindowCollection windows = new();
-	private readonly Dictionary<OrderedDockWindow, int> breadcrumbs = new();
+	// The windows and breadcrumbs in their order: a breadcrumb holds the place of a window that left
+	private readonly List<object> slots = new();
 	private DockHost assignedDockHost;
 	private DockSite dockSite;
 	private AdvancedTabControl tabControl;
@@ -43,6 +44,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	protected DockingWindowContainerBase()
 	{
 		this.windows.CollectionChanged += this.OnWindowsCollectionChanged;
+		this.SetCurrentValue(IsVisibleProperty, false);
 	}
 
 	#endregion // Constructors
@@ -215,7 +217,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	public bool ContainsWorkspace => false;
 
 	/// <inheritdoc />
-	IEnumerable<IDockNode> IDockNode.ChildNodes => this.windows.Cast<IDockNode>().Concat(this.breadcrumbs.Keys).ToArray();
+	IEnumerable<IDockNode> IDockNode.ChildNodes => this.slots.Cast<IDockNode>().ToArray();
 
 	#endregion // Properties
 
@@ -265,7 +267,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	internal Size Bqj() => new Size(double.PositiveInfinity, double.PositiveInfinity);
 
 	/// <summary>Whether the container has windows or breadcrumbs (and so stays in the layout).</summary>
-	internal bool qda() => this.windows.Count != 0 || this.breadcrumbs.Count != 0;
+	internal bool qda() => this.slots.Count != 0;
 
 	/// <summary>Removes the window and leaves a breadcrumb at its place.</summary>
 	internal void gdk(DockingWindow window)
@@ -274,32 +276,32 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 		if (index < 0)
 			return;
 
-		foreach (var old in this.breadcrumbs.Keys.Where(x => x.UniqueId == window.UniqueId).ToArray())
-			this.breadcrumbs.Remove(old);
-
+		this.slots.RemoveAll(x => x is OrderedDockWindow crumb && crumb.UniqueId == window.UniqueId);
 		this.dockedSize = this.DockedSize;
+		this.slots[this.slots.IndexOf(window)] = new OrderedDockWindow(window.UniqueId);
 		this.windows.RemoveAt(index);
-		this.breadcrumbs[new OrderedDockWindow(window.UniqueId)] = index;
 	}
 
 	/// <summary>Inserts the window at the breadcrumb's place, replacing the breadcrumb.</summary>
 	internal bool XdF(OrderedDockWindow breadcrumb, DockingWindow window)
 	{
-		if (!this.breadcrumbs.Remove(breadcrumb, out var index))
+		var slot = this.slots.IndexOf(breadcrumb);
+		if (slot < 0)
 			return false;
 
 		if (this.dockedSize is { } size)
 			window.ContainerDockedSize = size;
 		window.ORp?.RemoveWindow(window);
-		this.windows.Insert(Math.Min(index, this.windows.Count), window);
+		this.slots[slot] = window;
+		this.windows.Insert(this.slots.Take(slot).Count(x => x is DockingWindow), window);
 		return true;
 	}
 
 	/// <summary>Removes a breadcrumb.</summary>
-	internal void zdZ(OrderedDockWindow breadcrumb) => this.breadcrumbs.Remove(breadcrumb);
+	internal void zdZ(OrderedDockWindow breadcrumb) => this.slots.Remove(breadcrumb);
 
 	/// <summary>Adds a breadcrumb (at the end).</summary>
-	internal void odo(OrderedDockWindow breadcrumb) => this.breadcrumbs[breadcrumb] = this.windows.Count;
+	internal void odo(OrderedDockWindow breadcrumb) => this.slots.Add(breadcrumb);
 
 	/// <summary>Refreshes the container.</summary>
 	internal void ed2()
@@ -345,6 +347,25 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 
 	private void OnWindowsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 	{
+		if (e.Action == NotifyCollectionChangedAction.Reset)
+			this.slots.RemoveAll(x => x is DockingWindow);
+
+		if (e.OldItems is not null)
+		{
+			foreach (DockingWindow window in e.OldItems)
+				this.slots.Remove(window);
+		}
+
+		foreach (var window in this.windows)
+		{
+			// A new window goes before the slot of the window that follows it
+			if (!this.slots.Contains(window))
+			{
+				var next = this.windows.IndexOf(window) + 1;
+				this.slots.Insert(next < this.windows.Count && this.slots.IndexOf(this.windows[next]) is var i and >= 0 ? i : this.slots.Count, window);
+			}
+		}
+
 		if (e.NewItems is not null)
 		{
 			foreach (DockingWindow window in e.NewItems)
@@ -372,6 +393,8 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 				: this.windows.Count == 0 ? null : this.windows[Math.Clamp(index, 0, this.windows.Count - 1)];
 		}
 
+		// A container that only holds breadcrumbs keeps its slot, hidden
+		this.SetCurrentValue(IsVisibleProperty, this.windows.Count != 0);
 		this.OnWindowsChanged(e);
 	}
 
@@ -399,8 +422,15 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 		PseudoClassHelper.Set(this.PseudoClasses, ":bottom", this.TabStripPlacement == Dock.Bottom);
 	}
 
-	/// <summary>Called when the dock site changes.</summary>
-	protected virtual void OnDockSiteChanged(DockSite oldDockSite, DockSite newDockSite) { }
+	/// <summary>Called when the dock site changes: the windows join the new site.</summary>
+	protected virtual void OnDockSiteChanged(DockSite oldDockSite, DockSite newDockSite)
+	{
+		if (newDockSite is null)
+			return;
+
+		foreach (var window in this.windows.ToArray())
+			window.DockSite = newDockSite;
+	}
 
 	/// <summary>Called before the tab control's menu opens.</summary>
 	protected virtual void OnTabControlMenuOpening(AdvancedTabControlMenuEventArgs e) { }
