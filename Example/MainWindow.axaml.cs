@@ -1,14 +1,22 @@
+using System.Linq;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 
 namespace Example;
 
 /// <summary>
-/// The example's main window: a tab for each area, putting the controls of each part to work.
+/// The example's main window: a dock site whose tool and document windows put the controls of each part to work.
 /// </summary>
 public partial class MainWindow : Window
 {
 	public MainWindow()
 	{
 		this.InitializeComponent();
+	}
+
+	private void OnReopenClick(object? sender, RoutedEventArgs e)
+	{
+		foreach (var window in this.DockSite.ToolWindows.Where(x => !x.IsOpen).ToArray())
+			window.Open();
 	}
 }

@@ -31,12 +31,12 @@ public class WindowAndPromptTests
 	#region Helpers
 
 	/// <summary>
-	/// Shows the example's main window on its "Windows and prompts" tab.
+	/// Shows the example's main window with its "Windows and prompts" document activated.
 	/// </summary>
 	private static (MainWindow Window, PromptsDemo Demo) ShowDemo()
 	{
 		var window = new MainWindow().ShowAndLayout();
-		window.GetVisualDescendants().OfType<TabControl>().First().SelectedIndex = 1;
+		window.PromptsWindow.Activate();
 		Dispatcher.UIThread.RunJobs();
 		return (window, window.GetVisualDescendants().OfType<PromptsDemo>().Single());
 	}
