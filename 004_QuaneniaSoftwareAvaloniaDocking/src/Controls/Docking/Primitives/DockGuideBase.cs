@@ -1,6 +1,8 @@
-using Avalonia;
+using Avalonia.Automation.Peers;
 using Avalonia.Controls;
+using Avalonia;
 using QuaneniaSoftware.Internal;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
@@ -35,4 +37,7 @@ public class DockGuideBase : ContentControl
 
 	/// <summary>Returns the key for the point inside the guide.</summary>
 	internal DockGuideKey SUG(Point point) => new DockGuideKey(this, this.Target, this.Side);
+
+	/// <inheritdoc />
+	protected override AutomationPeer OnCreateAutomationPeer() => new DockGuideBaseAutomationPeer(this);
 }

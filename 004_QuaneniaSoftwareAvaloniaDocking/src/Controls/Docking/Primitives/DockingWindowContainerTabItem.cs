@@ -1,4 +1,6 @@
 using System;
+using Avalonia.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
@@ -9,4 +11,7 @@ public class DockingWindowContainerTabItem : AdvancedTabItem
 {
 	/// <inheritdoc/>
 	protected override Type StyleKeyOverride => typeof(AdvancedTabItem);
+
+	/// <inheritdoc />
+	protected override AutomationPeer OnCreateAutomationPeer() => new DockingWindowContainerTabItemAutomationPeer(this);
 }

@@ -1,5 +1,7 @@
-using Avalonia.Controls;
+using Avalonia.Automation.Peers;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
@@ -10,4 +12,7 @@ public class StandardSwitcher : TemplatedControl
 
 	/// <summary>Returns the grid of items.</summary>
 	internal Panel GetGrid() => this.grid;
+
+	/// <inheritdoc />
+	protected override AutomationPeer OnCreateAutomationPeer() => new StandardSwitcherAutomationPeer(this);
 }

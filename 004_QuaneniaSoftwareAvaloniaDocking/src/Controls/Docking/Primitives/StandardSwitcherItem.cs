@@ -1,5 +1,7 @@
-using Avalonia;
+using Avalonia.Automation.Peers;
 using Avalonia.Controls;
+using Avalonia;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
@@ -18,4 +20,7 @@ public class StandardSwitcherItem : ContentControl
 
 	/// <summary>The window the item represents.</summary>
 	internal DockingWindow xpf => this.Content as DockingWindow;
+
+	/// <inheritdoc />
+	protected override AutomationPeer OnCreateAutomationPeer() => new StandardSwitcherItemAutomationPeer(this);
 }
