@@ -69,33 +69,31 @@ public class DockingTests
 }
 public class DockingProbe
 {
-	[AvaloniaTheory]
-	[InlineData("AutoHide")]
-	[InlineData("Float")]
-	[InlineData("DockAsDocument")]
-	public void Probe3(string Name)
+	[AvaloniaFact]
+	public void Probe4()
 	{
 		var window = new Example.MainWindow().ShowAndLayout();
 		var site = window.DockSite;
-		var tools = window.FundamentalsWindow.ParentContainer!;
 		var log = "";
-		site.DockingMenuOpening += (_, e) => log += "menu:" + e.Kind + ":" + string.Join(",", e.Menu.Items.OfType<MenuItem>().Select(i => i.Name)) + ";";
-		var title = tools.GetVisualDescendants().OfType<TitleBarPanel>().First();
-		var p = title.TranslatePoint(new Point(60, 8), window)!.Value;
-		window.MouseDown(p, MouseButton.Right);
-		window.MouseUp(p, MouseButton.Right);
-		Dispatcher.UIThread.RunJobs();
-		log += "popups:" + string.Join(",", window.GetVisualDescendants().OfType<MenuItem>().Select(m => m.Name)) + ";";
-		var tl = TopLevel.GetTopLevel(window)!;
-		log += "overlay:" + string.Join(",", global::Avalonia.Controls.Primitives.OverlayLayer.GetOverlayLayer(window)?.Children.Select(c => c.GetType().Name) ?? []) + ";";
-		var item = window.GetVisualDescendants().OfType<MenuItem>().First(m => m.Name == Name);
-		window.Click(item);
-		Dispatcher.UIThread.RunJobs();
 		var w = window.FundamentalsWindow;
-		log += $"state:{w.GetStateValue()} open:{w.IsOpen} host:{w.DockHost == site.PrimaryDockHost} floating:{w.IsFloating} cont:{w.ParentContainer?.GetType().Name} left:{site.PrimaryDockHost.AutoHideLeftContainers.Count} right:{site.PrimaryDockHost.AutoHideRightContainers.Count} floats:{site.FloatingDockHosts.Count()} canvas:{window.GetVisualDescendants().OfType<Canvas>().FirstOrDefault(c => c.Name == "PART_FloatingWindowCanvas")?.Children.Count};";
-		log += "child:" + site.PrimaryDockHost.Child?.GetType().Name + ";";
-		var group = window.GetVisualDescendants().OfType<AutoHideTabGroup>().FirstOrDefault();
-		if (group != null) { window.Click(group); log += $"back:{w.GetStateValue()} same:{w.ParentContainer == tools} vis:{tools.IsVisible} w:{tools.Bounds.Width};"; }
+		var tools = w.ParentContainer!;
+		site.CreateDockingMenu(w).Items.OfType<MenuItem>().First(x => x.Name == "Float").Command!.Execute(null);
+		Dispatcher.UIThread.RunJobs();
+		var fc = w.ParentContainer!;
+		var title = fc.GetVisualDescendants().OfType<TitleBarPanel>().First();
+		var fwc = fc.FindAncestorOfType<FloatingWindowControl>();
+		log += $"floating {w.IsFloating} kind={w.DockHost.LayoutKind} fwc={fwc != null} state={fwc?.WindowState};";
+		var p = title.TranslatePoint(new Point(30, 8), window)!.Value;
+		window.MouseDown(p, MouseButton.Left); window.MouseUp(p, MouseButton.Left);
+		window.MouseDown(p, MouseButton.Left); window.MouseUp(p, MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		log += $" after dbl state={fwc?.WindowState};";
+		site.FloatingToolWindowContainerTitleBarDoubleClickMode = FloatingWindowTitleBarDoubleClickMode.Dock;
+		p = title.TranslatePoint(new Point(30, 8), window)!.Value;
+		window.MouseDown(p, MouseButton.Left); window.MouseUp(p, MouseButton.Left);
+		window.MouseDown(p, MouseButton.Left); window.MouseUp(p, MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		log += $" after dock floating={w.IsFloating} same={w.ParentContainer == tools} idx={w.GetIndexInContainer()} floats={site.FloatingDockHosts.Count()} canvas={window.GetVisualDescendants().OfType<Canvas>().First(c => c.Name == "PART_FloatingWindowCanvas").Children.Count};";
 		Assert.Fail(log);
 	}
 }

@@ -114,7 +114,7 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	protected override void OnLayoutUpdated(PointerDragEventArgs e) { }
 
 	/// <inheritdoc />
-	protected override void OnSiteAttached() => this.RefreshChrome();
+	protected override void OnSiteAttached() => this.SyncWindowState();
 
 	/// <inheritdoc />
 	protected override void OnPanelsChanged() => this.UpdateWindowButtons();

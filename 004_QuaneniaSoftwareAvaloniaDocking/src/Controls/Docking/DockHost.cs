@@ -33,7 +33,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	private WindowState windowState;
 	private bool isLayoutUpdatePending;
 	private bool isChildChangeSuppressed;
-	private EventHandler stateChanged, siteChanged, panelsChanged, siteAttached, guidesChanged;
+	private EventHandler stateChanged, siteChanged, panelsChanged, windowStateChanged, guidesChanged;
 
 	#region Constructors
 
@@ -157,7 +157,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 
 	#endregion // Properties
 
-	#region Events (observer hooks)
+	#region Events (observer hooks: state, site, panels, floating window state, size constraints)
 
 	/// <summary>Occurs when a floating host's drag is requested.</summary>
 	internal event EventHandler<PointerDragEventArgs> ujv;
@@ -168,8 +168,8 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	internal void cj2(EventHandler handler) => this.siteChanged -= handler;
 	internal void djA(EventHandler handler) => this.panelsChanged += handler;
 	internal void PjE(EventHandler handler) => this.panelsChanged -= handler;
-	internal void xj7(EventHandler handler) => this.siteAttached += handler;
-	internal void yjC(EventHandler handler) => this.siteAttached -= handler;
+	internal void xj7(EventHandler handler) => this.windowStateChanged += handler;
+	internal void yjC(EventHandler handler) => this.windowStateChanged -= handler;
 	internal void NjY(EventHandler handler) => this.guidesChanged += handler;
 	internal void Jjb(EventHandler handler) => this.guidesChanged -= handler;
 
@@ -351,7 +351,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	internal void SetWindowState(WindowState value)
 	{
 		this.windowState = value;
-		this.stateChanged?.Invoke(this, EventArgs.Empty);
+		this.windowStateChanged?.Invoke(this, EventArgs.Empty);
 	}
 
 	/// <summary>The state of the floating window.</summary>
@@ -393,8 +393,10 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 		if (!this.IsFloating() || (!force && !this.IsEmpty))
 			return;
 
+		// The observers take the floating window off the site while the host still knows its site, then the host leaves it
 		this.dockSite?.RemoveFloatingDockHost(this);
-		this.stateChanged?.Invoke(this, EventArgs.Empty);
+		this.siteChanged?.Invoke(this, EventArgs.Empty);
+		this.dockSite = null;
 	}
 
 	#endregion // Floating
