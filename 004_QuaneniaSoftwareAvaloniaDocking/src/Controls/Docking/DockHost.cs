@@ -361,7 +361,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	internal void OnFloatingWindowStateChanged(WindowState value) => this.windowState = value;
 
 	/// <summary>The preferred size of the docked items.</summary>
-	internal Size GetPreferredDockedItemSize() => (this.Child as ContainerDockNode)?.DockedSize ?? this.floatingSize;
+	internal Size GetPreferredDockedItemSize() => this.floatingSize;
 
 	/// <summary>The preferred location of the docked items.</summary>
 	internal Point? GetPreferredDockedItemLocation() => this.floatingLocation;

@@ -364,8 +364,12 @@ public class DockSite : TemplatedControl, IDockNode
 	/// <summary>Creates the floating window of a floating dock host.</summary>
 	internal IDockHostOwner wPm(DockHost dockHost, Control sourceContainer, Vector offset, bool deferFloat)
 	{
+		// A host torn from a container floats where the container was (moved by the offset), at its size
 		if (sourceContainer is not null && sourceContainer.TransformToVisual(this) is { } transform)
+		{
 			dockHost.SetFloatingLocation(new Point(0, 0).Transform(transform) + offset);
+			dockHost.SetFloatingSize(sourceContainer.Bounds.Size);
+		}
 
 		return this.UseHostedFloatingWindows() ? new FloatingDockHostAdapter(dockHost) : new DockHostWindowManager(dockHost);
 	}
