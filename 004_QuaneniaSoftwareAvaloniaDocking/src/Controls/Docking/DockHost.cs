@@ -432,7 +432,8 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 				this.LogicalChildren.Add(newChild);
 			}
 
-			if (!this.isChildChangeSuppressed)
+			// A layout operation recomputes the kind when it flushes its updates
+			if (!this.isChildChangeSuppressed && !this.isLayoutUpdatePending)
 				this.dSb();
 		}
 	}

@@ -13,7 +13,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 public class TabbedMdiHost : TemplatedControl, DockTabGroup
 {
 	private DockHost assignedDockHost;
-	private bool isChildChangeSuppressed;
 
 	/// <summary>Identifies the <see cref="Child"/> property.</summary>
 	public static readonly StyledProperty<Control> ChildProperty = AvaloniaProperty.Register<TabbedMdiHost, Control>(nameof(Child));
@@ -51,8 +50,8 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 	public IList<DockingWindow> GetDocuments()
 		=> DockTreeHelper.GetDescendantNodes<DockingWindow>(this).Select(x => x.GetNode()).ToList();
 
-	/// <summary>Suspends the processing of <see cref="Child"/> changes.</summary>
-	internal void iIG(bool value) => this.isChildChangeSuppressed = value;
+	/// <summary>Suspends the processing of <see cref="Child"/> changes (only the logical tree follows them here, so nothing waits).</summary>
+	internal void iIG(bool value) { }
 
 	/// <inheritdoc />
 	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
