@@ -264,6 +264,24 @@ public class DockingTests
 	}
 
 	[AvaloniaFact]
+	public void Documents_split_inside_their_MDI_host_and_the_split_collapses_when_a_side_empties()
+	{
+		var site = ShowSite();
+		var host = (TabbedMdiHost)site.Workspace.Content!;
+
+		Assert.True(site.DockSite.GetLayoutManager().DockWindowToTarget(site.Doc2, site.Docs, Dock.Right));
+		Dispatcher.UIThread.RunJobs();
+		var split = Assert.IsType<SplitContainer>(host.Child);
+		Assert.Equal(Orientation.Horizontal, split.Orientation);
+		Assert.True(site.Doc2.ParentContainer!.Bounds.Left >= site.Docs.Bounds.Right);
+		Assert.IsType<SplitContainer>(site.DockSite.PrimaryDockHost.Child);
+
+		// Closed documents are destroyed, so their emptied container goes and the split collapses
+		site.Doc2.Close();
+		Assert.Same(site.Docs, host.Child);
+	}
+
+	[AvaloniaFact]
 	public void A_reopened_window_takes_the_place_of_its_breadcrumb_between_the_others()
 	{
 		var site = ShowSite();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>A document container that belongs to an MDI host.</summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>A node of the docking tree (site, hosts, containers, windows, breadcrumbs).</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>A breadcrumb: the place a window had in a container before it left.</summary>

@@ -108,6 +108,10 @@ public class SplitContainer : TemplatedControl, ContainerDockNode
 	{
 		for (var child = control; child is not null; child = child.Parent as Control)
 		{
+			// The splits of documents live inside their MDI host
+			if (child.Parent is DockTabGroup)
+				return null;
+
 			var owner = (child.Parent as SplitContainerPanel)?.GetParentSplitContainer() ?? child.Parent as SplitContainer;
 			if (owner is not null && owner.children.Contains(child))
 				return Tuple.Create(owner, child);
