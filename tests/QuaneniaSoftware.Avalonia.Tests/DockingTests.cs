@@ -152,6 +152,26 @@ public class DockingTests
 	}
 
 	[AvaloniaFact]
+	public void A_window_new_to_the_site_opens_at_its_default_place_and_activating_a_document_selects_and_focuses_it()
+	{
+		var site = ShowSite();
+		var output = new ToolWindow { Title = "Output", DefaultDockSide = Dock.Right, Content = new TextBox() };
+		site.DockSite.ToolWindows.Add(output);
+		output.Open();
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(output.IsOpen);
+		Assert.Same(site.DockSite.PrimaryDockHost.Child, output.ParentContainer!.FindAncestorOfType<SplitContainer>());
+		Assert.True(output.ParentContainer.Bounds.Left >= site.Workspace.Bounds.Right);
+		Assert.False(output.IsActive);
+
+		site.Doc2.Activate();
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(site.Doc2, site.Docs.SelectedWindow);
+		Assert.True(site.Doc2.IsKeyboardFocusWithin);
+		Assert.Same(site.Doc2, site.DockSite.PrimaryDocument);
+	}
+
+	[AvaloniaFact]
 	public void Options_button_and_right_clicks_open_the_docking_menu_which_the_event_can_change()
 	{
 		var site = ShowSite();

@@ -28,6 +28,14 @@ public class DockSite : TemplatedControl, IDockNode
 	private DockingWindow activeWindow;
 	private DockContainer activeContainer;
 
+	/// <summary>Initializes a new instance of the <see cref="DockSite"/> class.</summary>
+	public DockSite()
+	{
+		// A window added to the registry belongs to the site (and leaves it when removed)
+		this.ToolWindows.CollectionChanged += this.OnWindowsRegistryChanged;
+		this.DocumentWindows.CollectionChanged += this.OnWindowsRegistryChanged;
+	}
+
 	#region Styled Properties
 
 	/// <summary>Identifies the <see cref="Content"/> property.</summary>
@@ -272,6 +280,17 @@ public class DockSite : TemplatedControl, IDockNode
 			this.ToolWindows.Remove(toolWindow);
 		else if (window is DocumentWindow documentWindow)
 			this.DocumentWindows.Remove(documentWindow);
+	}
+
+	private void OnWindowsRegistryChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+	{
+		foreach (DockingWindow window in e.NewItems ?? Array.Empty<DockingWindow>())
+			window.DockSite = this;
+		foreach (DockingWindow window in e.OldItems ?? Array.Empty<DockingWindow>())
+		{
+			if (window.DockSite == this && !this.ToolWindows.Contains(window as ToolWindow) && !this.DocumentWindows.Contains(window as DocumentWindow))
+				window.DockSite = null;
+		}
 	}
 
 	/// <summary>Registers the window with the site.</summary>
