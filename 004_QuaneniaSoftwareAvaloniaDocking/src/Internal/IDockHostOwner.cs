@@ -23,7 +23,7 @@ internal interface IDockHostOwner
 	Window GetOwnerWindow();
 
 	/// <summary>The hosted floating window control, if any.</summary>
-	FloatingWindowControl GetFloatingWindowControl();
+	FloatingWindowControl? GetFloatingWindowControl();
 
 	/// <summary>Shows the window.</summary>
 	void FBc(bool snapToScreen, bool activate, bool sizeToContent) => this.SetDragState(snapToScreen, activate, sizeToContent);

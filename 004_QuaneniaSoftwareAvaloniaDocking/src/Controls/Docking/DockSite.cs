@@ -200,8 +200,6 @@ public class DockSite : TemplatedControl, IDockNode
 			}
 			else if (this.activeContainer is not null)
 				this.fDU(this.activeContainer, false);
-
-			this.ActiveWindowChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
@@ -226,9 +224,6 @@ public class DockSite : TemplatedControl, IDockNode
 	#endregion // Properties
 
 	#region Events
-
-	/// <summary>Occurs when the active window changes.</summary>
-	public event EventHandler ActiveWindowChanged;
 
 	/// <summary>Occurs before windows open.</summary>
 	public event EventHandler<DockingWindowsEventArgs> WindowsOpening;
