@@ -122,6 +122,12 @@ public class DockingTests
 		Assert.False(site.Properties.IsOpen);
 		Assert.False(site.Tools.IsVisible);
 		Assert.Same(site.Doc1, site.DockSite.ActiveWindow);
+
+		// A document tab's close button closes through the site too
+		var doc2Tab = site.Docs.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(x => x.Content == site.Doc2);
+		site.Window.Click(Part<Button>(doc2Tab, "PART_CloseButton"));
+		Assert.Equal("Closed:Doc2", events.Last());
+		Assert.Equal(new DockingWindow[] { site.Doc1 }, site.Docs.Windows);
 	}
 
 	[AvaloniaFact]
