@@ -14,6 +14,9 @@ public enum RoundMode
 	/// <summary>Rounds up to the next even integer.</summary>
 	CeilingToEven,
 
-	/// <summary>Rounds to the nearest integer; a value midway between two integers goes to the even one.</summary>
-	Round,
+	/// <summary>Rounds to the nearest value; a value midway goes to the even one.</summary>
+	Normal,
+
+	/// <summary>The same as <see cref="Normal"/>.</summary>
+	Round = Normal,
 }
