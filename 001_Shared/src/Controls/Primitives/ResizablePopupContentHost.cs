@@ -12,6 +12,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 /// that resizes the <see cref="DragResizableControl"/>.
 /// </summary>
 [TemplatePart("PART_ResizeGrip", typeof(Thumb))]
+[PseudoClasses(":resizable")]
 public class ResizablePopupContentHost : ContentControl
 {
 	/// <summary>
@@ -20,14 +21,19 @@ public class ResizablePopupContentHost : ContentControl
 	public static readonly StyledProperty<double> RequestedMinWidthProperty =
 		AvaloniaProperty.Register<ResizablePopupContentHost, double>(nameof(RequestedMinWidth));
 
+	private IDragResizableControl? dragResizableControl;
 	private Thumb? resizeGrip;
 
 	static ResizablePopupContentHost() => AffectsMeasure<ResizablePopupContentHost>(RequestedMinWidthProperty);
 
 	/// <summary>
-	/// Gets or sets the control that the resize grip resizes.
+	/// Gets or sets the control that the resize grip resizes; while one is set, the host has the <c>:resizable</c> pseudo-class.
 	/// </summary>
-	public IDragResizableControl? DragResizableControl { get; set; }
+	public IDragResizableControl? DragResizableControl
+	{
+		get => this.dragResizableControl;
+		set { this.dragResizableControl = value; this.PseudoClasses.Set(":resizable", value is not null); }
+	}
 
 	/// <summary>
 	/// Gets or sets the minimum width that the popup content requests.
