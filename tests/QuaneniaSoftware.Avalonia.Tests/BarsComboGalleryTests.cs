@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -55,5 +56,129 @@ public class BarsComboGalleryTests
 		Assert.Equal("Ran: FontItem { Name = Calibri }", Status(demo));
 		Assert.False(combo.IsPopupOpen);
 		Assert.Equal("Calibri", Part<TextBlock>(combo, "PART_Text").Text);
+	}
+
+	[AvaloniaFact]
+	public void Combo_box_selects_by_typed_prefix_while_closed_and_by_Enter_in_the_drop_down()
+	{
+		var (window, demo) = ShowDemo();
+		var combo = demo.FindControl<BarComboBox>("FontCombo")!;
+		combo.Focus();
+
+		window.KeyTextInput("C");
+		Assert.Equal("Calibri", combo.Text);
+		window.KeyTextInput("o");
+		Assert.Equal("Courier New", combo.Text);
+		Assert.False(combo.IsPopupOpen);
+
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.True(combo.IsPopupOpen);
+		var items = ComboItems(combo);
+		items[0].Focus();
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("Arial", combo.Text);
+		Assert.False(combo.IsPopupOpen);
+	}
+
+	[AvaloniaFact]
+	public void Editable_combo_box_completes_commits_on_Enter_and_reverts_on_Escape()
+	{
+		var (window, demo) = ShowDemo();
+		var combo = demo.FindControl<BarComboBox>("SizeCombo")!;
+		var textBox = Part<EmbeddedTextBox>(combo, "PART_TextBox");
+		var commits = 0;
+		combo.TextCommitted += (_, _) => commits++;
+		Assert.Contains(":editable", combo.Classes);
+		Assert.True(textBox.IsEffectivelyVisible);
+
+		window.Click(textBox);
+		window.KeyTextInput("1");
+		Assert.Equal("10", combo.Text);
+		Assert.Equal("0", textBox.SelectedText);
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("10", combo.SelectedItem);
+		Assert.Equal(1, commits);
+		Assert.Equal("Ran: 10", Status(demo));
+
+		window.Click(textBox);
+		textBox.SelectAll();
+		window.KeyTextInput("7");
+		window.KeyPress(Key.Escape, RawInputModifiers.None);
+		Assert.Equal("10", combo.Text);
+
+		window.Click(textBox);
+		textBox.SelectAll();
+		window.KeyTextInput("13");
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("13", combo.Text);
+		Assert.Null(combo.SelectedItem);
+		Assert.Equal("Ran: 13", Status(demo));
+		Assert.Equal(2, commits);
+	}
+
+	[AvaloniaFact]
+	public void Unmatched_text_reverts_when_it_is_not_allowed_or_the_command_cannot_take_it()
+	{
+		var (window, demo) = ShowDemo();
+		var combo = demo.FindControl<BarComboBox>("SizeCombo")!;
+		var textBox = Part<EmbeddedTextBox>(combo, "PART_TextBox");
+		combo.UnmatchedTextCommand = new QuaneniaSoftware.UI.Avalonia.Input.DelegateCommand<object?>(_ => { }, p => (string?)p != "99");
+
+		window.Click(textBox);
+		window.KeyTextInput("99");
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("", combo.Text);
+
+		combo.IsUnmatchedTextAllowed = false;
+		window.Click(textBox);
+		window.KeyTextInput("5");
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("", combo.Text);
+	}
+
+	[AvaloniaFact]
+	public void Text_completion_off_or_case_sensitive_search_leaves_the_typed_text()
+	{
+		var (window, demo) = ShowDemo();
+		var combo = demo.FindControl<BarComboBox>("SizeCombo")!;
+		combo.ItemsSource = new[] { "Small", "Large" };
+		var textBox = Part<EmbeddedTextBox>(combo, "PART_TextBox");
+		window.Click(textBox);
+
+		combo.IsTextSearchCaseSensitive = true;
+		window.KeyTextInput("s");
+		Assert.Equal("s", combo.Text);
+		combo.IsTextSearchCaseSensitive = false;
+		window.KeyTextInput("m");
+		Assert.Equal("small", combo.Text);
+
+		textBox.SelectAll();
+		combo.IsTextCompletionEnabled = false;
+		window.KeyTextInput("L");
+		Assert.Equal("L", combo.Text);
+	}
+
+	[AvaloniaFact]
+	public void Bar_text_box_runs_its_command_on_Enter_or_leaving_and_restores_on_Escape()
+	{
+		var (window, demo) = ShowDemo();
+		var findBox = demo.FindControl<BarTextBox>("FindBox")!;
+		Assert.Equal(Math.Ceiling(110 * 0.9285714285714286 - 4), findBox.Bounds.Width);
+		Assert.Equal("Find", findBox.Watermark);
+
+		window.Click(findBox);
+		window.KeyTextInput("abc");
+		window.KeyPress(Key.Enter, RawInputModifiers.None);
+		Assert.Equal("Ran: abc", Status(demo));
+
+		window.Click(findBox);
+		window.KeyTextInput("d");
+		window.KeyPress(Key.Escape, RawInputModifiers.None);
+		Assert.Equal("abc", findBox.Text);
+
+		window.KeyTextInput("x");
+		demo.FindControl<BarComboBox>("FontCombo")!.Focus();
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal("Ran: x", Status(demo));
 	}
 }
