@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -180,5 +181,58 @@ public class BarsComboGalleryTests
 		demo.FindControl<BarComboBox>("FontCombo")!.Focus();
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal("Ran: x", Status(demo));
+	}
+
+	// Opens a popup button of the demo and returns its gallery
+	private static T OpenGallery<T>(Window window, ComboGalleryDemo demo, string button, string gallery) where T : BarMenuGallery
+	{
+		window.Click(demo.FindControl<BarPopupButton>(button)!);
+		return demo.FindControl<T>(gallery)!;
+	}
+
+	private static BarGalleryItem[] Items(BarMenuGallery gallery)
+		=> gallery.GetVisualDescendants().OfType<BarGalleryItem>().Where(i => i.IsVisible).ToArray();
+
+	private static void MoveTo(Window window, Visual target)
+	{
+		window.MouseMove(target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value);
+		Dispatcher.UIThread.RunJobs();
+	}
+
+	[AvaloniaFact]
+	public void Menu_gallery_shows_categories_in_columns_filters_by_category_and_resizes()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		var headers = gallery.GetVisualDescendants().OfType<GroupItem>().Select(g => g.Header).ToArray();
+		Assert.Equal(new object[] { "Text", "Headings" }, headers);
+		var items = Items(gallery);
+		Assert.Equal(4, items.Length);
+		Assert.Equal(items[0].Bounds.Y, items[1].Bounds.Y);
+		Assert.True(items[1].Bounds.X > items[0].Bounds.X);
+		Assert.True(items[2].Bounds.Y > items[1].Bounds.Y);
+
+		var filterButton = Part<BarMenuGalleryFilterButton>(gallery, "PART_FilterButton");
+		Assert.True(filterButton.IsVisible);
+		Assert.Equal("All", filterButton.Label);
+		window.Click(filterButton);
+		var choices = filterButton.Items.OfType<BarMenuItem>().ToArray();
+		Assert.Equal(new[] { "All", "Headings", "Text" }, choices.Select(c => c.Label));
+		window.Click(choices[1]);
+		Assert.Equal("Headings", gallery.SelectedFilterCategory);
+		Assert.Equal("Headings", filterButton.Label);
+		Assert.Equal(new[] { "Heading 1", "Heading 2" }, Items(gallery).Select(i => i.Content!.ToString()));
+
+		var host = gallery.FindAncestorOfType<ResizablePopupContentHost>()!;
+		Assert.Contains(":resizable", host.Classes);
+		var grip = Part<Thumb>(host, "PART_ResizeGrip");
+		var panel = Part<BarMenuGalleryResizablePanel>(gallery, "PART_ResizablePanel");
+		var height = panel.Bounds.Height;
+		var start = grip.TranslatePoint(new Point(grip.Bounds.Width - 2, 5), window)!.Value;
+		window.MouseDown(start, MouseButton.Left);
+		window.MouseMove(start + new Point(40, 60));
+		window.MouseUp(start + new Point(40, 60), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(height + 60, panel.Bounds.Height, 0);
 	}
 }
