@@ -235,4 +235,70 @@ public class BarsComboGalleryTests
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal(height + 60, panel.Bounds.Height, 0);
 	}
+
+	// Lets the dispatcher run (timers included) for a while
+	private static void Wait(int milliseconds)
+	{
+		var frame = new DispatcherFrame();
+		DispatcherTimer.RunOnce(() => frame.Continue = false, TimeSpan.FromMilliseconds(milliseconds));
+		Dispatcher.UIThread.PushFrame(frame);
+	}
+
+	[AvaloniaFact]
+	public void Hovering_a_gallery_item_previews_it_after_the_delay_leaving_cancels_and_a_click_applies()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		gallery.InitialPreviewDelay = 30;
+		var items = Items(gallery);
+
+		MoveTo(window, items[0]);
+		Assert.Equal("", Status(demo));
+		Assert.Contains(":highlighted", items[0].Classes);
+		Wait(60);
+		Assert.Equal("Preview: Normal", Status(demo));
+
+		window.MouseMove(new Point(890, 590));
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal("Preview cancelled: Normal", Status(demo));
+
+		window.Click(items[1]);
+		Assert.Equal("Applied: Quote", Status(demo));
+	}
+
+	[AvaloniaFact]
+	public void Size_selection_gallery_highlights_up_to_the_pointer_and_runs_its_command_with_the_size()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarSizeSelectionMenuGallery>(window, demo, "TableButton", "TableGallery");
+		var cells = Items(gallery);
+		Assert.Equal(80, cells.Length);
+		Assert.Equal("Insert Table", Part<TextBlock>(gallery, "PART_Heading").Text);
+
+		MoveTo(window, cells[12]);
+		Assert.Equal("Insert 3x2 Table", Part<TextBlock>(gallery, "PART_Heading").Text);
+		var highlighted = cells.Where(c => c.Classes.Contains(":highlighted")).Select(c => (Size)c.Content!).ToArray();
+		Assert.Equal(6, highlighted.Length);
+		Assert.All(highlighted, s => Assert.True(s.Width <= 3 && s.Height <= 2));
+
+		window.Click(cells[12]);
+		Assert.Equal("Ran: 3, 2", Status(demo));
+		Assert.Null(gallery.SelectedItem);
+	}
+
+	[AvaloniaFact]
+	public void Colour_gallery_shows_the_named_shades_of_each_colour_in_a_row()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "ColorButton", "ColorGallery");
+		var items = Items(gallery);
+		Assert.Equal(10, items.Length);
+		Assert.Equal(new[] { 0.8, 0.6, 0.4 }.Select(p => $"Blue, Lighter {p:P0}").Concat(new[] { 0.25, 0.5 }.Select(p => $"Blue, Darker {p:P0}")),
+			items.Take(5).Select(i => ToolTip.GetTip(i.GetVisualDescendants().OfType<Border>().Last())));
+		Assert.Single(items.Take(5).Select(i => i.Bounds.Y).Distinct());
+		Assert.True(items[5].Bounds.Y > items[0].Bounds.Y);
+
+		window.Click(items[3]);
+		Assert.StartsWith("Ran: QuaneniaSoftware", Status(demo));
+	}
 }
