@@ -6,6 +6,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
@@ -300,5 +301,72 @@ public class BarsComboGalleryTests
 
 		window.Click(items[3]);
 		Assert.StartsWith("Ran: QuaneniaSoftware", Status(demo));
+	}
+
+	// Records the command calls of a gallery
+	private sealed class RecordingCommand : QuaneniaSoftware.UI.Avalonia.Input.IPreviewableCommand
+	{
+		public System.Collections.Generic.List<string> Calls { get; } = new();
+
+		public event EventHandler? CanExecuteChanged { add { } remove { } }
+
+		public bool CanExecute(object? parameter) => true;
+
+		public void Execute(object? parameter) => this.Calls.Add($"Execute {parameter}");
+
+		public void Preview(object? parameter) => this.Calls.Add($"Preview {parameter}");
+
+		public void CancelPreview(object? parameter) => this.Calls.Add($"Cancel {parameter}");
+	}
+
+	[AvaloniaFact]
+	public void Preview_waits_the_initial_delay_then_moves_with_the_pointer_after_the_between_delay()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		var command = new RecordingCommand();
+		gallery.Command = command;
+		gallery.InitialPreviewDelay = 40;
+		var items = Items(gallery);
+
+		MoveTo(window, items[0]);
+		MoveTo(window, items[1]);
+		Wait(10);
+		Assert.Empty(command.Calls);
+		Wait(80);
+		Assert.Equal(new[] { "Preview Quote" }, command.Calls);
+
+		MoveTo(window, items[2]);
+		Wait(20);
+		Assert.Equal(new[] { "Preview Quote", "Cancel Quote", "Preview Heading 1" }, command.Calls);
+	}
+
+	[AvaloniaFact]
+	public void Gallery_without_categorizing_or_filtering_shows_no_headers_and_no_filter_button()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		gallery.CanFilter = false;
+		Dispatcher.UIThread.RunJobs();
+		Assert.False(Part<BarMenuGalleryFilterButton>(gallery, "PART_FilterButton").IsVisible);
+		Assert.NotEmpty(gallery.GetVisualDescendants().OfType<GroupItem>());
+
+		gallery.CanCategorize = false;
+		Dispatcher.UIThread.RunJobs();
+		Assert.Empty(gallery.GetVisualDescendants().OfType<GroupItem>());
+		Assert.Equal(4, Items(gallery).Length);
+	}
+
+	[AvaloniaFact]
+	public void Shades_of_white_get_darker_of_black_lighter_and_of_a_light_colour_darker()
+	{
+		var white = ColorShadeGenerator.Generate(Colors.White, "White");
+		Assert.Equal($"White, Darker {0.05:P0}", white[0].Name);
+		Assert.Equal(Color.FromRgb(242, 242, 242), white[0].Color);
+		var black = ColorShadeGenerator.Generate(Colors.Black, "Black");
+		Assert.Equal($"Black, Lighter {0.5:P0}", black[0].Name);
+		Assert.Equal(Color.FromRgb(128, 128, 128), black[0].Color);
+		var yellow = ColorShadeGenerator.Generate(Colors.Yellow, "Yellow");
+		Assert.Equal(new[] { 0.1, 0.25, 0.5, 0.75, 0.9 }.Select(p => $"Yellow, Darker {p:P0}"), yellow.Select(s => s.Name));
 	}
 }

@@ -9,20 +9,20 @@ using System.Linq;
 namespace QuaneniaSoftware.UI.Avalonia.Data;
 
 /// <summary>
-/// Represents a filtered, sorted, limited and grouped view over a collection of <typeparamref name="T"/>.
+/// Represents a filtered, sorted, limited and grouped view over a collection of <typeparamref name="T"/>; a read-only list of
+/// the passing items, so that an items control can show it.
 /// </summary>
-public class CollectionView<T> : ICollectionView, INotifyCollectionChanged
+public class CollectionView<T> : ReadOnlyCollection<T>, ICollectionView, INotifyCollectionChanged
 {
 	private readonly IEnumerable<T> source;
 	private readonly ObservableCollection<CollectionViewGroup> groups = [];
-	private List<T> items = [];
 	private Predicate<object>? filter;
 	private int maxItemCount = int.MaxValue;
 
 	/// <summary>
 	/// Initializes a new instance of the class over a source, which the view follows when it notifies changes.
 	/// </summary>
-	public CollectionView(IEnumerable<T> source)
+	public CollectionView(IEnumerable<T> source) : base(new List<T>())
 	{
 		this.source = source;
 		if (source is INotifyCollectionChanged notifying)
@@ -69,9 +69,6 @@ public class CollectionView<T> : ICollectionView, INotifyCollectionChanged
 	public IList<SortDescription<T>> SortDescriptions { get; }
 
 	/// <inheritdoc/>
-	public IEnumerator GetEnumerator() => this.items.GetEnumerator();
-
-	/// <inheritdoc/>
 	public IEnumerable<string?> GetGroupNames(bool includeFilteredItems)
 		=> this.HasGroups
 			? this.Sort(includeFilteredItems ? this.source : this.source.Where(this.Passes)).Select(x => this.GroupDescriptions[0].GroupNameSelector(x)).Distinct()
@@ -80,11 +77,13 @@ public class CollectionView<T> : ICollectionView, INotifyCollectionChanged
 	/// <inheritdoc/>
 	public void Refresh()
 	{
-		this.items = this.Sort(this.source.Where(this.Passes)).Take(Math.Max(0, this.maxItemCount)).ToList();
+		var items = (List<T>)this.Items;
+		items.Clear();
+		items.AddRange(this.Sort(this.source.Where(this.Passes)).Take(Math.Max(0, this.maxItemCount)));
 		this.groups.Clear();
 		if (this.HasGroups)
 		{
-			foreach (var group in this.items.GroupBy(x => this.GroupDescriptions[0].GroupNameSelector(x)))
+			foreach (var group in items.GroupBy(x => this.GroupDescriptions[0].GroupNameSelector(x)))
 				this.groups.Add(new CollectionViewGroup(group.Key, group.Cast<object?>().ToList()));
 		}
 		this.CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
