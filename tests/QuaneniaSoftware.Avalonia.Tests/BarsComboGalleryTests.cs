@@ -224,9 +224,8 @@ public class BarsComboGalleryTests
 		Assert.Equal("Headings", filterButton.Label);
 		Assert.Equal(new[] { "Heading 1", "Heading 2" }, Items(gallery).Select(i => i.Content!.ToString()));
 
-		var host = gallery.FindAncestorOfType<ResizablePopupContentHost>()!;
-		Assert.Contains(":resizable", host.Classes);
-		var grip = Part<Thumb>(host, "PART_ResizeGrip");
+		var grip = Part<Thumb>(gallery, "PART_ResizeGrip");
+		Assert.True(grip.IsVisible);
 		var panel = Part<BarMenuGalleryResizablePanel>(gallery, "PART_ResizablePanel");
 		var height = panel.Bounds.Height;
 		var start = grip.TranslatePoint(new Point(grip.Bounds.Width - 2, 5), window)!.Value;
@@ -294,6 +293,7 @@ public class BarsComboGalleryTests
 		var gallery = OpenGallery<BarMenuGallery>(window, demo, "ColorButton", "ColorGallery");
 		var items = Items(gallery);
 		Assert.Equal(10, items.Length);
+		Assert.False(Part<Thumb>(gallery, "PART_ResizeGrip").IsVisible);
 		Assert.Equal(new[] { 0.8, 0.6, 0.4 }.Select(p => $"Blue, Lighter {p:P0}").Concat(new[] { 0.25, 0.5 }.Select(p => $"Blue, Darker {p:P0}")),
 			items.Take(5).Select(i => ToolTip.GetTip(i.GetVisualDescendants().OfType<Border>().Last())));
 		Assert.Single(items.Take(5).Select(i => i.Bounds.Y).Distinct());

@@ -12,7 +12,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 /// that resizes the <see cref="DragResizableControl"/>.
 /// </summary>
 [TemplatePart("PART_ResizeGrip", typeof(Thumb))]
-[PseudoClasses(":resizable")]
 public class ResizablePopupContentHost : ContentControl
 {
 	/// <summary>
@@ -21,19 +20,15 @@ public class ResizablePopupContentHost : ContentControl
 	public static readonly StyledProperty<double> RequestedMinWidthProperty =
 		AvaloniaProperty.Register<ResizablePopupContentHost, double>(nameof(RequestedMinWidth));
 
-	private IDragResizableControl? dragResizableControl;
 	private Thumb? resizeGrip;
 
 	static ResizablePopupContentHost() => AffectsMeasure<ResizablePopupContentHost>(RequestedMinWidthProperty);
 
 	/// <summary>
-	/// Gets or sets the control that the resize grip resizes; while one is set, the host has the <c>:resizable</c> pseudo-class.
+	/// Gets or sets the control that the resize grip resizes; when none is set, a host in the template of a drag-resizable
+	/// control resizes that control.
 	/// </summary>
-	public IDragResizableControl? DragResizableControl
-	{
-		get => this.dragResizableControl;
-		set { this.dragResizableControl = value; this.PseudoClasses.Set(":resizable", value is not null); }
-	}
+	public IDragResizableControl? DragResizableControl { get; set; }
 
 	/// <summary>
 	/// Gets or sets the minimum width that the popup content requests.
@@ -64,5 +59,5 @@ public class ResizablePopupContentHost : ContentControl
 	}
 
 	private void OnResizeGripDragDelta(object? sender, VectorEventArgs e)
-		=> this.DragResizableControl?.ApplyDragResizeDelta(e.Vector.X, e.Vector.Y);
+		=> (this.DragResizableControl ?? this.TemplatedParent as IDragResizableControl)?.ApplyDragResizeDelta(e.Vector.X, e.Vector.Y);
 }
