@@ -223,6 +223,11 @@ public class BarsComboGalleryTests
 		Assert.Equal("Headings", gallery.SelectedFilterCategory);
 		Assert.Equal("Headings", filterButton.Label);
 		Assert.Equal(new[] { "Heading 1", "Heading 2" }, Items(gallery).Select(i => i.Content!.ToString()));
+		Wait(250); // a popup button does not reopen right after it closed
+		window.Click(filterButton);
+		window.Click(filterButton.Items.OfType<BarMenuItem>().First());
+		Assert.Null(gallery.SelectedFilterCategory);
+		Assert.Equal(4, Items(gallery).Length);
 
 		var grip = Part<Thumb>(gallery, "PART_ResizeGrip");
 		Assert.True(grip.IsVisible);
@@ -326,14 +331,14 @@ public class BarsComboGalleryTests
 		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
 		var command = new RecordingCommand();
 		gallery.Command = command;
-		gallery.InitialPreviewDelay = 40;
+		gallery.InitialPreviewDelay = 200;
 		var items = Items(gallery);
 
 		MoveTo(window, items[0]);
 		MoveTo(window, items[1]);
-		Wait(10);
+		Wait(20);
 		Assert.Empty(command.Calls);
-		Wait(80);
+		Wait(300);
 		Assert.Equal(new[] { "Preview Quote" }, command.Calls);
 
 		MoveTo(window, items[2]);
