@@ -75,10 +75,10 @@ public class BarsComboGalleryTests
 
 		window.KeyPress(Key.Enter, RawInputModifiers.None);
 		Assert.True(combo.IsPopupOpen);
-		var items = ComboItems(combo);
-		items[0].Focus();
+		Assert.True(ComboItems(combo)[2].IsFocused);
+		window.KeyPress(Key.Up, RawInputModifiers.None);
 		window.KeyPress(Key.Enter, RawInputModifiers.None);
-		Assert.Equal("Arial", combo.Text);
+		Assert.Equal("Calibri", combo.Text);
 		Assert.False(combo.IsPopupOpen);
 	}
 
