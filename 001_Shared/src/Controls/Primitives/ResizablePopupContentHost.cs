@@ -25,7 +25,8 @@ public class ResizablePopupContentHost : ContentControl
 	static ResizablePopupContentHost() => AffectsMeasure<ResizablePopupContentHost>(RequestedMinWidthProperty);
 
 	/// <summary>
-	/// Gets or sets the control that the resize grip resizes.
+	/// Gets or sets the control that the resize grip resizes; when none is set, a host in the template of a drag-resizable
+	/// control resizes that control.
 	/// </summary>
 	public IDragResizableControl? DragResizableControl { get; set; }
 
@@ -58,5 +59,5 @@ public class ResizablePopupContentHost : ContentControl
 	}
 
 	private void OnResizeGripDragDelta(object? sender, VectorEventArgs e)
-		=> this.DragResizableControl?.ApplyDragResizeDelta(e.Vector.X, e.Vector.Y);
+		=> (this.DragResizableControl ?? this.TemplatedParent as IDragResizableControl)?.ApplyDragResizeDelta(e.Vector.X, e.Vector.Y);
 }
