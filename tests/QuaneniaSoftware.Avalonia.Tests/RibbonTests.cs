@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
@@ -31,6 +32,105 @@ public class RibbonTests
 		Dispatcher.UIThread.RunJobs();
 		window.UpdateLayout();
 		return (window, view, view.Ribbon);
+	}
+
+	private static T Part<T>(Visual parent, string? name = null) where T : Visual
+		=> parent.GetVisualDescendants().OfType<T>().First(c => name is null || (c as Control)?.Name == name);
+
+	private static RibbonTabHeader Header(Ribbon ribbon, string label)
+		=> ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => BarControlService.GetLabel(h) == label);
+
+	private static RibbonGroup Group(Ribbon ribbon, string key)
+		=> ribbon.GetVisualDescendants().OfType<RibbonGroup>().Single(g => g.Key == key);
+
+	private static void Settle(Window window)
+	{
+		for (var i = 0; i < 3; i++)
+		{
+			Dispatcher.UIThread.RunJobs();
+			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+			window.UpdateLayout();
+		}
+	}
+
+	[AvaloniaFact]
+	public void Ribbon_shows_the_tab_headers_and_the_selected_tabs_groups()
+	{
+		var (_, view, ribbon) = ShowRibbon();
+
+		Assert.Equal(new[] { "Home", "Insert" }, ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Where(h => h.IsEffectivelyVisible)
+			.Select(h => BarControlService.GetLabel(h)));
+		Assert.Equal(0, ribbon.SelectedIndex);
+		var clipboard = Group(ribbon, "Clipboard");
+		Assert.True(clipboard.IsEffectivelyVisible);
+		Assert.Contains(clipboard.GetVisualDescendants().OfType<TextBlock>(), t => t.Name == "PART_Label" && t.Text == "Clipboard" && t.IsEffectivelyVisible);
+		Assert.True(Part<RibbonGroupLauncherButton>(clipboard).IsEffectivelyVisible);
+		Assert.True(Part<RibbonControlGroup>(Group(ribbon, "Font")).IsEffectivelyVisible);
+		Assert.DoesNotContain(ribbon.GetVisualDescendants().OfType<RibbonGroup>(), g => g.Key == "Illustrations" && g.IsEffectivelyVisible);
+	}
+	[AvaloniaFact]
+	public void Tabs_switch_by_click_wheel_and_keyboard_and_the_indicator_follows()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		ribbon.IsAnimationEnabled = false;
+		var insert = Header(ribbon, "Insert");
+
+		window.Click(insert);
+		Settle(window);
+		Assert.Equal(1, ribbon.SelectedIndex);
+		Assert.True(Group(ribbon, "Illustrations").IsEffectivelyVisible);
+		var indicator = Part<Control>(ribbon, "PART_TabSelectionElement");
+		var x = ((TranslateTransform)indicator.RenderTransform!).X;
+		// Under the pointer, the indicator spans the whole header
+		Assert.Equal(insert.TranslatePoint(default, indicator.GetVisualParent()!)!.Value.X, x, 1);
+		Assert.Equal(insert.Bounds.Width, indicator.Width, 1);
+
+		// The wheel over the tab row goes back; the keyboard (Enter on a focused header) selects a tab
+		window.Focus();
+		window.FocusManager!.ClearFocus();
+		var point = insert.TranslatePoint(new Point(5, 5), window)!.Value;
+		window.MouseWheel(point, new Vector(0, 1));
+		Assert.Equal(0, ribbon.SelectedIndex);
+		insert.Focus();
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(1, ribbon.SelectedIndex);
+		var home = Header(ribbon, "Home");
+		home.Focus();
+		window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+		Assert.Equal(0, ribbon.SelectedIndex);
+	}
+
+	[AvaloniaFact]
+	public void Minimizing_by_double_click_shows_the_content_in_the_popup_and_restoring_shows_it_inline()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var changes = 0;
+		ribbon.IsMinimizedChanged += (_, _) => changes++;
+		var host = Part<Decorator>(ribbon, "PART_PrimaryContentHost");
+		var home = Header(ribbon, "Home");
+
+		window.Click(home);
+		window.Click(home);
+		Settle(window);
+		Assert.True(ribbon.IsMinimized);
+		Assert.Null(host.Child);
+		Assert.DoesNotContain(ribbon.GetVisualDescendants().OfType<RibbonGroup>(), g => g.IsEffectivelyVisible);
+
+		// A click on a tab opens its content in the popup
+		window.Click(Header(ribbon, "Insert"));
+		Settle(window);
+		Assert.True(ribbon.IsMinimizedPopupOpen);
+		var popup = Part<global::Avalonia.Controls.Primitives.Popup>(ribbon, "PART_MinimizedPopup");
+		Assert.True(popup.IsOpen);
+		Assert.Contains(popup.Child!.GetVisualDescendants().OfType<RibbonGroup>(), g => g.Key == "Illustrations" && g.IsEffectivelyVisible);
+
+		ribbon.SetIsMinimizedCommand.Execute(false);
+		Settle(window);
+		Assert.False(ribbon.IsMinimized);
+		Assert.False(popup.IsOpen);
+		Assert.NotNull(host.Child);
+		Assert.True(Group(ribbon, "Illustrations").IsEffectivelyVisible);
+		Assert.Equal(2, changes);
 	}
 
 	[AvaloniaFact]
