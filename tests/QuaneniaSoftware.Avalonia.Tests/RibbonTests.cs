@@ -134,6 +134,51 @@ public class RibbonTests
 	}
 
 	[AvaloniaFact]
+	public void Narrowing_steps_the_groups_down_in_the_tabs_variant_order_and_widening_steps_them_back()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var groups = new[] { "Clipboard", "Font", "Styles" }.Select(k => Group(ribbon, k)).ToArray();
+		VariantSize[] Sizes(double width)
+		{
+			window.Width = width;
+			Settle(window);
+			return groups.Select(g => g.VariantSize).ToArray();
+		}
+
+		Assert.Equal(new[] { VariantSize.Large, VariantSize.Large, VariantSize.Large }, Sizes(900));
+		// The tab's size variant (Clipboard medium) comes first, then the groups step down from the right
+		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(700));
+		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(250));
+
+		// A collapsed group is a button whose popup shows the group
+		var styles = groups[2];
+		var button = Part<RibbonGroupCollapsedButton>(styles, "PART_CollapsedButton");
+		Assert.True(button.IsEffectivelyVisible);
+		window.Click(button);
+		Assert.True(styles.IsPopupOpen);
+		var popupHost = (Decorator)((Flyout)button.Flyout!).Content!;
+		Assert.Contains(popupHost.GetVisualDescendants().OfType<RibbonGallery>(), g => g.IsEffectivelyVisible);
+		styles.IsPopupOpen = false;
+
+		Assert.Equal(new[] { VariantSize.Large, VariantSize.Large, VariantSize.Large }, Sizes(900));
+		Assert.False(button.IsVisible);
+	}
+
+	[AvaloniaFact]
+	public void Seq()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var groups = new[] { "Clipboard", "Font", "Styles" }.Select(k => Group(ribbon, k)).ToArray();
+		var gal = Part<RibbonGallery>(ribbon);
+		for (var w = 900; w >= 100; w -= 20)
+		{
+			window.Width = w;
+			Settle(window);
+			this.output.WriteLine($"{w}: {string.Join(",", groups.Select(g => g.VariantSize))} gal={gal.VariantSize}/{gal.CurrentStepIndex}/{gal.Bounds.Width} ovf={((RibbonTabItem)ribbon.Items[0]!).IsOverflowButtonVisible} {groups[2].Bounds.Width}");
+		}
+	}
+
+	[AvaloniaFact]
 	public void Dump()
 	{
 		var (window, _, ribbon) = ShowRibbon();
