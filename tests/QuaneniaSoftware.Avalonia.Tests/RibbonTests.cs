@@ -165,12 +165,51 @@ public class RibbonTests
 	}
 
 	[AvaloniaFact]
+	public void Options_menu_switches_to_simplified_where_what_does_not_fit_goes_to_the_overflow_menu()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var options = Part<RibbonOptionsButton>(ribbon);
+		window.Click(options);
+		window.Click(options.Items.OfType<BarMenuItem>().Single(m => m.Key == "SetSimplifiedLayoutMode"));
+		Settle(window);
+		Assert.Equal(RibbonLayoutMode.Simplified, ribbon.LayoutMode);
+		Assert.Contains(":layout-mode-simplified", Group(ribbon, "Clipboard").Classes);
+
+		window.Width = 250;
+		Settle(window);
+		var overflow = Part<RibbonTabItemOverflowButton>(ribbon, "PART_OverflowButton");
+		Assert.True(overflow.IsEffectivelyVisible);
+		window.Click(overflow);
+		Assert.True(overflow.IsOpen);
+		var clones = overflow.Items.OfType<RibbonGroup>().ToList();
+		Assert.Contains(clones, g => g.Label == "Styles");
+		Assert.DoesNotContain(clones, g => g == Group(ribbon, "Styles"));
+
+		// Back to classic: no overflow
+		overflow.Close();
+		ribbon.SetLayoutModeCommand.Execute(RibbonLayoutMode.Classic);
+		window.Width = 900;
+		Settle(window);
+		Assert.False(overflow.IsVisible);
+	}
+
+	[AvaloniaFact]
 	public void Seq()
 	{
 		var (window, _, ribbon) = ShowRibbon();
 		var groups = new[] { "Clipboard", "Font", "Styles" }.Select(k => Group(ribbon, k)).ToArray();
 		var gal = Part<RibbonGallery>(ribbon);
-		for (var w = 900; w >= 100; w -= 20)
+		var opt = Part<RibbonOptionsButton>(ribbon);
+		window.Click(opt);
+		this.output.WriteLine($"open={opt.IsOpen} n={opt.ItemCount} b={opt.Bounds} over={opt.TranslatePoint(new Point(5,5), window)}");
+		opt.Open();
+		this.output.WriteLine($"open={opt.IsOpen} n={opt.ItemCount}");
+		this.output.WriteLine(string.Join(",", opt.Items.Select(i => i is BarMenuItem m ? m.Label + m.Key : i?.ToString())));
+		var simp = opt.Items.OfType<BarMenuItem>().First(m => m.Key == "SetSimplifiedLayoutMode");
+		window.Click(simp);
+		Settle(window);
+		this.output.WriteLine($"mode={ribbon.LayoutMode} open={opt.IsOpen} h={ribbon.Bounds.Height}");
+		for (var w = 900; w >= 100; w -= 40)
 		{
 			window.Width = w;
 			Settle(window);
