@@ -194,6 +194,43 @@ public class RibbonTests
 	}
 
 	[AvaloniaFact]
+	public void Gallery_scrolls_its_rows_opens_the_full_gallery_from_more_and_collapses_to_a_button_when_small()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var gallery = Part<RibbonGallery>(ribbon, "StylesGallery");
+		var panel = Part<RibbonGalleryPanel>(gallery);
+		var down = Part<RibbonGalleryScrollDownButton>(gallery);
+		var up = Part<RibbonGalleryScrollUpButton>(gallery);
+		Assert.False(up.IsEffectivelyEnabled);
+
+		window.Click(down);
+		Settle(window);
+		Assert.Equal(1, panel.FirstRowIndex);
+		Assert.True(up.IsEffectivelyEnabled);
+		Assert.False(down.IsEffectivelyEnabled);
+		window.Click(up);
+		Assert.Equal(0, panel.FirstRowIndex);
+
+		var more = Part<RibbonGalleryMoreButton>(gallery, "PART_MoreButton");
+		window.Click(more);
+		Assert.True(more.IsOpen);
+		var menuGallery = more.Items.OfType<BarMenuGallery>().Single();
+		Assert.Equal(6, menuGallery.ItemCount);
+		more.Close();
+
+		// Small in the simplified layout: a button that opens the same menu
+		ribbon.SetLayoutModeCommand.Execute(RibbonLayoutMode.Simplified);
+		Settle(window);
+		Assert.Equal(VariantSize.Small, gallery.VariantSize);
+		var collapsed = Part<RibbonGalleryCollapsedButton>(gallery, "PART_CollapsedButton");
+		Assert.True(collapsed.IsEffectivelyVisible);
+		Assert.False(Part<Control>(gallery, "PART_ExpandedElement").IsVisible);
+		window.Click(collapsed);
+		Assert.True(collapsed.IsOpen);
+		Assert.Single(collapsed.Items.OfType<BarMenuGallery>());
+	}
+
+	[AvaloniaFact]
 	public void Seq()
 	{
 		var (window, _, ribbon) = ShowRibbon();
@@ -229,6 +266,8 @@ public class RibbonTests
 		}
 		var cic = ribbon.GetVisualDescendants().OfType<RibbonContextualTabGroupItemsControl>().Single();
 		this.output.WriteLine($"ctx count={cic.ItemCount} c0={cic.ContainerFromIndex(0)} tab={((RibbonTabItem)ribbon.Items[2]!).ContextualTabGroup} root={BarControlService.GetRootBarControl(cic)}");
-		Walk(ribbon, 0);
+		var gal = Part<RibbonGallery>(ribbon);
+		var panel = Part<RibbonGalleryPanel>(gal);
+		this.output.WriteLine($"gal {gal.Bounds} first={panel.FirstRowIndex} max={panel.MaxFirstRowIndex} down={gal.ScrollDownCommand.CanExecute(null)} up={gal.ScrollUpCommand.CanExecute(null)} h={ribbon.Bounds.Height} mh={gal.MaxItemsPresenterHeight}");
 	}
 }
