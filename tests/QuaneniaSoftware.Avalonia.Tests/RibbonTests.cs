@@ -6,6 +6,9 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media;
+using Avalonia.Automation;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
@@ -228,6 +231,123 @@ public class RibbonTests
 		window.Click(collapsed);
 		Assert.True(collapsed.IsOpen);
 		Assert.Single(collapsed.Items.OfType<BarMenuGallery>());
+	}
+
+	[AvaloniaFact]
+	public void Contextual_tab_shows_under_its_group_header_only_while_the_group_is_visible()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		window.Click(Header(ribbon, "Insert"));
+		var format = Header(ribbon, "Format");
+		Assert.False(format.IsVisible);
+
+		window.Click(view.PictureButton);
+		Settle(window);
+		Assert.True(format.IsEffectivelyVisible);
+		Assert.Equal("Picture Tools", format.ContextualTabGroup!.Content);
+		Assert.True(format.IsFirstTabInContextualTabGroup);
+		Assert.Contains(format.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Picture Tools" && t.IsEffectivelyVisible);
+
+		// Hiding the group while its tab is selected selects another tab
+		window.Click(format);
+		Assert.Equal(2, ribbon.SelectedIndex);
+		view.PictureTools.IsVisible = false;
+		Settle(window);
+		Assert.False(format.IsVisible);
+		Assert.Equal(0, ribbon.SelectedIndex);
+	}
+
+	[AvaloniaFact]
+	public void Footer_shows_under_the_ribbon_until_cleared_and_the_tab_row_toolbar_sits_right_of_the_headers()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var share = view.ShareButton;
+		var insert = Header(ribbon, "Insert");
+		Assert.True(share.TranslatePoint(default, window)!.Value.X >= insert.TranslatePoint(new Point(insert.Bounds.Width, 0), window)!.Value.X);
+		Assert.False(ribbon.IsFooterVisible);
+
+		window.Click(share);
+		Settle(window);
+		Assert.True(ribbon.IsFooterVisible);
+		var footer = Part<RibbonFooterControl>(ribbon);
+		Assert.Equal("Ran: Share", footer.Content);
+		Assert.True(footer.TranslatePoint(default, ribbon)!.Value.Y > Part<Decorator>(ribbon, "PART_PrimaryContentHost").Bounds.Bottom - 1);
+
+		window.Click(insert);
+		window.Click(Group(ribbon, "Illustrations").GetVisualDescendants().OfType<BarButton>().Single(b => b.Key == "Footer"));
+		Settle(window);
+		var dismiss = Part<Button>(Part<RibbonFooterControl>(ribbon), null);
+		window.Click(dismiss);
+		Settle(window);
+		Assert.Null(ribbon.FooterContent);
+		Assert.False(ribbon.IsFooterVisible);
+	}
+
+	[AvaloniaFact]
+	public void Menu_opening_lets_the_app_change_or_cancel_the_ribbon_menus()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var kinds = new System.Collections.Generic.List<BarMenuKind>();
+		MenuFlyout? contextMenu = null;
+		ribbon.MenuOpening += (_, e) =>
+		{
+			kinds.Add(e.Kind);
+			if (e.Kind == BarMenuKind.RibbonOptionsButtonMenu)
+				e.Items!.Add(new BarMenuItem("Customize...") { Key = "Customize" });
+			else if (e.Kind == BarMenuKind.ControlContextMenu)
+				contextMenu = (MenuFlyout?)e.Menu;
+			else
+				e.Cancel = true;
+		};
+
+		var options = Part<RibbonOptionsButton>(ribbon);
+		window.Click(options);
+		Assert.True(options.IsOpen);
+		Assert.Contains(options.Items.OfType<BarMenuItem>(), m => m.Key == "Customize");
+		options.Close();
+
+		var paste = Group(ribbon, "Clipboard").GetVisualDescendants().OfType<BarButton>().Single(b => b.Key == "Paste");
+		var point = paste.TranslatePoint(new Point(10, 10), window)!.Value;
+		window.MouseDown(point, MouseButton.Right);
+		window.MouseUp(point, MouseButton.Right);
+		Dispatcher.UIThread.RunJobs();
+		Assert.NotNull(contextMenu);
+		Assert.True(contextMenu!.IsOpen);
+		Assert.Contains(contextMenu.Items.OfType<BarMenuItem>(), m => m.Key == "ToggleRibbonMinimization");
+		contextMenu.Hide();
+
+		window.Click(Part<RibbonGalleryMoreButton>(ribbon, "PART_MoreButton"));
+		Assert.False(Part<RibbonGalleryMoreButton>(ribbon, "PART_MoreButton").IsOpen);
+		Assert.Equal(new[] { BarMenuKind.RibbonOptionsButtonMenu, BarMenuKind.ControlContextMenu, BarMenuKind.PopupButtonMenu }, kinds);
+	}
+
+	[AvaloniaFact]
+	public void Automation_peers_expand_and_collapse_the_ribbon_and_gallery_and_select_tabs()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var ribbonPeer = (IExpandCollapseProvider)ControlAutomationPeer.CreatePeerForElement(ribbon);
+		ribbonPeer.Collapse();
+		Assert.True(ribbon.IsMinimized);
+		Assert.Equal(ExpandCollapseState.Collapsed, ribbonPeer.ExpandCollapseState);
+		ribbonPeer.Expand();
+		Assert.False(ribbon.IsMinimized);
+
+		var headerPeer = ControlAutomationPeer.CreatePeerForElement(Header(ribbon, "Insert"));
+		((ISelectionItemProvider)headerPeer).Select();
+		Assert.Equal(1, ribbon.SelectedIndex);
+		Assert.True(((ISelectionItemProvider)headerPeer).IsSelected);
+
+		((ISelectionItemProvider)ControlAutomationPeer.CreatePeerForElement(Header(ribbon, "Home"))).Select();
+		Settle(window);
+		var gallery = Part<RibbonGallery>(ribbon, "StylesGallery");
+		var galleryPeer = (IExpandCollapseProvider)ControlAutomationPeer.CreatePeerForElement(gallery);
+		galleryPeer.Expand();
+		Assert.True(Part<RibbonGalleryMoreButton>(gallery, "PART_MoreButton").IsOpen);
+		Assert.Equal(ExpandCollapseState.Expanded, galleryPeer.ExpandCollapseState);
+		galleryPeer.Collapse();
+		Assert.Equal(ExpandCollapseState.Collapsed, galleryPeer.ExpandCollapseState);
+
+		Assert.Equal("Clipboard", ControlAutomationPeer.CreatePeerForElement(Group(ribbon, "Clipboard")).GetName());
 	}
 
 	[AvaloniaFact]

@@ -15,4 +15,20 @@ public class RibbonContextualTabGroup : ContentControl
 
 	/// <summary>Gets or sets the key that tabs use (<see cref="RibbonTabItem.ContextualTabGroupKey"/>) to join the group.</summary>
 	public string? Key { get => GetValue(KeyProperty); set => SetValue(KeyProperty, value); }
+
+	static RibbonContextualTabGroup()
+	{
+		IsVisibleProperty.Changed.AddClassHandler<RibbonContextualTabGroup>((g, _) => g.OnIsVisibleChanged());
+	}
+
+	// The visibility of the group's tabs is coerced from the group's: coerce it again
+	private void OnIsVisibleChanged()
+	{
+		if (BarControlService.GetRootBarControl(this) is Ribbon ribbon)
+			BarsHelper.ExecuteOnItemsControlChildren<RibbonTabItem>(ribbon, t =>
+			{
+				if (t.ContextualTabGroup == this)
+					t.CoerceValue(IsVisibleProperty);
+			});
+	}
 }
