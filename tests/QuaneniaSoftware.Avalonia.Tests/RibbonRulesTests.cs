@@ -16,34 +16,11 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 
 public class RibbonRulesTests
 {
-	/// <summary>
-	/// A ribbon template with the parts the ribbon requires (the Bars themes come in a later issue).
-	/// </summary>
-	private static readonly FuncControlTemplate<Ribbon> RibbonTemplate = new((_, ns) =>
-	{
-		var primaryContent = new Border { Name = "PART_PrimaryContent", Child = new ItemsPresenter() }.RegisterInNameScope(ns);
-		return new StackPanel
-		{
-			Children =
-			{
-				new ContentPresenter { Name = "PART_QatAbovePresenter" }.RegisterInNameScope(ns),
-				new ContentPresenter { Name = "PART_ApplicationButtonPresenter" }.RegisterInNameScope(ns),
-				new RibbonContextualTabGroupItemsControl { Name = "PART_ContextualTabGroupItemsControl" }.RegisterInNameScope(ns),
-				new RibbonTabHeaderItemsControl { Name = "PART_TabHeaderItemsControl" }.RegisterInNameScope(ns),
-				new ContentPresenter { Name = "PART_TabRowToolBarPresenter" }.RegisterInNameScope(ns),
-				new Decorator { Name = "PART_PrimaryContentHost", Child = primaryContent }.RegisterInNameScope(ns),
-				new ContentPresenter { Name = "PART_QatBelowPresenter" }.RegisterInNameScope(ns),
-				new ContentPresenter { Name = "PART_FooterPresenter" }.RegisterInNameScope(ns),
-			},
-		};
-	});
-
 	private static (Ribbon Ribbon, BarButton Save) ShowRibbon()
 	{
 		var save = new BarButton { Key = "Save", Label = "Save" };
 		var ribbon = new Ribbon
 		{
-			Template = RibbonTemplate,
 			Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "File", Items = { save } } } } },
 		};
 		new Window { Width = 800, Height = 600, Content = ribbon }.ShowAndLayout();
