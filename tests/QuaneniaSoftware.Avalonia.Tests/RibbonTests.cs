@@ -351,6 +351,80 @@ public class RibbonTests
 	}
 
 	[AvaloniaFact]
+	public void With_a_variant_set_the_groups_take_its_sizes_and_then_collapse_from_the_right()
+	{
+		RibbonGroup NewGroup(string key) => new() { Key = key, Label = key, Items = { new BarButton { Label = key + " one" }, new BarButton { Label = key + " two" } } };
+		var (a, b) = (NewGroup("A"), NewGroup("B"));
+		var tab = new RibbonTabItem
+		{
+			Label = "Tab",
+			GroupVariants = [new VariantSet(new SizeVariant("A", VariantSize.Small), new SizeVariant("B", VariantSize.Small))],
+			Items = { a, b },
+		};
+		var window = new Window { Width = 600, Height = 300, Content = new Ribbon { Items = { tab } } }.ShowAndLayout();
+		Settle(window);
+		Assert.Equal((VariantSize.Large, VariantSize.Large), (a.VariantSize, b.VariantSize));
+
+		var seen = new System.Collections.Generic.List<(VariantSize, VariantSize)>();
+		for (var width = 600; width >= 40; width -= 10)
+		{
+			window.Width = width;
+			Settle(window);
+			if (seen.Count == 0 || seen[^1] != (a.VariantSize, b.VariantSize))
+				seen.Add((a.VariantSize, b.VariantSize));
+		}
+		// The set makes both small in one step (B collapses in the same pass when that is not enough); then only collapsing
+		// is added, from the right; never medium
+		Assert.Equal(new[]
+		{
+			(VariantSize.Large, VariantSize.Large), (VariantSize.Small, VariantSize.Collapsed), (VariantSize.Collapsed, VariantSize.Collapsed),
+		}, seen);
+	}
+
+	[AvaloniaFact]
+	public void Minimized_popup_toggles_on_the_selected_tab_and_closes_on_escape_and_a_ribbon_that_is_not_minimizable_stays_open()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		ribbon.IsMinimized = true;
+		var home = Header(ribbon, "Home");
+		window.Click(home);
+		Assert.True(ribbon.IsMinimizedPopupOpen);
+		window.Click(home);
+		Assert.False(ribbon.IsMinimizedPopupOpen);
+
+		window.Click(home);
+		window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+		Assert.False(ribbon.IsMinimizedPopupOpen);
+		Assert.True(ribbon.IsMinimized);
+
+		ribbon.IsMinimized = false;
+		ribbon.IsMinimizable = false;
+		ribbon.IsMinimized = true;
+		Assert.False(ribbon.IsMinimized);
+		window.Click(home);
+		window.Click(home);
+		Assert.False(ribbon.IsMinimized);
+		var options = Part<RibbonOptionsButton>(ribbon);
+		window.Click(options);
+		Assert.DoesNotContain(options.Items.OfType<BarMenuItem>(), m => m.Key == "MinimizeRibbon");
+	}
+
+	[AvaloniaFact]
+	public void Simplified_layout_has_no_large_groups_and_the_layout_items_need_can_change_layout_mode()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		ribbon.SetLayoutModeCommand.Execute(RibbonLayoutMode.Simplified);
+		Settle(window);
+		Assert.All(new[] { "Clipboard", "Font" }.Select(k => Group(ribbon, k)), g => Assert.NotEqual(VariantSize.Large, g.VariantSize));
+		Assert.Contains(":layout-mode-simplified", Part<BarButton>(Group(ribbon, "Clipboard")).Classes);
+
+		ribbon.CanChangeLayoutMode = false;
+		var options = Part<RibbonOptionsButton>(ribbon);
+		window.Click(options);
+		Assert.DoesNotContain(options.Items.OfType<BarMenuItem>(), m => m.Key == "SetClassicLayoutMode");
+	}
+
+	[AvaloniaFact]
 	public void Seq()
 	{
 		var (window, _, ribbon) = ShowRibbon();
