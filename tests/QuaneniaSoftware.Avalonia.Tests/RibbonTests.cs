@@ -15,16 +15,11 @@ using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
 public class RibbonTests
 {
-	private readonly ITestOutputHelper output;
-
-	public RibbonTests(ITestOutputHelper output) => this.output = output;
-
 	// Shows the example's ribbon in a ribbon window
 	private static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon(double width = 900)
 	{
@@ -59,8 +54,9 @@ public class RibbonTests
 	[AvaloniaFact]
 	public void Ribbon_shows_the_tab_headers_and_the_selected_tabs_groups()
 	{
-		var (_, view, ribbon) = ShowRibbon();
+		var (window, _, ribbon) = ShowRibbon();
 
+		Assert.Single(window.GetVisualDescendants().OfType<RibbonQuickAccessToolBarHost>());
 		Assert.Equal(new[] { "Home", "Insert" }, ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Where(h => h.IsEffectivelyVisible)
 			.Select(h => BarControlService.GetLabel(h)));
 		Assert.Equal(0, ribbon.SelectedIndex);
@@ -422,46 +418,5 @@ public class RibbonTests
 		var options = Part<RibbonOptionsButton>(ribbon);
 		window.Click(options);
 		Assert.DoesNotContain(options.Items.OfType<BarMenuItem>(), m => m.Key == "SetClassicLayoutMode");
-	}
-
-	[AvaloniaFact]
-	public void Seq()
-	{
-		var (window, _, ribbon) = ShowRibbon();
-		var groups = new[] { "Clipboard", "Font", "Styles" }.Select(k => Group(ribbon, k)).ToArray();
-		var gal = Part<RibbonGallery>(ribbon);
-		var opt = Part<RibbonOptionsButton>(ribbon);
-		window.Click(opt);
-		this.output.WriteLine($"open={opt.IsOpen} n={opt.ItemCount} b={opt.Bounds} over={opt.TranslatePoint(new Point(5,5), window)}");
-		opt.Open();
-		this.output.WriteLine($"open={opt.IsOpen} n={opt.ItemCount}");
-		this.output.WriteLine(string.Join(",", opt.Items.Select(i => i is BarMenuItem m ? m.Label + m.Key : i?.ToString())));
-		var simp = opt.Items.OfType<BarMenuItem>().First(m => m.Key == "SetSimplifiedLayoutMode");
-		window.Click(simp);
-		Settle(window);
-		this.output.WriteLine($"mode={ribbon.LayoutMode} open={opt.IsOpen} h={ribbon.Bounds.Height}");
-		for (var w = 900; w >= 100; w -= 40)
-		{
-			window.Width = w;
-			Settle(window);
-			this.output.WriteLine($"{w}: {string.Join(",", groups.Select(g => g.VariantSize))} gal={gal.VariantSize}/{gal.CurrentStepIndex}/{gal.Bounds.Width} ovf={((RibbonTabItem)ribbon.Items[0]!).IsOverflowButtonVisible} {groups[2].Bounds.Width}");
-		}
-	}
-
-	[AvaloniaFact]
-	public void Dump()
-	{
-		var (window, _, ribbon) = ShowRibbon();
-		void Walk(Visual v, int d)
-		{
-			if (d > 30) return;
-			this.output.WriteLine($"{new string(' ', d)}{v.GetType().Name} {(v as Control)?.Name} {v.Bounds} vis={v.IsVisible} {(v as TextBlock)?.Text}");
-			foreach (var c in v.GetVisualChildren()) Walk(c, d + 1);
-		}
-		var cic = ribbon.GetVisualDescendants().OfType<RibbonContextualTabGroupItemsControl>().Single();
-		this.output.WriteLine($"ctx count={cic.ItemCount} c0={cic.ContainerFromIndex(0)} tab={((RibbonTabItem)ribbon.Items[2]!).ContextualTabGroup} root={BarControlService.GetRootBarControl(cic)}");
-		var gal = Part<RibbonGallery>(ribbon);
-		var panel = Part<RibbonGalleryPanel>(gal);
-		this.output.WriteLine($"gal {gal.Bounds} first={panel.FirstRowIndex} max={panel.MaxFirstRowIndex} down={gal.ScrollDownCommand.CanExecute(null)} up={gal.ScrollUpCommand.CanExecute(null)} h={ribbon.Bounds.Height} mh={gal.MaxItemsPresenterHeight}");
 	}
 }
