@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -18,13 +17,16 @@ using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
+/// <summary>
+/// The ribbon jobs through the example's ribbon in a ribbon window, and the rules they rest on.
+/// </summary>
 public class RibbonTests
 {
 	// Shows the example's ribbon in a ribbon window
-	private static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon(double width = 900)
+	private static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon()
 	{
 		var view = new ExampleRibbon();
-		var window = new RibbonWindow { Width = width, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
+		var window = new RibbonWindow { Width = 900, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
 		DockPanel.SetDock(view, Dock.Top);
 		window.ShowAndLayout();
 		Dispatcher.UIThread.RunJobs();
@@ -32,6 +34,7 @@ public class RibbonTests
 		return (window, view, view.Ribbon);
 	}
 
+	// The first descendant of a type (and name)
 	private static T Part<T>(Visual parent, string? name = null) where T : Visual
 		=> parent.GetVisualDescendants().OfType<T>().First(c => name is null || (c as Control)?.Name == name);
 
@@ -41,6 +44,7 @@ public class RibbonTests
 	private static RibbonGroup Group(Ribbon ribbon, string key)
 		=> ribbon.GetVisualDescendants().OfType<RibbonGroup>().Single(g => g.Key == key);
 
+	// Runs the queued jobs, render ticks and layout passes
 	private static void Settle(Window window)
 	{
 		for (var i = 0; i < 3; i++)
