@@ -2,11 +2,12 @@ using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Themes.Fluent;
 using QuaneniaSoftware.UI.Avalonia.Themes;
+using QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm;
 
 namespace Example;
 
 /// <summary>
-/// The example application: the Fluent theme with the QuaneniaSoftware <see cref="ModernTheme"/> on top.
+/// The example application: the Fluent theme with the QuaneniaSoftware <see cref="ModernTheme"/> on top, and the bar view-model templates.
 /// </summary>
 public class App : Application
 {
@@ -14,6 +15,7 @@ public class App : Application
 	{
 		this.Styles.Add(new FluentTheme());
 		this.Styles.Add(new ModernTheme());
+		this.Styles.Add(new BarsMvvmResources());
 	}
 
 	public override void OnFrameworkInitializationCompleted()

@@ -10,7 +10,6 @@ using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Media;
 using Avalonia.Styling;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
-using QuaneniaSoftware.UI.Avalonia.Markup;
 
 namespace QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm
 {

@@ -20,7 +20,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm
 {
     public partial class BarsMvvmResources: global::Avalonia.Styling.Styles
     {
-        private class XamlClosure_1
+        private partial class XamlClosure_1
         {
             public static object Build_32(IServiceProvider P_0)
             {

@@ -1,0 +1,92 @@
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Example;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
+using Xunit;
+
+namespace QuaneniaSoftware.Avalonia.Tests;
+
+/// <summary>
+/// A ribbon built from bar view models through the app's <c>BarsMvvmResources</c> and the example's template selector.
+/// </summary>
+public class BarsMvvmTests
+{
+	private static T Part<T>(Visual parent, string name) where T : Control
+		=> parent.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
+
+	// Runs the queued jobs and layout passes
+	private static void Settle(Window window)
+	{
+		for (var i = 0; i < 3; i++)
+		{
+			Dispatcher.UIThread.RunJobs();
+			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+			window.UpdateLayout();
+		}
+	}
+
+	[AvaloniaFact]
+	public void Ribbon_bound_to_view_models_shows_their_bar_controls_and_follows_their_changes()
+	{
+		var gallery = new BarGalleryViewModel { Items = { "Red", "Green", "Blue" } };
+		var track = new BarSplitToggleButtonViewModel { Label = "Track", Items = { gallery } };
+		var review = new RibbonTabViewModel { Label = "Review", Items = { new RibbonGroup { Label = "Tracking", ItemsSource = new object[] { track } } } };
+		var tabRow = new RibbonTabRowToolBarViewModel { Items = { new BarButton { Key = "Share", Label = "Share" } } };
+		var qat = new RibbonQuickAccessToolBarViewModel { Items = { new BarButton { Key = "Save", Label = "Save" } }, CommonItems = { new BarButton { Key = "Undo", Label = "Undo" } } };
+		var ribbon = new Ribbon
+		{
+			ItemContainerTemplateSelector = new ViewModelTemplateSelector(),
+			ItemsSource = new[] { review },
+			TabRowToolBarContent = tabRow,
+			QuickAccessToolBarContent = qat,
+		};
+		var window = new Window { Width = 900, Height = 500, Content = ribbon }.ShowAndLayout();
+		Settle(window);
+
+		var tab = ribbon.GetVisualDescendants().OfType<RibbonTabItem>().Single();
+		Assert.Equal("Review", tab.Label);
+		var header = ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single();
+		Assert.Equal("Review", BarControlService.GetLabel(header));
+		var button = tab.GetVisualDescendants().OfType<BarSplitToggleButton>().Single();
+		Assert.Equal("Track", button.Label);
+		Assert.True(button.IsEffectivelyVisible);
+		var toolBar = Assert.IsType<RibbonTabRowToolBar>(ribbon.TabRowToolBar);
+		Assert.True(toolBar.IsEffectivelyVisible);
+		Assert.Single(toolBar.GetVisualDescendants().OfType<BarButton>(), b => b.Label == "Share");
+		var quick = ribbon.QuickAccessToolBar;
+		Assert.Same(qat, quick.DataContext);
+		Assert.Same(qat.CommonItems, quick.CommonItems);
+		Assert.True(quick.IsCustomizeButtonVisible);
+		Assert.Equal("Save", BarControlService.GetKey((AvaloniaObject)quick.Items.Single()!));
+
+		review.Label = "Changes";
+		track.Label = "Track changes";
+		tabRow.IsVisible = false;
+		qat.IsCustomizeButtonVisible = false;
+		Settle(window);
+		Assert.Equal("Changes", BarControlService.GetLabel(header));
+		Assert.Equal("Track changes", button.Label);
+		Assert.False(toolBar.IsVisible);
+		Assert.False(quick.IsCustomizeButtonVisible);
+
+		// A user's toggle and gallery choice go back to the view models
+		window.Click(Part<Border>(button, "PART_Main"));
+		Assert.True(track.IsChecked);
+		window.Click(Part<Border>(button, "PART_PopupToggle"));
+		Assert.True(button.IsOpen);
+		var menuGallery = button.GetLogicalDescendants().OfType<BarMenuGallery>().Single();
+		Assert.Same(gallery, menuGallery.DataContext);
+		var items = menuGallery.GetVisualDescendants().OfType<BarGalleryItem>().ToArray();
+		Assert.Equal(new[] { "Red", "Green", "Blue" }, items.Select(i => i.Content));
+		window.Click(items[1]);
+		Assert.Equal("Green", gallery.SelectedItem);
+	}
+}
