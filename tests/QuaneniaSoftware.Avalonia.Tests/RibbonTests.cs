@@ -61,7 +61,7 @@ public class RibbonTests
 		var (window, _, ribbon) = ShowRibbon();
 
 		Assert.Single(window.GetVisualDescendants().OfType<RibbonQuickAccessToolBarHost>());
-		Assert.Equal(new[] { "Home", "Insert" }, ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Where(h => h.IsEffectivelyVisible)
+		Assert.Equal(new[] { "Home", "Insert", "Review" }, ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Where(h => h.IsEffectivelyVisible)
 			.Select(h => BarControlService.GetLabel(h)));
 		Assert.Equal(0, ribbon.SelectedIndex);
 		var clipboard = Group(ribbon, "Clipboard");
