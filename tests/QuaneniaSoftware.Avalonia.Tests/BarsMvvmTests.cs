@@ -1,6 +1,7 @@
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
@@ -9,6 +10,7 @@ using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
 using Xunit;
 
@@ -88,5 +90,37 @@ public class BarsMvvmTests
 		Assert.Equal(new[] { "Red", "Green", "Blue" }, items.Select(i => i.Content));
 		window.Click(items[1]);
 		Assert.Equal("Green", gallery.SelectedItem);
+	}
+
+	[AvaloniaFact]
+	public void Each_template_builds_a_new_control_whose_tag_and_visibility_follow_its_view_model()
+	{
+		var template = Assert.IsAssignableFrom<IDataTemplate>(new BarsMvvmResources().Resources[typeof(RibbonTabRowToolBarViewModel)]);
+		var viewModel = new RibbonTabRowToolBarViewModel { Tag = "first" };
+		Assert.True(template.Match(viewModel));
+		var toolBar = Assert.IsType<RibbonTabRowToolBar>(template.Build(viewModel));
+		Assert.NotSame(toolBar, template.Build(viewModel));
+
+		toolBar.DataContext = viewModel;
+		Assert.Equal("first", toolBar.Tag);
+		viewModel.Tag = "second";
+		viewModel.IsVisible = false;
+		Assert.Equal("second", toolBar.Tag);
+		Assert.False(toolBar.IsVisible);
+	}
+
+	[AvaloniaFact]
+	public void Items_without_a_view_model_template_keep_their_own_containers()
+	{
+		var ribbon = new Ribbon
+		{
+			ItemContainerTemplateSelector = new ViewModelTemplateSelector(),
+			ItemsSource = new object[] { new RibbonTabItem { Label = "Home" }, new RibbonTabViewModel { Label = "Review" }, "Plain" },
+		};
+		var window = new Window { Width = 900, Height = 500, Content = ribbon }.ShowAndLayout();
+		Settle(window);
+
+		var tabs = ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Select(h => BarControlService.GetLabel(h)).ToArray();
+		Assert.Equal(new[] { "Home", "Review", null }, tabs);
 	}
 }
