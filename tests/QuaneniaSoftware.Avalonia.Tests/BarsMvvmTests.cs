@@ -10,8 +10,8 @@ using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
+using QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -21,6 +21,7 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 /// </summary>
 public class BarsMvvmTests
 {
+	// The named template part of a control
 	private static T Part<T>(Visual parent, string name) where T : Control
 		=> parent.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using Avalonia.Data.Core;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
@@ -7,7 +8,7 @@ namespace CompiledAvaloniaXaml;
 /// <summary>The property infos of the view-model properties that this assembly's compiled bindings read.</summary>
 internal static class XamlIlHelpers
 {
-	private static IPropertyInfo Info<TOwner, TValue>(string name, System.Func<TOwner, TValue> get, System.Action<TOwner, TValue>? set = null)
+	private static IPropertyInfo Info<TOwner, TValue>(string name, Func<TOwner, TValue> get, Action<TOwner, TValue>? set = null)
 		=> new ClrPropertyInfo(name, o => get((TOwner)o), set is null ? null : (o, v) => set((TOwner)o, (TValue)v!), typeof(TValue));
 
 	/// <summary><see cref="RibbonQuickAccessToolBarViewModel.CommonItems"/>.</summary>
