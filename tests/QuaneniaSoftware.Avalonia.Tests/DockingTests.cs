@@ -150,7 +150,8 @@ public class DockingTests
 		var tab = site.Window.GetVisualDescendants().OfType<AutoHideTabGroup>().Single();
 		Assert.Contains(tab, Part<AutoHideTabStrip>(site.DockSite, "PART_AutoHideTabStripLeft").GetVisualDescendants());
 
-		site.Window.Click(tab);
+		site.DockSite.PrimaryDockHost.AutoHideLeftContainers.Single().DockCommand.Execute(null);
+		site.Window.UpdateLayout();
 		Assert.Equal(DockingWindowState.Docked, site.Solution.GetStateValue());
 		Assert.Same(site.Tools, site.Solution.ParentContainer);
 		Assert.Equal(new DockingWindow[] { site.Solution, site.Properties }, site.Tools.Windows);

@@ -8,6 +8,8 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Media;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
@@ -33,6 +35,8 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	private WindowState windowState;
 	private bool isLayoutUpdatePending;
 	private bool isChildChangeSuppressed;
+	private AutoHidePopupController autoHidePopupController;
+	private ToolWindowSplitter autoHideSplitter;
 	private EventHandler stateChanged, siteChanged, panelsChanged, windowStateChanged, guidesChanged;
 
 	#region Constructors
@@ -270,11 +274,59 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// <summary>Whether the auto-hide popup must stay open (focus inside).</summary>
 	internal bool JTp() => this.AutoHidePopup?.IsKeyboardFocusWithin ?? false;
 
-	/// <summary>Opens the auto-hide popup for the tool window.</summary>
-	internal void LSk(ToolWindow toolWindow) => this.AutoHidePopupToolWindow = toolWindow;
+	/// <summary>The timer of the auto-hide popup (hover and click on the edge tabs, pointer over the popup).</summary>
+	internal AutoHidePopupController GetAutoHidePopupController() => this.autoHidePopupController ??= new AutoHidePopupController(this);
 
-	/// <summary>Closes the auto-hide popup.</summary>
-	internal void CloseAutoHidePopup(bool focusSite, bool animate) => this.AutoHidePopupToolWindow = null;
+	/// <summary>
+	/// Opens the auto-hide popup for the tool window: its container slides out from its edge at
+	/// <see cref="ToolWindow.ContainerAutoHideSize"/>, with a splitter on the inner side that resizes it.
+	/// </summary>
+	internal void LSk(ToolWindow toolWindow)
+	{
+		if (toolWindow?.mIv is not ToolWindowContainer container || this.bSX(container) is not Dock side || this.AutoHidePopup is not Border popup)
+			return;
+
+		this.CloseAutoHidePopup(false, false);
+		var horizontal = side is Dock.Left or Dock.Right;
+		var splitter = new Border { Background = Brushes.Transparent, Cursor = new Cursor(horizontal ? StandardCursorType.SizeWestEast : StandardCursorType.SizeNorthSouth) };
+		var panel = new DockPanel { Background = Brushes.Transparent };
+		DockPanel.SetDock(splitter, (Dock)(((int)side + 2) % 4));
+		panel.Children.Add(splitter);
+		panel.Children.Add(container);
+		var size = container.GetAutoHideContainerSize();
+		if (horizontal)
+			(splitter.Width, panel.Width) = (this.SplitterSize, size.Width + this.SplitterSize);
+		else
+			(splitter.Height, panel.Height) = (this.SplitterSize, size.Height + this.SplitterSize);
+
+		popup.HorizontalAlignment = side == Dock.Left ? HorizontalAlignment.Left : side == Dock.Right ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
+		popup.VerticalAlignment = side == Dock.Top ? VerticalAlignment.Top : side == Dock.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
+		popup.Child = panel;
+		popup.IsVisible = true;
+		var element = new SplitterElement
+		{
+			Control = splitter,
+			ElementBefore = side is Dock.Left or Dock.Top ? container : null,
+			ElementAfter = side is Dock.Right or Dock.Bottom ? container : null,
+			Orientation = horizontal ? Orientation.Horizontal : Orientation.Vertical,
+		};
+		this.autoHideSplitter = new ToolWindowSplitter(this, element, side, true, true);
+		this.AutoHidePopupToolWindow = toolWindow;
+	}
+
+	/// <summary>Closes the auto-hide popup (its container leaves it).</summary>
+	internal void CloseAutoHidePopup(bool focusSite, bool animate)
+	{
+		if (this.AutoHidePopup is Border popup)
+		{
+			(popup.Child as Panel)?.Children.Clear();
+			popup.Child = null;
+			popup.IsVisible = false;
+		}
+
+		this.autoHideSplitter = null;
+		this.AutoHidePopupToolWindow = null;
+	}
 
 	#endregion // Auto-hide
 
@@ -409,6 +461,11 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 		base.OnApplyTemplate(e);
 		this.childPresenter = e.NameScope.Find<Control>("PART_ChildPresenter");
 		this.AutoHidePopup = e.NameScope.Find<Control>("PART_AutoHidePopup");
+		if (this.AutoHidePopup is { } popup)
+		{
+			popup.PointerEntered += (_, _) => this.GetAutoHidePopupController().BeginAutoHide(this.AutoHidePopupToolWindow, false);
+			popup.PointerExited += (_, _) => this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, false);
+		}
 		string[] sides = ["Left", "Top", "Right", "Bottom"];
 		for (var i = 0; i < 4; i++)
 		{

@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+using Xunit;
+
+namespace QuaneniaSoftware.Avalonia.Tests;
+
+public class DockingAutoHideMdiTests
+{
+	#region Helpers
+
+	private sealed record Site(Window Window, DockSite DockSite, ToolWindowContainer Tools, ToolWindow Solution, ToolWindow Properties, TabbedMdiHost Mdi, DocumentWindow[] Docs);
+
+	/// <summary>A dock site as the example builds it: a tool container beside a workspace of four documents.</summary>
+	private static Site ShowSite()
+	{
+		ToolWindow Tool(string title) => new() { Title = title, Content = new TextBox { Text = title } };
+		var docs = Enumerable.Range(1, 4).Select(i => new DocumentWindow { Title = "Doc" + i, Content = new TextBox { Text = "Doc" + i } }).ToArray();
+		var (solution, properties) = (Tool("Solution"), Tool("Properties"));
+		var tools = new ToolWindowContainer { Windows = { solution, properties } };
+		var container = new TabbedMdiContainer();
+		foreach (var doc in docs)
+			container.Windows.Add(doc);
+		var mdi = new TabbedMdiHost { Child = container };
+		var dockSite = new DockSite { Content = new SplitContainer { Children = { tools, new Workspace { Content = mdi } } }, AutoHidePopupOpenDelay = 100, AutoHidePopupCloseDelay = 100 };
+		var window = new Window { Width = 800, Height = 500, Content = dockSite }.ShowAndLayout();
+		return new Site(window, dockSite, tools, solution, properties, mdi, docs);
+	}
+
+	private static T Part<T>(Visual root, string name) where T : Control
+		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
+
+	private static Point Center(Visual target, Visual relativeTo)
+		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
+
+	/// <summary>Runs the dispatcher (its timers included) until the condition holds; returns it.</summary>
+	private static bool WaitFor(Func<bool> condition)
+	{
+		for (var i = 0; i < 50 && !condition(); i++)
+		{
+			var frame = new DispatcherFrame();
+			DispatcherTimer.RunOnce(() => frame.Continue = false, TimeSpan.FromMilliseconds(20));
+			Dispatcher.UIThread.PushFrame(frame);
+		}
+
+		return condition();
+	}
+
+	private static ContentControl AutoHideTab(Window window, string title)
+		=> window.GetVisualDescendants().OfType<AutoHideTabGroup>().SelectMany(x => x.GetVisualDescendants().OfType<ContentControl>()).First(x => x.Content as string == title);
+
+	private static TabbedMdiContainer[] Groups(Site site)
+		=> site.Mdi.GetVisualDescendants().OfType<TabbedMdiContainer>().Where(x => x.Windows.Count > 0).ToArray();
+
+	#endregion // Helpers
+
+	#region Jobs
+
+	[AvaloniaFact]
+	public void Auto_hidden_tools_slide_out_from_their_edge_tab_resize_by_the_splitter_and_dock_back()
+	{
+		var site = ShowSite();
+		site.Window.Click(Part<Button>(site.Tools, "PART_ToggleAutoHideButton"));
+		var host = site.DockSite.PrimaryDockHost;
+		var container = host.AutoHideLeftContainers.Single();
+		Assert.Equal(DockingWindowState.AutoHide, site.Solution.GetStateValue());
+
+		// Hovering the tab opens the popup after the delay; the container slides out from the left edge
+		var tab = AutoHideTab(site.Window, "Properties");
+		site.Window.MouseMove(Center(tab, site.Window));
+		Assert.False(host.IsAutoHidePopupOpen);
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Properties));
+		site.Window.UpdateLayout();
+		var popup = host.AutoHidePopup;
+		Assert.True(popup.IsVisible && container.IsEffectivelyVisible);
+		Assert.Equal(site.Properties.ContainerAutoHideSize.Width + host.SplitterSize, popup.Bounds.Width);
+		Assert.Equal(HorizontalAlignment.Left, popup.HorizontalAlignment);
+
+		// The splitter on its inner edge resizes it and remembers the size
+		var splitter = popup.GetVisualDescendants().OfType<Border>().First(x => x.Cursor is not null);
+		var start = Center(splitter, site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		site.Window.MouseMove(start + new Point(60, 0));
+		site.Window.MouseUp(start + new Point(60, 0), MouseButton.Left);
+		site.Window.UpdateLayout();
+		Assert.Equal(310, site.Properties.ContainerAutoHideSize.Width);
+		Assert.Equal(310 + host.SplitterSize, popup.Bounds.Width);
+
+		// Leaving the popup closes it after the delay
+		site.Window.MouseMove(new Point(700, 400));
+		Assert.True(WaitFor(() => !host.IsAutoHidePopupOpen));
+		Assert.False(popup.IsVisible);
+
+		// A click opens it too; the Dock command puts the windows back where they were
+		site.Window.Click(AutoHideTab(site.Window, "Solution"));
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Solution));
+		container.DockCommand.Execute(null);
+		Assert.False(host.IsAutoHidePopupOpen);
+		Assert.Same(site.Tools, site.Solution.ParentContainer);
+		Assert.Equal(DockingWindowState.Docked, site.Properties.GetStateValue());
+		Assert.Empty(host.AutoHideLeftContainers.SelectMany(x => x.Windows));
+	}
+
+	#endregion // Jobs
+}
