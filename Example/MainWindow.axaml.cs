@@ -1,6 +1,8 @@
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Layout;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 
 namespace Example;
 
@@ -19,4 +21,12 @@ public partial class MainWindow : Window
 		foreach (var window in this.DockSite.ToolWindows.Where(x => !x.IsOpen).ToArray())
 			window.Open();
 	}
+
+	private void OnArrangeClick(object? sender, RoutedEventArgs e) => this.DockSite.ArrangeDocumentsInGrid(Orientation.Horizontal, 2);
+
+	private void OnConsolidateClick(object? sender, RoutedEventArgs e) => this.DockSite.ConsolidateMdiDocuments();
+
+	// Swapping the workspace's MDI host moves the documents into classic windows and back into tabs
+	private void OnClassicMdiChanged(object? sender, RoutedEventArgs e)
+		=> this.Workspace.Content = ((CheckBox)sender!).IsChecked == true ? new StandardMdiHost() : new TabbedMdiHost();
 }

@@ -8,6 +8,7 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Xunit;
@@ -110,5 +111,84 @@ public class DockingAutoHideMdiTests
 		Assert.Empty(host.AutoHideLeftContainers.SelectMany(x => x.Windows));
 	}
 
+	[AvaloniaFact]
+	public void Documents_split_into_a_grid_of_tab_groups_move_between_them_and_merge_back()
+	{
+		var site = ShowSite();
+		site.DockSite.ArrangeDocumentsInGrid(Orientation.Horizontal, 4);
+		site.Window.UpdateLayout();
+		var groups = Groups(site);
+		Assert.Equal(4, groups.Length);
+		Assert.All(groups, x => Assert.True(x.IsEffectivelyVisible && x.Bounds.Width > 0));
+		Assert.Equal(site.Docs, groups.Select(x => x.Windows.Single()));
+
+		// The first document's tab menu moves it into the next group
+		var tab = groups[0].GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First();
+		var point = Center(tab, site.Window);
+		site.Window.MouseDown(point, MouseButton.Right);
+		site.Window.MouseUp(point, MouseButton.Right);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.Click(site.Window.GetVisualDescendants().OfType<MenuItem>().First(x => x.Name == "MoveToNextTabGroup"));
+		site.Window.UpdateLayout();
+		Assert.Equal(3, Groups(site).Length);
+		Assert.Same(groups[1], site.Docs[0].ParentContainer);
+
+		site.DockSite.ConsolidateMdiDocuments();
+		site.Window.UpdateLayout();
+		var group = Assert.Single(Groups(site));
+		Assert.Same(group, site.Mdi.Child);
+		Assert.Equal(4, group.Windows.Count);
+	}
+
+	[AvaloniaFact]
+	public void A_standard_mdi_host_shows_the_documents_as_windows_that_activate_and_close_them()
+	{
+		var site = ShowSite();
+		var workspace = (Workspace)site.Mdi.Parent!;
+		var host = new StandardMdiHost();
+		workspace.Content = host;
+		site.Window.UpdateLayout();
+		var windows = host.GetVisualDescendants().OfType<WindowControl>().ToArray();
+		Assert.Equal(new[] { "Doc1", "Doc2", "Doc3", "Doc4" }, windows.Select(x => x.Title));
+		Assert.IsType<StandardMdiPanel>(windows[0].GetVisualParent());
+		Assert.Equal(DockingWindowState.Document, site.Docs[0].GetStateValue());
+		Assert.Equal(24, windows[1].Bounds.Left);
+
+		site.Window.Click(site.Docs[3].Content as Control);
+		Assert.Same(site.Docs[3], site.DockSite.ActiveWindow);
+		Assert.True(windows[3].ZIndex > windows[2].ZIndex);
+
+		windows[2].Close();
+		site.Window.UpdateLayout();
+		Assert.False(site.Docs[2].IsOpen);
+		Assert.Equal(3, host.GetVisualDescendants().OfType<WindowControl>().Count());
+
+		// Back to tabs: the open documents move with the host
+		workspace.Content = new TabbedMdiHost();
+		site.Window.UpdateLayout();
+		Assert.Equal(3, ((TabbedMdiHost)workspace.Content).GetDocuments().Count);
+	}
+
 	#endregion // Jobs
+
+	#region Rules
+
+	[AvaloniaFact]
+	public void The_grid_has_at_most_the_square_root_of_the_documents_and_the_maximum_groups_along_the_orientation()
+	{
+		var site = ShowSite();
+		site.DockSite.ArrangeDocumentsInGrid(Orientation.Vertical, 4);
+		var outer = Assert.IsType<SplitContainer>(site.Mdi.Child);
+		Assert.Equal(Orientation.Vertical, outer.Orientation);
+		Assert.Equal(new[] { 2, 2 }, outer.Children.OfType<SplitContainer>().Select(x => x.Children.Count));
+		Assert.All(outer.Children.OfType<SplitContainer>(), x => Assert.Equal(Orientation.Horizontal, x.Orientation));
+
+		site.DockSite.ConsolidateMdiDocuments();
+		site.DockSite.ArrangeDocumentsInGrid(Orientation.Horizontal, 1);
+		site.Window.UpdateLayout();
+		Assert.Equal(4, Groups(site).Length);
+		Assert.Single(Groups(site).Select(x => x.Bounds.Left).Distinct());
+	}
+
+	#endregion // Rules
 }

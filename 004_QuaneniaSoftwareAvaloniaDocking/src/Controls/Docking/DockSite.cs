@@ -456,6 +456,17 @@ public class DockSite : TemplatedControl, IDockNode
 		if (window is ToolWindow toolWindow)
 			Add("AutoHide", "_Auto Hide", new Input.DelegateCommand<object>(_ => manager.AutoHideTool(toolWindow, null), _ => toolWindow.CanAutoHideResolved && state == DockingWindowState.Docked && !isFloating));
 		Add("DockAsDocument", "Dock as Documen_t", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, null), _ => state != DockingWindowState.Document && this.amj is not null));
+		if (window is DocumentWindow && window.ORp is TabbedMdiContainer group && group.MdiHost is TabbedMdiHost mdiHost)
+		{
+			// Tab groups: move the document to the previous or next group, split all into a grid, merge them back
+			var groups = DockTreeHelper.GetDescendantNodes<TabbedMdiContainer>(mdiHost, x => x.ContainsDockingWindows).Select(x => x.GetNode()).ToList();
+			var index = groups.IndexOf(group);
+			Add("MoveToPreviousTabGroup", "Move to P_revious Tab Group", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, groups[index - 1]), _ => index > 0));
+			Add("MoveToNextTabGroup", "Move to Ne_xt Tab Group", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, groups[index + 1]), _ => index >= 0 && index < groups.Count - 1));
+			Add("ArrangeDocumentsInGrid", "Arrange in _Grid", new Input.DelegateCommand<object>(_ => this.ArrangeDocumentsInGrid(Orientation.Horizontal, int.MaxValue), _ => mdiHost.GetDocuments().Count > 1));
+			Add("ConsolidateMdiDocuments", "_Merge Tab Groups", new Input.DelegateCommand<object>(_ => this.ConsolidateMdiDocuments(), _ => groups.Count > 1));
+		}
+
 		items.Add(MenuFactory.Current.CreateMenuSeparator());
 		Add("Close", "_Close", new Input.DelegateCommand<object>(_ => manager.Close(window, CloseOptions.UserInitiated, false, true), _ => window.CanCloseResolved));
 
@@ -463,6 +474,16 @@ public class DockSite : TemplatedControl, IDockNode
 	}
 
 	#endregion // Event Raisers
+
+	#region Tabbed MDI
+
+	/// <summary>Splits the documents of each tabbed MDI host into a grid of tab groups, at most <paramref name="maxGroupCount"/> along <paramref name="orientation"/>.</summary>
+	public void ArrangeDocumentsInGrid(Orientation orientation, int maxGroupCount) => this.GetLayoutManager().ArrangeDocumentsInGrid(orientation, maxGroupCount);
+
+	/// <summary>Merges the tab groups of each tabbed MDI host back into one.</summary>
+	public void ConsolidateMdiDocuments() => this.GetLayoutManager().ConsolidateMdiDocuments();
+
+	#endregion // Tabbed MDI
 
 	#region Floating and Drag
 

@@ -7,4 +7,6 @@ public enum DockingMenuKind
 	ToolWindowContainerTabContextMenu,
 	/// <summary>The overflow menu of a tool container's tabs.</summary>
 	ToolWindowContainerOverflowMenu,
+	/// <summary>The context menu of a document tab.</summary>
+	DocumentWindowTabContextMenu,
 }

@@ -24,14 +24,26 @@ public class TabbedMdiContainer : DockingWindowContainerBase, DockGroupContainer
 	[Content]
 	public ObservableCollection<DockingWindow> Windows => this.WindowsCore;
 
-	/// <summary>The MDI host of the container.</summary>
-	internal DockTabGroup MdiHost => this.FindLogicalAncestorOfType<TabbedMdiHost>();
+	/// <summary>The MDI host of the container (tabbed, or a classic host whose documents it keeps).</summary>
+	internal DockTabGroup MdiHost => this.GetLogicalAncestors().OfType<DockTabGroup>().FirstOrDefault();
 
 	/// <inheritdoc />
 	DockTabGroup DockGroupContainer.MdiHost => this.MdiHost;
 
 	/// <inheritdoc />
 	protected override void UpdateIsTabStripVisible() => this.IsTabStripVisible = true;
+
+	/// <inheritdoc />
+	protected override void OnTabControlMenuOpening(AdvancedTabControlMenuEventArgs e)
+	{
+		// A document tab's context menu is the docking menu of its document
+		if (this.DockSite is not { } dockSite || e.TabItem?.Content is not DocumentWindow window)
+			return;
+
+		var args = new DockingMenuEventArgs(DockingMenuKind.DocumentWindowTabContextMenu) { Menu = dockSite.CreateDockingMenu(window), Window = window };
+		dockSite.RaiseDockingMenu(args);
+		e.Menu = args.Cancel ? null : args.Menu;
+	}
 
 	/// <inheritdoc />
 	protected override AutomationPeer OnCreateAutomationPeer() => new TabbedMdiContainerAutomationPeer(this);

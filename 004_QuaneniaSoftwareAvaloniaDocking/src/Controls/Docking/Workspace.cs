@@ -39,5 +39,15 @@ public class Workspace : ContentControl, ContainerDockNode
 	internal void SetDockHost(DockHost dockHost) => this.assignedDockHost = dockHost;
 
 	/// <inheritdoc />
+	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+	{
+		base.OnPropertyChanged(change);
+
+		// Swapping the MDI host moves the documents to the new one
+		if (change.Property == ContentProperty && change.OldValue is DockTabGroup source && change.NewValue is DockTabGroup target && this.DockHost?.DockSite is { } dockSite)
+			dockSite.GetLayoutManager().TransferWindows(this.DockHost, source, target);
+	}
+
+	/// <inheritdoc />
 	protected override AutomationPeer OnCreateAutomationPeer() => new WorkspaceAutomationPeer(this);
 }
