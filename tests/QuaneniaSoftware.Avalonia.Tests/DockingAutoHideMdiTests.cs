@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
@@ -167,6 +169,69 @@ public class DockingAutoHideMdiTests
 		workspace.Content = new TabbedMdiHost();
 		site.Window.UpdateLayout();
 		Assert.Equal(3, ((TabbedMdiHost)workspace.Content).GetDocuments().Count);
+	}
+
+	[AvaloniaFact]
+	public void Ctrl_tab_opens_the_switcher_tab_moves_its_selection_and_releasing_ctrl_activates_the_window()
+	{
+		var site = ShowSite();
+		site.Window.Click(site.Docs[0].Content as Control);
+		Assert.Same(site.Docs[0], site.DockSite.ActiveWindow);
+
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		var switcher = site.DockSite.GetOpenSwitcher();
+		Assert.NotNull(switcher);
+		var items = switcher!.GetGrid().Children.OfType<StandardSwitcherItem>().ToArray();
+		Assert.Equal(new[] { "Solution", "Properties", "Doc1", "Doc2", "Doc3", "Doc4" }, items.Select(x => ((DockingWindow)x.Content!).Title));
+		Assert.Equal(new[] { 0, 0, 1, 1, 1, 1 }, items.Select(Grid.GetColumn));
+		Assert.True(items[3].IsSelected && items[3].IsEffectivelyVisible);
+		Assert.Same(site.Docs[0], site.DockSite.ActiveWindow);
+
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.Tab, null);
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		Assert.Equal(new[] { 4 }, items.Select((x, i) => (x, i)).Where(x => x.x.IsSelected).Select(x => x.i));
+
+		site.Window.KeyRelease(Key.LeftCtrl, RawInputModifiers.None, PhysicalKey.ControlLeft, null);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Null(site.DockSite.GetOpenSwitcher());
+		Assert.Same(site.Docs[2], site.DockSite.ActiveWindow);
+		Assert.Same(site.Docs[2], ((TabbedMdiContainer)site.Docs[2].ParentContainer!).SelectedWindow);
+
+		// Esc closes it without a change; the selection wraps around
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.Tab, null);
+		Assert.True(site.DockSite.GetOpenSwitcher()!.GetGrid().Children.OfType<StandardSwitcherItem>().ElementAt(1).IsSelected is false);
+		site.Window.KeyPress(Key.Escape, RawInputModifiers.Control, PhysicalKey.Escape, null);
+		Assert.Null(site.DockSite.GetOpenSwitcher());
+		Assert.Same(site.Docs[2], site.DockSite.ActiveWindow);
+	}
+
+	[AvaloniaFact]
+	public void Automation_peers_list_the_auto_hide_tabs_popup_switcher_items_and_classic_documents()
+	{
+		var site = ShowSite();
+		site.Tools.AutoHideCommand.Execute(null);
+		site.Properties.Activate();
+		Dispatcher.UIThread.RunJobs();
+		var hostPeer = ControlAutomationPeer.CreatePeerForElement(site.DockSite.PrimaryDockHost);
+		var children = hostPeer.GetChildren();
+		Assert.Contains(children, x => x.GetClassName() == nameof(AutoHideTabGroup));
+		Assert.Contains(children, x => ((ControlAutomationPeer)x).Owner == site.DockSite.PrimaryDockHost.AutoHidePopup);
+
+		site.Window.Click(site.Docs[0].Content as Control);
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		var switcherPeer = ControlAutomationPeer.CreatePeerForElement(site.DockSite.GetOpenSwitcher()!);
+		var itemPeers = switcherPeer.GetChildren();
+		Assert.Equal("Solution", itemPeers[0].GetName());
+		var selected = Assert.Single(switcherPeer.GetProvider<ISelectionProvider>()!.GetSelection());
+		((IInvokeProvider)selected).Invoke();
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(((StandardSwitcherItem)((ControlAutomationPeer)selected).Owner).Content, site.DockSite.ActiveWindow);
+
+		var host = new StandardMdiHost();
+		((Workspace)site.Mdi.Parent!).Content = host;
+		site.Window.UpdateLayout();
+		Assert.Equal(new[] { "Doc1", "Doc2", "Doc3", "Doc4" }, ControlAutomationPeer.CreatePeerForElement(host).GetChildren().Select(x => ((DockingWindow)((ControlAutomationPeer)x).Owner).Title).Order());
 	}
 
 	#endregion // Jobs

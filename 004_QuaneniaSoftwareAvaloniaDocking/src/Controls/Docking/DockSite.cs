@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 /// The root of a docking layout: its content (a split container of tool containers and a workspace) goes into the
 /// primary <see cref="DockHost"/> of its template; it keeps the registry of windows and raises the docking events.
 /// </summary>
-public class DockSite : TemplatedControl, IDockNode
+public partial class DockSite : TemplatedControl, IDockNode
 {
 	private readonly List<DockHost> floatingDockHosts = new();
 	private readonly List<FloatingWindowControl> floatingWindows = new();
