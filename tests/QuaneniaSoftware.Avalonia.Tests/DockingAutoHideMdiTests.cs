@@ -46,9 +46,9 @@ public class DockingAutoHideMdiTests
 		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
 
 	/// <summary>Runs the dispatcher (its timers included) until the condition holds; returns it.</summary>
-	private static bool WaitFor(Func<bool> condition)
+	private static bool WaitFor(Func<bool> condition, int frames = 50)
 	{
-		for (var i = 0; i < 50 && !condition(); i++)
+		for (var i = 0; i < frames && !condition(); i++)
 		{
 			var frame = new DispatcherFrame();
 			DispatcherTimer.RunOnce(() => frame.Continue = false, TimeSpan.FromMilliseconds(20));
@@ -237,6 +237,34 @@ public class DockingAutoHideMdiTests
 	#endregion // Jobs
 
 	#region Rules
+
+	[AvaloniaFact]
+	public void The_popup_opens_on_hover_only_if_the_site_allows_it_leaving_early_cancels_it_and_a_suppressed_popup_stays_open()
+	{
+		var site = ShowSite();
+		site.Tools.AutoHideCommand.Execute(null);
+		var host = site.DockSite.PrimaryDockHost;
+		var controller = host.GetAutoHidePopupController();
+
+		// Leaving the tab before the open delay cancels the opening
+		controller.BeginAutoHide(site.Solution, false);
+		controller.EndAutoHide(site.Solution, false);
+		Assert.False(WaitFor(() => host.IsAutoHidePopupOpen, 10));
+
+		// Without hover opening, only a forced (clicked) request opens it
+		site.DockSite.AutoHidePopupOpensOnMouseHover = false;
+		controller.BeginAutoHide(site.Solution, false);
+		Assert.False(WaitFor(() => host.IsAutoHidePopupOpen, 10));
+		controller.BeginAutoHide(site.Solution, true);
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Solution));
+
+		// Suppressed (while interacting) it outlasts the close delay; resumed, it closes
+		controller.EndAutoHide(site.Solution, true);
+		controller.SuppressAutoHide();
+		Assert.False(WaitFor(() => !host.IsAutoHidePopupOpen, 10));
+		controller.ResumeAutoHide();
+		Assert.True(WaitFor(() => !host.IsAutoHidePopupOpen));
+	}
 
 	[AvaloniaFact]
 	public void The_grid_has_at_most_the_square_root_of_the_documents_and_the_maximum_groups_along_the_orientation()
