@@ -264,6 +264,16 @@ public class DockingAutoHideMdiTests
 		Assert.False(WaitFor(() => !host.IsAutoHidePopupOpen, 10));
 		controller.ResumeAutoHide();
 		Assert.True(WaitFor(() => !host.IsAutoHidePopupOpen));
+
+		// Focus inside keeps it open when the pointer leaves; focus elsewhere closes it
+		controller.BeginAutoHide(site.Solution, true);
+		Assert.True(WaitFor(() => host.IsAutoHidePopupOpen));
+		site.Window.UpdateLayout();
+		site.Window.Click((Control)site.Solution.Content!);
+		site.Window.MouseMove(new Point(700, 400));
+		Assert.False(WaitFor(() => !host.IsAutoHidePopupOpen, 10));
+		site.Window.Click((Control)site.Docs[0].Content!);
+		Assert.True(WaitFor(() => !host.IsAutoHidePopupOpen));
 	}
 
 	[AvaloniaFact]

@@ -465,6 +465,13 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 		{
 			popup.PointerEntered += (_, _) => this.GetAutoHidePopupController().BeginAutoHide(this.AutoHidePopupToolWindow, false);
 			popup.PointerExited += (_, _) => this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, false);
+
+			// Focus that leaves the popup (pointer elsewhere) lets it close
+			popup.LostFocus += (_, _) => global::Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+			{
+				if (!popup.IsKeyboardFocusWithin && !popup.IsPointerOver && this.IsAutoHidePopupOpen)
+					this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, true);
+			});
 		}
 		string[] sides = ["Left", "Top", "Right", "Bottom"];
 		for (var i = 0; i < 4; i++)
