@@ -160,6 +160,10 @@ public class DockingAutoHideMdiTests
 		Assert.Same(site.Docs[3], site.DockSite.ActiveWindow);
 		Assert.True(windows[3].ZIndex > windows[2].ZIndex);
 
+		windows[0].WindowState = WindowState.Maximized;
+		site.Window.UpdateLayout();
+		Assert.Equal(host.Bounds.Size, windows[0].Bounds.Size);
+
 		windows[2].Close();
 		site.Window.UpdateLayout();
 		Assert.False(site.Docs[2].IsOpen);
