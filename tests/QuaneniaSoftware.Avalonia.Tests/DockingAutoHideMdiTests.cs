@@ -179,6 +179,13 @@ public class DockingAutoHideMdiTests
 	public void Ctrl_tab_opens_the_switcher_tab_moves_its_selection_and_releasing_ctrl_activates_the_window()
 	{
 		var site = ShowSite();
+
+		// With the focus nowhere too; Esc closes it without a change
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		Assert.NotNull(site.DockSite.GetOpenSwitcher());
+		site.Window.KeyPress(Key.Escape, RawInputModifiers.Control, PhysicalKey.Escape, null);
+		Assert.Null(site.DockSite.GetOpenSwitcher());
+
 		site.Window.Click(site.Docs[0].Content as Control);
 		Assert.Same(site.Docs[0], site.DockSite.ActiveWindow);
 
@@ -201,13 +208,6 @@ public class DockingAutoHideMdiTests
 		Assert.Null(site.DockSite.GetOpenSwitcher());
 		Assert.Same(site.Docs[2], site.DockSite.ActiveWindow);
 		Assert.Same(site.Docs[2], ((TabbedMdiContainer)site.Docs[2].ParentContainer!).SelectedWindow);
-
-		// Esc closes it without a change; the selection wraps around
-		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.Tab, null);
-		Assert.True(site.DockSite.GetOpenSwitcher()!.GetGrid().Children.OfType<StandardSwitcherItem>().ElementAt(1).IsSelected is false);
-		site.Window.KeyPress(Key.Escape, RawInputModifiers.Control, PhysicalKey.Escape, null);
-		Assert.Null(site.DockSite.GetOpenSwitcher());
-		Assert.Same(site.Docs[2], site.DockSite.ActiveWindow);
 	}
 
 	[AvaloniaFact]

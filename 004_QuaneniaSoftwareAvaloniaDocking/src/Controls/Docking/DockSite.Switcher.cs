@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking;
@@ -18,7 +19,14 @@ public partial class DockSite
 		// Tunneling, so the switcher takes Ctrl+Tab before the tab controls inside the site
 		KeyDownEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyDown(e), RoutingStrategies.Tunnel);
 		KeyUpEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyUp(e), RoutingStrategies.Tunnel);
+
+		// With the focus nowhere the keys go to the top level itself: its dock site takes them
+		KeyDownEvent.AddClassHandler<TopLevel>((x, e) => GetDockSite(x, e)?.OnSwitcherKeyDown(e), RoutingStrategies.Tunnel);
+		KeyUpEvent.AddClassHandler<TopLevel>((x, e) => GetDockSite(x, e)?.OnSwitcherKeyUp(e), RoutingStrategies.Tunnel);
 	}
+
+	private static DockSite GetDockSite(TopLevel topLevel, KeyEventArgs e)
+		=> e.Source == topLevel ? topLevel.GetVisualDescendants().OfType<DockSite>().FirstOrDefault() : null;
 
 	/// <summary>The open window switcher, if any.</summary>
 	internal StandardSwitcher GetOpenSwitcher() => this.switcherPopup is { IsOpen: true, Child: StandardSwitcher switcher } ? switcher : null;
