@@ -20,13 +20,14 @@ public partial class DockSite
 		KeyDownEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyDown(e), RoutingStrategies.Tunnel);
 		KeyUpEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyUp(e), RoutingStrategies.Tunnel);
 
-		// With the focus nowhere the keys go to the top level itself: its dock site takes them
+		// With the focus nowhere the keys go to the top level itself (or the switcher's popup): its dock site takes them
 		KeyDownEvent.AddClassHandler<TopLevel>((x, e) => GetDockSite(x, e)?.OnSwitcherKeyDown(e), RoutingStrategies.Tunnel);
 		KeyUpEvent.AddClassHandler<TopLevel>((x, e) => GetDockSite(x, e)?.OnSwitcherKeyUp(e), RoutingStrategies.Tunnel);
 	}
 
 	private static DockSite GetDockSite(TopLevel topLevel, KeyEventArgs e)
-		=> e.Source == topLevel ? topLevel.GetVisualDescendants().OfType<DockSite>().FirstOrDefault() : null;
+		=> e.Source != topLevel ? null
+			: topLevel is PopupRoot { Parent: Popup { Parent: DockSite site } } ? site : topLevel.GetVisualDescendants().OfType<DockSite>().FirstOrDefault();
 
 	/// <summary>The open window switcher, if any.</summary>
 	internal StandardSwitcher GetOpenSwitcher() => this.switcherPopup is { IsOpen: true, Child: StandardSwitcher switcher } ? switcher : null;
