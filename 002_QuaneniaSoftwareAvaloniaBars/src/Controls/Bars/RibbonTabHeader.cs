@@ -14,7 +14,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 /// </summary>
 [TemplatePart(Name = "PART_SelectionElement", Type = typeof(Control))]
 [PseudoClasses(":selected")]
-public class RibbonTabHeader : TemplatedControl
+public class RibbonTabHeader : TemplatedControl, Primitives.ISupportsCoerceKeyTipText
 {
 	#region Properties
 
@@ -43,8 +43,7 @@ public class RibbonTabHeader : TemplatedControl
 		AvaloniaProperty.Register<RibbonTabHeader, string?>(nameof(Key));
 
 	/// <summary>Identifies the <see cref="KeyTipText"/> property.</summary>
-	public static readonly StyledProperty<string?> KeyTipTextProperty =
-		AvaloniaProperty.Register<RibbonTabHeader, string?>(nameof(KeyTipText));
+	public static readonly StyledProperty<string?> KeyTipTextProperty = KeyTipService.KeyTipTextProperty.AddOwner<RibbonTabHeader>();
 
 	/// <summary>Identifies the <see cref="SeparatorOpacity"/> property.</summary>
 	public static readonly StyledProperty<double> SeparatorOpacityProperty =
@@ -88,6 +87,7 @@ public class RibbonTabHeader : TemplatedControl
 	static RibbonTabHeader()
 	{
 		FocusableProperty.OverrideDefaultValue<RibbonTabHeader>(true);
+		KeyTipService.KeyTipInvokedEvent.AddClassHandler<RibbonTabHeader>((x, e) => x.OnKeyTipInvoked(e));
 	}
 
 	private Ribbon? Ribbon => this.FindAncestorOfType<Ribbon>();
@@ -122,6 +122,26 @@ public class RibbonTabHeader : TemplatedControl
 	{
 		base.OnGotFocus(e);
 		this.Ribbon?.NotifyTabHeaderFocused(this);
+	}
+
+	/// <summary>
+	/// Selects the tab (opening the minimized popup) and moves the key tips into its groups.
+	/// </summary>
+	/// <param name="e">The event data.</param>
+	private void OnKeyTipInvoked(KeyTipInvokedEventArgs e)
+	{
+		if (e.Source != this || this.Ribbon is not { } ribbon)
+			return;
+
+		ribbon.NotifyTabHeaderFocused(this);
+		if (ribbon.IsMinimized)
+		{
+			ribbon.SetCurrentValue(Ribbon.IsMinimizedPopupOpenProperty, true);
+			e.PopScopeAction = () => ribbon.SetCurrentValue(Ribbon.IsMinimizedPopupOpenProperty, false);
+		}
+
+		e.Handled = true;
+		e.TargetScope = ribbon.SelectedTabItem!;
 	}
 
 	/// <inheritdoc/>
