@@ -268,4 +268,20 @@ public class KeyTipScreenTipTests
 		var paste = Assert.IsType<ScreenTip>(ToolTip.GetTip(Command<BarButton>(view, "Paste")));
 		Assert.Equal("Paste (Ctrl+V)", paste.Header);
 	}
+
+	[AvaloniaFact]
+	public void A_command_in_a_collapsed_group_runs_by_its_own_key_tip_through_the_groups_popup()
+	{
+		var (window, view) = ShowRibbon(width: 150);
+		PressAlt(window);
+		Type(window, "H");
+		var clipboard = view.Ribbon.GetVisualDescendants().OfType<RibbonGroup>().Single(g => g.Key == "Clipboard");
+		Assert.Equal(VariantSize.Collapsed, clipboard.VariantSize);
+		Assert.Contains("ZC", Tips(window));
+
+		Type(window, "V");
+		Assert.True(clipboard.IsPopupOpen);
+		Assert.Equal("Ran: Paste", view.Ribbon.FooterContent);
+		Assert.Empty(Tips(window));
+	}
 }
