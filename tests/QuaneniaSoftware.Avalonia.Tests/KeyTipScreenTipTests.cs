@@ -9,6 +9,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -105,7 +106,7 @@ public class KeyTipScreenTipTests
 	}
 
 	[AvaloniaFact]
-	public void Key_tips_of_several_letters_filter_as_typed_and_a_popup_button_shows_its_menus_key_tips()
+	public void Key_tips_of_several_letters_filter_as_typed_and_a_popup_button_opens_into_its_own_scope()
 	{
 		var (window, view) = ShowRibbon();
 		PressAlt(window);
@@ -116,11 +117,11 @@ public class KeyTipScreenTipTests
 		Type(window, "G");
 		Assert.Equal("Ran: Grow", view.Ribbon.FooterContent);
 
-		// The gallery's key tip opens its menu and shows the key tips in it
+		// The gallery's key tip opens its menu (whose items have no key tips); Esc closes it and goes back
 		PressAlt(window);
 		Type(window, "H");
 		Type(window, "L");
-		var more = view.Ribbon.GetVisualDescendants().OfType<QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonGalleryMoreButton>().Single();
+		var more = view.Ribbon.GetVisualDescendants().OfType<RibbonGalleryMoreButton>().Single();
 		Assert.True(more.IsOpen);
 		Assert.Empty(Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
@@ -168,7 +169,7 @@ public class KeyTipScreenTipTests
 		var demo = new ToolbarMenusDemo();
 		var window = ShowToolBar(demo, width: 250);
 		var ruler = demo.FindControl<BarCheckBox>("RulerCheckBox")!;
-		var overflow = demo.ToolBar.GetVisualDescendants().OfType<QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.StandaloneToolBarOverflowButton>().Single();
+		var overflow = demo.ToolBar.GetVisualDescendants().OfType<StandaloneToolBarOverflowButton>().Single();
 
 		PressAlt(window);
 		Assert.Equal(new[] { "00", "B", "N", "S" }, Tips(window));
@@ -254,9 +255,11 @@ public class KeyTipScreenTipTests
 		Assert.Equal(new[] { "Bold (Ctrl+B)", "Make the text bold.", "Press F1 for more help." }, texts);
 		Assert.True(tip.PointToScreen(default).Y >= view.Ribbon.PointToScreen(new Point(0, view.Ribbon.Bounds.Height)).Y);
 
+		Assert.Same(window, tip.GetVisualRoot());
+
 		// A key hides it
 		Press(window, Key.A, PhysicalKey.A);
-		Assert.False(tip.IsVisible && ToolTip.GetIsOpen(bold) && tip.GetVisualRoot() is not null);
+		Assert.Null(tip.GetVisualRoot());
 	}
 
 	[AvaloniaFact]
