@@ -19,25 +19,32 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 /// </summary>
 public class KeyTipScreenTipTests
 {
+	// Focuses the window's text box, the main focus scope that key tip mode gives the focus back to
+	private static void FocusTextBox(Window window)
+	{
+		window.GetVisualDescendants().OfType<TextBox>().First().Focus();
+		Settle(window);
+	}
+
 	// Shows the example's ribbon in a ribbon window (key tip mode of an earlier test is left first)
 	private static (RibbonWindow Window, ExampleRibbon View) ShowRibbon(double width = 900)
 	{
 		KeyTipService.Current.EnsureKeyTipModeStopped();
 		var view = new ExampleRibbon();
-		var window = new RibbonWindow { Width = width, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
+		var window = new RibbonWindow { Width = width, Height = 500, Content = new DockPanel { Children = { view, new TextBox() } } };
 		DockPanel.SetDock(view, Dock.Top);
 		window.ShowAndLayout();
-		Settle(window);
+		FocusTextBox(window);
 		return (window, view);
 	}
 
-	// Shows a window with a toolbar that is a root key tip scope
+	// Shows a window with a toolbar that is a root key tip scope, and a text box
 	private static Window ShowToolBar(Control content, double width = 600)
 	{
 		KeyTipService.Current.EnsureKeyTipModeStopped();
 		var window = new Window { Width = width, Height = 300, Content = content };
 		window.ShowAndLayout();
-		Settle(window);
+		FocusTextBox(window);
 		return window;
 	}
 
@@ -220,7 +227,7 @@ public class KeyTipScreenTipTests
 		copy.Click += (_, _) => ran = "Copy";
 		var toolBar = new StandaloneToolBar { Items = { cut, copy, new BarButton { Label = "Off", IsEnabled = false } } };
 		KeyTipService.SetIsRootKeyTipScope(toolBar, true);
-		var window = ShowToolBar(toolBar);
+		var window = ShowToolBar(new StackPanel { Children = { toolBar, new TextBox() } });
 
 		PressAlt(window);
 		Assert.Equal(new[] { "C1", "C2", "O" }, Tips(window));
