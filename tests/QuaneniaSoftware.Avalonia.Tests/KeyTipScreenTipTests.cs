@@ -294,4 +294,21 @@ public class KeyTipScreenTipTests
 		Assert.Equal("Ran: Paste", view.Ribbon.FooterContent);
 		Assert.Empty(Tips(window));
 	}
+
+	[AvaloniaFact]
+	public void Quick_access_toolbar_items_get_the_key_tips_1_to_9_then_01_and_on()
+	{
+		var toolBar = new StandaloneToolBar();
+		for (var i = 0; i < 11; i++)
+		{
+			var button = new BarButton { Label = "Same", ToolBarItemVariantBehavior = ItemVariantBehavior.AlwaysMedium };
+			BarControlService.SetIsInRibbonQuickAccessToolBar(button, true);
+			toolBar.Items.Add(button);
+		}
+		KeyTipService.SetIsRootKeyTipScope(toolBar, true);
+		var window = ShowToolBar(new StackPanel { Children = { toolBar, new TextBox() } }, width: 1200);
+
+		PressAlt(window);
+		Assert.Equal(new[] { "01", "02", "1", "2", "3", "4", "5", "6", "7", "8", "9" }, Tips(window));
+	}
 }
