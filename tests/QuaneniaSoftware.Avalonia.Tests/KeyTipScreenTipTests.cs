@@ -88,7 +88,7 @@ public class KeyTipScreenTipTests
 		var (window, view) = ShowRibbon();
 
 		PressAlt(window);
-		Assert.Equal(new[] { "F", "H", "I", "S" }, Tips(window));
+		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
 		var home = view.Ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => h.KeyTipText == "H");
 		var tip = Tip(window, "H");
 		var tipBounds = new Rect(tip.TranslatePoint(default, window)!.Value, tip.Bounds.Size);
@@ -101,7 +101,7 @@ public class KeyTipScreenTipTests
 		Assert.Equal(1, view.Ribbon.SelectedIndex);
 		Assert.Equal(new[] { "F", "P" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "F", "H", "I", "S" }, Tips(window));
+		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
 
 		// The Home tab's Paste runs and key tip mode ends
 		Type(window, "H");
@@ -144,7 +144,7 @@ public class KeyTipScreenTipTests
 		Type(window, "H");
 
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "F", "H", "I", "S" }, Tips(window));
+		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
 		Assert.Empty(Tips(window));
 
