@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -7,7 +8,7 @@ using QuaneniaSoftware.UI.Avalonia.Input;
 namespace Example;
 
 /// <summary>
-/// The example's ribbon: Home and Insert tabs, a contextual Format tab, a gallery, a tab-row command and a footer.
+/// The example's ribbon: Home and Insert tabs, a contextual Format tab, a gallery, a tab-row command, a footer, a quick access toolbar and a backstage (recent documents, task tabs, layout saving).
 /// </summary>
 public partial class ExampleRibbon : UserControl
 {
@@ -15,6 +16,27 @@ public partial class ExampleRibbon : UserControl
 	{
 		this.RunCommand = new DelegateCommand<object?>(p => this.Ribbon.FooterContent = $"Ran: {p}");
 		this.InitializeComponent();
+		var now = DateTime.Now;
+		this.RecentDocuments.ItemsSource = new[]
+		{
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Report.docx"), LastOpenedDateTime = now, IsPinned = true },
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Notes.txt"), LastOpenedDateTime = now.AddDays(-1) },
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Plan.docx"), LastOpenedDateTime = now.AddDays(-9) },
+		};
+	}
+
+	/// <summary>The layout the Save layout command kept last.</summary>
+	public string? SavedLayout { get; private set; }
+
+	// Keeps the ribbon's layout (layout mode, minimized state, quick access toolbar)
+	private void OnSaveLayoutClick(object? sender, RoutedEventArgs e)
+		=> this.SavedLayout = new RibbonSerializer().Serialize(this.Ribbon);
+
+	// Puts back the layout kept last
+	private void OnRestoreLayoutClick(object? sender, RoutedEventArgs e)
+	{
+		if (this.SavedLayout is { } layout)
+			new RibbonSerializer().Deserialize(this.Ribbon, layout);
 	}
 
 	/// <summary>Shows which command ran in the ribbon's footer.</summary>

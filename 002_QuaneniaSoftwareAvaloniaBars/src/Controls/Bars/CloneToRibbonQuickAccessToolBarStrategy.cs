@@ -8,8 +8,8 @@ public enum CloneToRibbonQuickAccessToolBarStrategy
 	/// <summary>The default for the kind of item.</summary>
 	Default,
 
-	/// <summary>The item itself.</summary>
-	Self,
+	/// <summary>The item itself: the default strategy under the name the attached property's default uses.</summary>
+	Self = Default,
 
 	/// <summary>The parent of the item.</summary>
 	Parent,

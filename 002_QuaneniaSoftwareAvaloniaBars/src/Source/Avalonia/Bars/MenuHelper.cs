@@ -87,7 +87,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
                 // Make sure that the control (note: ExternalHeaderPresenter was checked earlier)
                 // is not part of a ContentPresenter assigned to a header
-                if (obj.TemplatedParent == null) {
+                // (a helper whose logical parent is a template part, e.g. a Viewbox's container, counts as a part too)
+                if (obj.TemplatedParent == null && (obj as global::Avalonia.StyledElement)?.Parent?.TemplatedParent == null) {
                     var contentPresenter = obj.GetVisualParent() as global::Avalonia.Controls.Presenters.ContentPresenter;
                     if (contentPresenter != null)
                         obj = contentPresenter.Parent as global::Avalonia.Visual;
