@@ -4,6 +4,7 @@ using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -87,5 +88,123 @@ public class RibbonQatBackstageTests
 		menu = RightClick(window, ribbon, paste);
 		ClickMenuItem(window, menu, "RemoveFromQuickAccessToolBar");
 		Assert.DoesNotContain(qat.GetVisualDescendants().OfType<BarButton>(), b => b.Key == "Paste");
+	}
+
+	[AvaloniaFact]
+	public void Customize_menu_toggles_common_items_moves_hides_and_labels_the_toolbar()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var qat = Part<RibbonQuickAccessToolBar>(window);
+		BarPopupButtonBase Customize() => Part<RibbonQuickAccessToolBarCustomizeButton>(qat, "PART_InlineCustomizeButton");
+		BarMenuItem Item(string key)
+		{
+			if (!Customize().IsOpen)
+			{
+				System.Threading.Thread.Sleep(220); // the button does not reopen within 200 ms of closing
+				window.Click(Customize());
+			}
+			Settle(window);
+			return Customize().Items.OfType<BarMenuItem>().Single(m => m.Key == key);
+		}
+
+		Assert.True(Item("ToggleSave").IsChecked);
+		window.Click(Item("ToggleUndo"));
+		Assert.Contains(qat.GetVisualDescendants().OfType<BarButton>(), b => b.Key == "Undo");
+
+		window.Click(Item("ShowQuickAccessToolBarBelow"));
+		Settle(window);
+		Assert.Equal(RibbonQuickAccessToolBarLocation.Below, ribbon.QuickAccessToolBarLocation);
+		Assert.False(qat.IsInWindowTitleBar);
+		Assert.Same(qat, Part<ContentPresenter>(ribbon, "PART_QatBelowPresenter").Content);
+
+		window.Click(Item("ShowQuickAccessToolBarLabels"));
+		Settle(window);
+		Assert.True(qat.AllowLabels);
+		Assert.Equal(VariantSize.Medium, BarControlService.GetVariantSize(Command(qat, "Save")));
+
+		window.Click(Item("HideQuickAccessToolBar"));
+		Settle(window);
+		Assert.Equal(RibbonQuickAccessToolBarMode.Hidden, ribbon.QuickAccessToolBarMode);
+		Assert.False(qat.IsAttachedToVisualTree());
+	}
+
+	[AvaloniaFact]
+	public void Toolbar_items_that_do_not_fit_go_to_its_overflow_button()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var qat = Part<RibbonQuickAccessToolBar>(window);
+		foreach (var key in new[] { "Cut", "Copy", "Paste" })
+			ribbon.AddToQuickAccessToolBar(Command(ribbon, key));
+		qat.MaxWidth = 90;
+		Settle(window);
+
+		Assert.True(qat.IsOverflowed);
+		var overflow = Part<RibbonQuickAccessToolBarOverflowButton>(qat, "PART_InlineOverflowButton");
+		Assert.True(overflow.IsHitTestVisible);
+		Assert.False(Part<RibbonQuickAccessToolBarCustomizeButton>(qat, "PART_InlineCustomizeButton").IsHitTestVisible);
+		window.Click(overflow);
+		Settle(window);
+		var panel = ((Flyout)overflow.Flyout!).Content as Control;
+		Assert.NotEmpty(panel!.GetVisualDescendants().OfType<BarButton>());
+	}
+
+	[AvaloniaFact]
+	public void Adding_can_be_cancelled_and_an_item_is_added_once()
+	{
+		var (_, _, ribbon) = ShowRibbon();
+		var cut = Command(ribbon, "Cut");
+		ribbon.QuickAccessToolBarItemAdding += (_, e) => e.Cancel = e.Key == "Cut";
+		Assert.False(ribbon.CanAddToQuickAccessToolBar(cut));
+		ribbon.AddToQuickAccessToolBar(Command(ribbon, "Copy"));
+		Assert.False(ribbon.QuickAccessToolBar.TryAddElement("Copy"));
+		Assert.Equal(2, ribbon.QuickAccessToolBar.Items.Count);
+	}
+
+	[AvaloniaFact]
+	public void Application_button_opens_the_backstage_over_the_window_and_close_or_escape_closes_it()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var appButton = Part<RibbonApplicationButton>(ribbon);
+		window.Click(appButton);
+		Settle(window);
+		var backstage = ribbon.Backstage!;
+		Assert.True(backstage.IsOpen);
+		Assert.NotNull(backstage.FindAncestorOfType<RibbonBackstageOverlayHost>());
+		Assert.Equal("Open", ((RibbonBackstageTabItem)backstage.SelectedItem!).Header);
+		Assert.Contains(backstage.GetVisualDescendants(), v => v is RibbonBackstageHeaderButton);
+		Assert.Contains(backstage.GetVisualDescendants(), v => v is RibbonBackstageHeaderSeparator);
+		Assert.True(view.RecentDocuments.IsEffectivelyVisible);
+
+		window.Click(Part<RibbonBackstageCloseButton>(backstage, "PART_CloseButton"));
+		Settle(window);
+		Assert.False(backstage.IsOpen);
+		Assert.False(backstage.IsAttachedToVisualTree());
+
+		window.Click(appButton);
+		Settle(window);
+		window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+		Settle(window);
+		Assert.False(backstage.IsOpen);
+	}
+
+	[AvaloniaFact]
+	public void Task_tabs_show_the_tasks_as_a_list_with_the_selected_ones_content_beside()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		window.Click(Part<RibbonApplicationButton>(ribbon));
+		Settle(window);
+		var backstage = ribbon.Backstage!;
+		window.Click(backstage.GetVisualDescendants().OfType<RibbonBackstageTabItem>().Single(t => (string?)t.Header == "Export"));
+		Settle(window);
+		var tasks = Part<TaskTabControl>(backstage);
+		var items = tasks.GetVisualDescendants().OfType<TaskTabItem>().ToList();
+		Assert.True(items[1].Bounds.Y > items[0].Bounds.Y);
+		Assert.Equal(items[0].Bounds.X, items[1].Bounds.X);
+
+		window.Click(items[1]);
+		Settle(window);
+		var host = Part<ContentPresenter>(tasks, "PART_SelectedContentHost");
+		Assert.Equal("Saves the document in another format.", host.Content);
+		Assert.True(host.TranslatePoint(default, tasks)!.Value.X >= items[1].Bounds.Right);
 	}
 }
