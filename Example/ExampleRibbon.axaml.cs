@@ -16,6 +16,8 @@ public partial class ExampleRibbon : UserControl
 	{
 		this.RunCommand = new DelegateCommand<object?>(p => this.Ribbon.FooterContent = $"Ran: {p}");
 		this.InitializeComponent();
+		// The backstage is not in this view's logical tree, so its commands are set here
+		this.RecentDocuments.OpenCommand = this.RunCommand;
 		var now = DateTime.Now;
 		this.RecentDocuments.ItemsSource = new[]
 		{

@@ -5,6 +5,7 @@ using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -13,6 +14,7 @@ using Avalonia.VisualTree;
 using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using GroupItem = QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.GroupItem;
 using Xunit;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -76,7 +78,8 @@ public class RibbonQatBackstageTests
 		var qat = Part<RibbonQuickAccessToolBar>(window);
 		Assert.True(qat.IsInWindowTitleBar);
 		Assert.IsType<RibbonQuickAccessToolBarHost>(qat.GetVisualParent());
-		Assert.True(Command(qat, "Save").IsVisible);
+		window.Click(Command(qat, "Save"));
+		Assert.Equal("Ran: Save", ribbon.FooterContent);
 
 		var added = 0;
 		ribbon.QuickAccessToolBarItemAdded += (_, _) => added++;
@@ -206,5 +209,117 @@ public class RibbonQatBackstageTests
 		var host = Part<ContentPresenter>(tasks, "PART_SelectedContentHost");
 		Assert.Equal("Saves the document in another format.", host.Content);
 		Assert.True(host.TranslatePoint(default, tasks)!.Value.X >= items[1].Bounds.Right);
+	}
+
+	// Opens the backstage on its Open tab, with the recent documents
+	private static RecentDocumentControl OpenRecentDocuments(Window window, Ribbon ribbon, ExampleRibbon view)
+	{
+		window.Click(Part<RibbonApplicationButton>(ribbon));
+		Settle(window);
+		return view.RecentDocuments;
+	}
+
+	private static RecentDocumentItem Document(RecentDocumentControl control, string name)
+		=> control.GetVisualDescendants().OfType<RecentDocumentItem>().Single(d => d.DocumentName == name);
+
+	[AvaloniaFact]
+	public void Recent_documents_are_grouped_pinned_by_their_button_and_opened_by_a_click()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var control = OpenRecentDocuments(window, ribbon, view);
+		string[] Groups() => control.GetVisualDescendants().OfType<GroupItem>().Select(g => (string)g.Header!).ToArray();
+		Assert.Equal(new[] { "Pinned", "Yesterday", "Older" }, Groups());
+
+		window.Click(Part<ToggleButton>(Document(control, "Notes.txt"), "PART_PinButton"));
+		Settle(window);
+		Assert.True(Document(control, "Notes.txt").IsPinned);
+		Assert.Equal(new[] { "Pinned", "Older" }, Groups());
+
+		window.Click(Document(control, "Plan.docx"));
+		Assert.Equal("Ran: ", ribbon.FooterContent);
+	}
+
+	[AvaloniaFact]
+	public void Recent_document_context_menu_offers_open_and_unpin_or_pin()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var control = OpenRecentDocuments(window, ribbon, view);
+		MenuFlyout? menu = null;
+		ribbon.MenuOpening += (_, e) => menu = e.Menu as MenuFlyout;
+		var report = Document(control, "Report.docx");
+		var point = report.TranslatePoint(new Point(20, 10), window)!.Value;
+		window.MouseDown(point, MouseButton.Right);
+		window.MouseUp(point, MouseButton.Right);
+		Settle(window);
+		Assert.True(menu!.IsOpen);
+		Assert.Equal(new[] { "OpenRecentDocument", "UnpinRecentDocument" }, menu.Items.OfType<BarMenuItem>().Select(m => m.Key));
+
+		window.Click(menu.Items.OfType<BarMenuItem>().Last());
+		Settle(window);
+		Assert.False(report.IsPinned);
+	}
+
+	[AvaloniaFact]
+	public void Layout_saved_from_the_backstage_comes_back_after_changes()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		ribbon.AddToQuickAccessToolBar(Command(ribbon, "Cut"));
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		ribbon.AllowLabelsOnQuickAccessToolBar = true;
+		ribbon.LayoutMode = RibbonLayoutMode.Simplified;
+		Settle(window);
+		window.Click(Part<RibbonApplicationButton>(ribbon));
+		Settle(window);
+		var backstage = ribbon.Backstage!;
+		RibbonBackstageHeaderButton Header(string text) => backstage.GetVisualDescendants().OfType<RibbonBackstageHeaderButton>().Single(b => (string?)b.Content == text);
+		window.Click(Header("Save layout"));
+		Assert.Contains("Cut", view.SavedLayout);
+
+		ribbon.QuickAccessToolBar.TryClearItems();
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Above;
+		ribbon.AllowLabelsOnQuickAccessToolBar = false;
+		ribbon.LayoutMode = RibbonLayoutMode.Classic;
+		window.Click(Header("Restore layout"));
+		Settle(window);
+		Assert.Equal(RibbonQuickAccessToolBarLocation.Below, ribbon.QuickAccessToolBarLocation);
+		Assert.True(ribbon.AllowLabelsOnQuickAccessToolBar);
+		Assert.Equal(RibbonLayoutMode.Simplified, ribbon.LayoutMode);
+		Assert.Equal(new[] { "Save", "Cut" }, ribbon.QuickAccessToolBar.Items.Cast<Control>().Select(BarControlService.GetKey));
+	}
+
+	[AvaloniaFact]
+	public void Serialized_layout_restores_onto_a_new_ribbon()
+	{
+		var (_, _, ribbon) = ShowRibbon();
+		ribbon.AddToQuickAccessToolBar(Command(ribbon, "Copy"));
+		ribbon.IsMinimized = true;
+		ribbon.QuickAccessToolBarMode = RibbonQuickAccessToolBarMode.Hidden;
+		var xml = new RibbonSerializer().Serialize(ribbon);
+
+		var (_, _, other) = ShowRibbon();
+		new RibbonSerializer().Deserialize(other, xml, RibbonSerializerOptions.MinimizedState | RibbonSerializerOptions.QuickAccessToolBarItems);
+		Assert.True(other.IsMinimized);
+		Assert.Equal(RibbonQuickAccessToolBarMode.Visible, other.QuickAccessToolBarMode);
+		Assert.Equal(new[] { "Save", "Copy" }, other.QuickAccessToolBar.Items.Cast<Control>().Select(BarControlService.GetKey));
+	}
+
+	[AvaloniaFact]
+	public void Automation_peers_toggle_pins_and_select_backstage_and_task_tabs()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var control = OpenRecentDocuments(window, ribbon, view);
+		var notes = Document(control, "Notes.txt");
+		((IToggleProvider)ControlAutomationPeer.CreatePeerForElement(notes)).Toggle();
+		Assert.True(notes.IsPinned);
+
+		var backstage = ribbon.Backstage!;
+		var export = backstage.GetVisualDescendants().OfType<RibbonBackstageTabItem>().Single(t => (string?)t.Header == "Export");
+		((ISelectionItemProvider)ControlAutomationPeer.CreatePeerForElement(export)).Select();
+		Settle(window);
+		Assert.Same(export, backstage.SelectedItem);
+		var task = Part<TaskTabControl>(backstage).GetVisualDescendants().OfType<TaskTabItem>().Last();
+		((ISelectionItemProvider)ControlAutomationPeer.CreatePeerForElement(task)).Select();
+		Assert.True(task.IsSelected);
+		Assert.NotNull(ControlAutomationPeer.CreatePeerForElement(Part<RibbonQuickAccessToolBar>(window)).GetChildren());
 	}
 }

@@ -101,7 +101,6 @@ public class RibbonRulesTests
 			=> new() { DocumentName = name, LastOpenedDateTime = opened, IsPinned = pinned };
 		var control = new RecentDocumentControl
 		{
-			Template = new FuncControlTemplate<RecentDocumentControl>((_, _) => new ItemsPresenter()),
 			ItemsSource = new[]
 			{
 				Doc("old", today.AddDays(-5)),
