@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -16,7 +17,10 @@ public partial class ExampleRibbon : UserControl
 	{
 		this.RunCommand = new DelegateCommand<object?>(p => this.Ribbon.FooterContent = $"Ran: {p}");
 		this.InitializeComponent();
-		// The backstage is not in this view's logical tree, so its commands are set here
+		// The title bar's toolbar and the backstage are not in this view's logical tree, so their commands come from here
+		this.Qat.DataContext = this;
+		foreach (var item in this.Qat.CommonItems!.OfType<Control>())
+			item.DataContext = this;
 		this.RecentDocuments.OpenCommand = this.RunCommand;
 		var now = DateTime.Now;
 		this.RecentDocuments.ItemsSource = new[]

@@ -112,7 +112,8 @@ public class RibbonQatBackstageTests
 
 		Assert.True(Item("ToggleSave").IsChecked);
 		window.Click(Item("ToggleUndo"));
-		Assert.Contains(qat.GetVisualDescendants().OfType<BarButton>(), b => b.Key == "Undo");
+		window.Click(Command(qat, "Undo"));
+		Assert.Equal("Ran: Undo", ribbon.FooterContent);
 
 		window.Click(Item("ShowQuickAccessToolBarBelow"));
 		Settle(window);
