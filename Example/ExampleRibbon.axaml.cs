@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -8,7 +10,7 @@ using QuaneniaSoftware.UI.Avalonia.Input;
 namespace Example;
 
 /// <summary>
-/// The example's ribbon: Home and Insert tabs, a Review tab built from view models, a contextual Format tab, a gallery, a tab-row command and a footer.
+/// The example's ribbon: Home and Insert tabs, a Review tab built from view models, a contextual Format tab, a gallery, a tab-row command, a footer, a quick access toolbar and a backstage (recent documents, task tabs, layout saving).
 /// </summary>
 public partial class ExampleRibbon : UserControl
 {
@@ -17,6 +19,18 @@ public partial class ExampleRibbon : UserControl
 		this.RunCommand = new DelegateCommand<object?>(p => this.Ribbon.FooterContent = $"Ran: {p}");
 		this.InitializeComponent();
 		this.AddReviewTab();
+		// The title bar's toolbar and the backstage are not in this view's logical tree, so their commands come from here
+		this.Qat.DataContext = this;
+		foreach (var item in this.Qat.CommonItems!.OfType<Control>())
+			item.DataContext = this;
+		this.RecentDocuments.OpenCommand = this.RunCommand;
+		var now = DateTime.Now;
+		this.RecentDocuments.ItemsSource = new[]
+		{
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Report.docx"), LastOpenedDateTime = now, IsPinned = true },
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Notes.txt"), LastOpenedDateTime = now.AddDays(-1) },
+			new RecentDocumentItem { Location = new Uri("file:///home/user/Plan.docx"), LastOpenedDateTime = now.AddDays(-9) },
+		};
 	}
 
 	// A Review tab built from view models: the ribbon's template selector picks BarsMvvmResources' templates for them
@@ -28,6 +42,20 @@ public partial class ExampleRibbon : UserControl
 		colors.PropertyChanged += (_, _) => this.Ribbon.FooterContent = $"Markup color: {colors.SelectedItem}";
 		this.Ribbon.ItemContainerTemplateSelector = new ViewModelTemplateSelector();
 		this.Ribbon.Items.Add(new RibbonTabViewModel { Label = "Review", Items = { new RibbonGroup { Key = "Tracking", Label = "Tracking", ItemsSource = new object[] { track } } } });
+	}
+
+	/// <summary>The layout the Save layout command kept last.</summary>
+	public string? SavedLayout { get; private set; }
+
+	// Keeps the ribbon's layout (layout mode, minimized state, quick access toolbar)
+	private void OnSaveLayoutClick(object? sender, RoutedEventArgs e)
+		=> this.SavedLayout = new RibbonSerializer().Serialize(this.Ribbon);
+
+	// Puts back the layout kept last
+	private void OnRestoreLayoutClick(object? sender, RoutedEventArgs e)
+	{
+		if (this.SavedLayout is { } layout)
+			new RibbonSerializer().Deserialize(this.Ribbon, layout);
 	}
 
 	/// <summary>Shows which command ran in the ribbon's footer.</summary>
