@@ -88,11 +88,14 @@ public class KeyTipScreenTipTests
 		var (window, view) = ShowRibbon();
 
 		PressAlt(window);
-		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
 		var home = view.Ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => h.KeyTipText == "H");
 		var tip = Tip(window, "H");
-		var tipBounds = new Rect(tip.TranslatePoint(default, window)!.Value, tip.Bounds.Size);
-		var headerBottom = home.TranslatePoint(new Point(home.Bounds.Width / 2, home.Bounds.Height), window)!.Value;
+		// The tip's layer adorns the header (headless, the compositor places the layer): it has the header's size
+		var layer = (Visual)tip.GetVisualParent()!;
+		Assert.Equal(home.Bounds.Size, layer.Bounds.Size);
+		var tipBounds = new Rect(tip.TranslatePoint(default, layer)!.Value, tip.Bounds.Size);
+		var headerBottom = new Point(home.Bounds.Width / 2, home.Bounds.Height);
 		Assert.Equal(headerBottom.X, tipBounds.Center.X, 0.5);
 		Assert.InRange(headerBottom.Y, tipBounds.Top, tipBounds.Bottom);
 
@@ -101,7 +104,7 @@ public class KeyTipScreenTipTests
 		Assert.Equal(1, view.Ribbon.SelectedIndex);
 		Assert.Equal(new[] { "F", "P" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
 
 		// The Home tab's Paste runs and key tip mode ends
 		Type(window, "H");
@@ -144,7 +147,7 @@ public class KeyTipScreenTipTests
 		Type(window, "H");
 
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
 		Assert.Empty(Tips(window));
 
