@@ -7,18 +7,21 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>
-/// The state of a floating-window drag over a dock site. Written plainly here: it tracks the pointer and the
-/// modifiers and reports changes, but finds no targets and shows no guides (drag-and-drop docking comes later).
+/// The state of a floating-window drag over dock sites: on each pointer move it finds the target host, shows a
+/// <see cref="DockGuidePanel"/> over it and updates its guides; the guide under the pointer is the active target.
 /// </summary>
 internal class DragContext
 {
 	private readonly GS dragInfo;
 	private EventHandler changed;
 	private bool isDragging = true;
+	private bool isAttached;
 	private bool isCtrlDown;
 	private bool isShiftDown;
 	private PixelPoint? pointerPosition;
 	private Vector? offset;
+	private DockHost targetHost;
+	private DockGuidePanel guidePanel;
 
 	/// <summary>Initializes the context.</summary>
 	public DragContext(DockSite dockSite, GS dragInfo)
@@ -31,22 +34,29 @@ internal class DragContext
 	public DockSite DockSite { get; }
 
 	/// <summary>The dragged dock host.</summary>
-	protected DockHost N0C => this.dragInfo?.PBu()?.FindLogicalDescendantOfType<DockHost>();
+	protected DockHost N0C => this.dragInfo?.DockHost ?? this.dragInfo?.PBu()?.FindLogicalDescendantOfType<DockHost>();
 
 	/// <summary>The current target dock host.</summary>
-	protected DockHost X0N() => null;
+	protected DockHost X0N() => this.targetHost;
 
 	/// <summary>Whether Shift is held (pick the alternate nested host).</summary>
 	protected bool y0a() => this.isShiftDown;
 
-	/// <summary>Ctrl pressed or released.</summary>
+	/// <summary>Ctrl pressed or released (Ctrl suppresses docking).</summary>
 	protected void g0A(bool value) => this.isCtrlDown = value;
 
 	/// <summary>Shift pressed or released.</summary>
-	protected void v0Y(bool value) => this.isShiftDown = value;
+	protected void v0Y(bool value)
+	{
+		if (this.isShiftDown == value)
+			return;
+
+		this.isShiftDown = value;
+		this.x0k();
+	}
 
 	/// <summary>Re-evaluates the target after a modifier change.</summary>
-	protected void x0k() => this.RaiseChanged();
+	protected void x0k() => this.Update();
 
 	/// <summary>Cancels the drag (Escape), restoring the floating window location.</summary>
 	protected void u01(Point originalLocation)
@@ -63,8 +73,8 @@ internal class DragContext
 	/// <summary>Whether the drag is going on.</summary>
 	public bool IsDragging() => this.isDragging;
 
-	/// <summary>The active drop target (none).</summary>
-	public object GetActiveTarget() => null;
+	/// <summary>The active drop target: the <see cref="DockGuideKey"/> under the pointer, if any.</summary>
+	public object GetActiveTarget() => this.isDragging ? this.guidePanel?.GuideContext : null;
 
 	/// <summary>Adds a handler of the changed notification.</summary>
 	public void AddChangedHandler(EventHandler handler) => this.changed += handler;
@@ -76,18 +86,64 @@ internal class DragContext
 	public void UpdatePointerPosition(PixelPoint? position)
 	{
 		this.pointerPosition = position;
+		this.Update();
+	}
+
+	/// <summary>Updates the drag offset (window minus pointer).</summary>
+	public void UpdateOffset(Vector? value) => this.offset = value;
+
+	/// <summary>Completes the drag, hiding the guides.</summary>
+	public void Complete(object target)
+	{
+		if (!this.isDragging)
+			return;
+
+		this.isDragging = false;
+		this.SetTarget(null);
+		this.DetachFromTopLevel();
 		this.RaiseChanged();
 	}
 
-	/// <summary>Updates the drag offset.</summary>
-	public void UpdateOffset(Vector? value) => this.offset = value;
-
-	/// <summary>Completes the drag.</summary>
-	public void Complete(object target)
+	/// <summary>Finds the target under the pointer and updates the guides over it.</summary>
+	private void Update()
 	{
-		this.isDragging = false;
+		if (!this.isDragging)
+			return;
+
+		if (!this.isAttached)
+		{
+			this.isAttached = true;
+			this.AttachToTopLevel();
+		}
+
+		Point? point = this.pointerPosition is { } screen && TopLevel.GetTopLevel(this.DockSite) is not null ? this.DockSite.PointToClient(screen) : null;
+		this.SetTarget(point is { } p && !this.isCtrlDown ? this.FindDockHostAtPoint(p) : null);
+		if (this.guidePanel is { } panel && point is { } sitePoint && this.targetHost?.DockSite is { } targetSite)
+		{
+			var targetPoint = this.TransformPointBetweenSites(targetSite, sitePoint);
+			panel.UpdateGuides(this.ToGuideSpace(panel, targetPoint));
+		}
+
+		this.RaiseChanged();
+	}
+
+	/// <summary>Shows the guide panel over the target host (or none).</summary>
+	private void SetTarget(DockHost host)
+	{
+		if (this.targetHost == host)
+			return;
+
 		this.ResetTargetSite();
-		this.DetachFromTopLevel();
+		this.guidePanel = null;
+		this.targetHost = host;
+		if (host is null || this.N0C is not { } dragged)
+			return;
+
+		var size = this.dragInfo?.PBu()?.Bounds.Size ?? dragged.Bounds.Size;
+		this.guidePanel = new DockGuidePanel(dragged, host, size, true, true, true);
+		this.SetGuidePanel(this.guidePanel);
+		this.guidePanel.UpdateLayout();
+		this.UpdateFloatingWindow();
 	}
 
 	private void RaiseChanged() => this.changed?.Invoke(this, EventArgs.Empty);

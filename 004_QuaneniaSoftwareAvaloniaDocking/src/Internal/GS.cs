@@ -1,3 +1,4 @@
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
 namespace QuaneniaSoftware.Internal;
@@ -7,9 +8,16 @@ internal class GS
 {
 	private readonly FloatingWindowControl floatingWindow;
 
-	/// <summary>Initializes the info with the dragged hosted floating window (or null for native windows).</summary>
-	public GS(FloatingWindowControl floatingWindow) => this.floatingWindow = floatingWindow;
+	/// <summary>Initializes the info for a hosted floating window, or a native one's dock host.</summary>
+	public GS(FloatingWindowControl floatingWindow, DockHost dockHost = null)
+	{
+		this.floatingWindow = floatingWindow;
+		this.DockHost = dockHost;
+	}
 
-	/// <summary>The dragged hosted floating window, or null.</summary>
+	/// <summary>The dragged dock host of a native floating window.</summary>
+	public DockHost DockHost { get; }
+
+	/// <summary>The hosted floating window (null for native windows).</summary>
 	public FloatingWindowControl PBu() => this.floatingWindow;
 }

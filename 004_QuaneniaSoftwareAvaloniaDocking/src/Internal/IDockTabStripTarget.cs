@@ -4,7 +4,7 @@ using Avalonia.Controls;
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>A dock guide with a tab strip that dragged windows can be attached to.</summary>
-internal interface IDockTabStripTarget : DockGuide
+internal interface IDockTabStripTarget : DockGuide, QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement
 {
 	/// <summary>Whether the location is over the tab strip.</summary>
 	bool IsOverTabStrip(Point location);
@@ -17,4 +17,8 @@ internal interface IDockTabStripTarget : DockGuide
 
 	/// <summary>The tab strip placement.</summary>
 	Dock TabStripPlacement { get; }
+
+	/// <summary>The orientation of the tab strip (horizontal at the top or bottom).</summary>
+	global::Avalonia.Layout.Orientation QuaneniaSoftware.UI.Avalonia.Controls.Primitives.IOrientedElement.Orientation
+		=> this.TabStripPlacement is Dock.Left or Dock.Right ? global::Avalonia.Layout.Orientation.Vertical : global::Avalonia.Layout.Orientation.Horizontal;
 }

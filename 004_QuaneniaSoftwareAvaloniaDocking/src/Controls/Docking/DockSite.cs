@@ -27,6 +27,8 @@ public class DockSite : TemplatedControl, IDockNode
 	private Canvas floatingWindowCanvas;
 	private DockingWindow activeWindow;
 	private DockContainer activeContainer;
+	private DragContext dragContext;
+	private DockGuidePanel guidePanel;
 
 	/// <summary>Initializes a new instance of the <see cref="DockSite"/> class.</summary>
 	public DockSite()
@@ -215,8 +217,28 @@ public class DockSite : TemplatedControl, IDockNode
 	/// <summary>The dock host that holds the workspace.</summary>
 	internal DockHost pmK => this.ixV().FirstOrDefault(x => x.Workspace is not null);
 
-	/// <summary>The guide overlay shown on this site.</summary>
-	internal DockGuidePanel XxA { get; set; }
+	/// <summary>The guide overlay shown on this site, over its target host (on top of the floating windows).</summary>
+	internal DockGuidePanel XxA
+	{
+		get => this.guidePanel;
+		set
+		{
+			if (this.guidePanel is not null)
+				this.floatingWindowCanvas?.Children.Remove(this.guidePanel);
+
+			this.guidePanel = value;
+			if (value?.GetTargetDockHost() is not { } host || this.floatingWindowCanvas is null)
+				return;
+
+			var location = host.TranslatePoint(default, this) ?? default;
+			Canvas.SetLeft(value, location.X);
+			Canvas.SetTop(value, location.Y);
+			value.Width = host.Bounds.Width;
+			value.Height = host.Bounds.Height;
+			value.ZIndex = int.MaxValue;
+			this.floatingWindowCanvas.Children.Add(value);
+		}
+	}
 
 	/// <inheritdoc />
 	IEnumerable<IDockNode> IDockNode.ChildNodes => this.ixV().ToArray();
@@ -476,19 +498,36 @@ public class DockSite : TemplatedControl, IDockNode
 	internal bool WxF() => false;
 
 	/// <summary>Begins a drag of a hosted floating window.</summary>
-	internal DragContext BeginDragContext(FloatingWindowBase floatingWindow) => new DragContext(this, new GS(floatingWindow.GetFloatingWindowControl()));
+	internal DragContext BeginDragContext(FloatingWindowBase floatingWindow)
+		=> this.dragContext = new DockGuideLayer(this, new GS(floatingWindow.GetFloatingWindowControl()));
 
-	/// <summary>Ends a drag of a hosted floating window.</summary>
-	internal void EndDragContext(FloatingWindowBase floatingWindow, bool isReleased, Action completed) => completed?.Invoke();
+	/// <summary>Ends a drag of a hosted floating window: a release over a guide docks it there.</summary>
+	internal void EndDragContext(FloatingWindowBase floatingWindow, bool isReleased, Action completed)
+	{
+		this.CompleteDrag(floatingWindow.DockHost, isReleased);
+		completed?.Invoke();
+	}
 
 	/// <summary>Begins a drag of a native floating window.</summary>
-	internal DragContext BeginFloatingWindowDrag(DockHostWindowBase floatingWindow) => new DragContext(this, new GS(null));
+	internal DragContext BeginFloatingWindowDrag(DockHostWindowBase floatingWindow)
+		=> this.dragContext = new DockGuideLayer(this, new GS(null, floatingWindow.DockHost));
 
 	/// <summary>Applies the dock of a native floating window at the end of a drag.</summary>
-	internal void ApplyFloatingWindowDock(DockHostWindowBase floatingWindow, bool commit, object target) { }
+	internal void ApplyFloatingWindowDock(DockHostWindowBase floatingWindow, bool commit, object target) => this.CompleteDrag(floatingWindow.DockHost, commit);
 
-	/// <summary>Notifies a floating window drag move.</summary>
-	internal void NotifyWindowDragMove(Point position) { }
+	/// <summary>Ends the current drag; when committed over a guide, moves the dragged host's contents to its target.</summary>
+	private void CompleteDrag(DockHost dockHost, bool commit)
+	{
+		var context = this.dragContext;
+		this.dragContext = null;
+		var key = context?.GetActiveTarget() as DockGuideKey;
+		context?.Complete(null);
+		if (commit && key is not null && dockHost is not null)
+			this.GetLayoutManager().MoveHostContents(dockHost, key.GetTarget(), key.GetDock());
+	}
+
+	/// <summary>Notifies a hosted floating window drag move (a point of this site).</summary>
+	internal void NotifyWindowDragMove(Point position) => this.dragContext?.UpdatePointerPosition(this.PointToScreen(position));
 
 	/// <summary>Prepares a floating window drag.</summary>
 	internal void PrepareFloatingWindowDrag() { }

@@ -113,7 +113,7 @@ internal abstract class DockTreeHelper
 	/// <param name="point">The point, relative to the <see cref="DockHost"/>.</param>
 	/// <param name="node">The node to test.</param>
 	/// <returns>The dock guide, if found; otherwise <c>null</c>.</returns>
-	private static DockGuide? FindDockGuide(DockHost dockHost, Point point, ContainerDockNode? node)
+	private static DockGuide? FindDockGuide(DockHost dockHost, Point point, IDockNode? node)
 	{
 		if (node == null)
 		{
@@ -137,7 +137,7 @@ internal abstract class DockTreeHelper
 
 		foreach (IDockNode childNode in node.ChildNodes)
 		{
-			DockGuide? result = FindDockGuide(dockHost, point, childNode as ContainerDockNode);
+			DockGuide? result = FindDockGuide(dockHost, point, childNode);
 			if (result != null)
 			{
 				return result;

@@ -1,0 +1,94 @@
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.Internal;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+using Xunit;
+
+namespace QuaneniaSoftware.Avalonia.Tests;
+
+public class DockingFloatDragTests
+{
+	#region Helpers
+
+	private sealed record Site(Window Window, DockSite DockSite, ToolWindowContainer Tools, ToolWindow Solution, ToolWindow Properties, TabbedMdiContainer Docs);
+
+	/// <summary>A dock site with a tool container (Solution, Properties) beside a workspace of two documents, as the example has.</summary>
+	private static Site ShowSite()
+	{
+		ToolWindow Tool(string title) => new() { Title = title, Content = new TextBox { Text = title } };
+		var (solution, properties) = (Tool("Solution"), Tool("Properties"));
+		var tools = new ToolWindowContainer { Windows = { solution, properties } };
+		var docs = new TabbedMdiContainer { Windows = { new DocumentWindow { Title = "Doc1" }, new DocumentWindow { Title = "Doc2" } } };
+		var dockSite = new DockSite { IsDockGuideAnimationEnabled = false, Content = new SplitContainer { Children = { tools, new Workspace { Content = new TabbedMdiHost { Child = docs } } } } };
+		var window = new Window { Width = 800, Height = 500, Content = dockSite }.ShowAndLayout();
+		return new Site(window, dockSite, tools, solution, properties, docs);
+	}
+
+	private static Point Center(Visual target, Visual relativeTo)
+		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
+
+	private static T Part<T>(Visual root, string name) where T : Control
+		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
+
+	/// <summary>Floats the window from its docking menu; returns its floating window.</summary>
+	private static FloatingWindowControl Float(Site site, DockingWindow window)
+	{
+		site.DockSite.CreateDockingMenu(window).Items.OfType<MenuItem>().First(x => x.Name == "Float").Command!.Execute(null);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.UpdateLayout();
+		return window.FindAncestorOfType<FloatingWindowControl>()!;
+	}
+
+	private static void Move(Window window, Point point)
+	{
+		window.MouseMove(point);
+		for (var i = 0; i < 3; i++)
+		{
+			Dispatcher.UIThread.RunJobs();
+			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+		}
+		window.UpdateLayout();
+	}
+
+	#endregion // Helpers
+
+	[AvaloniaFact]
+	public void Dragging_a_floating_window_over_a_guide_shows_the_preview_and_dropping_docks_it_there()
+	{
+		var site = ShowSite();
+		var floating = Float(site, site.Solution);
+		var title = Part<TextBlock>(site.Solution.ParentContainer!, "PART_Title");
+		var start = Center(title, site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(20, 20));
+		Move(site.Window, Center(site.Docs, site.Window));
+		var panel = site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>().Single();
+		var right = site.DockSite.GetVisualDescendants().OfType<DockGuideOuterRight>().Single();
+		Assert.True(right.IsVisible);
+		var cross = panel.GetVisualDescendants().OfType<DockGuideCross>().Single();
+		Assert.Equal(1, cross.Opacity);
+
+		// The center guide attaches: the preview is tab-shaped
+		var center = cross.GetVisualDescendants().OfType<DockGuideBase>().Single(x => x.Side is null);
+		Move(site.Window, Center(center, site.Window));
+		Assert.True(center.IsSelected);
+		Assert.IsType<global::Avalonia.Media.PathGeometry>(panel.GetVisualDescendants().OfType<DockPreview>().Single(x => x.Geometry is not null).Geometry);
+
+		Move(site.Window, Center(right, site.Window));
+		Assert.True(right.IsSelected);
+		Assert.NotNull(panel.GetVisualDescendants().OfType<DockPreview>().FirstOrDefault(x => x.Geometry is not null));
+		site.Window.MouseUp(Center(right, site.Window), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.UpdateLayout();
+		Assert.False(site.Solution.IsFloating);
+		Assert.True(site.Solution.ParentContainer!.TranslatePoint(default, site.DockSite)!.Value.X > Center(site.Docs, site.DockSite).X);
+		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+	}
+}
