@@ -91,4 +91,25 @@ public class DockingFloatDragTests
 		Assert.True(site.Solution.ParentContainer!.TranslatePoint(default, site.DockSite)!.Value.X > Center(site.Docs, site.DockSite).X);
 		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
 	}
+
+	[AvaloniaFact]
+	public void Dragging_a_tab_out_of_its_strip_floats_its_window_under_the_pointer()
+	{
+		var site = ShowSite();
+		var tab = site.Tools.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == site.Properties);
+		var start = Center(tab, site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(0, -15));
+		Move(site.Window, start + new Vector(0, -100));
+		Move(site.Window, start + new Vector(50, -120));
+		Assert.True(site.Properties.IsFloating);
+		var floating = site.Properties.FindAncestorOfType<FloatingWindowControl>()!;
+		var moved = (floating.Left, floating.Top);
+		Move(site.Window, start + new Vector(60, -130));
+		Assert.Equal((moved.Left + 10, moved.Top - 10), (floating.Left, floating.Top));
+		site.Window.MouseUp(start + new Vector(60, -130), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(site.Properties.IsFloating);
+		Assert.Equal(new[] { site.Solution }, site.Tools.Windows);
+	}
 }

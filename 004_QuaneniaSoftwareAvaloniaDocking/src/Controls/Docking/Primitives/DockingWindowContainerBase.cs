@@ -177,6 +177,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 			{
 				this.tabControl.MenuOpening -= this.OnTabControlMenuOpeningHandler;
 				this.tabControl.TabClosing -= this.OnTabControlTabClosing;
+				this.tabControl.TabDragStarting -= this.OnTabControlTabDragStarting;
 			}
 
 			this.tabControl = value;
@@ -185,6 +186,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 			{
 				this.tabControl.MenuOpening += this.OnTabControlMenuOpeningHandler;
 				this.tabControl.TabClosing += this.OnTabControlTabClosing;
+				this.tabControl.TabDragStarting += this.OnTabControlTabDragStarting;
 			}
 		}
 	}
@@ -406,6 +408,16 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 		e.Cancel = true;
 		if (e.TabItem?.Content is DockingWindow window && window.CanCloseResolved)
 			this.dockSite?.GetLayoutManager().Close(window, CloseOptions.UserInitiated, false, true);
+	}
+
+	private void OnTabControlTabDragStarting(object sender, TabDragEventArgs e)
+	{
+		// A tab dragged out of the strip tears its window off into a floating window that follows the pointer
+		if (e.TabItem?.Content is not DockingWindow window || this.dockSite is not { } dockSite || e.PointerPressedArgs is not { } pressed)
+			return;
+
+		e.Cancel = true;
+		e.CompletedCallback = () => dockSite.GetLayoutManager().BeginDragWindow(window, e.DragOffset, pressed, e.PressPoint);
 	}
 
 	#endregion // Methods
