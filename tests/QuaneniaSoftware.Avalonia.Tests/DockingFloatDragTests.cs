@@ -112,4 +112,29 @@ public class DockingFloatDragTests
 		Assert.True(site.Properties.IsFloating);
 		Assert.Equal(new[] { site.Solution }, site.Tools.Windows);
 	}
+
+	[AvaloniaFact]
+	public void Ctrl_held_suppresses_the_guides_and_Esc_cancels_the_drag_putting_the_window_back()
+	{
+		var site = ShowSite();
+		var floating = Float(site, site.Solution);
+		var origin = (floating.Left, floating.Top);
+		var start = Center(Part<TextBlock>(site.Solution.ParentContainer!, "PART_Title"), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(20, 20));
+		Move(site.Window, Center(site.Docs, site.Window));
+		Assert.Single(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+
+		site.Window.KeyPress(Key.LeftCtrl, RawInputModifiers.Control, PhysicalKey.ControlLeft, null);
+		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+		site.Window.KeyRelease(Key.LeftCtrl, RawInputModifiers.None, PhysicalKey.ControlLeft, null);
+		Assert.Single(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+
+		site.Window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+		Assert.Equal(origin, (floating.Left, floating.Top));
+		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+		site.Window.MouseUp(Center(site.Docs, site.Window), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(site.Solution.IsFloating);
+	}
 }
