@@ -137,4 +137,24 @@ public class DockingFloatDragTests
 		Dispatcher.UIThread.RunJobs();
 		Assert.True(site.Solution.IsFloating);
 	}
+
+	[AvaloniaFact]
+	public void Over_a_floating_window_the_guides_target_its_host_and_Shift_picks_the_host_below()
+	{
+		var site = ShowSite();
+		var below = Float(site, site.Solution);
+		(below.Left, below.Top, below.Height) = (400, 100, 200);
+		var dragged = Float(site, site.Properties);
+		site.Window.UpdateLayout();
+		var start = Center(Part<TextBlock>(site.Properties.ParentContainer!, "PART_Title"), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(15, 15));
+		Move(site.Window, Center(below, site.Window));
+		DockHost Target() => site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>().Single().GetTargetDockHost();
+		Assert.Same(site.Solution.ParentContainer!.DockHost, Target());
+		Assert.True(dragged.ZIndex > below.ZIndex);
+
+		site.Window.KeyPress(Key.LeftShift, RawInputModifiers.Shift, PhysicalKey.ShiftLeft, null);
+		Assert.Same(site.DockSite.PrimaryDockHost, Target());
+	}
 }
