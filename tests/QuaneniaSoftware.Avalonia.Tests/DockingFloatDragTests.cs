@@ -157,4 +157,25 @@ public class DockingFloatDragTests
 		site.Window.KeyPress(Key.LeftShift, RawInputModifiers.Shift, PhysicalKey.ShiftLeft, null);
 		Assert.Same(site.DockSite.PrimaryDockHost, Target());
 	}
+
+	private sealed class Target(Rect bounds) : ISnapTarget
+	{
+		public Rect Bounds { get; } = bounds;
+	}
+
+	[Fact]
+	public void Snapping_moves_an_edge_within_the_snap_distance_to_the_facing_edge_plus_the_gap_and_aligns_edges()
+	{
+		var self = new Target(default);
+		ISnapTarget[] targets = [new Target(new Rect(100, 0, 100, 100)), self];
+		// Left edge 8 px right of the target's right edge snaps to it plus the 2 px gap; the tops align
+		Assert.Equal(new Rect(202, 0, 50, 50), SnapCalculator.DefaultBoundsCalculator(2, 10, targets, self, new Rect(210, 5, 50, 50)));
+		// Right edge snaps to the target's left edge minus the gap
+		Assert.Equal(new Rect(48, 0, 50, 50), SnapCalculator.DefaultBoundsCalculator(2, 10, targets, self, new Rect(45, 5, 50, 50)));
+		// Just below the target: the top snaps under it (plus the gap) and the left edges align
+		Assert.Equal(new Rect(100, 102, 50, 50), SnapCalculator.DefaultBoundsCalculator(2, 10, targets, self, new Rect(105, 108, 50, 50)));
+		// Beyond the snap distance, or with no overlap on the other axis, nothing moves
+		Assert.Equal(new Rect(215, 20, 50, 50), SnapCalculator.DefaultBoundsCalculator(2, 10, targets, self, new Rect(215, 20, 50, 50)));
+		Assert.Equal(new Rect(205, 300, 50, 50), SnapCalculator.DefaultBoundsCalculator(2, 10, targets, self, new Rect(205, 300, 50, 50)));
+	}
 }

@@ -30,10 +30,12 @@ internal static class SnapCalculator
 			if (target is null || ReferenceEquals(target, self))
 				continue;
 
+			// Only targets beside the candidate on the other axis (within reach) attract it
 			var bounds = target.Bounds;
+			var reach = snapDistance + gap;
 			var overlaps = direction is Dock.Left or Dock.Right
-				? bounds.Top < candidate.Bottom && bounds.Bottom > candidate.Top
-				: bounds.Left < candidate.Right && bounds.Right > candidate.Left;
+				? bounds.Top - reach < candidate.Bottom && bounds.Bottom + reach > candidate.Top
+				: bounds.Left - reach < candidate.Right && bounds.Right + reach > candidate.Left;
 			if (!overlaps)
 				continue;
 
