@@ -158,6 +158,31 @@ public class DockingFloatDragTests
 		Assert.Same(site.DockSite.PrimaryDockHost, Target());
 	}
 
+	[AvaloniaFact]
+	public void A_floating_window_dragged_near_another_snaps_beside_it_keeping_the_gap()
+	{
+		var site = ShowSite();
+		site.DockSite.MagnetismGapDistance = 4;
+		var other = Float(site, site.Solution);
+		(other.Left, other.Top, other.Height) = (400, 100, 200);
+		var moving = Float(site, site.Properties);
+		site.Window.UpdateLayout();
+		var start = Center(Part<TextBlock>(site.Properties.ParentContainer!, "PART_Title"), site.Window);
+		var (left, top) = (moving.Left, moving.Top);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(15, 15));
+		// Move the left edge 5 px right of the other's right edge (652): it snaps to 652 + 4
+		Move(site.Window, start + new Vector(661 - left, 150 - top));
+		Assert.Equal(656, moving.Left);
+		Assert.Equal(150, moving.Top);
+
+		// Near the site's left edge it snaps to the edge
+		Move(site.Window, start + new Vector(6 - left, 150 - top));
+		Assert.Equal(0, moving.Left);
+		site.Window.KeyPress(Key.LeftCtrl, RawInputModifiers.Control, PhysicalKey.ControlLeft, null);
+		site.Window.MouseUp(start, MouseButton.Left, RawInputModifiers.Control);
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;
