@@ -183,6 +183,35 @@ public class DockingFloatDragTests
 		site.Window.MouseUp(start, MouseButton.Left, RawInputModifiers.Control);
 	}
 
+	[AvaloniaFact]
+	public void A_floated_document_keeps_its_tabbed_mdi_and_takes_another_dropped_on_its_tab_strip()
+	{
+		var site = ShowSite();
+		var doc1 = site.Docs.Windows[0];
+		var floating = Float(site, doc1);
+		Assert.True(doc1.IsFloating);
+		var host = doc1.ParentContainer!.DockHost;
+		Assert.Equal(DockHostLayoutKind.FloatingDocument, host.LayoutKind);
+		Assert.IsType<TabbedMdiContainer>(doc1.ParentContainer);
+		Assert.NotNull(doc1.ParentContainer.FindAncestorOfType<TabbedMdiHost>());
+		Assert.Same(floating, host.FindAncestorOfType<FloatingWindowControl>());
+
+		// Doc2's tab dragged out and over the floating window's tab strip attaches it there
+		(floating.Left, floating.Top, floating.Width, floating.Height) = (300, 250, 300, 200);
+		site.Window.UpdateLayout();
+		var doc2 = site.Docs.Windows[0];
+		var start = Center(site.Docs.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(0, 15));
+		Move(site.Window, start + new Vector(0, 40));
+		Assert.True(doc2.IsFloating);
+		var strip = Center(doc1.ParentContainer.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(), site.Window);
+		Move(site.Window, strip);
+		site.Window.MouseUp(strip, MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(doc1.ParentContainer, doc2.ParentContainer);
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;
