@@ -108,10 +108,23 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	}
 
 	/// <inheritdoc />
-	protected override void OnSiteChanged() => this.RefreshChrome();
+	protected override void OnSiteChanged()
+	{
+		// A host taken off its site (emptied by a dock or a close) closes its window
+		if (this.DockSite is not { } dockSite || !System.Linq.Enumerable.Contains(dockSite.FloatingDockHosts, this.DockHost))
+			this.OnDetached();
+		else
+			this.RefreshChrome();
+	}
 
 	/// <inheritdoc />
-	protected override void OnLayoutUpdated(PointerDragEventArgs e) { }
+	protected override void OnLayoutUpdated(PointerDragEventArgs e)
+	{
+		// The drag request of the host moves the native window with the pointer (from the press, in screen pixels)
+		var pressed = e.GetSourceArgs();
+		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source)) : (PixelPoint?)null);
+		this.GetWindow()?.StartDragSession(pressed, start);
+	}
 
 	/// <inheritdoc />
 	protected override void OnSiteAttached() => this.SyncWindowState();

@@ -403,7 +403,9 @@ public class DockSite : TemplatedControl, IDockNode
 		// A host torn from a container floats where the container was (moved by the offset), at its size
 		if (sourceContainer is not null && sourceContainer.TransformToVisual(this) is { } transform)
 		{
-			dockHost.SetFloatingLocation(new Point(0, 0).Transform(transform) + offset);
+			// (native windows are placed in screen pixels)
+			var location = new Point(0, 0).Transform(transform) + offset;
+			dockHost.SetFloatingLocation(this.UseHostedFloatingWindows() ? location : this.PointToScreen(location).ToPoint(1));
 			dockHost.SetFloatingSize(sourceContainer.Bounds.Size);
 		}
 
@@ -491,8 +493,8 @@ public class DockSite : TemplatedControl, IDockNode
 	/// <summary>Whether the auto-hide popup can show.</summary>
 	internal bool CanShowAutoHidePopup() => this.IsEffectivelyVisible;
 
-	/// <summary>Whether floating windows are hosted inside the site (not native windows).</summary>
-	internal bool UseHostedFloatingWindows() => true;
+	/// <summary>Whether floating windows are hosted inside the site: native windows need a desktop application (single-view and headless hosts get hosted ones).</summary>
+	internal bool UseHostedFloatingWindows() => Application.Current?.ApplicationLifetime is not global::Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime;
 
 	/// <summary>Whether floating is deferred during drags.</summary>
 	internal bool WxF() => false;
