@@ -49,6 +49,12 @@ public class DockingFloatDragTests
 	private static void Move(Window window, Point point)
 	{
 		window.MouseMove(point);
+		Pump(window);
+	}
+
+	/// <summary>Runs the dispatcher and the render timer (guide animations) and lays out.</summary>
+	private static void Pump(Window window)
+	{
 		for (var i = 0; i < 3; i++)
 		{
 			Dispatcher.UIThread.RunJobs();
@@ -210,6 +216,46 @@ public class DockingFloatDragTests
 		site.Window.MouseUp(strip, MouseButton.Left);
 		Dispatcher.UIThread.RunJobs();
 		Assert.Same(doc1.ParentContainer, doc2.ParentContainer);
+	}
+
+	[AvaloniaFact]
+	public void A_native_floating_window_dragged_over_a_guide_docks_there_and_closes()
+	{
+		var site = ShowSite();
+		var (window, dockSite, docs) = (site.Window, site.DockSite, site.Docs);
+		// A native floating window (as a desktop app gets) holding Output, as the layout manager makes one for a floating host
+		var output = new ToolWindow { Title = "Output" };
+		var host = dockSite.WPP();
+		host.Child = new ToolWindowContainer { Windows = { output } };
+		dockSite.ToolWindows.Add(output);
+		new DockHostWindowManager(host).ShowWindow(false, true, false);
+		Dispatcher.UIThread.RunJobs();
+		var w = output.FindAncestorOfType<Window>()!;
+		w.UpdateLayout();
+		void MoveTo(PixelPoint screen)
+		{
+			w.MouseMove(w.PointToClient(screen), RawInputModifiers.LeftMouseButton);
+			Pump(window);
+		}
+		var title = output.ParentContainer!.GetVisualDescendants().OfType<TextBlock>().First(x => x.Name == "PART_Title");
+		var start = title.TranslatePoint(new Point(5, 5), w)!.Value;
+		var startScreen = w.PointToScreen(start);
+		w.MouseDown(start, MouseButton.Left);
+		// The window's drag starts after a few moves of the window
+		for (var i = 1; i < 10; i++)
+			MoveTo(startScreen + new PixelVector(20 * i, 20 * i));
+		var docsCenter = window.PointToScreen(docs.TranslatePoint(new Point(docs.Bounds.Width / 2, docs.Bounds.Height / 2), window)!.Value);
+		MoveTo(docsCenter);
+		Assert.Single(dockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+		var right = dockSite.GetVisualDescendants().OfType<DockGuideOuterRight>().Single();
+		var rightScreen = window.PointToScreen(right.TranslatePoint(new Point(right.Bounds.Width / 2, right.Bounds.Height / 2), window)!.Value);
+		MoveTo(rightScreen);
+		Assert.True(right.IsSelected);
+		w.MouseUp(w.PointToClient(rightScreen), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.False(output.IsFloating);
+		Assert.False(w.IsVisible);
+		Assert.True(output.ParentContainer!.TranslatePoint(default, dockSite)!.Value.X > 400);
 	}
 
 	private sealed class Target(Rect bounds) : ISnapTarget
