@@ -120,7 +120,10 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	/// <inheritdoc />
 	protected override void OnLayoutUpdated(PointerDragEventArgs e)
 	{
-		// The drag request of the host moves the native window with the pointer (from the press, in screen pixels)
+		// The drag request of the host shows its native window (a host just torn off) and moves it with the pointer
+		if (this.GetWindow() is { IsVisible: false })
+			this.ShowWindow(false, true, false);
+
 		var pressed = e.GetSourceArgs();
 		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source)) : (PixelPoint?)null);
 		this.GetWindow()?.StartDragSession(pressed, start);
