@@ -258,6 +258,23 @@ public class DockingFloatDragTests
 		Assert.True(output.ParentContainer!.TranslatePoint(default, dockSite)!.Value.X > 400);
 	}
 
+	[AvaloniaFact]
+	public void A_tab_dragged_along_its_strip_reorders_the_container_windows_without_floating()
+	{
+		var site = ShowSite();
+		var tab = site.Tools.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == site.Solution);
+		var other = site.Tools.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == site.Properties);
+		var start = Center(tab, site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(15, 0));
+		Move(site.Window, Center(other, site.Window) + new Vector(10, 0));
+		site.Window.MouseUp(Center(other, site.Window) + new Vector(10, 0), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(new DockingWindow[] { site.Properties, site.Solution }, site.Tools.Windows);
+		Assert.False(site.Solution.IsFloating);
+		Assert.Same(site.Tools, site.Solution.ParentContainer);
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;
