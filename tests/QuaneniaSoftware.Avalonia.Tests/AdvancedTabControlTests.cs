@@ -14,6 +14,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -30,9 +31,6 @@ public class AdvancedTabControlTests
 		ThemeProperties.SetIsAnimationEnabled(window, false);
 		return (window.ShowAndLayout(), demo);
 	}
-
-	private static T Part<T>(Visual root, string name) where T : Control
-		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
 
 	private static AdvancedTabItem Tab(TabsDemo demo, string header)
 		=> demo.Tabs.Items.OfType<AdvancedTabItem>().First(t => (string?)t.Header == header);

@@ -14,6 +14,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -26,9 +27,6 @@ public class BarsComboGalleryTests
 		var window = new Window { Width = 900, Height = 600, Content = demo }.ShowAndLayout();
 		return (window, demo);
 	}
-
-	private static T Part<T>(Visual parent, string name) where T : Visual
-		=> parent.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
 
 	// The gallery items shown in the open popup of a combo box
 	private static BarGalleryItem[] ComboItems(BarComboBox combo)

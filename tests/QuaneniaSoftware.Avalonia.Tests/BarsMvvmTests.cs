@@ -13,6 +13,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Mvvm;
 using QuaneniaSoftware.UI.Avalonia.Themes.Bars.Mvvm;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -21,21 +22,6 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 /// </summary>
 public class BarsMvvmTests
 {
-	// The named template part of a control
-	private static T Part<T>(Visual parent, string name) where T : Control
-		=> parent.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
-
-	// Runs the queued jobs and layout passes
-	private static void Settle(Window window)
-	{
-		for (var i = 0; i < 3; i++)
-		{
-			Dispatcher.UIThread.RunJobs();
-			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-			window.UpdateLayout();
-		}
-	}
-
 	[AvaloniaFact]
 	public void Ribbon_bound_to_view_models_shows_their_bar_controls_and_follows_their_changes()
 	{

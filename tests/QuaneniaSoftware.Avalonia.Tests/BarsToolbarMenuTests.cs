@@ -15,6 +15,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -27,9 +28,6 @@ public class BarsToolbarMenuTests
 		var window = new Window { Width = 900, Height = 500, Content = demo }.ShowAndLayout();
 		return (window, demo);
 	}
-
-	private static T Part<T>(Visual parent, string name) where T : Visual
-		=> parent.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
 
 	[AvaloniaFact]
 	public void Toolbar_button_click_runs_its_command_and_toggle_keeps_its_state()

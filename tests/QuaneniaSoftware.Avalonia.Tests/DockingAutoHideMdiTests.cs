@@ -14,6 +14,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -38,9 +39,6 @@ public class DockingAutoHideMdiTests
 		var window = new Window { Width = 800, Height = 500, Content = dockSite }.ShowAndLayout();
 		return new Site(window, dockSite, tools, solution, properties, mdi, docs);
 	}
-
-	private static T Part<T>(Visual root, string name) where T : Control
-		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
 
 	private static Point Center(Visual target, Visual relativeTo)
 		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;

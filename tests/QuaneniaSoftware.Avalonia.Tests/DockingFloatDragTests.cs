@@ -10,6 +10,7 @@ using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -33,9 +34,6 @@ public class DockingFloatDragTests
 
 	private static Point Center(Visual target, Visual relativeTo)
 		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
-
-	private static T Part<T>(Visual root, string name) where T : Control
-		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
 
 	/// <summary>Floats the window from its docking menu; returns its floating window.</summary>
 	private static FloatingWindowControl Float(Site site, DockingWindow window)

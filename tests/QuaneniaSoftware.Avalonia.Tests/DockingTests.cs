@@ -12,6 +12,7 @@ using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -34,9 +35,6 @@ public class DockingTests
 		var window = new Window { Width = 800, Height = 500, Content = dockSite }.ShowAndLayout();
 		return new Site(window, dockSite, tools, solution, properties, workspace, docs, doc1, doc2);
 	}
-
-	private static T Part<T>(Visual root, string name) where T : Control
-		=> root.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
 
 	private static IEnumerable<string?> TabHeaders(Control container)
 		=> container.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Where(x => x.IsEffectivelyVisible).Select(x => x.Header as string);

@@ -11,6 +11,7 @@ using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -46,16 +47,6 @@ public class KeyTipScreenTipTests
 		window.ShowAndLayout();
 		FocusTextBox(window);
 		return window;
-	}
-
-	private static void Settle(Window window)
-	{
-		for (var i = 0; i < 3; i++)
-		{
-			Dispatcher.UIThread.RunJobs();
-			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-			window.UpdateLayout();
-		}
 	}
 
 	private static void Press(Window window, Key key, PhysicalKey physicalKey, RawInputModifiers modifiers = RawInputModifiers.None)

@@ -16,6 +16,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using GroupItem = QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.GroupItem;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -33,19 +34,6 @@ public class RibbonQatBackstageTests
 		Settle(window);
 		return (window, view, view.Ribbon);
 	}
-
-	private static void Settle(Window window)
-	{
-		for (var i = 0; i < 3; i++)
-		{
-			Dispatcher.UIThread.RunJobs();
-			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-			window.UpdateLayout();
-		}
-	}
-
-	private static T Part<T>(Visual parent, string? name = null) where T : Visual
-		=> parent.GetVisualDescendants().OfType<T>().First(c => name is null || (c as Control)?.Name == name);
 
 	private static BarButton Command(Visual parent, string key)
 		=> parent.GetVisualDescendants().OfType<BarButton>().First(b => b.Key == key);

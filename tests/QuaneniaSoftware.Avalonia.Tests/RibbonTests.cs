@@ -14,6 +14,7 @@ using Example;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -34,26 +35,11 @@ public class RibbonTests
 		return (window, view, view.Ribbon);
 	}
 
-	// The first descendant of a type (and name)
-	private static T Part<T>(Visual parent, string? name = null) where T : Visual
-		=> parent.GetVisualDescendants().OfType<T>().First(c => name is null || (c as Control)?.Name == name);
-
 	private static RibbonTabHeader Header(Ribbon ribbon, string label)
 		=> ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => BarControlService.GetLabel(h) == label);
 
 	private static RibbonGroup Group(Ribbon ribbon, string key)
 		=> ribbon.GetVisualDescendants().OfType<RibbonGroup>().Single(g => g.Key == key);
-
-	// Runs the queued jobs, render ticks and layout passes
-	private static void Settle(Window window)
-	{
-		for (var i = 0; i < 3; i++)
-		{
-			Dispatcher.UIThread.RunJobs();
-			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-			window.UpdateLayout();
-		}
-	}
 
 	[AvaloniaFact]
 	public void Ribbon_shows_the_tab_headers_and_the_selected_tabs_groups()

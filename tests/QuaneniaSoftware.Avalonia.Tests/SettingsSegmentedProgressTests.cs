@@ -20,6 +20,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Images;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -30,9 +31,6 @@ public class SettingsSegmentedProgressTests
 		window = new MainWindow().ShowAndLayout();
 		return window.GetVisualDescendants().OfType<SettingsAndProgressDemo>().Single();
 	}
-
-	private static T Part<T>(Visual owner, string name) where T : Control
-		=> owner.GetVisualDescendants().OfType<T>().First(x => x.Name == name);
 
 	private static void Tick()
 	{

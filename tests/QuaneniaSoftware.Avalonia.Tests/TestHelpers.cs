@@ -3,6 +3,8 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using System.Linq;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -30,5 +32,24 @@ internal static class TestHelpers
 		window.MouseDown(point, MouseButton.Left);
 		window.MouseUp(point, MouseButton.Left);
 		Dispatcher.UIThread.RunJobs();
+	}
+
+	/// <summary>
+	/// Returns the first descendant of a type, with the name where one is given (a template part).
+	/// </summary>
+	public static T Part<T>(Visual root, string? name = null) where T : Visual
+		=> root.GetVisualDescendants().OfType<T>().First(c => name is null || (c as StyledElement)?.Name == name);
+
+	/// <summary>
+	/// Runs the queued jobs, render ticks and layout passes.
+	/// </summary>
+	public static void Settle(Window window)
+	{
+		for (var i = 0; i < 3; i++)
+		{
+			Dispatcher.UIThread.RunJobs();
+			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+			window.UpdateLayout();
+		}
 	}
 }
