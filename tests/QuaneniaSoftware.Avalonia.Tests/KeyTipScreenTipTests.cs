@@ -191,6 +191,26 @@ public class KeyTipScreenTipTests
 	}
 
 	[AvaloniaFact]
+	public void A_popup_buttons_key_tip_shows_its_menu_items_key_tips_and_one_runs_its_command()
+	{
+		var demo = new ToolbarMenusDemo();
+		var window = ShowToolBar(demo);
+		var share = demo.FindControl<BarPopupButton>("ShareButton")!;
+
+		PressAlt(window);
+		Type(window, "S");
+		Assert.Equal(new[] { "S1", "S2" }, Tips(window));
+		Type(window, "2");
+		Assert.True(share.IsOpen);
+		Assert.Equal(new[] { "C", "E" }, Tips(window));
+
+		Type(window, "E");
+		Assert.Equal("Ran: Email", demo.FindControl<TextBlock>("Status")!.Text);
+		Assert.False(share.IsOpen);
+		Assert.Empty(Tips(window));
+	}
+
+	[AvaloniaFact]
 	public void Key_tip_mode_shortcuts_choose_the_keys_that_start_it()
 	{
 		var window = ShowToolBar(new ToolbarMenusDemo());

@@ -4,7 +4,9 @@ using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
@@ -14,13 +16,18 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 /// <summary>
 /// Represents a menu item in bar menus: the menu counterpart of <see cref="BarButton"/>, <see cref="BarPopupButton"/> and <see cref="BarToggleButton"/>.
 /// </summary>
-public class BarMenuItem : MenuItem, ISupportsCoerceLabel
+public class BarMenuItem : MenuItem, ISupportsCoerceKeyTipText, ISupportsCoerceLabel
 {
+	static BarMenuItem() => KeyTipService.KeyTipInvokedEvent.AddClassHandler<BarMenuItem>((x, e) => x.OnKeyTipInvoked(e));
+
 	/// <summary>Identifies the <see cref="Key"/> property.</summary>
 	public static readonly StyledProperty<string?> KeyProperty = BarControlService.KeyProperty.AddOwner<BarMenuItem>();
 
 	/// <summary>Identifies the <see cref="IsInputGestureTextVisible"/> property.</summary>
 	public static readonly StyledProperty<bool> IsInputGestureTextVisibleProperty = BarControlService.IsInputGestureTextVisibleProperty.AddOwner<BarMenuItem>();
+
+	/// <summary>Identifies the <see cref="KeyTipText"/> property.</summary>
+	public static readonly StyledProperty<string> KeyTipTextProperty = KeyTipService.KeyTipTextProperty.AddOwner<BarMenuItem>();
 
 	/// <summary>Identifies the <see cref="Label"/> property.</summary>
 	public static readonly StyledProperty<string?> LabelProperty = BarControlService.LabelProperty.AddOwner<BarMenuItem>();
@@ -93,6 +100,13 @@ public class BarMenuItem : MenuItem, ISupportsCoerceLabel
 		set => this.SetValue(KeyProperty, value);
 	}
 
+	/// <summary>Gets or sets the key tip text; generated from <see cref="Label"/> when not set.</summary>
+	public string KeyTipText
+	{
+		get => this.GetValue(KeyTipTextProperty);
+		set => this.SetValue(KeyTipTextProperty, value);
+	}
+
 	/// <summary>Gets or sets the label; generated from <see cref="Key"/> when not set.</summary>
 	public string? Label
 	{
@@ -148,6 +162,31 @@ public class BarMenuItem : MenuItem, ISupportsCoerceLabel
 
 	/// <inheritdoc/>
 	protected override AutomationPeer OnCreateAutomationPeer() => new BarMenuItemAutomationPeer(this);
+
+	/// <summary>
+	/// Called when the item's key tip is invoked: opens the submenu as a new key tip scope, or else clicks the item and closes the menu.
+	/// </summary>
+	/// <param name="e">The event data.</param>
+	protected virtual void OnKeyTipInvoked(KeyTipInvokedEventArgs e)
+	{
+		if (e.Source != this)
+			return;
+
+		e.Handled = true;
+		if (this.HasSubMenu)
+		{
+			this.SetCurrentValue(IsSubMenuOpenProperty, true);
+			e.TargetScope = this.Popup?.Child;
+			e.PopScopeAction = () => { this.Close(); this.Focus(NavigationMethod.Tab); };
+		}
+		else
+		{
+			e.CanRestoreFocus = true;
+			this.RaiseEvent(new RoutedEventArgs(ClickEvent));
+			if (!this.StaysOpenOnClick)
+				this.FindLogicalAncestorOfType<MenuBase>()?.Close();
+		}
+	}
 
 	/// <inheritdoc/>
 	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
