@@ -79,7 +79,7 @@ public class KeyTipScreenTipTests
 		var (window, view) = ShowRibbon();
 
 		PressAlt(window);
-		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "00", "1", "F", "H", "I", "R", "S" }, Tips(window));
 		var home = view.Ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => h.KeyTipText == "H");
 		var tip = Tip(window, "H");
 		// The tip's layer adorns the header (headless, the compositor places the layer): it has the header's size
@@ -95,7 +95,7 @@ public class KeyTipScreenTipTests
 		Assert.Equal(1, view.Ribbon.SelectedIndex);
 		Assert.Equal(new[] { "F", "P" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "00", "1", "F", "H", "I", "R", "S" }, Tips(window));
 
 		// The Home tab's Paste runs and key tip mode ends
 		Type(window, "H");
@@ -138,7 +138,7 @@ public class KeyTipScreenTipTests
 		Type(window, "H");
 
 		Press(window, Key.Escape, PhysicalKey.Escape);
-		Assert.Equal(new[] { "002", "1", "F", "H", "I", "R", "S" }, Tips(window));
+		Assert.Equal(new[] { "00", "1", "F", "H", "I", "R", "S" }, Tips(window));
 		Press(window, Key.Escape, PhysicalKey.Escape);
 		Assert.Empty(Tips(window));
 
