@@ -40,9 +40,6 @@ public class DockingAutoHideMdiTests
 		return new Site(window, dockSite, tools, solution, properties, mdi, docs);
 	}
 
-	private static Point Center(Visual target, Visual relativeTo)
-		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
-
 	/// <summary>Runs the dispatcher (its timers included) until the condition holds; returns it.</summary>
 	private static bool WaitFor(Func<bool> condition, int frames = 50)
 	{

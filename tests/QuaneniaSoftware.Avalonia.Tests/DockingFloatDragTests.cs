@@ -32,9 +32,6 @@ public class DockingFloatDragTests
 		return new Site(window, dockSite, tools, solution, properties, docs);
 	}
 
-	private static Point Center(Visual target, Visual relativeTo)
-		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
-
 	/// <summary>Floats the window from its docking menu; returns its floating window.</summary>
 	private static FloatingWindowControl Float(Site site, DockingWindow window)
 	{

@@ -39,9 +39,6 @@ public class DockingTests
 	private static IEnumerable<string?> TabHeaders(Control container)
 		=> container.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Where(x => x.IsEffectivelyVisible).Select(x => x.Header as string);
 
-	private static Point Center(Visual target, Visual relativeTo)
-		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
-
 	private static void RightClick(Window window, Visual target)
 	{
 		var point = Center(target, window);

@@ -25,16 +25,6 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 /// </summary>
 public class RibbonQatBackstageTests
 {
-	private static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon()
-	{
-		var view = new ExampleRibbon();
-		var window = new RibbonWindow { Width = 900, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
-		DockPanel.SetDock(view, Dock.Top);
-		window.ShowAndLayout();
-		Settle(window);
-		return (window, view, view.Ribbon);
-	}
-
 	private static BarButton Command(Visual parent, string key)
 		=> parent.GetVisualDescendants().OfType<BarButton>().First(b => b.Key == key);
 

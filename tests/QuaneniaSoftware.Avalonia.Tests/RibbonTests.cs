@@ -23,18 +23,6 @@ namespace QuaneniaSoftware.Avalonia.Tests;
 /// </summary>
 public class RibbonTests
 {
-	// Shows the example's ribbon in a ribbon window
-	private static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon()
-	{
-		var view = new ExampleRibbon();
-		var window = new RibbonWindow { Width = 900, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
-		DockPanel.SetDock(view, Dock.Top);
-		window.ShowAndLayout();
-		Dispatcher.UIThread.RunJobs();
-		window.UpdateLayout();
-		return (window, view, view.Ribbon);
-	}
-
 	private static RibbonTabHeader Header(Ribbon ribbon, string label)
 		=> ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => BarControlService.GetLabel(h) == label);
 

@@ -4,6 +4,8 @@ using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Example;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using System.Linq;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
@@ -28,7 +30,7 @@ internal static class TestHelpers
 	/// </summary>
 	public static void Click(this Window window, Visual target)
 	{
-		var point = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+		var point = Center(target, window);
 		window.MouseDown(point, MouseButton.Left);
 		window.MouseUp(point, MouseButton.Left);
 		Dispatcher.UIThread.RunJobs();
@@ -51,5 +53,24 @@ internal static class TestHelpers
 			AvaloniaHeadlessPlatform.ForceRenderTimerTick();
 			window.UpdateLayout();
 		}
+	}
+
+	/// <summary>
+	/// Returns the middle of a control in the coordinates of another.
+	/// </summary>
+	public static Point Center(Visual target, Visual relativeTo)
+		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
+
+	/// <summary>
+	/// Shows the example's ribbon at the top of a ribbon window.
+	/// </summary>
+	public static (RibbonWindow Window, ExampleRibbon View, Ribbon Ribbon) ShowRibbon()
+	{
+		var view = new ExampleRibbon();
+		var window = new RibbonWindow { Width = 900, Height = 500, Content = new DockPanel { Children = { view, new Border() } } };
+		DockPanel.SetDock(view, Dock.Top);
+		window.ShowAndLayout();
+		Settle(window);
+		return (window, view, view.Ribbon);
 	}
 }

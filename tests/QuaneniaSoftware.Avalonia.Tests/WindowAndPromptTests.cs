@@ -23,6 +23,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
 namespace QuaneniaSoftware.Avalonia.Tests;
 
@@ -55,9 +56,6 @@ public class WindowAndPromptTests
 
 		public void Dispose() => Field.SetValue(Application.Current, this.previous);
 	}
-
-	private static Point Center(Visual target, Visual relativeTo)
-		=> target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), relativeTo)!.Value;
 
 	private static void Drag(Window window, Point from, Point to)
 	{
