@@ -301,4 +301,24 @@ public class RibbonQatBackstageTests
 		Assert.True(task.IsSelected);
 		Assert.NotNull(ControlAutomationPeer.CreatePeerForElement(Part<RibbonQuickAccessToolBar>(window)).GetChildren());
 	}
+
+	[AvaloniaFact]
+	public void Window_title_bar_shows_the_title_and_caption_buttons_beside_the_toolbar_and_stays_when_it_moves_below()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		window.Title = "QuaneniaSoftware controls for Avalonia";
+		Settle(window);
+		var titleBar = Part<QuaneniaSoftware.UI.Avalonia.Controls.WindowTitleBar>(window, "PART_TitleBar");
+		Assert.Contains(titleBar.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == window.Title && t.IsEffectivelyVisible);
+		var qat = Part<RibbonQuickAccessToolBar>(window);
+		var qatMiddle = qat.TranslatePoint(new Point(0, qat.Bounds.Height / 2), titleBar)!.Value;
+		Assert.InRange(qatMiddle.Y, 0, titleBar.Bounds.Height);
+
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		Settle(window);
+		Assert.False(qat.IsInWindowTitleBar);
+		Assert.True(titleBar.IsEffectivelyVisible && titleBar.Bounds.Height > 0);
+		window.Click(Part<Button>(titleBar, "PART_MaximizeButton"));
+		Assert.Equal(WindowState.Maximized, window.WindowState);
+	}
 }
