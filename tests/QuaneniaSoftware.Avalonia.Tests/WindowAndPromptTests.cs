@@ -15,6 +15,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Example;
@@ -310,6 +311,35 @@ public class WindowAndPromptTests
 
 		window.Click(prompt.GetVisualDescendants().OfType<CopyButton>().Single());
 		Assert.Equal(error.ToString(), ClipboardText(window));
+
+		window.Click(ButtonOf(prompt, MessageBoxResult.OK));
+		Assert.Equal(MessageBoxResult.OK, Wait(task));
+	}
+
+	[AvaloniaFact]
+	public void Exception_prompt_copy_button_is_a_link_and_shows_a_check_mark_and_copied_for_a_moment_then_its_text_again()
+	{
+		var (window, _) = ShowDemo();
+		var task = UserPromptBuilder.Configure().WithOwner(window).ForException(new InvalidOperationException("Error")).Show();
+		Dispatcher.UIThread.RunJobs();
+		var prompt = window.GetVisualDescendants().OfType<UserPromptControl>().Single();
+		window.Click(ByAutomationId(prompt, "ExpandedInformationToggle"));
+		var copy = prompt.GetVisualDescendants().OfType<CopyButton>().Single();
+		string?[] Shown() => copy.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text).ToArray();
+		Assert.Equal(new[] { "Copy" }, Shown());
+		Assert.Equal(Colors.Transparent, Assert.IsAssignableFrom<ISolidColorBrush>(Part<Border>(copy).Background).Color);
+		Assert.Same(window.FindResource("SystemControlForegroundAccentBrush"), copy.Foreground);
+
+		window.Click(copy);
+		Assert.Contains(":copied", copy.Classes);
+		Assert.Equal(new[] { "Copied" }, Shown());
+		Assert.True(copy.GetVisualDescendants().OfType<global::Avalonia.Controls.Shapes.Path>().Single().IsEffectivelyVisible);
+
+		var frame = new DispatcherFrame();
+		DispatcherTimer.RunOnce(() => frame.Continue = false, TimeSpan.FromMilliseconds(2500));
+		Dispatcher.UIThread.PushFrame(frame);
+		Assert.DoesNotContain(":copied", copy.Classes);
+		Assert.Equal(new[] { "Copy" }, Shown());
 
 		window.Click(ButtonOf(prompt, MessageBoxResult.OK));
 		Assert.Equal(MessageBoxResult.OK, Wait(task));

@@ -53,9 +53,6 @@ public class CopyButton : Button {
 		set => SetValue(FeedbackKindProperty, value);
 	}
 
-	/// <inheritdoc/>
-	protected override Type StyleKeyOverride => typeof(Button);
-
 	#endregion
 
 	#region Protected Functions
