@@ -92,6 +92,19 @@ public class SettingsSegmentedProgressTests
 	}
 
 	[AvaloniaFact]
+	public void Settings_descriptions_wrap_onto_more_lines_in_a_narrow_pane()
+	{
+		var demo = new SettingsAndProgressDemo();
+		var window = ShowInWindow(demo, 220);
+		foreach (var owner in new Control[] { demo.SettingsGroup, demo.DarkModeCard, demo.NotificationsExpander })
+		{
+			var text = Part<TextBlock>(Part<ContentPresenter>(owner, "PART_DescriptionPresenter"));
+			Assert.True(text.TextLayout.TextLines.Count > 1);
+			Assert.True(text.TranslatePoint(new Point(text.Bounds.Width, 0), window)!.Value.X <= window.Bounds.Width);
+		}
+	}
+
+	[AvaloniaFact]
 	public void Settings_card_clicks_only_when_click_is_enabled_or_a_command_is_set()
 	{
 		var clicks = 0;
