@@ -454,4 +454,28 @@ public class BarsToolbarMenuTests
 		ex = Assert.Throws<System.ArgumentException>(() => new Window { Content = withSubMenu }.ShowAndLayout());
 		Assert.Contains("'BarPopupButton'", ex.Message);
 	}
+
+	[AvaloniaFact]
+	public void An_item_back_from_the_overflow_keeps_its_own_context_menu()
+	{
+		var (window, demo) = ShowDemo();
+		var toolBar = demo.FindControl<StandaloneToolBar>("ToolBar")!;
+		var paste = demo.FindControl<BarSplitButton>("PasteButton")!;
+		BarMenuEventArgs? args = null;
+		toolBar.MenuOpening += (_, e) => args = e;
+
+		// Narrow: Paste goes into the overflow flyout, which is opened and closed; wide again: it comes back
+		window.Width = 250;
+		Dispatcher.UIThread.RunJobs();
+		var overflowButton = Part<StandaloneToolBarOverflowButton>(toolBar, "PART_OverflowButton");
+		window.Click(overflowButton);
+		Assert.True(paste.IsEffectivelyVisible);
+		window.Click(overflowButton);
+		window.Width = 900;
+		Dispatcher.UIThread.RunJobs();
+		RightClick(window, paste);
+
+		Assert.Same(paste, args!.Owner);
+		Assert.Contains(((BarMenuFlyout)args.Menu).Items.OfType<BarMenuItem>(), i => i.Label == "About Paste");
+	}
 }

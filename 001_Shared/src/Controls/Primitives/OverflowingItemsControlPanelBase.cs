@@ -71,6 +71,9 @@ public abstract class OverflowingItemsControlPanelBase : VirtualizingPanel
 		}
 
 		(child.GetVisualParent() as Panel)?.Children.Remove(child);
+		// The overflow popup gave its content the items control (whose template holds it) as templated parent: an item is no template part
+		if (child.TemplatedParent == this.ItemsControl)
+			typeof(StyledElement).GetProperty(nameof(this.TemplatedParent))!.SetValue(child, null);
 		this.InsertInternalChild(Math.Min(index, this.Children.Count), child);
 	}
 
