@@ -372,4 +372,28 @@ public class BarsComboGalleryTests
 		var yellow = ColorShadeGenerator.Generate(Colors.Yellow, "Yellow");
 		Assert.Equal(new[] { 0.1, 0.25, 0.5, 0.75, 0.9 }.Select(p => $"Yellow, Darker {p:P0}"), yellow.Select(s => s.Name));
 	}
+
+	[AvaloniaFact]
+	public void Menu_gallery_resize_grip_follows_the_pointer_in_both_directions()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		var grip = Part<Thumb>(gallery, "PART_ResizeGrip");
+		var panel = Part<BarMenuGalleryResizablePanel>(gallery, "PART_ResizablePanel");
+		var size = panel.Bounds.Size;
+
+		// 60 px right and 40 px down in steps, letting the popup follow after each
+		var start = grip.TranslatePoint(new Point(grip.Bounds.Width - 2, 5), window)!.Value;
+		window.MouseDown(start, MouseButton.Left);
+		for (var step = 1; step <= 4; step++)
+		{
+			window.MouseMove(start + new Point(15 * step, 10 * step));
+			Settle(window);
+		}
+		window.MouseUp(start + new Point(60, 40), MouseButton.Left);
+		Settle(window);
+
+		Assert.Equal(size.Width + 60, panel.Bounds.Width, 0);
+		Assert.Equal(size.Height + 40, panel.Bounds.Height, 0);
+	}
 }

@@ -21,6 +21,8 @@ public class ResizablePopupContentHost : ContentControl
 		AvaloniaProperty.Register<ResizablePopupContentHost, double>(nameof(RequestedMinWidth));
 
 	private Thumb? resizeGrip;
+	// The grip's left edge stays while it resizes, so its horizontal drag delta counts from the press: the part applied so far
+	private double appliedHorizontalDelta;
 
 	static ResizablePopupContentHost() => AffectsMeasure<ResizablePopupContentHost>(RequestedMinWidthProperty);
 
@@ -45,10 +47,16 @@ public class ResizablePopupContentHost : ContentControl
 		base.OnApplyTemplate(e);
 
 		if (this.resizeGrip is not null)
+		{
+			this.resizeGrip.DragStarted -= this.OnResizeGripDragStarted;
 			this.resizeGrip.DragDelta -= this.OnResizeGripDragDelta;
+		}
 		this.resizeGrip = e.NameScope.Find<Thumb>("PART_ResizeGrip");
 		if (this.resizeGrip is not null)
+		{
+			this.resizeGrip.DragStarted += this.OnResizeGripDragStarted;
 			this.resizeGrip.DragDelta += this.OnResizeGripDragDelta;
+		}
 	}
 
 	/// <inheritdoc/>
@@ -58,6 +66,12 @@ public class ResizablePopupContentHost : ContentControl
 		return new Size(Math.Max(size.Width, Math.Min(this.RequestedMinWidth, availableSize.Width)), size.Height);
 	}
 
+	private void OnResizeGripDragStarted(object? sender, VectorEventArgs e) => this.appliedHorizontalDelta = 0;
+
 	private void OnResizeGripDragDelta(object? sender, VectorEventArgs e)
-		=> (this.DragResizableControl ?? this.TemplatedParent as IDragResizableControl)?.ApplyDragResizeDelta(e.Vector.X, e.Vector.Y);
+	{
+		// The grip moves down with the bottom edge, so its vertical drag delta is the step since the last move
+		(this.DragResizableControl ?? this.TemplatedParent as IDragResizableControl)?.ApplyDragResizeDelta(e.Vector.X - this.appliedHorizontalDelta, e.Vector.Y);
+		this.appliedHorizontalDelta = e.Vector.X;
+	}
 }
