@@ -22,7 +22,7 @@ public partial class ComboGalleryDemo : UserControl
 
 	public ComboGalleryDemo()
 	{
-		this.RunCommand = new DelegateCommand<object?>(p => this.Status.Text = $"Ran: {p}");
+		this.RunCommand = new DelegateCommand<object?>(p => this.Status.Text = $"Ran: {(p as NamedColorShade)?.Name ?? p}");
 		this.PreviewCommand = new StylePreviewCommand(this);
 		this.InitializeComponent();
 		this.FontCombo.ItemsSource = new[] { new FontItem("Arial"), new FontItem("Calibri"), new FontItem("Courier New") };

@@ -303,7 +303,7 @@ public class BarsComboGalleryTests
 		Assert.True(items[5].Bounds.Y > items[0].Bounds.Y);
 
 		window.Click(items[3]);
-		Assert.StartsWith("Ran: QuaneniaSoftware", Status(demo));
+		Assert.Equal($"Ran: {ToolTip.GetTip(items[3].GetVisualDescendants().OfType<Border>().Last())}", Status(demo));
 	}
 
 	// Records the command calls of a gallery
