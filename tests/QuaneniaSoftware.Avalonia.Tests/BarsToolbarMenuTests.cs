@@ -478,4 +478,20 @@ public class BarsToolbarMenuTests
 		Assert.Same(paste, args!.Owner);
 		Assert.Contains(((BarMenuFlyout)args.Menu).Items.OfType<BarMenuItem>(), i => i.Label == "About Paste");
 	}
+
+	[AvaloniaFact]
+	public void An_item_run_from_the_overflow_flyout_closes_it()
+	{
+		var (window, demo) = ShowDemo();
+		var overflowButton = Part<StandaloneToolBarOverflowButton>(demo.FindControl<StandaloneToolBar>("ToolBar")!, "PART_OverflowButton");
+		window.Width = 250;
+		Dispatcher.UIThread.RunJobs();
+		window.Click(overflowButton);
+		Assert.True(overflowButton.Flyout!.IsOpen);
+
+		window.Click(Part<Border>(demo.FindControl<BarSplitButton>("PasteButton")!, "PART_Main"));
+
+		Assert.Equal("Ran: Paste", demo.FindControl<TextBlock>("Status")!.Text);
+		Assert.False(overflowButton.Flyout!.IsOpen);
+	}
 }

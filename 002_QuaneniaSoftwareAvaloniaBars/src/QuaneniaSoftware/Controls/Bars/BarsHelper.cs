@@ -171,6 +171,10 @@ internal static class BarsHelper
 				if (visualAncestor is RibbonQuickAccessToolBarOverflowPanel toolBarOverflowPanel && toolBarOverflowPanel.TemplatedParent is RibbonQuickAccessToolBar parentToolBar)
 					return parentToolBar.Ribbon;
 
+				// If the ancestor is the overflow panel for a standalone toolbar, return its parent toolbar
+				if (visualAncestor is StandaloneToolBarOverflowPanel standaloneToolBarOverflowPanel && standaloneToolBarOverflowPanel.TemplatedParent is StandaloneToolBar parentStandaloneToolBar)
+					return parentStandaloneToolBar;
+
 				// If the ancestor is a popup root, return the root bar control of its parent's templated parent
 				if (visualAncestor is PopupRoot popupRoot)
 					return (popupRoot.Parent?.TemplatedParent as Visual).GetRootBarControlVisualAncestor();
