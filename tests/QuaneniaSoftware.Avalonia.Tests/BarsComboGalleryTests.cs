@@ -303,7 +303,7 @@ public class BarsComboGalleryTests
 		Assert.True(items[5].Bounds.Y > items[0].Bounds.Y);
 
 		window.Click(items[3]);
-		Assert.StartsWith("Ran: QuaneniaSoftware", Status(demo));
+		Assert.Equal($"Ran: {ToolTip.GetTip(items[3].GetVisualDescendants().OfType<Border>().Last())}", Status(demo));
 	}
 
 	// Records the command calls of a gallery
@@ -371,5 +371,29 @@ public class BarsComboGalleryTests
 		Assert.Equal(Color.FromRgb(128, 128, 128), black[0].Color);
 		var yellow = ColorShadeGenerator.Generate(Colors.Yellow, "Yellow");
 		Assert.Equal(new[] { 0.1, 0.25, 0.5, 0.75, 0.9 }.Select(p => $"Yellow, Darker {p:P0}"), yellow.Select(s => s.Name));
+	}
+
+	[AvaloniaFact]
+	public void Menu_gallery_resize_grip_follows_the_pointer_in_both_directions()
+	{
+		var (window, demo) = ShowDemo();
+		var gallery = OpenGallery<BarMenuGallery>(window, demo, "StylesButton", "StylesGallery");
+		var grip = Part<Thumb>(gallery, "PART_ResizeGrip");
+		var panel = Part<BarMenuGalleryResizablePanel>(gallery, "PART_ResizablePanel");
+		var size = panel.Bounds.Size;
+
+		// 60 px right and 40 px down in steps, letting the popup follow after each
+		var start = grip.TranslatePoint(new Point(grip.Bounds.Width - 2, 5), window)!.Value;
+		window.MouseDown(start, MouseButton.Left);
+		for (var step = 1; step <= 4; step++)
+		{
+			window.MouseMove(start + new Point(15 * step, 10 * step));
+			Settle(window);
+		}
+		window.MouseUp(start + new Point(60, 40), MouseButton.Left);
+		Settle(window);
+
+		Assert.Equal(size.Width + 60, panel.Bounds.Width, 0);
+		Assert.Equal(size.Height + 40, panel.Bounds.Height, 0);
 	}
 }
