@@ -115,12 +115,15 @@ public class RibbonQatBackstageTests
 	{
 		var (window, _, ribbon) = ShowRibbon();
 		var qat = Part<RibbonQuickAccessToolBar>(window);
-		foreach (var key in new[] { "Cut", "Copy", "Paste" })
+		foreach (var key in new[] { "Cut", "Copy", "Paste", "Bold", "Italic", "Grow", "Shrink" })
 			ribbon.AddToQuickAccessToolBar(Command(ribbon, key));
-		qat.MaxWidth = 90;
+		window.Width = 350;
 		Settle(window);
 
+		// In the title bar it overflows before the caption buttons are pushed out of the window
 		Assert.True(qat.IsOverflowed);
+		var close = Part<Button>(window, "PART_CloseButton");
+		Assert.True(close.TranslatePoint(new Point(close.Bounds.Width, 0), window)!.Value.X <= window.Bounds.Width);
 		var overflow = Part<RibbonQuickAccessToolBarOverflowButton>(qat, "PART_InlineOverflowButton");
 		Assert.True(overflow.IsHitTestVisible);
 		Assert.False(Part<RibbonQuickAccessToolBarCustomizeButton>(qat, "PART_InlineCustomizeButton").IsHitTestVisible);
