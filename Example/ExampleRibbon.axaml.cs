@@ -23,7 +23,7 @@ public partial class ExampleRibbon : UserControl
 		this.Qat.DataContext = this;
 		foreach (var item in this.Qat.CommonItems!.OfType<Control>())
 			item.DataContext = this;
-		this.RecentDocuments.OpenCommand = this.RunCommand;
+		this.RecentDocuments.OpenCommand = new DelegateCommand<RecentDocumentItem?>(d => this.RunCommand.Execute(d?.DocumentName));
 		var now = DateTime.Now;
 		this.RecentDocuments.ItemsSource = new[]
 		{

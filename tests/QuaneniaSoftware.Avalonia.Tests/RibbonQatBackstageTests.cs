@@ -202,7 +202,7 @@ public class RibbonQatBackstageTests
 		=> control.GetVisualDescendants().OfType<RecentDocumentItem>().Single(d => d.DocumentName == name);
 
 	[AvaloniaFact]
-	public void Recent_documents_are_grouped_pinned_by_their_button_and_opened_by_a_click()
+	public void Recent_documents_are_grouped_and_pinned_by_their_button()
 	{
 		var (window, view, ribbon) = ShowRibbon();
 		var control = OpenRecentDocuments(window, ribbon, view);
@@ -213,9 +213,18 @@ public class RibbonQatBackstageTests
 		Settle(window);
 		Assert.True(Document(control, "Notes.txt").IsPinned);
 		Assert.Equal(new[] { "Pinned", "Older" }, Groups());
+	}
 
-		window.Click(Document(control, "Plan.docx"));
-		Assert.Equal("Ran: ", ribbon.FooterContent);
+	[AvaloniaFact]
+	public void Clicking_a_recent_document_opens_that_document_and_closes_the_backstage()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		var control = OpenRecentDocuments(window, ribbon, view);
+		window.Click(Document(control, "Notes.txt"));
+		Settle(window);
+		Assert.Equal("Ran: Notes.txt", ribbon.FooterContent);
+		Assert.False(ribbon.Backstage!.IsOpen);
+		Assert.False(control.IsAttachedToVisualTree());
 	}
 
 	[AvaloniaFact]

@@ -215,6 +215,14 @@ public class RecentDocumentItem : Button
   public void NotifyDocumentOpened(DateTime? lastOpenedDateTime = null)
     => SetCurrentValue(LastOpenedDateTimeProperty, lastOpenedDateTime ?? DateTime.Now);
 
+  /// <summary>Opens the document through the command and closes the backstage that hosts it.</summary>
+  protected override void OnClick()
+  {
+    base.OnClick();
+    if (this.FindAncestorOfType<RibbonBackstage>() is { } backstage)
+      backstage.IsOpen = false;
+  }
+
   /// <summary>Provides the behavior for the Automation Peer.</summary>
   /// <returns>The class-specific <see cref="AutomationPeer" /> subclass to return.</returns>
   protected override AutomationPeer OnCreateAutomationPeer() => new RecentDocumentItemAutomationPeer(this);
