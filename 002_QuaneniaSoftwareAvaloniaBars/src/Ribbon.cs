@@ -399,8 +399,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 				menu.Items.Add(MenuHelper.CreateBarMenuItem("AddToQuickAccessToolBar", QuaneniaSoftware.Properties.Bars.SR.GetString(
 					isGroup ? QuaneniaSoftware.Properties.Bars.SRName.UIRibbonMenuItemAddGroupToQatText
-						: targetElementIsContained ? QuaneniaSoftware.Properties.Bars.SRName.UIRibbonMenuItemAddToQatText
-						: QuaneniaSoftware.Properties.Bars.SRName.UIRibbonMenuItemAddPopupToQatText
+						: targetElementIsContained ? QuaneniaSoftware.Properties.Bars.SRName.UIRibbonMenuItemAddPopupToQatText
+						: QuaneniaSoftware.Properties.Bars.SRName.UIRibbonMenuItemAddToQatText
 				), this.AddToQuickAccessToolBarCommand, targetElement!));
 				menu.Items.Add(MenuHelper.CreateBarMenuSeparator());
 			}

@@ -397,4 +397,25 @@ public class RibbonTests
 		window.Click(options);
 		Assert.DoesNotContain(options.Items.OfType<BarMenuItem>(), m => m.Key == "SetClassicLayoutMode");
 	}
+
+	[AvaloniaFact]
+	public void Context_menu_offers_a_plain_button_to_the_toolbar_and_a_gallery_item_its_gallery()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		string? AddText(Control target)
+		{
+			MenuFlyout? menu = null;
+			ribbon.MenuOpening += (_, e) => menu = (MenuFlyout?)e.Menu;
+			var point = Center(target, window);
+			window.MouseDown(point, MouseButton.Right);
+			window.MouseUp(point, MouseButton.Right);
+			Settle(window);
+			menu!.Hide();
+			return menu.Items.OfType<BarMenuItem>().Single(m => m.Key == "AddToQuickAccessToolBar").Label;
+		}
+
+		foreach (var key in new[] { "Paste", "Cut", "Bold" })
+			Assert.Equal("Add to Quick Access Toolbar", AddText(ribbon.GetVisualDescendants().OfType<Control>().First(c => BarControlService.GetKey(c) == key)));
+		Assert.Equal("Add Gallery to Quick Access Toolbar", AddText(Part<BarGalleryItem>(Part<RibbonGallery>(ribbon, "StylesGallery"))));
+	}
 }
