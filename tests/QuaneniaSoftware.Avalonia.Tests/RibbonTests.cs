@@ -418,4 +418,18 @@ public class RibbonTests
 			Assert.Equal("Add to Quick Access Toolbar", AddText(ribbon.GetVisualDescendants().OfType<Control>().First(c => BarControlService.GetKey(c) == key)));
 		Assert.Equal("Add Gallery to Quick Access Toolbar", AddText(Part<BarGalleryItem>(Part<RibbonGallery>(ribbon, "StylesGallery"))));
 	}
+
+	[AvaloniaFact]
+	public void Contextual_group_name_shows_once_over_its_own_tab_only()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		window.Click(Header(ribbon, "Insert"));
+		window.Click(view.PictureButton);
+		Settle(window);
+		var format = Header(ribbon, "Format");
+		var names = ribbon.GetVisualDescendants().OfType<TextBlock>().Where(t => t.Text == "Picture Tools" && t.IsEffectivelyVisible && t.Bounds.Width > 0).ToList();
+		var name = Assert.Single(names);
+		Assert.Same(format, name.FindAncestorOfType<RibbonTabHeader>());
+		Assert.Equal(0, view.PictureTools.Bounds.Height);
+	}
 }
