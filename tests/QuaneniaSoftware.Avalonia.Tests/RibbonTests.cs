@@ -123,8 +123,8 @@ public class RibbonTests
 		}
 
 		Assert.Equal(new[] { VariantSize.Large, VariantSize.Large, VariantSize.Large }, Sizes(900));
-		// The tab's size variant (Clipboard medium) comes first, then the groups step down from the right
-		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(700));
+		// After the gallery's column steps, the tab's size variant (Clipboard medium) comes first, then the groups step down from the right
+		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(450));
 		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(250));
 
 		// A collapsed group is a button whose popup shows the group
@@ -431,5 +431,30 @@ public class RibbonTests
 		var name = Assert.Single(names);
 		Assert.Same(format, name.FindAncestorOfType<RibbonTabHeader>());
 		Assert.Equal(0, view.PictureTools.Bounds.Height);
+	}
+
+	[AvaloniaFact]
+	public void Styles_gallery_shows_at_most_its_max_columns_and_gives_up_one_at_a_time_before_its_group_collapses()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var gallery = Part<RibbonGallery>(ribbon, "StylesGallery");
+		var panel = Part<RibbonGalleryPanel>(gallery);
+		var styles = Group(ribbon, "Styles");
+		var columns = new System.Collections.Generic.List<int>();
+		for (var width = 1000; styles.VariantSize != VariantSize.Collapsed; width -= 10)
+		{
+			window.Width = width;
+			Settle(window);
+			if (styles.VariantSize != VariantSize.Collapsed && !columns.Contains(panel.ArrangedColumnCount))
+				columns.Add(panel.ArrangedColumnCount);
+		}
+		Assert.Equal(new[] { 4, 3, 2 }, columns);
+
+		// With the large minimum above the maximum, the maximum still holds
+		window.Width = 1000;
+		gallery.MinLargeColumnCount = 5;
+		Settle(window);
+		Assert.Equal(VariantSize.Large, styles.VariantSize);
+		Assert.Equal(4, panel.ArrangedColumnCount);
 	}
 }

@@ -375,12 +375,12 @@ public class RibbonGallery : BarMenuGalleryHostBase, IOrientedElement, IVariantS
 	/// <returns>The number of columns to display.</returns>
 	internal int GetCurrentColumnCount()
 	{
-		return this.VariantSize switch
+		return Math.Min(this.MaxColumnCount, this.VariantSize switch
 		{
 			VariantSize.Medium => Math.Max(1, this.MinMediumColumnCount + this.GetCurrentStepIndexResolved()),
 			VariantSize.Large => Math.Max(1, Math.Max(this.MinLargeColumnCount, this.MinMediumColumnCount) + this.GetCurrentStepIndexResolved()),
 			_ => 1,
-		};
+		});
 	}
 
 	/// <summary>
