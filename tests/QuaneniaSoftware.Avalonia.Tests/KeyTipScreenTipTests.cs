@@ -296,7 +296,7 @@ public class KeyTipScreenTipTests
 	[AvaloniaFact]
 	public void A_command_in_a_collapsed_group_runs_by_its_own_key_tip_through_the_groups_popup()
 	{
-		var (window, view) = ShowRibbon(width: 150);
+		var (window, view) = ShowRibbon(width: 280);
 		PressAlt(window);
 		Type(window, "H");
 		var clipboard = view.Ribbon.GetVisualDescendants().OfType<RibbonGroup>().Single(g => g.Key == "Clipboard");

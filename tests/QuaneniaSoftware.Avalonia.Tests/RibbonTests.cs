@@ -125,7 +125,7 @@ public class RibbonTests
 		Assert.Equal(new[] { VariantSize.Large, VariantSize.Large, VariantSize.Large }, Sizes(900));
 		// After the gallery's column steps, the tab's size variant (Clipboard medium) comes first, then the groups step down from the right
 		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(450));
-		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(250));
+		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(280));
 
 		// A collapsed group is a button whose popup shows the group
 		var styles = groups[2];
@@ -152,7 +152,7 @@ public class RibbonTests
 		Assert.Equal(RibbonLayoutMode.Simplified, ribbon.LayoutMode);
 		Assert.Contains(":layout-mode-simplified", Group(ribbon, "Clipboard").Classes);
 
-		window.Width = 250;
+		window.Width = 280;
 		Settle(window);
 		var overflow = Part<RibbonTabItemOverflowButton>(ribbon, "PART_OverflowButton");
 		Assert.True(overflow.IsEffectivelyVisible);
@@ -335,7 +335,7 @@ public class RibbonTests
 			GroupVariants = [new VariantSet(new SizeVariant("A", VariantSize.Small), new SizeVariant("B", VariantSize.Small))],
 			Items = { a, b },
 		};
-		var window = new Window { Width = 600, Height = 300, Content = new Ribbon { Items = { tab } } }.ShowAndLayout();
+		var window = new Window { Width = 600, Height = 300, Content = new Ribbon { IsCollapsible = false, Items = { tab } } }.ShowAndLayout();
 		Settle(window);
 		Assert.Equal((VariantSize.Large, VariantSize.Large), (a.VariantSize, b.VariantSize));
 
@@ -456,5 +456,25 @@ public class RibbonTests
 		Settle(window);
 		Assert.Equal(VariantSize.Large, styles.VariantSize);
 		Assert.Equal(4, panel.ArrangedColumnCount);
+	}
+
+	[AvaloniaFact]
+	public void A_very_narrow_window_hides_the_whole_ribbon_and_widening_brings_it_back()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var home = Header(ribbon, "Home");
+		var clipboard = Group(ribbon, "Clipboard");
+		window.Width = 240;
+		Settle(window);
+		Assert.True(ribbon.IsCollapsed);
+		Assert.False(home.IsEffectivelyVisible);
+		Assert.False(clipboard.IsEffectivelyVisible);
+		Assert.Equal(0, ribbon.Bounds.Height);
+
+		window.Width = 900;
+		Settle(window);
+		Assert.False(ribbon.IsCollapsed);
+		Assert.True(home.IsEffectivelyVisible);
+		Assert.True(clipboard.IsEffectivelyVisible);
 	}
 }
