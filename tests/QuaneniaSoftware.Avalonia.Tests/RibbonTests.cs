@@ -123,9 +123,9 @@ public class RibbonTests
 		}
 
 		Assert.Equal(new[] { VariantSize.Large, VariantSize.Large, VariantSize.Large }, Sizes(900));
-		// The tab's size variant (Clipboard medium) comes first, then the groups step down from the right
-		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(700));
-		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(250));
+		// After the gallery's column steps, the tab's size variant (Clipboard medium) comes first, then the groups step down from the right
+		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Large, VariantSize.Collapsed }, Sizes(450));
+		Assert.Equal(new[] { VariantSize.Collapsed, VariantSize.Collapsed, VariantSize.Collapsed }, Sizes(280));
 
 		// A collapsed group is a button whose popup shows the group
 		var styles = groups[2];
@@ -152,7 +152,7 @@ public class RibbonTests
 		Assert.Equal(RibbonLayoutMode.Simplified, ribbon.LayoutMode);
 		Assert.Contains(":layout-mode-simplified", Group(ribbon, "Clipboard").Classes);
 
-		window.Width = 250;
+		window.Width = 280;
 		Settle(window);
 		var overflow = Part<RibbonTabItemOverflowButton>(ribbon, "PART_OverflowButton");
 		Assert.True(overflow.IsEffectivelyVisible);
@@ -335,7 +335,7 @@ public class RibbonTests
 			GroupVariants = [new VariantSet(new SizeVariant("A", VariantSize.Small), new SizeVariant("B", VariantSize.Small))],
 			Items = { a, b },
 		};
-		var window = new Window { Width = 600, Height = 300, Content = new Ribbon { Items = { tab } } }.ShowAndLayout();
+		var window = new Window { Width = 600, Height = 300, Content = new Ribbon { IsCollapsible = false, Items = { tab } } }.ShowAndLayout();
 		Settle(window);
 		Assert.Equal((VariantSize.Large, VariantSize.Large), (a.VariantSize, b.VariantSize));
 
@@ -396,5 +396,85 @@ public class RibbonTests
 		var options = Part<RibbonOptionsButton>(ribbon);
 		window.Click(options);
 		Assert.DoesNotContain(options.Items.OfType<BarMenuItem>(), m => m.Key == "SetClassicLayoutMode");
+	}
+
+	[AvaloniaFact]
+	public void Context_menu_offers_a_plain_button_to_the_toolbar_and_a_gallery_item_its_gallery()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		string? AddText(Control target)
+		{
+			MenuFlyout? menu = null;
+			ribbon.MenuOpening += (_, e) => menu = (MenuFlyout?)e.Menu;
+			var point = Center(target, window);
+			window.MouseDown(point, MouseButton.Right);
+			window.MouseUp(point, MouseButton.Right);
+			Settle(window);
+			menu!.Hide();
+			return menu.Items.OfType<BarMenuItem>().Single(m => m.Key == "AddToQuickAccessToolBar").Label;
+		}
+
+		foreach (var key in new[] { "Paste", "Cut", "Bold" })
+			Assert.Equal("Add to Quick Access Toolbar", AddText(ribbon.GetVisualDescendants().OfType<Control>().First(c => BarControlService.GetKey(c) == key)));
+		Assert.Equal("Add Gallery to Quick Access Toolbar", AddText(Part<BarGalleryItem>(Part<RibbonGallery>(ribbon, "StylesGallery"))));
+	}
+
+	[AvaloniaFact]
+	public void Contextual_group_name_shows_once_over_its_own_tab_only()
+	{
+		var (window, view, ribbon) = ShowRibbon();
+		window.Click(Header(ribbon, "Insert"));
+		window.Click(view.PictureButton);
+		Settle(window);
+		var format = Header(ribbon, "Format");
+		var names = ribbon.GetVisualDescendants().OfType<TextBlock>().Where(t => t.Text == "Picture Tools" && t.IsEffectivelyVisible && t.Bounds.Width > 0).ToList();
+		var name = Assert.Single(names);
+		Assert.Same(format, name.FindAncestorOfType<RibbonTabHeader>());
+		Assert.Equal(0, view.PictureTools.Bounds.Height);
+	}
+
+	[AvaloniaFact]
+	public void Styles_gallery_shows_at_most_its_max_columns_and_gives_up_one_at_a_time_before_its_group_collapses()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var gallery = Part<RibbonGallery>(ribbon, "StylesGallery");
+		var panel = Part<RibbonGalleryPanel>(gallery);
+		var styles = Group(ribbon, "Styles");
+		var columns = new System.Collections.Generic.List<int>();
+		for (var width = 1000; styles.VariantSize != VariantSize.Collapsed; width -= 10)
+		{
+			window.Width = width;
+			Settle(window);
+			if (styles.VariantSize != VariantSize.Collapsed && !columns.Contains(panel.ArrangedColumnCount))
+				columns.Add(panel.ArrangedColumnCount);
+		}
+		Assert.Equal(new[] { 4, 3, 2 }, columns);
+
+		// With the large minimum above the maximum, the maximum still holds
+		window.Width = 1000;
+		gallery.MinLargeColumnCount = 5;
+		Settle(window);
+		Assert.Equal(VariantSize.Large, styles.VariantSize);
+		Assert.Equal(4, panel.ArrangedColumnCount);
+	}
+
+	[AvaloniaFact]
+	public void A_very_narrow_window_hides_the_whole_ribbon_and_widening_brings_it_back()
+	{
+		var (window, _, ribbon) = ShowRibbon();
+		var home = Header(ribbon, "Home");
+		var clipboard = Group(ribbon, "Clipboard");
+		window.Width = 240;
+		Settle(window);
+		Assert.True(ribbon.IsCollapsed);
+		Assert.False(home.IsEffectivelyVisible);
+		Assert.False(clipboard.IsEffectivelyVisible);
+		Assert.Equal(0, ribbon.Bounds.Height);
+
+		window.Width = 900;
+		Settle(window);
+		Assert.False(ribbon.IsCollapsed);
+		Assert.True(home.IsEffectivelyVisible);
+		Assert.True(clipboard.IsEffectivelyVisible);
 	}
 }
