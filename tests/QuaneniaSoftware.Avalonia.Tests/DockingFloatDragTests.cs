@@ -270,6 +270,28 @@ public class DockingFloatDragTests
 		Assert.Same(site.Tools, site.Solution.ParentContainer);
 	}
 
+	[AvaloniaFact]
+	public void A_document_torn_off_and_released_at_the_sites_right_edge_stays_in_view_and_the_site_keeps_one_workspace()
+	{
+		var site = ShowSite();
+		var doc2 = site.Docs.Windows[1];
+		var start = Center(site.Docs.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == doc2), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(0, 15));
+		Move(site.Window, start + new Vector(0, 40));
+		Assert.True(doc2.IsFloating);
+		// Where the site's right outer guide shows for a tool window: a document is offered no outer guide
+		var edge = site.DockSite.TranslatePoint(new Point(site.DockSite.Bounds.Width - 20, site.DockSite.Bounds.Height / 2), site.Window)!.Value;
+		Move(site.Window, edge - new Vector(10, 0));
+		Move(site.Window, edge);
+		Assert.DoesNotContain(site.DockSite.GetVisualDescendants().OfType<DockGuideOuterRight>(), x => x.IsVisible);
+		site.Window.MouseUp(edge, MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.UpdateLayout();
+		Assert.Single(site.DockSite.PrimaryDockHost.GetVisualDescendants().OfType<Workspace>());
+		Assert.True(doc2.TranslatePoint(default, site.Window)!.Value.X < site.Window.Bounds.Width);
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;

@@ -523,7 +523,8 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 
 	bool DockGuide.SupportsInnerSideDock(DockHost draggedDockHost) => false;
 
-	bool DockGuide.SupportsOuterSideDock(DockHost draggedDockHost) => draggedDockHost is not null && draggedDockHost != this;
+	// A site has one workspace: a floating workspace docks into it (through its documents' guides), not beside it
+	bool DockGuide.SupportsOuterSideDock(DockHost draggedDockHost) => draggedDockHost is not null && draggedDockHost != this && draggedDockHost.LayoutKind != DockHostLayoutKind.FloatingDocument;
 
 	#endregion // DockGuide
 }
