@@ -292,6 +292,28 @@ public class DockingFloatDragTests
 		Assert.True(doc2.TranslatePoint(default, site.Window)!.Value.X < site.Window.Bounds.Width);
 	}
 
+	[AvaloniaFact]
+	public void A_tool_window_torn_off_by_its_title_bar_into_a_native_window_keeps_the_grab_point_under_the_pointer()
+	{
+		using var desktop = new WindowAndPromptTests.DesktopLifetime();
+		var site = ShowSite();
+		var title = Part<TextBlock>(site.Tools, "PART_Title");
+		var start = Center(title, site.Window);
+		var grab = start - title.TranslatePoint(default, site.Window)!.Value;
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(20, 30));
+		var w = site.Solution.FindAncestorOfType<Window>()!;
+		Assert.NotSame(site.Window, w);
+		Move(site.Window, start + new Vector(60, 80));
+		var torn = Part<TextBlock>(site.Solution.ParentContainer!, "PART_Title");
+		// (the headless screen has the main window at its origin)
+		Assert.Equal(start + new Vector(60, 80), w.Position.ToPoint(1) + (Vector)torn.TranslatePoint(grab, w)!.Value);
+		site.Window.MouseUp(start + new Vector(60, 80), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(site.Solution.IsFloating);
+		w.Close();
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;

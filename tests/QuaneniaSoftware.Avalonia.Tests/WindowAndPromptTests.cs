@@ -46,7 +46,7 @@ public class WindowAndPromptTests
 	/// Makes the application a classic desktop one while a dialog test runs, as dialogs need it (the headless
 	/// application has no lifetime, and its setter is closed once it runs).
 	/// </summary>
-	private sealed class DesktopLifetime : IDisposable
+	internal sealed class DesktopLifetime : IDisposable
 	{
 		private static readonly FieldInfo Field = typeof(Application).GetField("_applicationLifetime", BindingFlags.Instance | BindingFlags.NonPublic)!;
 		private static readonly ClassicDesktopStyleApplicationLifetime Lifetime = new() { ShutdownMode = ShutdownMode.OnExplicitShutdown };

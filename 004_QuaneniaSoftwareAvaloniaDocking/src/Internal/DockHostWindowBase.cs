@@ -124,8 +124,11 @@ internal abstract class DockHostWindowBase : DockHostObserver
 		if (this.GetWindow() is { IsVisible: false })
 			this.ShowWindow(false, true, false);
 
+		// (a host just torn off was already placed for the pointer, its drag offset past the press: the drag starts there)
 		var pressed = e.GetSourceArgs();
-		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source)) : (PixelPoint?)null);
+		var offset = this.DockHost.GetFloatingDragOffset();
+		this.DockHost.SetFloatingDragOffset(default);
+		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source) + offset) : (PixelPoint?)null);
 		this.GetWindow()?.StartDragSession(pressed, start);
 	}
 

@@ -400,13 +400,14 @@ public partial class DockSite : TemplatedControl, IDockNode
 	/// <summary>Creates the floating window of a floating dock host.</summary>
 	internal IDockHostOwner wPm(DockHost dockHost, Control sourceContainer, Vector offset, bool deferFloat)
 	{
-		// A host torn from a container floats where the container was (moved by the offset), at its size
+		// A host torn from a container floats where the container was (moved by the offset, which its drag then takes off), at its size
 		if (sourceContainer is not null && sourceContainer.TransformToVisual(this) is { } transform)
 		{
 			// (native windows are placed in screen pixels)
 			var location = new Point(0, 0).Transform(transform) + offset;
 			dockHost.SetFloatingLocation(this.UseHostedFloatingWindows() ? location : this.PointToScreen(location).ToPoint(1));
 			dockHost.SetFloatingSize(sourceContainer.Bounds.Size);
+			dockHost.SetFloatingDragOffset(offset);
 		}
 
 		return this.UseHostedFloatingWindows() ? new FloatingDockHostAdapter(dockHost) : new DockHostWindowManager(dockHost);
