@@ -128,8 +128,9 @@ internal abstract class DockHostWindowBase : DockHostObserver
 		var pressed = e.GetSourceArgs();
 		var offset = this.DockHost.GetFloatingDragOffset();
 		this.DockHost.SetFloatingDragOffset(default);
-		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source) + offset) : (PixelPoint?)null);
-		this.GetWindow()?.StartDragSession(pressed, start);
+		var source = TopLevel.GetTopLevel(pressed.Source as Visual);
+		var start = e.GetScreenPoint() ?? source?.PointToScreen(pressed.GetPosition(source));
+		this.GetWindow()?.StartDragSession(pressed, start + (PixelVector)PixelPoint.FromPoint((Point)offset, source?.RenderScaling ?? 1));
 	}
 
 	/// <inheritdoc />
