@@ -254,6 +254,41 @@ public class DockingFloatDragTests
 	}
 
 	[AvaloniaFact]
+	public void A_native_floating_window_dragged_over_another_shows_the_guides_on_it_and_a_drop_on_its_centre_makes_tabs()
+	{
+		using var desktop = new WindowAndPromptTests.DesktopLifetime();
+		var site = ShowSite();
+		Float(site, site.Solution);
+		Float(site, site.Properties);
+		var (below, w) = (site.Solution.FindAncestorOfType<Window>()!, site.Properties.FindAncestorOfType<Window>()!);
+		Assert.NotSame(below, w);
+		void MoveTo(Point screen)
+		{
+			// (headless windows take screen points as their own: each window lies at the screen's origin)
+			w.MouseMove(screen, RawInputModifiers.LeftMouseButton);
+			Pump(w);
+		}
+		var start = Center(Part<TextBlock>(site.Properties.ParentContainer!, "PART_Title"), w);
+		w.MouseDown(start, MouseButton.Left);
+		for (var i = 1; i < 10; i++)
+			MoveTo(start + new Vector(5 * i, 5 * i));
+		var target = site.Solution.ParentContainer!;
+		MoveTo(Center(target, below));
+		var panel = below.GetVisualDescendants().OfType<DockGuidePanel>().Single();
+		Assert.Same(target.DockHost, panel.GetTargetDockHost());
+		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+		var center = panel.GetVisualDescendants().OfType<DockGuideBase>().Single(x => x.Side is null && x.IsVisible);
+		MoveTo(Center(center, below));
+		Assert.True(center.IsSelected);
+		w.MouseUp(Center(center, below), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(target, site.Properties.ParentContainer);
+		Assert.Equal(new DockingWindow[] { site.Solution, site.Properties }, ((ToolWindowContainer)target).Windows);
+		Assert.False(w.IsVisible);
+		below.Close();
+	}
+
+	[AvaloniaFact]
 	public void A_tab_dragged_along_its_strip_reorders_the_container_windows_without_floating()
 	{
 		var site = ShowSite();

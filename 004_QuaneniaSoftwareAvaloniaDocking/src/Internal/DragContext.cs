@@ -117,11 +117,12 @@ internal class DragContext
 		}
 
 		Point? point = this.pointerPosition is { } screen && TopLevel.GetTopLevel(this.DockSite) is not null ? this.DockSite.PointToClient(screen) : null;
-		this.SetTarget(point is { } p && !this.isCtrlDown ? this.FindDockHostAtPoint(p) : null);
+		// Native floating windows lie above the site: the one under the pointer is the target
+		this.SetTarget(point is { } p && !this.isCtrlDown ? this.DockSite.GetNativeFloatingDockHostAt(this.pointerPosition.Value, this.N0C) ?? this.FindDockHostAtPoint(p) : null);
 		if (this.guidePanel is { } panel && point is { } sitePoint && this.targetHost?.DockSite is { } targetSite)
 		{
 			var targetPoint = this.TransformPointBetweenSites(targetSite, sitePoint);
-			panel.UpdateGuides(this.ToGuideSpace(panel, targetPoint));
+			panel.UpdateGuides(TopLevel.GetTopLevel(panel) is { } top && top != TopLevel.GetTopLevel(this.DockSite) ? panel.PointToClient(this.pointerPosition.Value) : this.ToGuideSpace(panel, targetPoint));
 		}
 
 		this.RaiseChanged();

@@ -217,26 +217,26 @@ public partial class DockSite : TemplatedControl, IDockNode
 	/// <summary>The dock host that holds the workspace.</summary>
 	internal DockHost pmK => this.ixV().FirstOrDefault(x => x.Workspace is not null);
 
-	/// <summary>The guide overlay shown on this site, over its target host (on top of the floating windows).</summary>
+	/// <summary>The guide overlay shown on this site, over its target host (on top of the floating windows; over a native floating window, in its overlay layer).</summary>
 	internal DockGuidePanel XxA
 	{
 		get => this.guidePanel;
 		set
 		{
 			if (this.guidePanel is not null)
-				this.floatingWindowCanvas?.Children.Remove(this.guidePanel);
+				(this.guidePanel.Parent as Panel)?.Children.Remove(this.guidePanel);
 
 			this.guidePanel = value;
-			if (value?.GetTargetDockHost() is not { } host || this.floatingWindowCanvas is null)
+			if (value?.GetTargetDockHost() is not { } host || (host.Parent is Window ? OverlayLayer.GetOverlayLayer(host) : this.floatingWindowCanvas) is not { } canvas)
 				return;
 
-			var location = host.TranslatePoint(default, this) ?? default;
+			var location = host.TranslatePoint(default, canvas) ?? default;
 			Canvas.SetLeft(value, location.X);
 			Canvas.SetTop(value, location.Y);
 			value.Width = host.Bounds.Width;
 			value.Height = host.Bounds.Height;
 			value.ZIndex = int.MaxValue;
-			this.floatingWindowCanvas.Children.Add(value);
+			canvas.Children.Add(value);
 		}
 	}
 
@@ -581,6 +581,15 @@ public partial class DockSite : TemplatedControl, IDockNode
 
 	/// <summary>Whether the floating window is registered with this site and visible.</summary>
 	internal bool dD3(FloatingWindowControl window) => this.floatingWindows.Contains(window) && window.IsVisible;
+
+	/// <summary>The dock host of the topmost visible native floating window under the screen point, other than the dragged one.</summary>
+	internal DockHost GetNativeFloatingDockHostAt(PixelPoint point, DockHost draggedDockHost)
+	{
+		var windows = this.floatingDockHosts.Where(x => x != draggedDockHost).Select(x => x.Parent as Window)
+			.Where(x => x is { IsVisible: true } && new Rect(x.Bounds.Size).Contains(x.PointToClient(point))).ToArray();
+		Window.SortWindowsByZOrder(windows);
+		return windows.LastOrDefault()?.Content as DockHost;
+	}
 
 	/// <summary>Keeps the dragged window above the target window.</summary>
 	internal void yD2(FloatingWindowControl target, FloatingWindowControl dragged)
