@@ -43,7 +43,7 @@ public class WindowAndPromptTests
 	}
 
 	/// <summary>
-	/// Makes the application a classic desktop one while a dialog test runs, as dialogs need it (the headless
+	/// Makes the application a classic desktop one while a test runs, as dialogs and native floating windows need it (the headless
 	/// application has no lifetime, and its setter is closed once it runs).
 	/// </summary>
 	internal sealed class DesktopLifetime : IDisposable
