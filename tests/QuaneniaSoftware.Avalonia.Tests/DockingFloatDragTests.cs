@@ -254,6 +254,41 @@ public class DockingFloatDragTests
 	}
 
 	[AvaloniaFact]
+	public void A_native_floating_window_dragged_over_another_shows_the_guides_on_it_and_a_drop_on_its_centre_makes_tabs()
+	{
+		using var desktop = new WindowAndPromptTests.DesktopLifetime();
+		var site = ShowSite();
+		Float(site, site.Solution);
+		Float(site, site.Properties);
+		var (below, w) = (site.Solution.FindAncestorOfType<Window>()!, site.Properties.FindAncestorOfType<Window>()!);
+		Assert.NotSame(below, w);
+		void MoveTo(Point screen)
+		{
+			// (headless windows take screen points as their own: each window lies at the screen's origin)
+			w.MouseMove(screen, RawInputModifiers.LeftMouseButton);
+			Pump(w);
+		}
+		var start = Center(Part<TextBlock>(site.Properties.ParentContainer!, "PART_Title"), w);
+		w.MouseDown(start, MouseButton.Left);
+		for (var i = 1; i < 10; i++)
+			MoveTo(start + new Vector(5 * i, 5 * i));
+		var target = site.Solution.ParentContainer!;
+		MoveTo(Center(target, below));
+		var panel = below.GetVisualDescendants().OfType<DockGuidePanel>().Single();
+		Assert.Same(target.DockHost, panel.GetTargetDockHost());
+		Assert.Empty(site.DockSite.GetVisualDescendants().OfType<DockGuidePanel>());
+		var center = panel.GetVisualDescendants().OfType<DockGuideBase>().Single(x => x.Side is null && x.IsVisible);
+		MoveTo(Center(center, below));
+		Assert.True(center.IsSelected);
+		w.MouseUp(Center(center, below), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(target, site.Properties.ParentContainer);
+		Assert.Equal(new DockingWindow[] { site.Solution, site.Properties }, ((ToolWindowContainer)target).Windows);
+		Assert.False(w.IsVisible);
+		below.Close();
+	}
+
+	[AvaloniaFact]
 	public void A_tab_dragged_along_its_strip_reorders_the_container_windows_without_floating()
 	{
 		var site = ShowSite();
@@ -268,6 +303,50 @@ public class DockingFloatDragTests
 		Assert.Equal(new DockingWindow[] { site.Properties, site.Solution }, site.Tools.Windows);
 		Assert.False(site.Solution.IsFloating);
 		Assert.Same(site.Tools, site.Solution.ParentContainer);
+	}
+
+	[AvaloniaFact]
+	public void A_document_torn_off_and_released_at_the_sites_right_edge_stays_in_view_and_the_site_keeps_one_workspace()
+	{
+		var site = ShowSite();
+		var doc2 = site.Docs.Windows[1];
+		var start = Center(site.Docs.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == doc2), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(0, 15));
+		Move(site.Window, start + new Vector(0, 40));
+		Assert.True(doc2.IsFloating);
+		// Where the site's right outer guide shows for a tool window: a document is offered no outer guide
+		var edge = site.DockSite.TranslatePoint(new Point(site.DockSite.Bounds.Width - 20, site.DockSite.Bounds.Height / 2), site.Window)!.Value;
+		Move(site.Window, edge - new Vector(10, 0));
+		Move(site.Window, edge);
+		Assert.DoesNotContain(site.DockSite.GetVisualDescendants().OfType<DockGuideOuterRight>(), x => x.IsVisible);
+		site.Window.MouseUp(edge, MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.UpdateLayout();
+		Assert.Single(site.DockSite.PrimaryDockHost.GetVisualDescendants().OfType<Workspace>());
+		Assert.True(doc2.TranslatePoint(default, site.Window)!.Value.X < site.Window.Bounds.Width);
+	}
+
+	[AvaloniaFact]
+	public void A_tool_window_torn_off_by_its_title_bar_into_a_native_window_keeps_the_grab_point_under_the_pointer()
+	{
+		using var desktop = new WindowAndPromptTests.DesktopLifetime();
+		var site = ShowSite();
+		var title = Part<TextBlock>(site.Tools, "PART_Title");
+		var start = Center(title, site.Window);
+		var grab = start - title.TranslatePoint(default, site.Window)!.Value;
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(20, 30));
+		var w = site.Solution.FindAncestorOfType<Window>()!;
+		Assert.NotSame(site.Window, w);
+		Move(site.Window, start + new Vector(60, 80));
+		var torn = Part<TextBlock>(site.Solution.ParentContainer!, "PART_Title");
+		// (the headless screen has the main window at its origin)
+		Assert.Equal(start + new Vector(60, 80), w.Position.ToPoint(1) + (Vector)torn.TranslatePoint(grab, w)!.Value);
+		site.Window.MouseUp(start + new Vector(60, 80), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.True(site.Solution.IsFloating);
+		w.Close();
 	}
 
 	private sealed class Target(Rect bounds) : ISnapTarget

@@ -124,9 +124,13 @@ internal abstract class DockHostWindowBase : DockHostObserver
 		if (this.GetWindow() is { IsVisible: false })
 			this.ShowWindow(false, true, false);
 
+		// (a host just torn off was already placed for the pointer, its drag offset past the press: the drag starts there)
 		var pressed = e.GetSourceArgs();
-		var start = e.GetScreenPoint() ?? (TopLevel.GetTopLevel(pressed.Source as Visual) is { } source ? source.PointToScreen(pressed.GetPosition(source)) : (PixelPoint?)null);
-		this.GetWindow()?.StartDragSession(pressed, start);
+		var offset = this.DockHost.GetFloatingDragOffset();
+		this.DockHost.SetFloatingDragOffset(default);
+		var source = TopLevel.GetTopLevel(pressed.Source as Visual);
+		var start = e.GetScreenPoint() ?? source?.PointToScreen(pressed.GetPosition(source));
+		this.GetWindow()?.StartDragSession(pressed, start + (PixelVector)PixelPoint.FromPoint((Point)offset, source?.RenderScaling ?? 1));
 	}
 
 	/// <inheritdoc />
