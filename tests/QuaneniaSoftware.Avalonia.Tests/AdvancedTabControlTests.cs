@@ -263,4 +263,18 @@ public class AdvancedTabControlTests
 		var x = tabs.TabPanel.GetTabItemElements(null).Select(t => AnimatedPanelBase.GetArrangeBounds(t).X).ToArray();
 		Assert.True(x[0] < x[1] && x[1] < x[2]);
 	}
+
+	[AvaloniaFact]
+	public void A_tab_dropped_on_the_first_normal_slot_after_a_later_pinned_tab_stays_there()
+	{
+		var (window, demo) = ShowDemo();
+		window.Click(Part<NewTabButton>(demo.Tabs, "PART_NewTabButton"));
+		window.Click(Part<Button>(Tab(demo, "New tab 1"), "PART_ToggleLayoutKindButton"));
+		window.Click(Part<NewTabButton>(demo.Tabs, "PART_NewTabButton"));
+		Assert.Equal(new object?[] { "Home", "New tab 1", "Report", "New tab 2", "Preview.txt" }, VisualOrder(demo.Tabs));
+
+		Drag(window, Tab(demo, "New tab 2"), -600);
+
+		Assert.Equal(new object?[] { "Home", "New tab 1", "New tab 2", "Report", "Preview.txt" }, VisualOrder(demo.Tabs));
+	}
 }

@@ -1923,7 +1923,8 @@ public class AdvancedTabControl : TabControl
       if (draggedTabItem is not null)
       {
         var activeTabItem = ActiveDraggedTab;
-        var tabItems = tabPanel.GetTabItemElements(null).ToArray();
+        // The dragged tab's own group, as the panel orders each group by the items' order: dropped first, it goes first
+        var tabItems = tabPanel.GetTabItemElements(activeTabItem?.LayoutKind).ToArray();
 
         draggedTabItem = null;
         startPoint = default;
