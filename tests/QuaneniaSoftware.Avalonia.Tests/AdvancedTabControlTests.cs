@@ -277,4 +277,19 @@ public class AdvancedTabControlTests
 
 		Assert.Equal(new object?[] { "Home", "New tab 1", "New tab 2", "Report", "Preview.txt" }, VisualOrder(demo.Tabs));
 	}
+
+	[AvaloniaFact]
+	public void Ctrl_Tab_switches_the_tabs_of_a_focused_tab_control_in_a_document_rather_than_opening_the_switcher()
+	{
+		var demo = new TabsDemo();
+		var docs = new TabbedMdiContainer { Windows = { new DocumentWindow { Title = "Tabs", Content = demo }, new DocumentWindow { Title = "Other" } } };
+		var dockSite = new DockSite { Content = new Workspace { Content = new TabbedMdiHost { Child = docs } } };
+		var window = new Window { Width = 700, Height = 300, Content = dockSite }.ShowAndLayout();
+		window.Click(Tab(demo, "Home"));
+
+		window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+
+		Assert.Equal("Report", ((AdvancedTabItem)demo.Tabs.SelectedItem!).Header);
+		Assert.Null(dockSite.GetOpenSwitcher());
+	}
 }

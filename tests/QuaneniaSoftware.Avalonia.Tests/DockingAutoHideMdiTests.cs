@@ -233,6 +233,18 @@ public class DockingAutoHideMdiTests
 		Assert.Equal(new[] { "Doc1", "Doc2", "Doc3", "Doc4" }, ControlAutomationPeer.CreatePeerForElement(host).GetChildren().Select(x => ((DockingWindow)((ControlAutomationPeer)x).Owner).Title).Order());
 	}
 
+	[AvaloniaFact]
+	public void Ctrl_tab_in_a_tool_window_opens_the_switcher_and_leaves_the_tools_tabs_alone()
+	{
+		var site = ShowSite();
+		site.Window.Click((Control)site.Solution.Content!);
+
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+
+		Assert.NotNull(site.DockSite.GetOpenSwitcher());
+		Assert.Same(site.Solution, site.Tools.SelectedWindow);
+	}
+
 	#endregion // Jobs
 
 	#region Rules

@@ -16,8 +16,8 @@ public partial class DockSite
 
 	static DockSite()
 	{
-		// Tunneling, so the switcher takes Ctrl+Tab before the tab controls inside the site
-		KeyDownEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyDown(e), RoutingStrategies.Tunnel);
+		// Bubbling, so a tab control that has the focus switches its own tabs; the switcher takes what nothing inside handled
+		KeyDownEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyDown(e), RoutingStrategies.Bubble);
 		KeyUpEvent.AddClassHandler<DockSite>((x, e) => x.OnSwitcherKeyUp(e), RoutingStrategies.Tunnel);
 
 		// With the focus nowhere the keys go to the top level itself (or the switcher's popup): its dock site takes them
