@@ -245,6 +245,24 @@ public class DockingAutoHideMdiTests
 		Assert.Same(site.Solution, site.Tools.SelectedWindow);
 	}
 
+	[AvaloniaFact]
+	public void A_tool_window_among_the_documents_has_a_tab_menu_whose_dock_takes_it_back_to_the_tools()
+	{
+		var site = ShowSite();
+		site.DockSite.GetLayoutManager().DockAsDocument(site.Properties, null);
+		Dispatcher.UIThread.RunJobs();
+		var tab = site.Mdi.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(x => x.Content == site.Properties);
+
+		var point = Center(tab, site.Window);
+		site.Window.MouseDown(point, MouseButton.Right);
+		site.Window.MouseUp(point, MouseButton.Right);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.Click(site.Window.GetVisualDescendants().OfType<MenuItem>().Single(x => x.Name == "Dock"));
+
+		Assert.Equal(DockingWindowState.Docked, site.Properties.GetStateValue());
+		Assert.Same(site.Tools, site.Properties.ParentContainer);
+	}
+
 	#endregion // Jobs
 
 	#region Rules

@@ -36,8 +36,8 @@ public class TabbedMdiContainer : DockingWindowContainerBase, DockGroupContainer
 	/// <inheritdoc />
 	protected override void OnTabControlMenuOpening(AdvancedTabControlMenuEventArgs e)
 	{
-		// A document tab's context menu is the docking menu of its document
-		if (this.DockSite is not { } dockSite || e.TabItem?.Content is not DocumentWindow window)
+		// A document tab's context menu is the docking menu of its window (a tool window docked as a document too)
+		if (this.DockSite is not { } dockSite || e.TabItem?.Content is not DockingWindow window)
 			return;
 
 		var args = new DockingMenuEventArgs(DockingMenuKind.DocumentWindowTabContextMenu) { Menu = dockSite.CreateDockingMenu(window), Window = window };
