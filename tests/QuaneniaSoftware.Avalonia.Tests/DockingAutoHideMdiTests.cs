@@ -263,6 +263,26 @@ public class DockingAutoHideMdiTests
 		Assert.Same(site.Tools, site.Properties.ParentContainer);
 	}
 
+	[AvaloniaFact]
+	public void A_menu_opened_from_the_auto_hide_popup_keeps_it_open_and_its_dock_acts()
+	{
+		var site = ShowSite();
+		site.Tools.AutoHideCommand.Execute(null);
+		var host = site.DockSite.PrimaryDockHost;
+		site.Window.Click(AutoHideTab(site.Window, "Solution"));
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Solution));
+		site.Window.UpdateLayout();
+		site.Window.Click((Control)site.Solution.Content!);
+
+		site.Window.Click(Part<Button>(host.AutoHidePopup!, "PART_OptionsButton"));
+		var dock = site.Window.GetVisualDescendants().OfType<MenuItem>().Single(x => x.Name == "Dock");
+		site.Window.MouseMove(Center(dock, site.Window));
+		Assert.False(WaitFor(() => !host.IsAutoHidePopupOpen, 10));
+		site.Window.Click(dock);
+
+		Assert.Equal(DockingWindowState.Docked, site.Solution.GetStateValue());
+	}
+
 	#endregion // Jobs
 
 	#region Rules

@@ -9,6 +9,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Layout;
+using Avalonia.LogicalTree;
 using Avalonia.Media;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
@@ -271,8 +272,9 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// <summary>Returns the bottom auto-hide tab strip.</summary>
 	internal AutoHideTabStrip GetAutoHideTabStripBottom() => this.autoHideTabStrips[3];
 
-	/// <summary>Whether the auto-hide popup must stay open (focus inside).</summary>
-	internal bool JTp() => this.AutoHidePopup?.IsKeyboardFocusWithin ?? false;
+	/// <summary>Whether the auto-hide popup must stay open (focus inside, or in a menu opened from inside).</summary>
+	internal bool JTp() => this.AutoHidePopup is { } popup
+		&& (popup.IsKeyboardFocusWithin || (TopLevel.GetTopLevel(popup)?.FocusManager?.GetFocusedElement() is ILogical focused && popup.IsLogicalAncestorOf(focused)));
 
 	/// <summary>The timer of the auto-hide popup (hover and click on the edge tabs, pointer over the popup).</summary>
 	internal AutoHidePopupController GetAutoHidePopupController() => this.autoHidePopupController ??= new AutoHidePopupController(this);
@@ -466,10 +468,10 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 			popup.PointerEntered += (_, _) => this.GetAutoHidePopupController().BeginAutoHide(this.AutoHidePopupToolWindow, false);
 			popup.PointerExited += (_, _) => this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, false);
 
-			// Focus that leaves the popup (pointer elsewhere) lets it close
+			// Focus that leaves the popup (pointer elsewhere) lets it close, unless it went to a menu opened from the popup
 			popup.LostFocus += (_, _) => global::Avalonia.Threading.Dispatcher.UIThread.Post(() =>
 			{
-				if (!popup.IsKeyboardFocusWithin && !popup.IsPointerOver && this.IsAutoHidePopupOpen)
+				if (!this.JTp() && !popup.IsPointerOver && this.IsAutoHidePopupOpen)
 					this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, true);
 			});
 		}
