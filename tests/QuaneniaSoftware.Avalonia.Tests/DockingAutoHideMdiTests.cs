@@ -233,6 +233,56 @@ public class DockingAutoHideMdiTests
 		Assert.Equal(new[] { "Doc1", "Doc2", "Doc3", "Doc4" }, ControlAutomationPeer.CreatePeerForElement(host).GetChildren().Select(x => ((DockingWindow)((ControlAutomationPeer)x).Owner).Title).Order());
 	}
 
+	[AvaloniaFact]
+	public void Ctrl_tab_in_a_tool_window_opens_the_switcher_and_leaves_the_tools_tabs_alone()
+	{
+		var site = ShowSite();
+		site.Window.Click((Control)site.Solution.Content!);
+
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+
+		Assert.NotNull(site.DockSite.GetOpenSwitcher());
+		Assert.Same(site.Solution, site.Tools.SelectedWindow);
+	}
+
+	[AvaloniaFact]
+	public void A_tool_window_among_the_documents_has_a_tab_menu_whose_dock_takes_it_back_to_the_tools()
+	{
+		var site = ShowSite();
+		site.DockSite.GetLayoutManager().DockAsDocument(site.Properties, null);
+		Dispatcher.UIThread.RunJobs();
+		var tab = site.Mdi.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(x => x.Content == site.Properties);
+
+		var point = Center(tab, site.Window);
+		site.Window.MouseDown(point, MouseButton.Right);
+		site.Window.MouseUp(point, MouseButton.Right);
+		Dispatcher.UIThread.RunJobs();
+		site.Window.Click(site.Window.GetVisualDescendants().OfType<MenuItem>().Single(x => x.Name == "Dock"));
+
+		Assert.Equal(DockingWindowState.Docked, site.Properties.GetStateValue());
+		Assert.Same(site.Tools, site.Properties.ParentContainer);
+	}
+
+	[AvaloniaFact]
+	public void A_menu_opened_from_the_auto_hide_popup_keeps_it_open_and_its_dock_acts()
+	{
+		var site = ShowSite();
+		site.Tools.AutoHideCommand.Execute(null);
+		var host = site.DockSite.PrimaryDockHost;
+		site.Window.Click(AutoHideTab(site.Window, "Solution"));
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Solution));
+		site.Window.UpdateLayout();
+		site.Window.Click((Control)site.Solution.Content!);
+
+		site.Window.Click(Part<Button>(host.AutoHidePopup!, "PART_OptionsButton"));
+		var dock = site.Window.GetVisualDescendants().OfType<MenuItem>().Single(x => x.Name == "Dock");
+		site.Window.MouseMove(Center(dock, site.Window));
+		Assert.False(WaitFor(() => !host.IsAutoHidePopupOpen, 10));
+		site.Window.Click(dock);
+
+		Assert.Equal(DockingWindowState.Docked, site.Solution.GetStateValue());
+	}
+
 	#endregion // Jobs
 
 	#region Rules
