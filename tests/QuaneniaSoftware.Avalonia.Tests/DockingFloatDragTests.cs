@@ -9,6 +9,7 @@ using Avalonia.VisualTree;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 using static QuaneniaSoftware.Avalonia.Tests.TestHelpers;
 
@@ -28,7 +29,10 @@ public class DockingFloatDragTests
 		var tools = new ToolWindowContainer { Windows = { solution, properties } };
 		var docs = new TabbedMdiContainer { Windows = { new DocumentWindow { Title = "Doc1" }, new DocumentWindow { Title = "Doc2" } } };
 		var dockSite = new DockSite { IsDockGuideAnimationEnabled = false, Content = new SplitContainer { Children = { tools, new Workspace { Content = new TabbedMdiHost { Child = docs } } } } };
-		var window = new Window { Width = 800, Height = 500, Content = dockSite }.ShowAndLayout();
+		var window = new Window { Width = 800, Height = 500, Content = dockSite };
+		// Tabs don't slide into place, so a press aimed at a tab lands on it however long the steps before took
+		ThemeProperties.SetIsAnimationEnabled(window, false);
+		window.ShowAndLayout();
 		return new Site(window, dockSite, tools, solution, properties, docs);
 	}
 
