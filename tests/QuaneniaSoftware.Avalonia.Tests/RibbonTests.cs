@@ -470,6 +470,9 @@ public class RibbonTests
 		Assert.False(home.IsEffectivelyVisible);
 		Assert.False(clipboard.IsEffectivelyVisible);
 		Assert.Equal(0, ribbon.Bounds.Height);
+		// The title row stays whole, though the QAT host in it hides with the ribbon
+		var titleBar = Part<QuaneniaSoftware.UI.Avalonia.Controls.WindowTitleBar>(window, "PART_TitleBar");
+		Assert.Equal(0, titleBar.TranslatePoint(default, window)!.Value.X);
 
 		window.Width = 900;
 		Settle(window);
