@@ -208,6 +208,27 @@ public class AdvancedTabControlTests
 	}
 
 	[AvaloniaFact]
+	public void Ctrl_Tab_steps_through_the_tabs_in_the_order_the_strip_shows_them_after_a_tab_is_pinned()
+	{
+		var (window, demo) = ShowDemo();
+		var preview = Tab(demo, "Preview.txt");
+		window.Click(Part<Button>(preview, "PART_ToggleLayoutKindButton"));
+		window.Click(Part<Button>(preview, "PART_ToggleLayoutKindButton"));
+		Assert.Equal(new object?[] { "Home", "Preview.txt", "Report" }, VisualOrder(demo.Tabs));
+
+		window.Click(Tab(demo, "Report"));
+		window.KeyPress(Key.Tab, RawInputModifiers.Control);
+		Assert.Equal("Home", ((AdvancedTabItem)demo.Tabs.SelectedItem!).Header);
+
+		window.KeyPress(Key.Tab, RawInputModifiers.Control);
+		window.KeyPress(Key.Tab, RawInputModifiers.Control);
+		Assert.Equal("Report", ((AdvancedTabItem)demo.Tabs.SelectedItem!).Header);
+
+		window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift);
+		Assert.Equal("Preview.txt", ((AdvancedTabItem)demo.Tabs.SelectedItem!).Header);
+	}
+
+	[AvaloniaFact]
 	public void Tint_and_flash_colours_colour_a_tab()
 	{
 		var (_, demo) = ShowDemo();

@@ -353,6 +353,34 @@ public class DockingFloatDragTests
 		w.Close();
 	}
 
+	[AvaloniaFact]
+	public void A_native_floating_document_window_dragged_by_its_only_tab_moves_with_the_pointer_and_keeps_its_size()
+	{
+		using var desktop = new WindowAndPromptTests.DesktopLifetime();
+		var site = ShowSite();
+		var doc2 = site.Docs.Windows[1];
+		var start = Center(site.Docs.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(x => x.Content == doc2), site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		Move(site.Window, start + new Vector(0, 40));
+		Move(site.Window, start + new Vector(200, 150));
+		site.Window.MouseUp(start + new Vector(200, 150), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		var w = doc2.FindAncestorOfType<Window>()!;
+		Assert.NotSame(site.Window, w);
+		var (position, size) = (w.Position, w.ClientSize);
+
+		// (headless windows take screen points as their own)
+		var tab = Center(doc2.ParentContainer!.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(), w);
+		w.MouseDown(tab, MouseButton.Left);
+		Move(w, tab + new Vector(100, 60));
+		var moved = doc2.FindAncestorOfType<Window>()!;
+		moved.MouseUp(tab + new Vector(100, 60), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(position + new PixelVector(100, 60), moved.Position);
+		Assert.Equal(size, moved.ClientSize);
+		moved.Close();
+	}
+
 	private sealed class Target(Rect bounds) : ISnapTarget
 	{
 		public Rect Bounds { get; } = bounds;

@@ -409,6 +409,13 @@ public partial class DockSite : TemplatedControl, IDockNode
 			dockHost.SetFloatingSize(sourceContainer.Bounds.Size);
 			dockHost.SetFloatingDragOffset(offset);
 		}
+		// (a container in another native window, which no transform reaches: the new window takes that one's place, moved by the offset, and size)
+		else if (sourceContainer is not null && !this.UseHostedFloatingWindows() && TopLevel.GetTopLevel(sourceContainer) is Window window)
+		{
+			dockHost.SetFloatingLocation((window.Position + (PixelVector)PixelPoint.FromPoint((Point)offset, window.RenderScaling)).ToPoint(1));
+			dockHost.SetFloatingSize(window.ClientSize);
+			dockHost.SetFloatingDragOffset(offset);
+		}
 
 		return this.UseHostedFloatingWindows() ? new FloatingDockHostAdapter(dockHost) : new DockHostWindowManager(dockHost);
 	}

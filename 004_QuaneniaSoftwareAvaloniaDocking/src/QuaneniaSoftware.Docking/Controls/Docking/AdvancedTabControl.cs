@@ -1200,16 +1200,17 @@ public class AdvancedTabControl : TabControl
   /// <returns>True if the tab found is visible; otherwise, false.</returns>
   private bool ActivateTab(bool isNext)
   {
-    if (SelectedTabItem is { } tabItem)
+    // (steps in the order the strip shows the tabs, as ActivateTabItem takes the index)
+    if (SelectedTabItem is { } tabItem && TabPanel?.GetTabItemElements(null).ToList() is { } tabItems)
     {
-      var tabItemIndex = IndexFromContainer(tabItem);
+      var tabItemIndex = tabItems.IndexOf(tabItem);
       if (tabItemIndex != -1)
       {
         var nextIndex = tabItemIndex + (isNext ? 1 : -1);
-        if (nextIndex >= Items.Count)
+        if (nextIndex >= tabItems.Count)
           nextIndex = 0;
         else if (nextIndex < 0)
-          nextIndex = Items.Count - 1;
+          nextIndex = tabItems.Count - 1;
 
         return ActivateTabItem(nextIndex);
       }
