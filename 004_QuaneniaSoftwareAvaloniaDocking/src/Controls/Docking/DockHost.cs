@@ -484,19 +484,25 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 		}
 	}
 
+	/// <summary>Swaps a host's old child for its new one among the host's logical children, taking the new one out of the split container that held it.</summary>
+	internal static void ReplaceLogicalChild(IList<ILogical> logicalChildren, AvaloniaPropertyChangedEventArgs change)
+	{
+		if (change.OldValue is Control oldChild)
+			logicalChildren.Remove(oldChild);
+		if (change.NewValue is Control newChild)
+		{
+			(newChild.Parent as SplitContainerPanel)?.GetParentSplitContainer()?.Children.Remove(newChild);
+			logicalChildren.Add(newChild);
+		}
+	}
+
 	/// <inheritdoc />
 	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
 	{
 		base.OnPropertyChanged(change);
 		if (change.Property == ChildProperty)
 		{
-			if (change.OldValue is Control oldChild)
-				this.LogicalChildren.Remove(oldChild);
-			if (change.NewValue is Control newChild)
-			{
-				(newChild.Parent as SplitContainerPanel)?.GetParentSplitContainer()?.Children.Remove(newChild);
-				this.LogicalChildren.Add(newChild);
-			}
+			ReplaceLogicalChild(this.LogicalChildren, change);
 
 			// A layout operation recomputes the kind when it flushes its updates
 			if (!this.isChildChangeSuppressed && !this.isLayoutUpdatePending)

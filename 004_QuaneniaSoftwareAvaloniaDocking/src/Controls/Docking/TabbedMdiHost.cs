@@ -58,15 +58,7 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 	{
 		base.OnPropertyChanged(change);
 		if (change.Property == ChildProperty)
-		{
-			if (change.OldValue is Control oldChild)
-				this.LogicalChildren.Remove(oldChild);
-			if (change.NewValue is Control newChild)
-			{
-				(newChild.Parent as SplitContainerPanel)?.GetParentSplitContainer()?.Children.Remove(newChild);
-				this.LogicalChildren.Add(newChild);
-			}
-		}
+			DockHost.ReplaceLogicalChild(this.LogicalChildren, change);
 	}
 
 	/// <inheritdoc />
