@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
@@ -44,7 +45,7 @@ public class BadgeService
 	public static readonly AttachedProperty<double> VerticalOffsetProperty = AvaloniaProperty.RegisterAttached<Visual, double>(
 		"VerticalOffset", typeof(BadgeService), 0);
 
-	private static readonly Dictionary<WeakReference<Visual>, BadgeAdorner> mappings = [];
+	private static readonly ConditionalWeakTable<Visual, BadgeAdorner> mappings = new();
 	private static readonly object syncLock = new();
 
 	/// <summary>
@@ -104,23 +105,10 @@ public class BadgeService
 			if (oldValue != null)
 			{
 				// Dispose of the related adorner
-				if (mappings.Count > 0)
+				if (mappings.TryGetValue(visual, out var oldAdorner))
 				{
-					using var enumerator = mappings.GetEnumerator();
-					while (enumerator.MoveNext())
-					{
-						var pair = enumerator.Current;
-
-						if (pair.Key.TryGetTarget(out var target))
-						{
-							if (target.Equals(visual))
-							{
-								mappings.Remove(pair.Key);
-								pair.Value.Dispose();
-								break;
-							}
-						}
-					}
+					mappings.Remove(visual);
+					oldAdorner.Dispose();
 				}
 			}
 
@@ -128,7 +116,8 @@ public class BadgeService
 			if (newValue != null)
 			{
 				var adorner = new BadgeAdorner(newValue, visual);
-				mappings[new WeakReference<Visual>(visual)] = adorner;
+				mappings.Remove(visual);
+				mappings.Add(visual, adorner);
 			}
 		}
 	}
@@ -145,27 +134,8 @@ public class BadgeService
 	{
 		lock (syncLock)
 		{
-			if (mappings.Count > 0)
-			{
-				using var enumerator = mappings.GetEnumerator();
-				while (enumerator.MoveNext())
-				{
-					var pair = enumerator.Current;
-
-					if (pair.Key.TryGetTarget(out var target))
-					{
-						if (target.Equals(visual))
-						{
-							adorner = pair.Value;
-							return true;
-						}
-					}
-				}
-			}
+			return mappings.TryGetValue(visual, out adorner);
 		}
-
-		adorner = null;
-		return false;
 	}
 
 	/// <summary>
