@@ -237,13 +237,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 					totalWidth += Math.Max(2, Math.Max(previousTrailingSpacerExtent, leadingSpacerExtent));
 				if (starSizingChild != child)
 					totalWidth += child.DesiredSize.Width;
-				maxHeight = Math.Max(maxHeight, child.DesiredSize.Height);
+				if (starSizingChild != child)
+					maxHeight = Math.Max(maxHeight, child.DesiredSize.Height);
 				previousTrailingSpacerExtent = trailingSpacerExtent;
 			}
 
 			if (starSizingChild != null) {
 				starSizingChild.Measure(new Size(Math.Max(0, availableSize.Width - totalWidth), availableSize.Height));
 				totalWidth += starSizingChild.DesiredSize.Width;
+				maxHeight = Math.Max(maxHeight, starSizingChild.DesiredSize.Height);
 			}
 
 			var owner = this.Owner;
