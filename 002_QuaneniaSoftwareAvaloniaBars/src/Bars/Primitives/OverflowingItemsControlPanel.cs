@@ -141,7 +141,7 @@ public class OverflowingItemsControlPanel : QuaneniaSoftware.UI.Avalonia.Control
 
 					if (!isCollapsed) {
 						this.MoveChildToThisPanel(hostItemIndex++, childElement);
-						if (hostItemIndex > 0) {
+						if (hostItemIndex > 1) {
 							extent += this.ItemSpacing;
 						}
 						extent += childExtent;
