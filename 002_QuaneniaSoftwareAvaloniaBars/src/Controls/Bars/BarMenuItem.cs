@@ -236,6 +236,24 @@ public class BarMenuItem : MenuItem, ISupportsCoerceKeyTipText, ISupportsCoerceL
 	private void OnCommandCanExecuteChanged(object? sender, EventArgs e) => this.UpdateEnabledProperties();
 
 	/// <inheritdoc/>
+	protected override void OnAttachedToLogicalTree(LogicalTreeAttachmentEventArgs e)
+	{
+		base.OnAttachedToLogicalTree(e);
+		if (this.subscribedCommand is null && (this.subscribedCommand = this.Command) is not null)
+			this.subscribedCommand.CanExecuteChanged += this.OnCommandCanExecuteChanged;
+		this.UpdateEnabledProperties();
+	}
+
+	/// <inheritdoc/>
+	protected override void OnDetachedFromLogicalTree(LogicalTreeAttachmentEventArgs e)
+	{
+		base.OnDetachedFromLogicalTree(e);
+		if (this.subscribedCommand is not null)
+			this.subscribedCommand.CanExecuteChanged -= this.OnCommandCanExecuteChanged;
+		this.subscribedCommand = null;
+	}
+
+	/// <inheritdoc/>
 	protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
 	{
 		base.OnApplyTemplate(e);
