@@ -439,7 +439,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 				if (itemBeingHighlightedIndex < this.Items.Count - 1)
 					containerFromThis = this.Items.Skip(itemBeingHighlightedIndex + 1).FirstOrDefault(i => !(i is CollectionViewGroup));
 
-				if (canFocusExternal) {
+				if (canFocusExternal && (containerFromThis == null)) {
 					var topLevel = TopLevel.GetTopLevel(this);
 					var visualChildOutsidePanel = (topLevel != null) ? (KeyboardNavigationHelper.GetNext(this, direction, topLevel)) : null;
 					if ((visualChildOutsidePanel != null) && visualChildOutsidePanel.Focus())
@@ -454,7 +454,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 				if (itemBeingHighlightedIndex > 0)
 					containerFromThis = this.Items.Take(itemBeingHighlightedIndex).LastOrDefault(i => !(i is CollectionViewGroup));
 
-				if (canFocusExternal) {
+				if (canFocusExternal && (containerFromThis == null)) {
 					var topLevel = TopLevel.GetTopLevel(this);
 					var visualChildOutsidePanel = (topLevel != null) ? (KeyboardNavigationHelper.GetNext(this, direction, topLevel)) : null;
 					if ((visualChildOutsidePanel != null) && visualChildOutsidePanel.Focus())
