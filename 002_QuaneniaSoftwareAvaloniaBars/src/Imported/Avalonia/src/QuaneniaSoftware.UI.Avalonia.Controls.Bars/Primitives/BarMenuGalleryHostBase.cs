@@ -146,7 +146,7 @@ public abstract class BarMenuGalleryHostBase : BarGalleryBase
 		control.BindToProperty(StaysOpenOnClickProperty, this, StaysOpenOnClickProperty, BindingMode.OneWay);
 		control.BindToProperty(ItemTemplateProperty, this, ItemTemplateProperty, BindingMode.OneWay);
 		control.BindToProperty(SelectedItemProperty, this, SelectedItemProperty, BindingMode.TwoWay);
-		control.BindToProperty(BarMenuGallery.SelectedFilterCategoryProperty, this, SelectedFilterCategoryProperty, BindingMode.OneWay);
+		control.BindToProperty(BarMenuGallery.SelectedFilterCategoryProperty, this, SelectedFilterCategoryProperty, BindingMode.TwoWay);
 		control.BindToProperty(BarMenuGallery.HasCategoryHeadersProperty, this, HasCategoryHeadersOnMenuProperty, BindingMode.OneWay);
 		control.BindToProperty(UseAccentedItemBorderProperty, this, UseAccentedItemBorderProperty, BindingMode.OneWay);
 		control.BindToProperty(BarMenuGallery.MinColumnCountProperty, this, MinMenuColumnCountProperty, BindingMode.OneWay);
