@@ -255,7 +255,7 @@ public class RecentDocumentControl : ItemsControl {
 	protected override void ClearContainerForItemOverride(Control container) {
 		if (container is Primitives.GroupItem b) {
 			b.ItemsSource = null;
-			b.Name = null;
+			b.Header = null;
 		}
 		base.ClearContainerForItemOverride(container);
 	}
