@@ -185,8 +185,10 @@ public class RibbonBackstage : TabControl, ICustomKeyboardNavigation {
   internal void ProcessIsOpenChange() {
     if (this.IsOpen)
       this.OpenInternal();
-    else
+    else {
+      this.isOpenChangePending = false;
       this.CloseInternal(false);
+    }
 
     // The QAT visibility depends on whether the backstage is open
     this.Ribbon?.QuickAccessToolBar?.CoerceIsVisible();
