@@ -47,7 +47,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers
           }
         }
 
-        foreach (var visualChild in item.GetVisualChildren())
+        foreach (var visualChild in item.GetVisualChildren().Reverse())
         {
           if (visualChild != null)
             stack.Push(visualChild);
