@@ -157,10 +157,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
                     var calculationInfoSorter = new CalculationInfoComparer();
                     while (widthRemaining > 0) {
                         this.Sort(calculationInfoSorter);
-                        if (this[0].ComputedWidth == this[0].MinimumWidth)
+                        if (this[0].ComputedWidth <= this[0].MinimumWidth)
                             break;
 
-                        var usableWidthRemaining = Math.Min(widthRemaining, Math.Max(1, this[0].ComputedWidth - this[1].ComputedWidth));
+                        var usableWidthRemaining = Math.Min(Math.Min(widthRemaining, this[0].ComputedWidth - this[0].MinimumWidth), Math.Max(1, this[0].ComputedWidth - this[1].ComputedWidth));
                         this[0].ComputedWidth -= usableWidthRemaining;
                         widthRemaining -= usableWidthRemaining;
                     }
