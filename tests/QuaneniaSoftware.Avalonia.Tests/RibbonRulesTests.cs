@@ -119,6 +119,11 @@ public class RibbonRulesTests
 		// The pin sorts first; the limit keeps the newest
 		control.MaxDocumentCount = 2;
 		Assert.Equal(new[] { "pinned", "noon" }, control.Items.Cast<CollectionViewGroup>().SelectMany(g => g.Items).Cast<RecentDocumentItem>().Select(d => d.DocumentName));
+
+		// A document's name follows its location unless it was given one
+		var document = new RecentDocumentItem { Location = new Uri("file:///home/user/Notes.txt") };
+		document.Location = new Uri("file:///home/user/Plan.docx");
+		Assert.Equal("Plan.docx", document.DocumentName);
 	}
 
 	[AvaloniaFact]

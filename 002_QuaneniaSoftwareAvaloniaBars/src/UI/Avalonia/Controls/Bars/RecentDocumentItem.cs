@@ -28,7 +28,7 @@ public class RecentDocumentItem : Button
         =>
       {
         // Attempt to grab a default name from the location, but only if the name hasn't previously been set
-        if (obj is not RecentDocumentItem c || c.DocumentName is not null)
+        if (obj is not RecentDocumentItem c || b is not null)
           return b;
 
         try
