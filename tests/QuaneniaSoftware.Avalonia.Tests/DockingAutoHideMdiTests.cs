@@ -106,6 +106,14 @@ public class DockingAutoHideMdiTests
 		Assert.Same(site.Tools, site.Solution.ParentContainer);
 		Assert.Equal(DockingWindowState.Docked, site.Properties.GetStateValue());
 		Assert.Empty(host.AutoHideLeftContainers.SelectMany(x => x.Windows));
+
+		// Hidden to the bottom edge, a tool has its tab there and slides up from it
+		site.DockSite.GetLayoutManager().AutoHideTool(site.Properties, Dock.Bottom);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Same(site.Properties.ParentContainer, host.AutoHideBottomContainers.Single());
+		site.Window.Click(AutoHideTab(site.Window, "Properties"));
+		Assert.True(WaitFor(() => host.AutoHidePopupToolWindow == site.Properties));
+		Assert.Equal(VerticalAlignment.Bottom, popup.VerticalAlignment);
 	}
 
 	[AvaloniaFact]

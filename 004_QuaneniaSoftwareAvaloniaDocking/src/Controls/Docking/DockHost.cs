@@ -243,7 +243,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	#region Auto-hide
 
 	/// <summary>Returns the auto-hide containers of a side.</summary>
-	internal ToolWindowContainerCollection DSQ(Dock side) => this.autoHideContainers[(int)side];
+	internal ToolWindowContainerCollection DSQ(Dock side) => this.autoHideContainers[(4 - (int)side) % 4];
 
 	/// <summary>Returns the auto-hide side of the container.</summary>
 	internal Dock? bSX(ToolWindowContainer container) => this.GetCloseButtonPlacement(container);
@@ -254,7 +254,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 		for (var i = 0; i < 4; i++)
 		{
 			if (this.autoHideContainers[i].Contains(container))
-				return (Dock)i;
+				return (Dock)((4 - i) % 4);
 		}
 
 		return null;
