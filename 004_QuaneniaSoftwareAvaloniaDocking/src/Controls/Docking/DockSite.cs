@@ -623,7 +623,10 @@ public partial class DockSite : TemplatedControl, IDockNode
 
 		this.floatingWindowCanvas = e.NameScope.Find<Canvas>("PART_FloatingWindowCanvas");
 		foreach (var window in this.floatingWindows)
+		{
+			(window.Parent as Panel)?.Children.Remove(window);
 			this.floatingWindowCanvas?.Children.Add(window);
+		}
 
 		this.primaryDockHost = e.NameScope.Find<DockHost>("PART_PrimaryDockHost");
 		if (this.primaryDockHost is not null)
