@@ -81,6 +81,15 @@ public class DockingTests
 		Assert.Equal(toolsWidth + 60, site.Tools.Bounds.Width);
 		Assert.Equal(workspaceWidth - 60, site.Workspace.Bounds.Width);
 		Assert.Equal(toolsWidth + 60, site.Tools.DockedSize.Width);
+
+		// Squeezed below the panes' minimum sizes, the splitter can still be dragged
+		site.Window.Width = 70;
+		Settle(site.Window);
+		start = Center(splitter, site.Window);
+		site.Window.MouseDown(start, MouseButton.Left);
+		site.Window.MouseMove(start + new Vector(5, 0));
+		site.Window.MouseUp(start + new Vector(5, 0), MouseButton.Left);
+		Assert.True(site.Tools.Bounds.Right <= site.Workspace.Bounds.Left);
 	}
 
 	[AvaloniaFact]

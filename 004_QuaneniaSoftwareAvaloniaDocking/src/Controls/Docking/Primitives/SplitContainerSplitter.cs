@@ -71,7 +71,7 @@ public class SplitContainerSplitter : SplitterBase
 		// Keep both slots within their min and max lengths
 		var minBefore = this.Along((this.ElementBefore as ContainerDockNode)?.MinSize is { } a ? new Point(a.Width, a.Height) : default);
 		var minAfter = this.Along((this.ElementAfter as ContainerDockNode)?.MinSize is { } b ? new Point(b.Width, b.Height) : default);
-		var delta = Math.Clamp(this.Along(e.GetPosition(panel)) - this.Along(start), minBefore - this.startBefore, this.startAfter - minAfter);
+		var delta = Math.Clamp(this.Along(e.GetPosition(panel)) - this.Along(start), Math.Min(minBefore - this.startBefore, this.startAfter - minAfter), this.startAfter - minAfter);
 
 		SplitContainerPanel.SetSlotLength(this.ElementBefore, this.startBefore + delta);
 		SplitContainerPanel.SetSlotLength(this.ElementAfter, this.startAfter - delta);
