@@ -186,6 +186,7 @@ public class SplitContainerPanel : Panel, IOrientedElement
 		if (e.Action == NotifyCollectionChangedAction.Reset) {
 			// Rebuild the children from the slot elements
 			this.Children.Clear();
+			this.splitters.Clear();
 
 			foreach (var child in this.SlotElements) {
 				if (child != null)
