@@ -1062,7 +1062,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
     private void OnIconChanged(AvaloniaPropertyChangedEventArgs e) => this.UpdateIconVisibility();
 
 	  private void OnIsLoadAnimationEnabledChanged(AvaloniaPropertyChangedEventArgs e) {
-		  this.Opacity = (this.IsLoaded || this.IsLoadAnimationEnabled) ? 0.5 : 1.0;
+		  this.Opacity = (!this.IsLoaded && this.IsLoadAnimationEnabled) ? 0.5 : 1.0;
 	  }
 
     private void OnIsPointerOverChanged(AvaloniaPropertyChangedEventArgs e) => this.UpdateHighlightKind();
