@@ -43,7 +43,14 @@ namespace QuaneniaSoftware.Internal
 			
 			if (delay.HasValue)
 			{
-				await global::System.Threading.Tasks.Task.Delay(delay.Value, cancellationToken);
+				try
+				{
+					await global::System.Threading.Tasks.Task.Delay(delay.Value, cancellationToken);
+				}
+				catch (global::System.OperationCanceledException)
+				{
+					return;
+				}
 				if (cancellationToken.IsCancellationRequested)
 				{
 					return;
