@@ -517,7 +517,7 @@ public class AdvancedTabControl : TabControl
       tab.ClearValue(AdvancedTabItem.EmbeddedButtonThemeProperty);
     }
 
-    element.DataContext = null;
+    element.ClearValue(StyledElement.DataContextProperty);
 
     base.ClearContainerForItemOverride(element);
   }
@@ -839,7 +839,8 @@ public class AdvancedTabControl : TabControl
   {
     base.PrepareContainerForItemOverride(element, item, index);
 
-    element.DataContext = item;
+    if (!ReferenceEquals(element, item))
+      element.DataContext = item;
 
     if (element is AdvancedTabItem tabItem)
     {
@@ -1632,6 +1633,7 @@ public class AdvancedTabControl : TabControl
     private bool isDragging;
     private bool hasRaisedDragStarting;
     private Visual? positionRoot;
+    private InputElement? captureTarget;
     private readonly AdvancedTabControl tabControl;
     private readonly AdvancedTabPanel tabPanel;
 
@@ -1652,7 +1654,7 @@ public class AdvancedTabControl : TabControl
         if (tabControl.ItemsSource is null)
           return true;
 
-        return tabControl.ItemsSource is IList;
+        return tabControl.ItemsSource is IList list && !list.IsFixedSize && !list.IsReadOnly;
       }
     }
 
@@ -1673,6 +1675,7 @@ public class AdvancedTabControl : TabControl
       }
 
       pointer = e.Pointer;
+      captureTarget = target;
       pointer.Capture(target);
 
       target.PointerCaptureLost += OnPointerCaptureLost;
@@ -1901,7 +1904,8 @@ public class AdvancedTabControl : TabControl
       if (pointer is null)
         return;
 
-      var captured = pointer.Captured;
+      var captured = captureTarget;
+      captureTarget = null;
       if (captured is not null)
       {
         if (captured is InputElement inputElement)
