@@ -51,7 +51,7 @@ internal class DockAnchorWindow : Window
 	{
 		Child = child ?? throw new ArgumentNullException(nameof(child));
 		_targetElement = targetElement ?? throw new ArgumentNullException(nameof(targetElement));
-		_keepDockSize = isHitTestVisible;
+		_keepDockSize = trackParentWindow;
 
 		var parentWindow = targetElement.FindAncestorOfType<Window>();
 		if (parentWindow != null)
