@@ -308,16 +308,6 @@ public partial class Ribbon
 
 	private Control? o0r => this.I0D;
 
-	private RibbonTabHeaderItemsControl? tabHeaderItemsControl { get => this.TabHeaderItemsControl; set => this.TabHeaderItemsControl = value; }
-
-	private RibbonContextualTabGroupItemsControl? contextualTabGroupItemsControl { get => this.ContextualTabGroupItemsControl; set => this.ContextualTabGroupItemsControl = value; }
-
-	private ContentPresenter? footerPresenter { get => this.FooterPresenter; set => this.FooterPresenter = value; }
-
-	private Control? primaryContent { get => this.PrimaryContent; set => this.PrimaryContent = value; }
-
-	private Decorator? primaryContentHost { get => this.PrimaryContentHost; set => this.PrimaryContentHost = value; }
-
 	private ContentPresenter qatAbovePresenter { get => this.QuickAccessToolBarAbovePresenter; set => this.QuickAccessToolBarAbovePresenter = value; }
 
 	private ContentPresenter qatBelowPresenter { get => this.QuickAccessToolBarBelowPresenter; set => this.QuickAccessToolBarBelowPresenter = value; }

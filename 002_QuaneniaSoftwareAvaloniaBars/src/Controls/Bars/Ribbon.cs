@@ -276,13 +276,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			base.OnApplyTemplate(e);
 			CoerceValue(ClearFooterCommandProperty);
 			ApplicationButtonPresenter = e.NameScope.Get<ContentPresenter>("PART_ApplicationButtonPresenter");
-			contextualTabGroupItemsControl = e.NameScope.Get<RibbonContextualTabGroupItemsControl>("PART_ContextualTabGroupItemsControl");
-			footerPresenter = e.NameScope.Get<ContentPresenter>("PART_FooterPresenter");
+			ContextualTabGroupItemsControl = e.NameScope.Get<RibbonContextualTabGroupItemsControl>("PART_ContextualTabGroupItemsControl");
+			FooterPresenter = e.NameScope.Get<ContentPresenter>("PART_FooterPresenter");
 			qatAbovePresenter = e.NameScope.Get<ContentPresenter>("PART_QatAbovePresenter");
 			qatBelowPresenter = e.NameScope.Get<ContentPresenter>("PART_QatBelowPresenter");
-			primaryContent = e.NameScope.Get<Control>("PART_PrimaryContent");
-			primaryContentHost = e.NameScope.Get<Decorator>("PART_PrimaryContentHost");
-			tabHeaderItemsControl = e.NameScope.Get<RibbonTabHeaderItemsControl>("PART_TabHeaderItemsControl");
+			PrimaryContent = e.NameScope.Get<Control>("PART_PrimaryContent");
+			PrimaryContentHost = e.NameScope.Get<Decorator>("PART_PrimaryContentHost");
+			TabHeaderItemsControl = e.NameScope.Get<RibbonTabHeaderItemsControl>("PART_TabHeaderItemsControl");
 			TabRowToolBarPresenter = e.NameScope.Get<ContentPresenter>("PART_TabRowToolBarPresenter");
 			updateApplicationButton();
 			updateBackstage();
