@@ -229,21 +229,21 @@ public partial class Ribbon
 
 	#region Fields
 
-	private static readonly Logger? x0d = LoggerFactory.DefaultInstance.CreateLogger(typeof(Ribbon));
+	private static readonly Logger? logger = LoggerFactory.DefaultInstance.CreateLogger(typeof(Ribbon));
 
-	private readonly AvaloniaList<RibbonTabItem> L0Y = [];
-	private ICommand? a0i;
+	private readonly AvaloniaList<RibbonTabItem> realizedTabItems = [];
+	private ICommand? defaultToggleMinimizeCommand;
 	private ICommand? addToQuickAccessToolBarCommand;
 	private TopLevel? ancestorTopLevel;
 	private ContentPresenter? applicationButtonPresenter;
-	private RibbonTabHeaderItemsControl? c0h;
+	private RibbonTabHeaderItemsControl? tabHeaderItemsControl;
 	private ICloneService? cloneService;
-	private Decorator? e0s;
+	private Decorator? primaryContentHost;
 	private RibbonQuickAccessToolBarHost? externalQuickAccessToolBarHost;
-	private ContentPresenter? h0f;
-	private bool h0U;
+	private ContentPresenter? footerPresenter;
+	private bool hasPreparedContainers;
 	private bool hasKeyboardFocusState;
-	private Control? I0D;
+	private Control? primaryContent;
 	private bool isApplicationButtonCreatedInternally;
 	private bool isBackstageCreatedInternally;
 	private bool isBackstageDataContextBound;
@@ -252,15 +252,15 @@ public partial class Ribbon
 	private ContentPresenter quickAccessToolBarAbovePresenter = null!;
 	private ContentPresenter quickAccessToolBarBelowPresenter = null!;
 	private ICommand? removeFromQuickAccessToolBarCommand;
-	private RibbonContextualTabGroupItemsControl? S0b;
-	private bool s0n;
+	private RibbonContextualTabGroupItemsControl? contextualTabGroupItemsControl;
+	private bool isUpdateContextualTabGroupsPending;
 	private ICommand? setLayoutModeCommand;
 	private ICommand? setQuickAccessToolBarLocationCommand;
 	private ICommand? setQuickAccessToolBarModeCommand;
-	private bool t0A;
+	private bool isFooterControlDataContextFromContent;
 	private ContentPresenter tabRowToolBarPresenter = null!;
 	private ICommand? toggleAllowLabelsOnQuickAccessToolBarCommand;
-	private ICommand? Y01;
+	private ICommand? setIsMinimizedCommand;
 
 	#endregion
 
@@ -291,7 +291,7 @@ public partial class Ribbon
 	{
 		BarControlService.SetRootBarControl(this, this);
 		AssemblyInfo.Instance.ValidateLicense(this);
-		this.a0i = new DelegateCommand<object?>(_ => this.ToggleMinimized());
+		this.defaultToggleMinimizeCommand = new DelegateCommand<object?>(_ => this.ToggleMinimized());
 		this.CoerceValue(ToggleMinimizeCommandProperty);
 		this.ContextRequested += this.HandleOnContextRequested;
 		this.ContainerPrepared += this.OnContainerPreparedInternal;
@@ -301,12 +301,6 @@ public partial class Ribbon
 	}
 
 	#region Aliases (one member under the names the parts use)
-
-	private RibbonTabHeaderItemsControl? G00 => this.c0h;
-
-	private Decorator? I0I => this.e0s;
-
-	private Control? o0r => this.I0D;
 
 	private ContentPresenter qatAbovePresenter { get => this.QuickAccessToolBarAbovePresenter; set => this.QuickAccessToolBarAbovePresenter = value; }
 
@@ -328,8 +322,6 @@ public partial class Ribbon
 
 	private void executeSetLayoutModeCommand(RibbonLayoutMode layoutMode) => this.SetLayoutMode(layoutMode);
 
-	private void s8D(bool isMinimized) => this.SetIsMinimized(isMinimized);
-
 	private void UpdateApplicationButton() => this.updateApplicationButton();
 
 	private void updateTabRowToolBar() => this.UpdateTabRowToolBar();
@@ -344,15 +336,9 @@ public partial class Ribbon
 
 	private void OnRibbonKeyDown(KeyEventArgs e) => this.processKeyDown(e);
 
-	private MenuFlyout? k8E(Control target) => this.CreateControlContextMenu(target);
-
-	private System.Collections.Generic.List<BarMenuItem>? g8v() => this.CreateCommonItemsForMenu();
-
-	private void rJs(bool focus) => this.BringSelectedTabHeaderIntoView(focus);
-
 	private void UpdateQuickAccessToolBarWindowState() => this.OnRibbonIsWindowActiveChanged();
 
-	private void j88()
+	private void UpdateContentVisibilityAndRaiseIsMinimizedChanged()
 	{
 		this.UpdateContentVisibility();
 		this.RaiseIsMinimizedChangedEvent();
@@ -368,9 +354,9 @@ public partial class Ribbon
 	}
 
 	private static bool CoerceIsMinimized(AvaloniaObject d, bool value)
-		=> ((Ribbon)d) is { h0U: true, IsMinimizable: true } && value;
+		=> ((Ribbon)d) is { hasPreparedContainers: true, IsMinimizable: true } && value;
 
-	private void AnimateTabSelectionIndicator() => this.c0h?.ArrangeSelectionElement(this.IsAnimationEnabled);
+	private void AnimateTabSelectionIndicator() => this.tabHeaderItemsControl?.ArrangeSelectionElement(this.IsAnimationEnabled);
 
 	private Size GetMinimumRequiredSize() => this.MinimizedControlSize;
 
@@ -390,8 +376,8 @@ public partial class Ribbon
 
 	private void ResetKeyboardMode()
 	{
-		if (this.c0h is not null)
-			this.c0h.WasPopupOpenedWithKeyboard = false;
+		if (this.tabHeaderItemsControl is not null)
+			this.tabHeaderItemsControl.WasPopupOpenedWithKeyboard = false;
 	}
 
 	private void ToggleIsMinimizedFromSelectedTab(bool focus)
@@ -405,7 +391,7 @@ public partial class Ribbon
 	/// </summary>
 	private void UpdateContextualTabGroups()
 	{
-		this.s0n = false;
+		this.isUpdateContextualTabGroupsPending = false;
 		string? previousKey = null;
 		BarsHelper.ExecuteOnItemsControlChildren<RibbonTabItem>(this, tabItem =>
 		{

@@ -46,10 +46,10 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		if (!IsMinimizedPopupOpen)
 			return false;
 
-		using var scope = x0d?.BeginScope();
+		using var scope = logger?.BeginScope();
 
-		if (c0h?.WasPopupOpenedWithKeyboard == true && viaKeyboard)
-			rJs(true);
+		if (tabHeaderItemsControl?.WasPopupOpenedWithKeyboard == true && viaKeyboard)
+			BringSelectedTabHeaderIntoView(true);
 
 		IsMinimizedPopupOpen = false;
 
@@ -65,7 +65,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 	private static bool CoerceIsMinimizedPopupOpen(AvaloniaObject sender, bool value)
 	{
-		return ((sender as Ribbon)?.h0U == true)
+		return ((sender as Ribbon)?.hasPreparedContainers == true)
 			? value
 			: false;
 	}
@@ -106,7 +106,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		if (target is null)
 			return false;
 
-		var flyout = k8E(target);
+		var flyout = CreateControlContextMenu(target);
 		if (flyout is null)
 			return false;
 
@@ -192,7 +192,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		menu.Items.Clear();
 		menu.Items.Add(MenuHelper.CreateBarMenuHeading(SR.GetString(SRName.UIRibbonMenuHeaderCustomizeQatText)));
 
-		var items = this.g8v();
+		var items = this.CreateCommonItemsForMenu();
 		if (items?.Any() == true)
 		{
 			foreach (var item in items)
@@ -349,13 +349,13 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		this.UpdatePrimaryContentHost();
 		IsBackstageOpen = false;
 
-		using (x0d?.BeginScope())
+		using (logger?.BeginScope())
 			this.CloseMinimizedPopup(false);
 
 		if (ControlAutomationPeer.FromElement(this) is RibbonAutomationPeer peer)
 			peer.RaiseExpandCollapseStatePropertyChangedAutomationEvent(IsMinimized);
 
-		j88();
+		UpdateContentVisibilityAndRaiseIsMinimizedChanged();
 	}
 
 	private void UpdateMinimizedPseudoClass()
@@ -376,10 +376,10 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 	private void UpdateIsTabContentVisible()
 	{
-		if (c0h is null)
+		if (tabHeaderItemsControl is null)
 			return;
 
-		c0h.IsTabContentVisible = !IsMinimized || IsMinimizedPopupOpen;
+		tabHeaderItemsControl.IsTabContentVisible = !IsMinimized || IsMinimizedPopupOpen;
 	}
 
 	private void OpenMinimizedPopup(bool viaKeyboard)
@@ -387,10 +387,10 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		if (!IsMinimized)
 			return;
 
-		using var scope = x0d?.BeginScope();
+		using var scope = logger?.BeginScope();
 
-		if (c0h is not null)
-			c0h.WasPopupOpenedWithKeyboard = viaKeyboard;
+		if (tabHeaderItemsControl is not null)
+			tabHeaderItemsControl.WasPopupOpenedWithKeyboard = viaKeyboard;
 		IsMinimizedPopupOpen = true;
 	}
 
@@ -398,22 +398,22 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	{
 		if (IsMinimized)
 		{
-			if (I0I?.Child is null)
+			if (primaryContentHost?.Child is null)
 				return;
 
-			if (G00 is not null)
+			if (tabHeaderItemsControl is not null)
 			{
-				I0I.Child = null;
-				G00.MinimizedPopupContent = o0r;
+				primaryContentHost.Child = null;
+				tabHeaderItemsControl.MinimizedPopupContent = primaryContent;
 			}
 		}
 		else
 		{
-			if (I0I is null || I0I.Child is not null || G00 is null)
+			if (primaryContentHost is null || primaryContentHost.Child is not null || tabHeaderItemsControl is null)
 				return;
 
-			G00.MinimizedPopupContent = null;
-			I0I.Child = o0r;
+			tabHeaderItemsControl.MinimizedPopupContent = null;
+			primaryContentHost.Child = primaryContent;
 		}
 	}
 
@@ -484,5 +484,5 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	}
 
 	/// <summary>Gets a command that sets the <see cref="IsMinimized">IsMinimized</see> property safely.</summary>
-	public ICommand SetIsMinimizedCommand => this.Y01 ??= new DelegateCommand<bool>(this.s8D);
+	public ICommand SetIsMinimizedCommand => this.setIsMinimizedCommand ??= new DelegateCommand<bool>(this.SetIsMinimized);
 }

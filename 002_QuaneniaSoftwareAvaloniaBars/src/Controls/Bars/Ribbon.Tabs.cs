@@ -26,7 +26,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// <param name="focus">Whether to also focus the tab header.</param>
 	private void BringSelectedTabHeaderIntoView(bool focus = false)
 	{
-		if (this.c0h == null || this.SelectedIndex == -1)
+		if (this.tabHeaderItemsControl == null || this.SelectedIndex == -1)
 			return;
 
 		if (this.ContainerFromIndex(this.SelectedIndex) is not RibbonTabItem tabItem)
@@ -80,16 +80,16 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private RibbonContextualTabGroupItemsControl? ContextualTabGroupItemsControl
 	{
-		get { return this.S0b; }
+		get { return this.contextualTabGroupItemsControl; }
 		set
 		{
-			if (this.S0b != value)
+			if (this.contextualTabGroupItemsControl != value)
 			{
-				var oldValue = this.S0b;
+				var oldValue = this.contextualTabGroupItemsControl;
 				if (oldValue != null) BarsHelper.ClearCommonParentElementPropertyBindings(oldValue);
 
-				this.S0b = value;
-				if (this.S0b != null) BarsHelper.BindToCommonPropertiesFromParentElement(this.S0b, this);
+				this.contextualTabGroupItemsControl = value;
+				if (this.contextualTabGroupItemsControl != null) BarsHelper.BindToCommonPropertiesFromParentElement(this.contextualTabGroupItemsControl, this);
 			}
 		}
 	}
@@ -99,7 +99,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private ICommand? DefaultToggleMinimizeCommand
 	{
-		get { return this.a0i; }
+		get { return this.defaultToggleMinimizeCommand; }
 	}
 
 	/// <summary>
@@ -116,8 +116,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private ContentPresenter? FooterPresenter
 	{
-		get { return this.h0f; }
-		set { this.h0f = value; }
+		get { return this.footerPresenter; }
+		set { this.footerPresenter = value; }
 	}
 
 	/// <summary>
@@ -147,7 +147,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// <returns>The associated <see cref="RibbonTabHeader"/> or <c>null</c> if none was found.</returns>
 	internal RibbonTabHeader? GetTabHeaderForTabItem(RibbonTabItem tabItem)
 	{
-		return this.c0h?.ContainerFromItem(tabItem) as RibbonTabHeader;
+		return this.tabHeaderItemsControl?.ContainerFromItem(tabItem) as RibbonTabHeader;
 	}
 
 	/// <summary>
@@ -236,7 +236,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	internal void NotifyTabHeaderFocused(RibbonTabHeader tabHeader)
 	{
-		var tabHeaderIndex = this.c0h?.IndexFromContainer(tabHeader) ?? -1;
+		var tabHeaderIndex = this.tabHeaderItemsControl?.IndexFromContainer(tabHeader) ?? -1;
 		if (tabHeaderIndex != -1)
 		{
 			if (this.SelectedIndex != tabHeaderIndex)
@@ -253,7 +253,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	{
 		this.IsBackstageOpen = false;
 
-		var tabHeaderIndex = (tabHeader != null ? this.c0h?.IndexFromContainer(tabHeader) : null) ?? -1;
+		var tabHeaderIndex = (tabHeader != null ? this.tabHeaderItemsControl?.IndexFromContainer(tabHeader) : null) ?? -1;
 		if (tabHeaderIndex != -1)
 		{
 			if (clickCount == 0 || clickCount == 1)
@@ -277,7 +277,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void OnContainerPreparedInternal(object? sender, ContainerPreparedEventArgs e)
 	{
-		this.h0U = true;
+		this.hasPreparedContainers = true;
 		this.CoerceValue(IsMinimizedProperty);
 
 		this.EnsureSelectedTab();
@@ -322,7 +322,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// <param name="e"></param>
 	private void OnFooterControlChanged(AvaloniaPropertyChangedEventArgs e)
 	{
-		if (e.OldValue is RibbonFooterControl footerControl && this.t0A)
+		if (e.OldValue is RibbonFooterControl footerControl && this.isFooterControlDataContextFromContent)
 			footerControl.DataContext = null;
 	}
 
@@ -382,9 +382,9 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		this.AnimateTabSelectionIndicator();
 		this.UpdateTabSelectionStates();
 
-		if (this.c0h != null)
+		if (this.tabHeaderItemsControl != null)
 		{
-			var tabHeaderAutomationPeer = ControlAutomationPeer.FromElement(this.c0h) as RibbonTabHeaderItemsControlAutomationPeer;
+			var tabHeaderAutomationPeer = ControlAutomationPeer.FromElement(this.tabHeaderItemsControl) as RibbonTabHeaderItemsControlAutomationPeer;
 			tabHeaderAutomationPeer?.NotifySelectionChanged();
 		}
 	}
@@ -394,8 +394,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private Control? PrimaryContent
 	{
-		get { return this.I0D; }
-		set { this.I0D = value; }
+		get { return this.primaryContent; }
+		set { this.primaryContent = value; }
 	}
 
 	/// <summary>
@@ -403,8 +403,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private Decorator? PrimaryContentHost
 	{
-		get { return this.e0s; }
-		set { this.e0s = value; }
+		get { return this.primaryContentHost; }
+		set { this.primaryContentHost = value; }
 	}
 
 	/// <summary>
@@ -412,9 +412,9 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	internal void RequestUpdateContextualTabGroups()
 	{
-		if (!this.s0n)
+		if (!this.isUpdateContextualTabGroupsPending)
 		{
-			this.s0n = true;
+			this.isUpdateContextualTabGroupsPending = true;
 			_ = Dispatcher.UIThread.InvokeAsync(this.UpdateContextualTabGroups, DispatcherPriority.Render);
 		}
 	}
@@ -506,26 +506,26 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private RibbonTabHeaderItemsControl? TabHeaderItemsControl
 	{
-		get { return this.c0h; }
+		get { return this.tabHeaderItemsControl; }
 		set
 		{
-			if (this.c0h != value)
+			if (this.tabHeaderItemsControl != value)
 			{
-				var oldValue = this.c0h;
+				var oldValue = this.tabHeaderItemsControl;
 				if (oldValue != null)
 				{
 					BarsHelper.ClearCommonParentElementPropertyBindings(oldValue);
-					if (oldValue.ItemsSource == this.L0Y)
+					if (oldValue.ItemsSource == this.realizedTabItems)
 						oldValue.ItemsSource = null;
 				}
 
-				this.c0h = value;
+				this.tabHeaderItemsControl = value;
 
-				if (this.c0h != null)
+				if (this.tabHeaderItemsControl != null)
 				{
-					BarsHelper.BindToCommonPropertiesFromParentElement(this.c0h, this);
-					if (this.c0h.ItemsSource == null)
-						this.c0h.ItemsSource = this.L0Y;
+					BarsHelper.BindToCommonPropertiesFromParentElement(this.tabHeaderItemsControl, this);
+					if (this.tabHeaderItemsControl.ItemsSource == null)
+						this.tabHeaderItemsControl.ItemsSource = this.realizedTabItems;
 				}
 			}
 		}
@@ -576,7 +576,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	private void UpdateFooter()
 	{
 		var content = this.FooterContent;
-		this.t0A = false;
+		this.isFooterControlDataContextFromContent = false;
 
 		if (content is RibbonFooterControl footerControl)
 		{
@@ -591,7 +591,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 			if (itemContainer is RibbonFooterControl containerFooterControl)
 			{
 				containerFooterControl.DataContext = content;
-				this.t0A = true;
+				this.isFooterControlDataContextFromContent = true;
 				this.FooterControl = containerFooterControl;
 			}
 			else if (itemContainer == null)
@@ -623,14 +623,14 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 				continue;
 
 			realizedCount++;
-			if (realizedCount <= this.L0Y.Count)
-				this.L0Y[realizedCount - 1] = tabItem;
+			if (realizedCount <= this.realizedTabItems.Count)
+				this.realizedTabItems[realizedCount - 1] = tabItem;
 			else
-				this.L0Y.Add(tabItem);
+				this.realizedTabItems.Add(tabItem);
 		}
 
-		for (var index = this.L0Y.Count - 1; index >= realizedCount; index--)
-			this.L0Y.RemoveAt(index);
+		for (var index = this.realizedTabItems.Count - 1; index >= realizedCount; index--)
+			this.realizedTabItems.RemoveAt(index);
 	}
 
 	/// <summary>
