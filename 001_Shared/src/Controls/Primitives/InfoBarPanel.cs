@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 		private Control? messageElement;
 		private Control? titleElement;
 
-		private Size ArrangeWrap(Size c) {
+		private Size ArrangeWrap(Size finalSize) {
 			var contentElements = new Control?[] { titleElement, messageElement, actionPresenter, contentPresenter };
 			var firstElement = contentElements.FirstOrDefault(x => x != null);
 
@@ -44,9 +44,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 			}
 
 			Size closeSize = closeButton?.DesiredSize ?? default;
-			double right = c.Width;
+			double right = finalSize.Width;
 			if (closeSize.Width > 0) {
-				closeButton!.Arrange(new Rect(c.Width - closeSize.Width - closeButtonOffset, closeButtonTopOffset, closeSize.Width, closeSize.Height));
+				closeButton!.Arrange(new Rect(finalSize.Width - closeSize.Width - closeButtonOffset, closeButtonTopOffset, closeSize.Width, closeSize.Height));
 
 				firstRowHeight = Math.Max(firstRowHeight, closeSize.Height + closeButtonTopOffset);
 				right -= closeSize.Width + padding.Right + closeButtonOffset;
@@ -74,9 +74,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 				}
 			}
 
-			return c;
+			return finalSize;
 		}
-		private Size ArrangeNoWrap(Size c) {
+		private Size ArrangeNoWrap(Size finalSize) {
 			var centerElements = new Control?[] { titleElement, messageElement, actionPresenter };
 			double lineHeight = Math.Max(rowHeight, centerElements.Concat(new[] { iconPresenter, closeButton }).Max(x => x?.DesiredSize.Height ?? 0));
 			var lastElement = centerElements.LastOrDefault(x => x != null);
@@ -89,9 +89,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 			}
 
 			Size closeSize = closeButton?.DesiredSize ?? default;
-			double right = c.Width;
+			double right = finalSize.Width;
 			if (closeSize.Width > 0) {
-				double closeX = c.Width - closeSize.Width - closeButtonOffset;
+				double closeX = finalSize.Width - closeSize.Width - closeButtonOffset;
 				closeButton!.Arrange(new Rect(closeX, (lineHeight - closeSize.Height) / 2, closeSize.Width, closeSize.Height));
 				right = closeX - padding.Right;
 			}
@@ -111,7 +111,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 				contentPresenter.Arrange(new Rect(left, lineHeight + VerticalSpacing, Math.Max(0, right - left), contentPresenter.DesiredSize.Height));
 			}
 
-			return c;
+			return finalSize;
 		}
 		private List<Control> InitializeChildren() {
 			iconPresenter = null;
@@ -149,8 +149,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 				.ToList();
 		}
 		private InfoBar? OwnerInfoBar => TemplatedParent as InfoBar;
-		private bool IsCenterElement(Control? c) {
-			return (c != null) && (c != iconPresenter) && (c != closeButton);
+		private bool IsCenterElement(Control? element) {
+			return (element != null) && (element != iconPresenter) && (element != closeButton);
 		}
 		private bool IsWrapped {
 			get => OwnerInfoBar?.IsWrapped ?? false;
@@ -159,7 +159,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 				if (ownerControl != null) ownerControl.IsWrapped = value;
 			}
 		}
-		private Size MeasureNoWrap(Size c) {
+		private Size MeasureNoWrap(Size availableSize) {
 			// Initial size
 			double width = 0;
 			double height = rowHeight;
@@ -174,7 +174,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 			}
 
 			// Icon and close are limited to ends
-			double contentWidth = c.Width;
+			double contentWidth = availableSize.Width;
 			if (iconPresenter != null) {
 				width += padding.Left;
 				contentWidth -= iconPresenter.DesiredSize.Width + padding.Left;
@@ -196,7 +196,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 
 			return new Size(width, height);
 		}
-		private Size MeasureWrap(Size c) {
+		private Size MeasureWrap(Size availableSize) {
 			var contentElements = new Control?[] { titleElement, messageElement, actionPresenter, contentPresenter };
 			var firstElement = contentElements.FirstOrDefault(x => x != null);
 			var rowElements = new Control?[] { iconPresenter, firstElement, closeButton };
@@ -209,13 +209,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 			if (closeButton != null) {
 				right = closeButton.DesiredSize.Width + padding.Right + closeButtonOffset;
 			}
-			double contentWidth = c.Width - left - right;
+			double contentWidth = availableSize.Width - left - right;
 
 			foreach (var child in contentElements) {
 				child?.Measure(new Size(contentWidth, double.PositiveInfinity));
 			}
 			// Start at the row height
-			double y = rowHeight;
+			double firstRowHeight = rowHeight;
 			foreach (var child in rowElements) {
 				if (child != null) {
 					double spacing = 0;
@@ -228,16 +228,16 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 					else if (child == titleElement || child == messageElement) {
 						spacing = headerTopOffset;
 					}
-					y = Math.Max(y, child.DesiredSize.Height + spacing);
+					firstRowHeight = Math.Max(firstRowHeight, child.DesiredSize.Height + spacing);
 				}
 			}
-			double t = 0;
+			double otherContentHeight = 0;
 			foreach (var child in contentElements) {
 				if ((child != null) && (child != firstElement)) {
-					t += VerticalSpacing + child.DesiredSize.Height;
+					otherContentHeight += VerticalSpacing + child.DesiredSize.Height;
 				}
 			}
-			double height = y + t;
+			double height = firstRowHeight + otherContentHeight;
 			
 			return new Size(left + contentWidth + right, height);
 		}
@@ -253,24 +253,24 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 			padding = ownerControl?.Padding ?? default;
 
 			// Use any visible title or message for the header height
-			var e = titleElement ?? messageElement;
+			var headerElement = titleElement ?? messageElement;
 			headerHeight = 0;
-			if (e != null) {
-				e.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-				headerHeight = e.DesiredSize.Height;
+			if (headerElement != null) {
+				headerElement.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+				headerHeight = headerElement.DesiredSize.Height;
 			}
 			children.ForEach(child => child.Measure(availableSize));
 
 			// Included icon/close height
-			double f = iconPresenter?.DesiredSize.Height ?? 0;
-			double g = closeButton?.DesiredSize.Height ?? 0;
+			double iconHeight = iconPresenter?.DesiredSize.Height ?? 0;
+			double closeButtonHeight = closeButton?.DesiredSize.Height ?? 0;
 
 			// Base max height on the highest of these
-			rowHeight = new[] { f, g, headerHeight }.Max().Round(RoundMode.Passive);
+			rowHeight = new[] { iconHeight, closeButtonHeight, headerHeight }.Max().Round(RoundMode.Passive);
 
 			// Determine vertical spacing for each item
-			iconTopOffset = (rowHeight - f) / 2;
-			closeButtonTopOffset = (rowHeight - g) / 2;
+			iconTopOffset = (rowHeight - iconHeight) / 2;
+			closeButtonTopOffset = (rowHeight - closeButtonHeight) / 2;
 			closeButtonOffset = closeButtonTopOffset + padding.Top;
 			headerTopOffset = (rowHeight - headerHeight) / 2;
 
