@@ -490,14 +490,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// </summary>
 		/// <returns>The internal width.</returns>
 		private double CalculateInternalWidth() {
-			var rw = this.RequestedWidth;
+			var requestedWidth = this.RequestedWidth;
 
 			if (LayoutSettings.Instance.ScaleUnit == 4)
-				return Math.Max(0, (rw * 0.9285714285714286) - ((LayoutSettings.Instance.ScaleUnit - 2) * 2));
+				return Math.Max(0, (requestedWidth * 0.9285714285714286) - ((LayoutSettings.Instance.ScaleUnit - 2) * 2));
 
 			if (LayoutSettings.Instance.ScaleUnit == 8)
-				return rw + LayoutSettings.Instance.ScaleUnit - 2;
-			return rw;
+				return requestedWidth + LayoutSettings.Instance.ScaleUnit - 2;
+			return requestedWidth;
 		}
 
 		/// <summary>

@@ -335,9 +335,9 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// <returns>The list of menu items, or <see langword="null"/> if there are none.</returns>
 	private List<BarMenuItem>? CreateCommonItemsForMenu() {
 		var result = default(List<BarMenuItem>?);
-		var rt = this.QuickAccessToolBar;
-		if (rt?.CommonItems is not null) {
-			foreach (var item in rt.CommonItems) {
+		var quickAccessToolBar = this.QuickAccessToolBar;
+		if (quickAccessToolBar?.CommonItems is not null) {
+			foreach (var item in quickAccessToolBar.CommonItems) {
 				var container = item as Control;
 				if (container is null) {
 					if (this.ItemContainerTemplateSelector is { } templateSelector)
@@ -357,7 +357,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 					var key = BarControlService.GetKey(container);
 					var label = BarControlService.GetLabel(container);
 					if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(label)) {
-						var matchingItem = rt.FindItemContainerWithKey(key);
+						var matchingItem = quickAccessToolBar.FindItemContainerWithKey(key);
 						bool exists = matchingItem != null;
 
 						menuItem = MenuHelper.CreateBarMenuItem(
