@@ -9,16 +9,16 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
     /// </summary>
     public class LabelGenerator : ILabelGenerator {
         #region Private Static Members
-        private static string Initap(string w) {
-            var length = w?.Length ?? 0;
+        private static string CapitalizeFirstLetter(string text) {
+            var length = text?.Length ?? 0;
             if (length == 1)
-                return w.ToUpper();
+                return text.ToUpper();
             else if (length > 1)
-                return w[0].ToString().ToUpper() + w.Substring(1);
-            return w;
+                return text[0].ToString().ToUpper() + text.Substring(1);
+            return text;
         }
 
-        private static string Capitalizze(string key) {
+        private static string Capitalize(string key) {
             int length = key?.Length ?? 0;
 
             if (length == 1)
@@ -31,10 +31,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
         #endregion
 
         #region Private Static Readonly Members
-        private static readonly Regex KetSegment_camelCasedRegex = new Regex(@"((?<=[a-z0-9])(?:[A-Z])|(?<=[a-zA-Z])(?:[0-9]))", RegexOptions.Compiled);
+        private static readonly Regex camelCaseBoundaryRegex = new Regex(@"((?<=[a-z0-9])(?:[A-Z])|(?<=[a-zA-Z])(?:[0-9]))", RegexOptions.Compiled);
         private static readonly Regex acronymRegexEnd = new Regex(@"(?<=[A-Z]+)([A-Z])(?![A-Z]|$)", RegexOptions.Compiled);
-        private static readonly Regex regex = new Regex(@"^(?:[a-z]+|[A-Z]+)$", RegexOptions.Compiled);
-        private static readonly Regex notWords = new Regex(@"^[a-z0-9_-]+$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex singleCaseWordRegex = new Regex(@"^(?:[a-z]+|[A-Z]+)$", RegexOptions.Compiled);
+        private static readonly Regex keywordRegex = new Regex(@"^[a-z0-9_-]+$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         #endregion
 
         #region Public Instance Methods
@@ -54,19 +54,19 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
             if (string.IsNullOrWhiteSpace(key))
                 return null;
 
-            if (!notWords.IsMatch(key))
+            if (!keywordRegex.IsMatch(key))
                 return key;
 
             string[] subKeys = key.Split(new char[] { '-', '_' }, StringSplitOptions.RemoveEmptyEntries);
             if (subKeys.Length > 1)
-                return string.Join(" ", subKeys.Select(w => Capitalizze(w)));
+                return string.Join(" ", subKeys.Select(w => Capitalize(w)));
 
-            if (regex.IsMatch(key)) {
-                return Capitalizze(key);
+            if (singleCaseWordRegex.IsMatch(key)) {
+                return Capitalize(key);
             }
-            var result = Initap(key) ?? string.Empty;
+            var result = CapitalizeFirstLetter(key) ?? string.Empty;
 
-            result = KetSegment_camelCasedRegex.Replace(result, " $1");
+            result = camelCaseBoundaryRegex.Replace(result, " $1");
 
             return string.Join(" ", result.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => acronymRegexEnd.Replace(p?.Trim() ?? string.Empty, " $1")));
         }
