@@ -1069,27 +1069,27 @@ public partial class UserPromptControl : HeaderedContentControl {
 			? GetTextContent(inst.Footer)
 			: defaultValue;
 
-	private static string? coerceButtonClipboardText(AvaloniaObject obj, string? c) {
-		if ((c is not null) || (obj is not UserPromptControl inst) || (inst.ButtonItems is null))
-			return c;
+	private static string? coerceButtonClipboardText(AvaloniaObject obj, string? value) {
+		if ((value is not null) || (obj is not UserPromptControl inst) || (inst.ButtonItems is null))
+			return value;
 
 		static string getButtonText(object? button) => GetTextContent(button) ?? string.Empty;
 		return string.Join("   ", inst.ButtonItems.OfType<object>().Select(getButtonText));
 	}
 
-	private static string? coerceCheckBoxContentClipboardText(AvaloniaObject obj, string? c) =>
-		(c is null && obj is UserPromptControl inst)
+	private static string? coerceCheckBoxContentClipboardText(AvaloniaObject obj, string? value) =>
+		(value is null && obj is UserPromptControl inst)
 			? GetTextContent(inst.CheckBoxContent)
-			: c;
+			: value;
 
-	private static string? coerceContentClipboardText(AvaloniaObject obj, string? c) =>
-		(c is null && obj is UserPromptControl inst)
+	private static string? coerceContentClipboardText(AvaloniaObject obj, string? value) =>
+		(value is null && obj is UserPromptControl inst)
 			? GetTextContent(inst.Content)
-			: c;
+			: value;
 
-	private static IEnumerable? coerceButtonItems(AvaloniaObject obj, IEnumerable? c) {
-		if ((c is not null) || obj is not UserPromptControl inst)
-			return c;	
+	private static IEnumerable? coerceButtonItems(AvaloniaObject obj, IEnumerable? value) {
+		if ((value is not null) || obj is not UserPromptControl inst)
+			return value;	
 		
 		var messageBoxButtons = inst.StandardButtons;
 		var results = messageBoxButtons.ToResults().ToList();
@@ -1121,11 +1121,11 @@ public partial class UserPromptControl : HeaderedContentControl {
 		}).ToList();
 	}
 
-	private static MessageBoxResult? coerceCloseResult(AvaloniaObject c, MessageBoxResult? e) {
-		if (e is not null)
-			return e;
+	private static MessageBoxResult? coerceCloseResult(AvaloniaObject obj, MessageBoxResult? value) {
+		if (value is not null)
+			return value;
 		
-		if (c is UserPromptControl inst) {
+		if (obj is UserPromptControl inst) {
 			var buttons = inst.ButtonItems?.OfType<Button>() ?? Enumerable.Empty<Button>();
 			var results = buttons.Select(GetButtonResult).Where(result => result != MessageBoxResult.Help).ToArray();
 			if (results.Length == 1)
@@ -1143,41 +1143,41 @@ public partial class UserPromptControl : HeaderedContentControl {
 					return result;
 			}
 		}
-		return e;
+		return value;
 	}
 	
-	private static string? coerceExpandedInformationContentClipboardText(AvaloniaObject obj, string? c) =>
-		(c is null && obj is UserPromptControl inst)
+	private static string? coerceExpandedInformationContentClipboardText(AvaloniaObject obj, string? value) =>
+		(value is null && obj is UserPromptControl inst)
 			? GetTextContent(inst.ExpandedInformationContent)
-			: c;
+			: value;
 
-	private static string? coerceHeaderClipboardText(AvaloniaObject obj, string? c) {
-		if ((c is not null) || (obj is not UserPromptControl inst))
-			return c;
+	private static string? coerceHeaderClipboardText(AvaloniaObject obj, string? value) {
+		if ((value is not null) || (obj is not UserPromptControl inst))
+			return value;
 
 		var header = inst.Header;
 		var headerText = GetTextContent(header);
 		return headerText;
 	}
 
-	private static string? coerceEmptyString(AvaloniaObject obj, string? c) =>
-		string.IsNullOrEmpty(c) ? null : c;
+	private static string? coerceEmptyString(AvaloniaObject obj, string? value) =>
+		string.IsNullOrEmpty(value) ? null : value;
 
-	private static object? coerceEmptyStringContent(AvaloniaObject obj, object? c) => (c is string text)
+	private static object? coerceEmptyStringContent(AvaloniaObject obj, object? value) => (value is string text)
 		? coerceEmptyString(obj, text)
-		: c;
+		: value;
 
-	private static object? coerceResult(AvaloniaObject obj, object? c) {
-		if ((c is null) || (obj is not UserPromptControl inst))
-			return c;
+	private static object? coerceResult(AvaloniaObject obj, object? value) {
+		if ((value is null) || (obj is not UserPromptControl inst))
+			return value;
 
-		inst.RaiseResponding(ref c, out var cancel);
+		inst.RaiseResponding(ref value, out var cancel);
 		return cancel
 			? AvaloniaProperty.UnsetValue
-			: c;
+			: value;
 	}
 
-	private static object? coerceStatusIconImageSource(AvaloniaObject obj, object? c) {
+	private static object? coerceStatusIconImageSource(AvaloniaObject obj, object? value) {
 		static string? getStatusImageSourceResourceKey(MessageBoxImage messageBoxImage) => messageBoxImage switch {
 			MessageBoxImage.Error => "QuaneniaSharedImageSourceError",
 			MessageBoxImage.Information => "QuaneniaSharedImageSourceInformation",
@@ -1186,8 +1186,8 @@ public partial class UserPromptControl : HeaderedContentControl {
 			_ => null,
 		};
 		
-		if (c is not null || obj is not UserPromptControl inst)
-			return c;
+		if (value is not null || obj is not UserPromptControl inst)
+			return value;
 
 		var resourceKey = getStatusImageSourceResourceKey(inst.StandardStatusIcon);
 
