@@ -63,10 +63,10 @@ public class SettingsGroup : ItemsControl {
 	public static readonly StyledProperty<bool?> IsDescriptionVisibleProperty =
 		AvaloniaProperty.Register<SettingsGroup, bool?>(
 			nameof(IsDescriptionVisible),
-			coerce: (c, e) => {
-				if (c is SettingsGroup control)
-					return e ?? HasContent(control.Description);
-				return e;
+			coerce: (obj, value) => {
+				if (obj is SettingsGroup control)
+					return value ?? HasContent(control.Description);
+				return value;
 			});
 
 	/// <summary>
@@ -75,10 +75,10 @@ public class SettingsGroup : ItemsControl {
 	public static readonly StyledProperty<bool?> IsHeaderVisibleProperty =
 		AvaloniaProperty.Register<SettingsGroup, bool?>(
 			nameof(IsHeaderVisible),
-			coerce: (c, e) => {
-				if (c is SettingsGroup control)
-					return e ?? HasContent(control.Header);
-				return e;
+			coerce: (obj, value) => {
+				if (obj is SettingsGroup control)
+					return value ?? HasContent(control.Header);
+				return value;
 			});
 	
 	/// <summary>
@@ -87,10 +87,10 @@ public class SettingsGroup : ItemsControl {
 	public static readonly StyledProperty<bool?> IsItemsFooterVisibleProperty =
 		AvaloniaProperty.Register<SettingsGroup, bool?>(
 			nameof(IsItemsFooterVisible),
-			coerce: (c, e) => {
-				if (c is SettingsGroup control)
-					return e ?? HasContent(control.ItemsFooter);
-				return e;
+			coerce: (obj, value) => {
+				if (obj is SettingsGroup control)
+					return value ?? HasContent(control.ItemsFooter);
+				return value;
 			});
 
 	/// <summary>
@@ -99,10 +99,10 @@ public class SettingsGroup : ItemsControl {
 	public static readonly StyledProperty<bool?> IsItemsHeaderVisibleProperty =
 		AvaloniaProperty.Register<SettingsGroup, bool?>(
 			nameof(IsItemsHeaderVisible),
-			coerce: (c, e) => {
-				if (c is SettingsGroup control)
-					return e ?? HasContent(control.ItemsHeader);
-				return e;
+			coerce: (obj, value) => {
+				if (obj is SettingsGroup control)
+					return value ?? HasContent(control.ItemsHeader);
+				return value;
 			});
 	
 	/// <summary>
@@ -299,7 +299,7 @@ public class SettingsGroup : ItemsControl {
 	/// </returns>
 	protected override AutomationPeer OnCreateAutomationPeer() => new QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers.SettingsGroupAutomationPeer(this);
 
-	private void UpdatePart(INameScope e, string name) {
+	private void UpdatePart(INameScope nameScope, string name) {
 		if (presenters.TryGetValue(name, out var existing)) {
 			if (existing.Child is { } oldChild)
 				LogicalChildren.Remove(oldChild);
@@ -307,7 +307,7 @@ public class SettingsGroup : ItemsControl {
 			presenters.Remove(name);
 		}
 
-		if (e.Find<ContentPresenter>(name) is { } presenter) {
+		if (nameScope.Find<ContentPresenter>(name) is { } presenter) {
 			if (presenter.Child is { } child)
 				LogicalChildren.Add(child);
 			presenter.PropertyChanged += PresenterPropertyChanged;
