@@ -12,18 +12,18 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 	[ToolboxItem(false)]
 	public class UserPromptButtonItemsControl : ItemsControl
 	{
-		private void PrepareButton(Control c, object? item) {
-			if (c is Button button) {
-				if ((button.Command == null) && (TemplatedParent is UserPromptControl eventControl)) {
+		private void PrepareButton(Control container, object? item) {
+			if (container is Button button) {
+				if ((button.Command == null) && (TemplatedParent is UserPromptControl promptControl)) {
 					if (button.CommandParameter == null) button.CommandParameter = UserPromptControl.GetButtonResult(button);
 
-					button.Command = eventControl.SetResultCommand;
+					button.Command = promptControl.SetResultCommand;
 				}
 			}
 		}
-		private void ClearButton(Control c, object? item) {
-			if (c is Button button) {
-				if ((TemplatedParent is UserPromptControl eventControl) && (button.Command == eventControl.SetResultCommand)) {
+		private void ClearButton(Control container, object? item) {
+			if (container is Button button) {
+				if ((TemplatedParent is UserPromptControl promptControl) && (button.Command == promptControl.SetResultCommand)) {
 					button.Command = null;
 					if ((Enum.TryParse(button.CommandParameter?.ToString(), out MessageBoxResult result)) && (result == UserPromptControl.GetButtonResult(button))) {
 						button.CommandParameter = null;
