@@ -91,15 +91,15 @@ public class Badge : ContentControl
 		}
 	}
 
-	private static void CoerceKindValue(AvaloniaObject c, AvaloniaPropertyChangedEventArgs _)
+	private static void CoerceKindValue(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs _)
 	{
-		if (c as Badge is { } badge)
+		if (obj as Badge is { } badge)
 			badge.CoerceKindValue();
 	}
 
-	private static void OnIsActiveChanged(AvaloniaObject c, AvaloniaPropertyChangedEventArgs e)
+	private static void OnIsActiveChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
 	{
-		if (c is not Badge badge)
+		if (obj is not Badge badge)
 			return;
 
 		if (e.GetNewValue<bool>())
