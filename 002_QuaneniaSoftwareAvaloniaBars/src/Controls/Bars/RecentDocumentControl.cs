@@ -124,11 +124,11 @@ public class RecentDocumentControl : ItemsControl {
 		return;
 	}
 
-	private CollectionView<RecentDocumentItem>? CreateCollectionFrom(global::System.Collections.IEnumerable b) {
-		var items = b as global::System.Collections.Generic.IEnumerable<RecentDocumentItem>;
+	private CollectionView<RecentDocumentItem>? CreateCollectionFrom(global::System.Collections.IEnumerable source) {
+		var items = source as global::System.Collections.Generic.IEnumerable<RecentDocumentItem>;
 		if (items == null) {
 			try {
-				items = b.Cast<RecentDocumentItem>();
+				items = source.Cast<RecentDocumentItem>();
 			}
 			catch (global::System.InvalidCastException ex) {
 				throw new global::System.InvalidCastException("The Items or ItemsSource properties of RecentDocumentControl must be populated with RecentDocumentItem types only.", ex);
@@ -253,9 +253,9 @@ public class RecentDocumentControl : ItemsControl {
 	/// </summary>
 	/// <param name="container">The container to clear.</param>
 	protected override void ClearContainerForItemOverride(Control container) {
-		if (container is Primitives.GroupItem b) {
-			b.ItemsSource = null;
-			b.Header = null;
+		if (container is Primitives.GroupItem groupItem) {
+			groupItem.ItemsSource = null;
+			groupItem.Header = null;
 		}
 		base.ClearContainerForItemOverride(container);
 	}
@@ -352,11 +352,11 @@ public class RecentDocumentControl : ItemsControl {
 	/// <param name="index">The index of the item being displayed in the <see cref="ItemsControl.ItemsSource"/>.</param>
 	protected override void PrepareContainerForItemOverride(global::Avalonia.Controls.Control container, object item, int index) {
 		base.PrepareContainerForItemOverride(container, item, index);
-		if (container is Primitives.GroupItem b) {
+		if (container is Primitives.GroupItem groupItem) {
 			var collectionViewGroup = item as CollectionViewGroup;
 			if (collectionViewGroup != null) {
-				b.Header = collectionViewGroup.Name;
-				b.ItemsSource = collectionViewGroup.Items;
+				groupItem.Header = collectionViewGroup.Name;
+				groupItem.ItemsSource = collectionViewGroup.Items;
 			}
 		}
 		return;
