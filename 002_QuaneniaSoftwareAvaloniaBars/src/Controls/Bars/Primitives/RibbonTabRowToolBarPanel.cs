@@ -14,7 +14,7 @@ public class RibbonTabRowToolBarPanel : Panel
 
 	protected override Size ArrangeOverride(Size finalSize)
 	{
-		double num = 0.0;
+		double x = 0.0;
 		AvaloniaList<Control>.Enumerator enumerator = base.Children.GetEnumerator();
 		try
 		{
@@ -25,13 +25,13 @@ public class RibbonTabRowToolBarPanel : Panel
 				{
 					continue;
 				}
-				if (num > 0.0)
+				if (x > 0.0)
 				{
-					num += 7.0;
+					x += 7.0;
 				}
-				Rect rect = new Rect(num, 0.0, control.DesiredSize.Width, finalSize.Height);
+				Rect rect = new Rect(x, 0.0, control.DesiredSize.Width, finalSize.Height);
 				control.Arrange(rect);
-				num += control.DesiredSize.Width;
+				x += control.DesiredSize.Width;
 			}
 			return finalSize;
 		}
@@ -43,8 +43,8 @@ public class RibbonTabRowToolBarPanel : Panel
 
 	protected override Size MeasureOverride(Size availableSize)
 	{
-		double num = 0.0;
-		double num2 = 0.0;
+		double width = 0.0;
+		double height = 0.0;
 		AvaloniaList<Control>.Enumerator enumerator = base.Children.GetEnumerator();
 		try
 		{
@@ -56,14 +56,14 @@ public class RibbonTabRowToolBarPanel : Panel
 					continue;
 				}
 				control.Measure(new Size(double.PositiveInfinity, availableSize.Height));
-				if (num > 0.0)
+				if (width > 0.0)
 				{
-					num += 7.0;
+					width += 7.0;
 				}
-				num += control.DesiredSize.Width;
-				num2 = Math.Max(num2, control.DesiredSize.Height);
+				width += control.DesiredSize.Width;
+				height = Math.Max(height, control.DesiredSize.Height);
 			}
-			return new Size(num, num2);
+			return new Size(width, height);
 		}
 		finally
 		{

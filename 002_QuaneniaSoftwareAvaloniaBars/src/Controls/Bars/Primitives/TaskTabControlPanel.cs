@@ -18,7 +18,7 @@ public class TaskTabControlPanel : Panel
 
 	protected override Size ArrangeOverride(Size finalSize)
 	{
-		double num = 0.0;
+		double y = 0.0;
 		AvaloniaList<Control>.Enumerator enumerator = base.Children.GetEnumerator();
 		try
 		{
@@ -29,13 +29,13 @@ public class TaskTabControlPanel : Panel
 				{
 					continue;
 				}
-				if (num > 0.0)
+				if (y > 0.0)
 				{
-					num += GetItemSpacing();
+					y += GetItemSpacing();
 				}
-				Rect rect = new Rect(0.0, num, finalSize.Width, control.DesiredSize.Height);
+				Rect rect = new Rect(0.0, y, finalSize.Width, control.DesiredSize.Height);
 				control.Arrange(rect);
-				num += control.DesiredSize.Height;
+				y += control.DesiredSize.Height;
 			}
 			return finalSize;
 		}
@@ -47,8 +47,8 @@ public class TaskTabControlPanel : Panel
 
 	protected override Size MeasureOverride(Size availableSize)
 	{
-		double val = 0.0;
-		double num = 0.0;
+		double width = 0.0;
+		double height = 0.0;
 		AvaloniaList<Control>.Enumerator enumerator = base.Children.GetEnumerator();
 		try
 		{
@@ -60,14 +60,14 @@ public class TaskTabControlPanel : Panel
 					continue;
 				}
 				control.Measure(new Size(availableSize.Width, double.PositiveInfinity));
-				if (num > 0.0)
+				if (height > 0.0)
 				{
-					num += GetItemSpacing();
+					height += GetItemSpacing();
 				}
-				num += control.DesiredSize.Height;
-				val = Math.Max(val, control.DesiredSize.Width);
+				height += control.DesiredSize.Height;
+				width = Math.Max(width, control.DesiredSize.Width);
 			}
-			return new Size(val, num);
+			return new Size(width, height);
 		}
 		finally
 		{

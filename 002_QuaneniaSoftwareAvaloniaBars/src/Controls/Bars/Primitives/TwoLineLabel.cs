@@ -106,18 +106,18 @@ public class TwoLineLabel : TemplatedControl
 	private void UpdateLines()
 	{
 		string text = Text;
-		string text2 = ((text != null) ? text : string.Empty).Replace("\n", " ").Trim();
+		string normalizedText = ((text != null) ? text : string.Empty).Replace("\n", " ").Trim();
 		if (UseSingleLine)
 		{
 			Line1Text = string.Empty;
-			Line2Text = text2;
+			Line2Text = normalizedText;
 			return;
 		}
 
-		MatchCollection matches = WordRegex.Matches(text2);
+		MatchCollection matches = WordRegex.Matches(normalizedText);
 		if (matches.Count <= 1)
 		{
-			Line1Text = text2;
+			Line1Text = normalizedText;
 			Line2Text = string.Empty;
 			return;
 		}
@@ -134,7 +134,7 @@ public class TwoLineLabel : TemplatedControl
 
 		if (totalWidth < 28.0)
 		{
-			Line1Text = text2;
+			Line1Text = normalizedText;
 			Line2Text = string.Empty;
 			return;
 		}
@@ -159,8 +159,8 @@ public class TwoLineLabel : TemplatedControl
 		}
 
 		int splitPosition = matches[splitIndex].Index;
-		Line1Text = text2.Substring(0, splitPosition).Trim();
-		Line2Text = text2.Substring(splitPosition).Trim();
+		Line1Text = normalizedText.Substring(0, splitPosition).Trim();
+		Line2Text = normalizedText.Substring(splitPosition).Trim();
 	}
 
 	private void UpdatePseudoClasses()

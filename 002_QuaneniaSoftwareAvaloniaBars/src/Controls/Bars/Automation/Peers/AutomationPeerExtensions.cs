@@ -12,16 +12,16 @@ internal static class AutomationPeerExtensions
 
 	public static string GetStringPropertyValue(this ControlAutomationPeer elementPeer, AvaloniaProperty property)
 	{
-		object obj;
+		object value;
 		if (!(elementPeer?.Owner is { } element))
 		{
-			obj = null;
+			value = null;
 		}
 		else
 		{
-			obj = element.GetValue(property);
+			value = element.GetValue(property);
 		}
-		string text = obj as string;
+		string text = value as string;
 		if (string.IsNullOrEmpty(text))
 		{
 			return null;
