@@ -44,7 +44,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// Gets a value indicating whether the current pointer is pressed.
 		/// </summary>
 		private bool IsCurrentPointerPressed(PointerEventArgs e) {
-			if (e.IsPointerOver((Visual)this))
+			if (e.IsPointerOver(this))
 				return !IsCurrentPointerSubitemPressed(e);
 			return false;
 		}
@@ -128,7 +128,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		protected override void OnPointerPressed(PointerPressedEventArgs e) {
 			// Check for split action
 			if (IsCurrentPointerPressed(e)) {
-				var properties = e.GetCurrentPoint((Visual)this).Properties;
+				var properties = e.GetCurrentPoint(this).Properties;
 
 				// Check for left button
 				if (properties.IsLeftButtonPressed) {

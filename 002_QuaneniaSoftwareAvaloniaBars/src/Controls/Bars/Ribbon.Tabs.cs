@@ -376,7 +376,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void OnSelectionChangedInternal(object? sender, SelectionChangedEventArgs e)
 	{
-		if (((RoutedEventArgs)e).Source != this) return;
+		if (e.Source != this) return;
 
 		this.BringSelectedTabHeaderIntoView(false);
 		this.AnimateTabSelectionIndicator();

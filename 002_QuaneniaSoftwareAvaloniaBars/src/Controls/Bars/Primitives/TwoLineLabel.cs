@@ -128,7 +128,7 @@ public class TwoLineLabel : TemplatedControl
 		double fontSize = base.FontSize;
 		for (int i = 0; i < widths.Length; i++)
 		{
-			widths[i] = new FormattedText(matches[i].Value.Trim(), CultureInfo.CurrentCulture, base.FlowDirection, typeface, fontSize, (IBrush)Brushes.Black).Width;
+			widths[i] = new FormattedText(matches[i].Value.Trim(), CultureInfo.CurrentCulture, base.FlowDirection, typeface, fontSize, Brushes.Black).Width;
 			totalWidth += widths[i];
 		}
 

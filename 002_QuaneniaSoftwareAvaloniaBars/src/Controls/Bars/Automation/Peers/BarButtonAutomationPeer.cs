@@ -13,7 +13,7 @@ public class BarButtonAutomationPeer : ButtonAutomationPeer
 	/// </summary>
 	/// <param name="owner">The owner control.</param>
 	public BarButtonAutomationPeer(BarButton owner)
-		: base((global::Avalonia.Controls.Button)owner)
+		: base(owner)
 	{
 	}
 

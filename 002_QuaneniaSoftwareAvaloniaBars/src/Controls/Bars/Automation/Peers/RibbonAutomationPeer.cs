@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers
     /// Initializes a new instance of the <see cref="RibbonAutomationPeer"/> class.
     /// </summary>
     public RibbonAutomationPeer(Ribbon owner)
-      : base((Control)owner)
+      : base(owner)
     { }
 		
 		/// <inheritdoc/>
