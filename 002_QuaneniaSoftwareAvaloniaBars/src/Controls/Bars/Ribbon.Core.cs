@@ -324,14 +324,6 @@ public partial class Ribbon
 
 	private void UpdateApplicationButton() => this.updateApplicationButton();
 
-	private void updateTabRowToolBar() => this.UpdateTabRowToolBar();
-
-	private void updateFooterContent() => this.UpdateFooter();
-
-	private void updateContentContainerVisibility() => this.UpdateContentVisibility();
-
-	private void updatePrimaryContentRender() => this.UpdatePrimaryContentHost();
-
 	private bool IsPinned(AvaloniaObject item) => this.IsOnQuickAccessToolBar(item);
 
 	private void OnRibbonKeyDown(KeyEventArgs e) => this.processKeyDown(e);

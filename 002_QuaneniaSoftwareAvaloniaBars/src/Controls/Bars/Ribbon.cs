@@ -286,10 +286,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			TabRowToolBarPresenter = e.NameScope.Get<ContentPresenter>("PART_TabRowToolBarPresenter");
 			updateApplicationButton();
 			updateBackstage();
-			updatePrimaryContentRender();
-			updateFooterContent();
-			updateTabRowToolBar();
-			updateContentContainerVisibility();
+			UpdatePrimaryContentHost();
+			UpdateFooter();
+			UpdateTabRowToolBar();
+			UpdateContentVisibility();
 		}
 
 		/// <summary>
