@@ -322,8 +322,6 @@ public partial class Ribbon
 
 	private void executeSetLayoutModeCommand(RibbonLayoutMode layoutMode) => this.SetLayoutMode(layoutMode);
 
-	private void UpdateApplicationButton() => this.updateApplicationButton();
-
 	private bool IsPinned(AvaloniaObject item) => this.IsOnQuickAccessToolBar(item);
 
 	private void OnRibbonKeyDown(KeyEventArgs e) => this.processKeyDown(e);

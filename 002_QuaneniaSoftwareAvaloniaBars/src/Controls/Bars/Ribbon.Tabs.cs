@@ -331,7 +331,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void UpdateContentPresenters()
 	{
-		this.UpdateApplicationButton();
+		this.updateApplicationButton();
 		this.UpdateQuickAccessToolBar();
 		this.RefreshContainersForTemplateSelector();
 		this.UpdateTabRowToolBar();
