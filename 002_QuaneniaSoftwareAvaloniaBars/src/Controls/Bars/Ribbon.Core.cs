@@ -266,8 +266,8 @@ public partial class Ribbon
 
 	static Ribbon()
 	{
-		RegisterClassHandlers();
-		registerClassHandlers();
+		RegisterIsMinimizedClassHandlers();
+		registerApplicationButtonAndBackstageClassHandlers();
 		KeyTipService.IsRootKeyTipScopeProperty.OverrideDefaultValue<Ribbon>(true);
 		AllowExternalQuickAccessToolBarHostProperty.Changed.AddClassHandler<Ribbon>((r, _) => r.DiscoverExternalQuickAccessToolBarHost());
 		ContextualTabGroupsProperty.Changed.AddClassHandler<Ribbon>((r, _) => r.RequestUpdateContextualTabGroups());

@@ -23,7 +23,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 /// <summary>Represents rich command and navigation interface built upon a tabbed user interface model.</summary>
 public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, IRootBarControl
 {
-	private static void RegisterClassHandlers()
+	private static void RegisterIsMinimizedClassHandlers()
 	{
 		IsMinimizedProperty.Changed.AddClassHandler<Ribbon>((r, e) =>
 		{

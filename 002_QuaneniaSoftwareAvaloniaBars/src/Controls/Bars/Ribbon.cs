@@ -487,7 +487,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <summary>
 		/// Registers the class handlers for the application button and backstage properties.
 		/// </summary>
-		private static void registerClassHandlers()
+		private static void registerApplicationButtonAndBackstageClassHandlers()
 		{
 			ApplicationButtonProperty.Changed.AddClassHandler<Ribbon>((sender, e) => sender.applicationButtonProperty_OnValueChanged(e));
 			ApplicationButtonContentProperty.Changed.AddClassHandler<Ribbon>((sender, e) => sender.updateApplicationButton());
