@@ -109,7 +109,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
       IsHighlightedProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.UpdatePseudoClasses(e));
       IsPressedProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.UpdatePseudoClasses(e));
       IsSelectedProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.UpdatePseudoClasses(e));
-      LayoutBehaviorProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.OnStylingPerpertyChanged(e));
+      LayoutBehaviorProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.OnStylingPropertyChanged(e));
       UseMenuItemAppearanceProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.UpdatePseudoClasses(e));
       BarControlService.IsLabelVisibleProperty.Changed.AddClassHandler<BarGalleryItem>((BarGalleryItem x, global::Avalonia.AvaloniaPropertyChangedEventArgs e) => x.UpdatePseudoClasses(e));
       ScreenTipService.ConfigureScreenTipProperties<BarGalleryItem>();
@@ -361,7 +361,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         owner.UpdateHighlightedItem(this, true.Equals(e.NewValue));
     }
 
-    private void OnStylingPerpertyChanged(AvaloniaPropertyChangedEventArgs e)
+    private void OnStylingPropertyChanged(AvaloniaPropertyChangedEventArgs e)
     {
       CoerceValue(UseAccentedBorderProperty);
       CoerceValue(UseMenuItemAppearanceProperty);
