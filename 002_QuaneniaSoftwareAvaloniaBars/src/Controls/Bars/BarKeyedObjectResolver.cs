@@ -13,10 +13,10 @@ using global::Avalonia.VisualTree;
 /// <summary>Represents the ability to resolve keyed objects by searching the logical tree.</summary>
 internal abstract class BarKeyedObjectResolver
 {
-	private static readonly Logger? fLogger;
+	private static readonly Logger? logger;
 	private static readonly IEnumerable<AvaloniaObject> EmptyLogicalChildren = Enumerable.Empty<AvaloniaObject>();
 
-	static BarKeyedObjectResolver() => BarKeyedObjectResolver.fLogger = LoggerFactory.DefaultInstance.CreateLogger(nameof(BarKeyedObjectResolver));
+	static BarKeyedObjectResolver() => BarKeyedObjectResolver.logger = LoggerFactory.DefaultInstance.CreateLogger(nameof(BarKeyedObjectResolver));
 	private static IEnumerable<Visual> EnumerateChildVisuals(Visual ?obj)
 	{
 		if (obj != null)
@@ -62,7 +62,7 @@ internal abstract class BarKeyedObjectResolver
 			return rootElement;
 		}
 
-		using var scope = fLogger?.BeginScope();
+		using var scope = logger?.BeginScope();
 
 		foreach (var logicalChild in GetLogicalChildren(rootElement))
 		{
