@@ -16,7 +16,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 [System.ComponentModel.ToolboxItem(false)]
 public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements {
 
-	private Control screenTipPlacementTarget_;
+	private Control screenTipPlacementTarget;
 	
 	/// <summary>
 	/// Identifies the <see cref="IsPopupOpen"/> avalonia property.
@@ -35,13 +35,13 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements {
 		return this.GetNestedKeyTipScope();
 	}
 	private void SetScreenTipPlacementTarget(Control? target = null) {
-		if (this.screenTipPlacementTarget_ != null)
-			this.screenTipPlacementTarget_.ContextRequested -= this.OnPopupContextRequested;
-		this.screenTipPlacementTarget_ = null;
+		if (this.screenTipPlacementTarget != null)
+			this.screenTipPlacementTarget.ContextRequested -= this.OnPopupContextRequested;
+		this.screenTipPlacementTarget = null;
 		if (target == null)
 			return;
-		this.screenTipPlacementTarget_ = target;
-		this.screenTipPlacementTarget_.ContextRequested += this.OnPopupContextRequested;
+		this.screenTipPlacementTarget = target;
+		this.screenTipPlacementTarget.ContextRequested += this.OnPopupContextRequested;
 	}
 	internal InputElement? GetNestedKeyTipScope() {
 		if (this.Flyout is Flyout flyout && flyout.Content as Control is Control popupRoot && popupRoot != null)
