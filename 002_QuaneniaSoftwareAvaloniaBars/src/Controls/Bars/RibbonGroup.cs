@@ -240,7 +240,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
 		bool ISubContainerVariantSizeItem.IsSubContainer => this.LayoutMode == RibbonLayoutMode.Simplified;
 
-		bool ISubContainerVariantSizeItem.OverflowsToSelf => this.ShouldOverflowsToSelf;
+		bool ISubContainerVariantSizeItem.OverflowsToSelf => this.ShouldOverflowToSelf;
 
 		/// <summary>
 		/// Returns whether the item can be cloned to the <see cref="RibbonQuickAccessToolBar"/>.
@@ -846,7 +846,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <returns></returns>
 		bool IVariantSizeItem.IsVariantSizeSupported(IVariantSizeItemContainer container, VariantSize variantSize) {
 			if (variantSize == VariantSize.Collapsed)
-				return (this.LayoutMode != RibbonLayoutMode.Simplified) ? this.CanAutoCollapse : !this.ShouldOverflowsToSelf;
+				return (this.LayoutMode != RibbonLayoutMode.Simplified) ? this.CanAutoCollapse : !this.ShouldOverflowToSelf;
 			if ((variantSize == VariantSize.Large) && (this.LayoutMode == RibbonLayoutMode.Simplified))
 				return false;
 
@@ -956,12 +956,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			set => this.popupContentHost = value;
 		}
 
-		#region ShouldOverflowsToSelf
+		#region ShouldOverflowToSelf
 
 		/// <summary>
 		/// Returns whether the child items overflow to self.
 		/// </summary>
-		private bool ShouldOverflowsToSelf => this.ChildOverflowTarget == RibbonGroupChildOverflowTarget.Group;
+		private bool ShouldOverflowToSelf => this.ChildOverflowTarget == RibbonGroupChildOverflowTarget.Group;
 
 		#endregion
 
