@@ -39,12 +39,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
     }
 
     /// <summary>
-    /// Calculates the adjust height for the panel.
+    /// Calculates the minimum height for the panel.
     /// </summary>
     /// <returns>
-    /// The adjust height for the panel.
+    /// The minimum height for the panel.
     /// </returns>
-    private double GetAdjustHeight()
+    private double GetMinimumHeight()
     {
       var result = 2 * this.ScrollBarSize;
       var gallery = this.OwnerGallery;
@@ -89,7 +89,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
       if (this.RequestedSize.HasValue)
       {
         var maxWidth = Math.Min(constraint.Width, Math.Max(this.MinimumMeasureWidth, this.RequestedSize.Value.Width) + this.ScrollBarSize);
-        var maxHeight = Math.Min(constraint.Height, Math.Max(this.GetAdjustHeight(), this.RequestedSize.Value.Height));
+        var maxHeight = Math.Min(constraint.Height, Math.Max(this.GetMinimumHeight(), this.RequestedSize.Value.Height));
         constraint = new Size(maxWidth, maxHeight);
       }
 
