@@ -566,22 +566,22 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <param name="e">The event args.</param>
 		private void applicationButtonProperty_OnValueChanged(AvaloniaPropertyChangedEventArgs e)
 		{
-			var lhs = e.OldValue as RibbonApplicationButton;
-			if (lhs != null)
+			var oldApplicationButton = e.OldValue as RibbonApplicationButton;
+			if (oldApplicationButton != null)
 			{
-				BarsHelper.ClearCommonParentElementPropertyBindings(lhs);
+				BarsHelper.ClearCommonParentElementPropertyBindings(oldApplicationButton);
 				if (isApplicationButtonCreatedInternally)
 				{
-					lhs.DataContext = null;
+					oldApplicationButton.DataContext = null;
 				}
-				lhs.ClearValue(StyledElement.ThemeProperty);
+				oldApplicationButton.ClearValue(StyledElement.ThemeProperty);
 			}
 
-			var rhs = e.NewValue as RibbonApplicationButton;
-			if (rhs != null)
+			var newApplicationButton = e.NewValue as RibbonApplicationButton;
+			if (newApplicationButton != null)
 			{
-				BarsHelper.BindToCommonPropertiesFromParentElement(rhs, this);
-				rhs.BindToProperty(StyledElement.ThemeProperty, this, ApplicationButtonThemeProperty, BindingMode.OneWay);
+				BarsHelper.BindToCommonPropertiesFromParentElement(newApplicationButton, this);
+				newApplicationButton.BindToProperty(StyledElement.ThemeProperty, this, ApplicationButtonThemeProperty, BindingMode.OneWay);
 			}
 		}
 
@@ -591,33 +591,33 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <param name="e">The event args.</param>
 		private void backstageProperty_OnValueChanged(AvaloniaPropertyChangedEventArgs e)
 		{
-			var lhs = e.OldValue as RibbonBackstage;
-			if (lhs != null)
+			var oldBackstage = e.OldValue as RibbonBackstage;
+			if (oldBackstage != null)
 			{
-				lhs.CloseInternal(false);
-				BarsHelper.ClearCommonParentElementPropertyBindings(lhs);
+				oldBackstage.CloseInternal(false);
+				BarsHelper.ClearCommonParentElementPropertyBindings(oldBackstage);
 				if (isBackstageCreatedInternally)
 				{
-					lhs.DataContext = null;
+					oldBackstage.DataContext = null;
 				}
 				else if (isBackstageDataContextBound)
 				{
-					BarsHelper.ClearParentElementPropertyBindings(lhs, StyledElement.DataContextProperty);
+					BarsHelper.ClearParentElementPropertyBindings(oldBackstage, StyledElement.DataContextProperty);
 				}
-				lhs.ClearValue(StyledElement.ThemeProperty);
+				oldBackstage.ClearValue(StyledElement.ThemeProperty);
 			}
 
-			var rhs = e.NewValue as RibbonBackstage;
-			if (rhs != null)
+			var newBackstage = e.NewValue as RibbonBackstage;
+			if (newBackstage != null)
 			{
-				BarsHelper.BindToCommonPropertiesFromParentElement(rhs, this);
+				BarsHelper.BindToCommonPropertiesFromParentElement(newBackstage, this);
 				isBackstageDataContextBound = false;
-				if (rhs.DataContext == null)
+				if (newBackstage.DataContext == null)
 				{
 					isBackstageDataContextBound = true;
-					BarsHelper.BindToPropertiesFromParentElement(rhs, this, StyledElement.DataContextProperty);
+					BarsHelper.BindToPropertiesFromParentElement(newBackstage, this, StyledElement.DataContextProperty);
 				}
-				rhs.BindToProperty(StyledElement.ThemeProperty, this, BackstageThemeProperty, BindingMode.OneWay);
+				newBackstage.BindToProperty(StyledElement.ThemeProperty, this, BackstageThemeProperty, BindingMode.OneWay);
 			}
 		}
 
