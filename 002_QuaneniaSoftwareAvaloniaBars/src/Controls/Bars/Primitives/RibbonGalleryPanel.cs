@@ -164,13 +164,12 @@ public class RibbonGalleryPanel : Controls.Primitives.AnimatedPanelBase {
 			var thickness = this.Gallery is RibbonGallery gallery
 				? gallery.Padding
 				: default(Thickness);
-			var dim = dimension;
 			
 			return new Thickness(
-				Math.Max(0, dim - thickness.Left),
-				Math.Max(0, dim - thickness.Top),
-				Math.Max(0, dim - thickness.Right),
-				Math.Max(0, dim - thickness.Bottom)
+				Math.Max(0, dimension - thickness.Left),
+				Math.Max(0, dimension - thickness.Top),
+				Math.Max(0, dimension - thickness.Right),
+				Math.Max(0, dimension - thickness.Bottom)
 			);
 		}
 		
