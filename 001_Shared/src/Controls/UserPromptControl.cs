@@ -1155,9 +1155,7 @@ public partial class UserPromptControl : HeaderedContentControl {
 		if ((value is not null) || (obj is not UserPromptControl inst))
 			return value;
 
-		var header = inst.Header;
-		var headerText = GetTextContent(header);
-		return headerText;
+		return GetTextContent(inst.Header);
 	}
 
 	private static string? coerceEmptyString(AvaloniaObject obj, string? value) =>
