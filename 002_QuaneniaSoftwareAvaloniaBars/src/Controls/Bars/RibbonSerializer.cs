@@ -302,8 +302,7 @@ public class RibbonSerializer {
 		writer.WriteEndDocument();
 		writer.Flush();
 
-		var result = builder.ToString();
-		return result;
+		return builder.ToString();
 	}
 
 	/// <summary>
