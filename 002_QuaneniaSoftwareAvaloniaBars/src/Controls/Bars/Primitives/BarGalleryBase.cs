@@ -261,9 +261,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 
 		#region Private Methods
 
-		private static bool CoerceIsEnabled(AvaloniaObject b, bool c) {
-			if (!((BarGalleryBase) b).controlAllowsSelection) return false;
-			return c;
+		private static bool CoerceIsEnabled(AvaloniaObject obj, bool value) {
+			if (!((BarGalleryBase) obj).controlAllowsSelection) return false;
+			return value;
 		}
 
 		/// <summary>
