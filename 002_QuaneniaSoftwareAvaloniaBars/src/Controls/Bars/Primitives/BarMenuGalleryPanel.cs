@@ -198,12 +198,12 @@ public class BarMenuGalleryPanel : Panel, IRenderingControl
 		);
 	}
 
-	private static double GetSeparatorOffset(Control c, double itemSpacing)
+	private static double GetSeparatorOffset(Control child, double itemSpacing)
 	{
 		var offset = 0d;
 
 		var layoutBehavior = BarGalleryItemLayoutBehavior.Default;
-		if (c is BarGalleryItem barGalleryItem)
+		if (child is BarGalleryItem barGalleryItem)
 			layoutBehavior = barGalleryItem.LayoutBehavior;
 
 		switch (layoutBehavior)
