@@ -526,13 +526,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		private void OnCommandPropertyValueChanged(AvaloniaPropertyChangedEventArgs e) {
 			if (((ILogical) this).IsAttachedToLogicalTree) {
 				// Unsubscribe from old command
-				var (item1, item2) = e.GetOldAndNewValue<ICommand?>();
-				if (item1 != null)
-					item1.CanExecuteChanged -= this.OnCommandCanExecuteChanged;
+				var (oldCommand, newCommand) = e.GetOldAndNewValue<ICommand?>();
+				if (oldCommand != null)
+					oldCommand.CanExecuteChanged -= this.OnCommandCanExecuteChanged;
 
 				// Subscribe to new command
-				if (item2 != null)
-					item2.CanExecuteChanged += this.OnCommandCanExecuteChanged;
+				if (newCommand != null)
+					newCommand.CanExecuteChanged += this.OnCommandCanExecuteChanged;
 			}
 
 			this.UpdateIsEnabled();
