@@ -590,13 +590,13 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 								if (selectionStart > 0)
 								{
 									// Display text completion
-									var text2 = text + matchText.Substring(text.Length);
-									this.setIsUpdatingText(text2);
+									var completedText = text + matchText.Substring(text.Length);
+									this.setIsUpdatingText(completedText);
 
 									// Select characters that were auto-filled
-									textBox.CaretIndex = text2.Length - selectionStart;
+									textBox.CaretIndex = completedText.Length - selectionStart;
 									textBox.SelectionStart = textBox.CaretIndex;
-									textBox.SelectionEnd = text2.Length;
+									textBox.SelectionEnd = completedText.Length;
 								}
 							}
 						}
