@@ -662,9 +662,9 @@ public partial class UserPromptControl : HeaderedContentControl {
 			if (this.Result is int value)
 				return (MessageBoxResult)value;
 
-			var parsedEnum = Enum.TryParse<MessageBoxResult>(this.Result.ToString(), out var value2);
-			if (parsedEnum)
-				return value2;
+			var isParsed = Enum.TryParse<MessageBoxResult>(this.Result.ToString(), out var parsedResult);
+			if (isParsed)
+				return parsedResult;
 
 			return MessageBoxResult.None;
 		}
