@@ -88,7 +88,7 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
     {
       double offsetX = 0.0;
       double offsetY = 0.0;
-      Matrix? transform = container.TransformToVisual((Visual) base.Presenter);
+      Matrix? transform = container.TransformToVisual(base.Presenter);
       if (transform.HasValue)
       {
         Matrix matrix = transform.GetValueOrDefault();
@@ -201,7 +201,7 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
   /// <returns>
   /// True if the selection was updated; otherwise, false.
   /// </returns>
-  internal bool UpdateSelectionFromPointerEvent(Control source, PointerEventArgs e) => this.UpdateSelectionFromEventSource((object) source, true, false, false, e.GetCurrentPoint((Visual) source).Properties.IsRightButtonPressed, false);
+  internal bool UpdateSelectionFromPointerEvent(Control source, PointerEventArgs e) => this.UpdateSelectionFromEventSource(source, true, false, false, e.GetCurrentPoint(source).Properties.IsRightButtonPressed, false);
 
   /// <summary>
   /// Creates the container that is used to display the item.
@@ -278,7 +278,7 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
       NavigationDirection? navigationDirection = key.ToNavigationDirection();
       if (navigationDirection.HasValue && navigationDirection.GetValueOrDefault().IsDirectional())
       {
-        ((RoutedEventArgs) e).Handled |= this.MoveSelection(navigationDirection.GetValueOrDefault(), this.WrapSelection, false);
+        e.Handled |= this.MoveSelection(navigationDirection.GetValueOrDefault(), this.WrapSelection, false);
         base.OnKeyDown(e);
         return;
       }
