@@ -85,11 +85,11 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 		if (e.TryGetPosition(sourceObj, out var position))
 		{
-			var obj = sourceObj.InputHitTest(position, false) as InputElement;
-			if (obj is not null && !obj.IsEffectivelyEnabled && sourceObj.IsVisualAncestorOf(obj))
+			var hitElement = sourceObj.InputHitTest(position, false) as InputElement;
+			if (hitElement is not null && !hitElement.IsEffectivelyEnabled && sourceObj.IsVisualAncestorOf(hitElement))
 			{
 				e.Handled = true;
-				obj.RaiseEvent(new ContextRequestedEventArgs());
+				hitElement.RaiseEvent(new ContextRequestedEventArgs());
 				return;
 			}
 		}
