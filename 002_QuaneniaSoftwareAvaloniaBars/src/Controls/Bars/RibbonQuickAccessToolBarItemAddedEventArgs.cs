@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 	/// </summary>
 	public class RibbonQuickAccessToolBarItemAddedEventArgs : RoutedEventArgs {
 
-		private readonly String mResourceKey;
+		private readonly String mKey;
 		private readonly Object mItem;
 
 		/// <summary>
@@ -18,14 +18,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		public RibbonQuickAccessToolBarItemAddedEventArgs(String key, Object item) : base() {
 			this.RoutedEvent = Ribbon.QuickAccessToolBarItemAddedEvent;
 
-			mResourceKey = key;
+			mKey = key;
 			mItem = item;
 		}
 
 		/// <summary>
 		/// Gets the key used to identify the quick access item.
 		/// </summary>
-		public String Key { get { return mResourceKey; } }
+		public String Key { get { return mKey; } }
 
 		/// <summary>
 		/// Gets the Item that was added.
