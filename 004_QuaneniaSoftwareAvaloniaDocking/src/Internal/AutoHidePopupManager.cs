@@ -37,7 +37,7 @@ internal class AutoHidePopupController
 	public void ResumeAutoHide()
 	{
 		isSuppressed = false;
-		if (dockHost.IsAutoHidePopupOpen && dockHost.DockSite != null && !dockHost.JTp())
+		if (dockHost.IsAutoHidePopupOpen && dockHost.DockSite != null && !dockHost.ShouldKeepAutoHidePopupOpen())
 		{
 			StartCloseTimer();
 		}
@@ -70,7 +70,7 @@ internal class AutoHidePopupController
 		isSuppressed = false;
 		pendingToolWindow = null;
 		StopOpenTimer();
-		if (dockHost.IsAutoHidePopupOpen && dockHost.DockSite != null && !dockHost.JTp())
+		if (dockHost.IsAutoHidePopupOpen && dockHost.DockSite != null && !dockHost.ShouldKeepAutoHidePopupOpen())
 		{
 			if (force || dockHost.DockSite.AutoHidePopupOpensOnMouseHover || (toolWindow != null && !toolWindow.IsActive))
 			{
@@ -112,7 +112,7 @@ internal class AutoHidePopupController
 		{
 			dockHost.CloseAutoHidePopup(false, false);
 		}
-		else if (dockHost.AutoHidePopupToolWindow != pendingToolWindow && !dockHost.JTp())
+		else if (dockHost.AutoHidePopupToolWindow != pendingToolWindow && !dockHost.ShouldKeepAutoHidePopupOpen())
 		{
 			dockHost.CloseAutoHidePopup(false, false);
 		}

@@ -119,7 +119,7 @@ internal class DockLayoutManager
 				&& dockHost is not null
 				&& (!dockHost.IsAutoHidePopupOpen || dockHost.AutoHidePopupToolWindow != window))
 			{
-				dockHost.LSk(toolWindow);
+				dockHost.OpenAutoHidePopup(toolWindow);
 			}
 		}
 
@@ -1229,7 +1229,7 @@ internal class DockLayoutManager
 
 			if (state == DockingWindowState.AutoHide)
 			{
-				var autoHideContainers = targetDockHost.DSQ(dockSide);
+				var autoHideContainers = targetDockHost.GetAutoHideContainers(dockSide);
 				if (autoHideContainers is not null)
 				{
 					var toolWindowContainer = dockSite.GP5(targetDockHost);

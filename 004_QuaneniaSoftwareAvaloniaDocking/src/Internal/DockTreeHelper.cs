@@ -181,7 +181,7 @@ internal abstract class DockTreeHelper
 					DockHost? containerDockHost = toolWindowContainer.DockHost;
 					if (containerDockHost != null)
 					{
-						autoHideSide = containerDockHost.bSX(toolWindowContainer);
+						autoHideSide = containerDockHost.GetAutoHideSide(toolWindowContainer);
 					}
 				}
 				string format = "{0}ToolWindowContainer" + (autoHideSide.HasValue ? " (auto-hide {1})" : " - {2}x{3}");

@@ -243,13 +243,10 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	#region Auto-hide
 
 	/// <summary>Returns the auto-hide containers of a side.</summary>
-	internal ToolWindowContainerCollection DSQ(Dock side) => this.autoHideContainers[(4 - (int)side) % 4];
+	internal ToolWindowContainerCollection GetAutoHideContainers(Dock side) => this.autoHideContainers[(4 - (int)side) % 4];
 
 	/// <summary>Returns the auto-hide side of the container.</summary>
-	internal Dock? bSX(ToolWindowContainer container) => this.GetCloseButtonPlacement(container);
-
-	/// <summary>Returns the auto-hide side of the container.</summary>
-	internal Dock? GetCloseButtonPlacement(ToolWindowContainer container)
+	internal Dock? GetAutoHideSide(ToolWindowContainer container)
 	{
 		for (var i = 0; i < 4; i++)
 		{
@@ -273,7 +270,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	internal AutoHideTabStrip GetAutoHideTabStripBottom() => this.autoHideTabStrips[3];
 
 	/// <summary>Whether the auto-hide popup must stay open (focus inside, or in a menu opened from inside).</summary>
-	internal bool JTp() => this.AutoHidePopup is { } popup
+	internal bool ShouldKeepAutoHidePopupOpen() => this.AutoHidePopup is { } popup
 		&& (popup.IsKeyboardFocusWithin || (TopLevel.GetTopLevel(popup)?.FocusManager?.GetFocusedElement() is ILogical focused && popup.IsLogicalAncestorOf(focused)));
 
 	/// <summary>The timer of the auto-hide popup (hover and click on the edge tabs, pointer over the popup).</summary>
@@ -283,9 +280,9 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// Opens the auto-hide popup for the tool window: its container slides out from its edge at
 	/// <see cref="ToolWindow.ContainerAutoHideSize"/>, with a splitter on the inner side that resizes it.
 	/// </summary>
-	internal void LSk(ToolWindow toolWindow)
+	internal void OpenAutoHidePopup(ToolWindow toolWindow)
 	{
-		if (toolWindow?.mIv is not ToolWindowContainer container || this.bSX(container) is not Dock side || this.AutoHidePopup is not Border popup)
+		if (toolWindow?.mIv is not ToolWindowContainer container || this.GetAutoHideSide(container) is not Dock side || this.AutoHidePopup is not Border popup)
 			return;
 
 		this.CloseAutoHidePopup(false, false);
@@ -471,7 +468,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 			// Focus that leaves the popup (pointer elsewhere) lets it close, unless it went to a menu opened from the popup
 			popup.LostFocus += (_, _) => global::Avalonia.Threading.Dispatcher.UIThread.Post(() =>
 			{
-				if (!this.JTp() && !popup.IsPointerOver && this.IsAutoHidePopupOpen)
+				if (!this.ShouldKeepAutoHidePopupOpen() && !popup.IsPointerOver && this.IsAutoHidePopupOpen)
 					this.GetAutoHidePopupController().EndAutoHide(this.AutoHidePopupToolWindow, true);
 			});
 		}

@@ -64,7 +64,7 @@ public class ToolWindow : DockingWindow
 			return null;
 
 		if (container.State == DockingWindowState.AutoHide)
-			return dockHost.bSX(container);
+			return dockHost.GetAutoHideSide(container);
 
 		if (!container.IsVisible || dockHost.Bounds.Width <= 0 || container.TransformToVisual(dockHost) is not { } transform)
 			return this.lastDockSide;

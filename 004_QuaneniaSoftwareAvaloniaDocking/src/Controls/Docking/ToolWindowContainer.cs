@@ -135,7 +135,7 @@ public class ToolWindowContainer : DockingWindowContainerBase, IDockTabStripTarg
 	/// Returns the dock location of the container within its dock host.
 	/// </summary>
 	/// <returns>The dock location, if any.</returns>
-	internal Dock? GetDockLocation() => DockHost?.GetCloseButtonPlacement(this);
+	internal Dock? GetDockLocation() => DockHost?.GetAutoHideSide(this);
 
 	/// <summary>
 	/// Returns whether all windows in the container can be dragged.
