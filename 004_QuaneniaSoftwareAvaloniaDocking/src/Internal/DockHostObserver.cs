@@ -12,8 +12,8 @@ namespace QuaneniaSoftware.Internal {
         protected abstract void OnDetached();
         public abstract void Refresh();
         protected abstract void OnSiteChanged();
-        protected abstract void OnLayoutUpdated(PointerDragEventArgs e);
-        protected abstract void OnSiteAttached();
+        protected abstract void OnDragRequested(PointerDragEventArgs e);
+        protected abstract void OnWindowStateChanged();
         protected abstract void OnPanelsChanged();
         protected abstract void OnGuidesChanged();
         public abstract void SetDragState(bool e, bool l, bool r);
@@ -31,16 +31,16 @@ namespace QuaneniaSoftware.Internal {
             OnSiteChanged();
         }
 
-        private void HandleLayoutUpdated(object sender, PointerDragEventArgs e) {
-            OnLayoutUpdated(e);
+        private void HandleDragRequested(object sender, PointerDragEventArgs e) {
+            OnDragRequested(e);
         }
 
         private void HandlePanelsChanged(object sender, EventArgs e) {
             OnPanelsChanged();
         }
 
-        private void HandleSiteAttached(object sender, EventArgs e) {
-            OnSiteAttached();
+        private void HandleWindowStateChanged(object sender, EventArgs e) {
+            OnWindowStateChanged();
         }
 
         private void HandleGuidesChanged(object sender, EventArgs e) {
@@ -54,21 +54,21 @@ namespace QuaneniaSoftware.Internal {
             protected set {
                 if (dockHost != value) {
                     if (dockHost != null) {
-                        dockHost.Pjr(HandleStateChanged);
-                        dockHost.cj2(HandleSiteChanged);
-                        dockHost.ujv -= HandleLayoutUpdated;
-                        dockHost.PjE(HandlePanelsChanged);
-                        dockHost.yjC(HandleSiteAttached);
-                        dockHost.Jjb(HandleGuidesChanged);
+                        dockHost.RemoveStateChangedHandler(HandleStateChanged);
+                        dockHost.RemoveSiteChangedHandler(HandleSiteChanged);
+                        dockHost.DragRequested -= HandleDragRequested;
+                        dockHost.RemovePanelsChangedHandler(HandlePanelsChanged);
+                        dockHost.RemoveWindowStateChangedHandler(HandleWindowStateChanged);
+                        dockHost.RemoveGuidesChangedHandler(HandleGuidesChanged);
                     }
                     dockHost = value;
                     if (dockHost != null) {
-                        dockHost.Ajk(HandleStateChanged);
-                        dockHost.Ij3(HandleSiteChanged);
-                        dockHost.ujv += HandleLayoutUpdated;
-                        dockHost.djA(HandlePanelsChanged);
-                        dockHost.xj7(HandleSiteAttached);
-                        dockHost.NjY(HandleGuidesChanged);
+                        dockHost.AddStateChangedHandler(HandleStateChanged);
+                        dockHost.AddSiteChangedHandler(HandleSiteChanged);
+                        dockHost.DragRequested += HandleDragRequested;
+                        dockHost.AddPanelsChangedHandler(HandlePanelsChanged);
+                        dockHost.AddWindowStateChangedHandler(HandleWindowStateChanged);
+                        dockHost.AddGuidesChangedHandler(HandleGuidesChanged);
                     }
                 }
             }

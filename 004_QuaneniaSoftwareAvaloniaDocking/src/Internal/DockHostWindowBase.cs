@@ -118,7 +118,7 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	}
 
 	/// <inheritdoc />
-	protected override void OnLayoutUpdated(PointerDragEventArgs e)
+	protected override void OnDragRequested(PointerDragEventArgs e)
 	{
 		// The drag request of the host shows its native window (a host just torn off) and moves it with the pointer
 		if (this.GetWindow() is { IsVisible: false })
@@ -134,7 +134,7 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	}
 
 	/// <inheritdoc />
-	protected override void OnSiteAttached() => this.SyncWindowState();
+	protected override void OnWindowStateChanged() => this.SyncWindowState();
 
 	/// <inheritdoc />
 	protected override void OnPanelsChanged() => this.UpdateWindowButtons();

@@ -340,7 +340,7 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 	}
 
 	/// <inheritdoc/>
-	protected override void OnLayoutUpdated(PointerDragEventArgs e) {
+	protected override void OnDragRequested(PointerDragEventArgs e) {
 		if (this.GetFloatingWindow() is not { } window)
 			return;
 
@@ -368,7 +368,7 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 	}
 
 	/// <inheritdoc/>
-	protected override void OnSiteAttached() {
+	protected override void OnWindowStateChanged() {
 		if (this.DockHost is { } dockHost) {
 			// Sync the desired window state
 			if (this.GetFloatingWindow() is { } window && window.WindowState != dockHost.GetFloatingWindowState())

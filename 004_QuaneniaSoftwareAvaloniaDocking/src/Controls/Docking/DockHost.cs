@@ -165,18 +165,18 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	#region Events (observer hooks: state, site, panels, floating window state, size constraints)
 
 	/// <summary>Occurs when a floating host's drag is requested.</summary>
-	internal event EventHandler<PointerDragEventArgs> ujv;
+	internal event EventHandler<PointerDragEventArgs> DragRequested;
 
-	internal void Ajk(EventHandler handler) => this.stateChanged += handler;
-	internal void Pjr(EventHandler handler) => this.stateChanged -= handler;
-	internal void Ij3(EventHandler handler) => this.siteChanged += handler;
-	internal void cj2(EventHandler handler) => this.siteChanged -= handler;
-	internal void djA(EventHandler handler) => this.panelsChanged += handler;
-	internal void PjE(EventHandler handler) => this.panelsChanged -= handler;
-	internal void xj7(EventHandler handler) => this.windowStateChanged += handler;
-	internal void yjC(EventHandler handler) => this.windowStateChanged -= handler;
-	internal void NjY(EventHandler handler) => this.guidesChanged += handler;
-	internal void Jjb(EventHandler handler) => this.guidesChanged -= handler;
+	internal void AddStateChangedHandler(EventHandler handler) => this.stateChanged += handler;
+	internal void RemoveStateChangedHandler(EventHandler handler) => this.stateChanged -= handler;
+	internal void AddSiteChangedHandler(EventHandler handler) => this.siteChanged += handler;
+	internal void RemoveSiteChangedHandler(EventHandler handler) => this.siteChanged -= handler;
+	internal void AddPanelsChangedHandler(EventHandler handler) => this.panelsChanged += handler;
+	internal void RemovePanelsChangedHandler(EventHandler handler) => this.panelsChanged -= handler;
+	internal void AddWindowStateChangedHandler(EventHandler handler) => this.windowStateChanged += handler;
+	internal void RemoveWindowStateChangedHandler(EventHandler handler) => this.windowStateChanged -= handler;
+	internal void AddGuidesChangedHandler(EventHandler handler) => this.guidesChanged += handler;
+	internal void RemoveGuidesChangedHandler(EventHandler handler) => this.guidesChanged -= handler;
 
 	#endregion // Events
 
@@ -375,7 +375,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 
 	/// <summary>Starts moving the floating host (raises the drag request the floating window handles).</summary>
 	internal void BeginDrag(Vector offset, PointerPressedEventArgs e, PixelPoint? screenPoint)
-		=> this.ujv?.Invoke(this, new PointerDragEventArgs(offset, e, screenPoint));
+		=> this.DragRequested?.Invoke(this, new PointerDragEventArgs(offset, e, screenPoint));
 
 	/// <summary>Whether the host holds more than one container.</summary>
 	internal bool HasMultipleContainers() => DockTreeHelper.GetDescendantNodes<DockingWindowContainerBase>(this, x => x.ContainsDockingWindows).Count > 1;
