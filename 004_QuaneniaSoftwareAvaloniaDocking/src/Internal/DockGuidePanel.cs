@@ -336,7 +336,7 @@ namespace QuaneniaSoftware.Internal {
         /// <returns><see langword="true"/> if the preview has been placed; otherwise, <see langword="false"/>.</returns>
         private Boolean OpenHostEdgePreview(Dock dock) {
             // Check if the dock is there at all
-            if (this.GetTargetDockHost()?.lTB() is null) {
+            if (this.GetTargetDockHost()?.GetLayoutArea() is null) {
                 return false;
             }
 
@@ -496,10 +496,10 @@ namespace QuaneniaSoftware.Internal {
             var width = 200.0;
             var height = 200.0;
 
-            if (dockHost?.lTB() is not null) {
-                var transform = dockHost.lTB().TransformToVisual(dockHost);
+            if (dockHost?.GetLayoutArea() is not null) {
+                var transform = dockHost.GetLayoutArea().TransformToVisual(dockHost);
                 var relativePoint = transform.HasValue ? transform.Value.Transform(default(Point)) : default(Point);
-                var bounds = new Rect(relativePoint, dockHost.lTB().Bounds.Size);
+                var bounds = new Rect(relativePoint, dockHost.GetLayoutArea().Bounds.Size);
                 if ((dock is Dock.Left) || (dock is Dock.Right)) {
                     width = Math.Max(0, Math.Min(bounds.Width / 2, undockedWindowSize.Width));
                     height = bounds.Height;

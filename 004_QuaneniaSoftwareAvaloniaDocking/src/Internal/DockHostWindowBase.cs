@@ -150,7 +150,7 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	{
 		this.SyncWindowState();
 		this.UpdateCloseButton();
-		if (this.DockHost is { } dockHost && !dockHost.OSW())
+		if (this.DockHost is { } dockHost && !dockHost.IsValid())
 			this.OnDetached();
 	}
 }

@@ -242,7 +242,7 @@ internal class DockLayoutManager
 				}
 				else
 				{
-					var tabGroup = dockHost.cT9() ?? dockSite.PrimaryDockHost?.cT9();
+					var tabGroup = dockHost.GetMdiHost() ?? dockSite.PrimaryDockHost?.GetMdiHost();
 					if (tabGroup is not null)
 					{
 						var primaryWindow = tabGroup.PrimaryWindow;
@@ -426,12 +426,12 @@ internal class DockLayoutManager
 				var newSplitContainer = DockSite.HPh(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 				try
 				{
-					dockHost.WTq(true);
+					dockHost.SetChildChangeSuppressed(true);
 					dockHost.Child = newSplitContainer;
 				}
 				finally
 				{
-					dockHost.WTq(false);
+					dockHost.SetChildChangeSuppressed(false);
 				}
 
 				if (existingChild is not null)
@@ -483,7 +483,7 @@ internal class DockLayoutManager
 	private static void InvalidateDockHost(DockHost dockHost)
 	{
 		if (dockHost is not null)
-			dockHost.BSv(true);
+			dockHost.InvalidateLayout(true);
 	}
 
 	/// <summary>Floats the specified windows in a new floating dock host.</summary>
@@ -719,7 +719,7 @@ internal class DockLayoutManager
 	private void ProcessDockHost(DockHost dockHost)
 	{
 		if (dockHost is not null && dockHostsThatNeedCollapseCheck.Add(dockHost))
-			dockHost.Hjs(true);
+			dockHost.SetLayoutUpdatePending(true);
 	}
 
 	private void TakeSnapshot(DockingWindow window)
@@ -757,7 +757,7 @@ internal class DockLayoutManager
 				var currentDockHost = window.DockHost;
 				if (currentDockHost is not null)
 				{
-					targetDockHost = targetState == DockingWindowState.Document && currentDockHost.cT9() is null
+					targetDockHost = targetState == DockingWindowState.Document && currentDockHost.GetMdiHost() is null
 						? dockSite.PrimaryDockHost
 						: currentDockHost;
 				}
@@ -1209,7 +1209,7 @@ internal class DockLayoutManager
 
 		if (state == DockingWindowState.Document)
 		{
-			var tabGroup = targetDockHost.cT9() ?? dockSite.PrimaryDockHost?.cT9();
+			var tabGroup = targetDockHost.GetMdiHost() ?? dockSite.PrimaryDockHost?.GetMdiHost();
 			if (tabGroup is not null)
 			{
 				InvalidateDockHost(tabGroup.DockHost);
@@ -1325,19 +1325,19 @@ internal class DockLayoutManager
 	{
 		foreach (var dockHost in dockHostsThatNeedCollapseCheck)
 		{
-			dockHost.Hjs(false);
+			dockHost.SetLayoutUpdatePending(false);
 
-			if (!dockHost.OSW())
-				dockHost.iSO();
+			if (!dockHost.IsValid())
+				dockHost.CloseInvalid();
 
-			dockHost.cT9()?.NotifyDockHostInvalidated();
+			dockHost.GetMdiHost()?.NotifyDockHostInvalidated();
 
 			if (!dockHost.ljD())
-				dockHost.QS0();
+				dockHost.UpdateTitleAndIcon();
 
-			dockHost.dSb();
+			dockHost.UpdateLayoutKind();
 			if (dockHost.cjc())
-				dockHost.qSV(true);
+				dockHost.NotifyStateChanged(true);
 		}
 
 		dockHostsThatNeedCollapseCheck.Clear();
@@ -1491,7 +1491,7 @@ internal class DockLayoutManager
 	{
 		foreach (var dockHost in dockSite.ixV())
 		{
-			if (dockHost?.cT9() is not TabbedMdiHost tabbedMdiHost)
+			if (dockHost?.GetMdiHost() is not TabbedMdiHost tabbedMdiHost)
 				continue;
 
 			var documents = tabbedMdiHost.GetDocuments().OrderByDescending(x => x.LastActiveDateTime).ToArray();
@@ -1706,9 +1706,9 @@ internal class DockLayoutManager
 				}
 				else
 				{
-					dockHost.WTq(true);
+					dockHost.SetChildChangeSuppressed(true);
 					dockHost.Child = null;
-					dockHost.WTq(false);
+					dockHost.SetChildChangeSuppressed(false);
 
 					if (dockHost.ljD())
 					{
@@ -2325,7 +2325,7 @@ internal class DockLayoutManager
 	{
 		foreach (var dockHost in dockSite.ixV())
 		{
-			if (dockHost?.cT9() is not TabbedMdiHost tabbedMdiHost)
+			if (dockHost?.GetMdiHost() is not TabbedMdiHost tabbedMdiHost)
 				continue;
 
 			var documents = tabbedMdiHost.GetDocuments();

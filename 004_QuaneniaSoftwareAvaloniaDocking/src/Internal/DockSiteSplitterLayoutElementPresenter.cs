@@ -31,7 +31,7 @@ internal class ToolWindowSplitter : SplitterBase
 	/// </summary>
 	public override Control GetTargetControl()
 	{
-		Control control = dockHost.lTB();
+		Control control = dockHost.GetLayoutArea();
 		if (control == null)
 		{
 			control = dockHost;

@@ -183,32 +183,32 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	#region Layout
 
 	/// <summary>The inner layout area (the child without the auto-hide strips).</summary>
-	internal Control lTB() => this.childPresenter ?? this;
+	internal Control GetLayoutArea() => this.childPresenter ?? this;
 
 	/// <summary>The MDI host inside this dock host.</summary>
-	internal DockTabGroup cT9() => this.Workspace?.Content as DockTabGroup;
+	internal DockTabGroup GetMdiHost() => this.Workspace?.Content as DockTabGroup;
 
 	/// <summary>Invalidates the host.</summary>
-	internal void BSv(bool value)
+	internal void InvalidateLayout(bool value)
 	{
 		this.InvalidateMeasure();
 		(this.Child as Control)?.InvalidateMeasure();
 	}
 
 	/// <summary>Suspends the processing of <see cref="Child"/> changes while it is swapped.</summary>
-	internal void WTq(bool value) => this.isChildChangeSuppressed = value;
+	internal void SetChildChangeSuppressed(bool value) => this.isChildChangeSuppressed = value;
 
 	/// <summary>Marks or clears a pending layout update.</summary>
-	internal void Hjs(bool value) => this.isLayoutUpdatePending = value;
+	internal void SetLayoutUpdatePending(bool value) => this.isLayoutUpdatePending = value;
 
 	/// <summary>Whether the host is still valid (a floating host must hold something).</summary>
-	internal bool OSW() => !this.IsFloating() || !this.IsEmpty || this.ljD();
+	internal bool IsValid() => !this.IsFloating() || !this.IsEmpty || this.ljD();
 
 	/// <summary>Closes an invalid (empty) floating host.</summary>
-	internal void iSO() => this.Close(true);
+	internal void CloseInvalid() => this.Close(true);
 
 	/// <summary>Refreshes the floating host's title and icon from its content.</summary>
-	internal void QS0()
+	internal void UpdateTitleAndIcon()
 	{
 		var window = DockTreeHelper.GetDescendantNodes<DockingWindow>(this).Select(x => x.GetNode()).FirstOrDefault(x => x.IsSelected)
 			?? DockTreeHelper.GetDescendantNodes<DockingWindow>(this).Select(x => x.GetNode()).FirstOrDefault();
@@ -218,7 +218,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	}
 
 	/// <summary>Recomputes <see cref="LayoutKind"/>.</summary>
-	internal void dSb()
+	internal void UpdateLayoutKind()
 	{
 		var child = this.Child;
 		var floating = this.IsFloating();
@@ -236,7 +236,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	}
 
 	/// <summary>Refreshes the visible floating window.</summary>
-	internal void qSV(bool value) => this.stateChanged?.Invoke(this, EventArgs.Empty);
+	internal void NotifyStateChanged(bool value) => this.stateChanged?.Invoke(this, EventArgs.Empty);
 
 	#endregion // Layout
 
@@ -503,7 +503,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 
 			// A layout operation recomputes the kind when it flushes its updates
 			if (!this.isChildChangeSuppressed && !this.isLayoutUpdatePending)
-				this.dSb();
+				this.UpdateLayoutKind();
 		}
 	}
 

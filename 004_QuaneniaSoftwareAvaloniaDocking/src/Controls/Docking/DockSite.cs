@@ -212,7 +212,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	public ToolWindow AutoHidePopupToolWindow => this.primaryDockHost?.AutoHidePopupToolWindow;
 
 	/// <summary>The site's MDI host.</summary>
-	internal DockTabGroup amj => this.pmK?.cT9();
+	internal DockTabGroup amj => this.pmK?.GetMdiHost();
 
 	/// <summary>The dock host that holds the workspace.</summary>
 	internal DockHost pmK => this.ixV().FirstOrDefault(x => x.Workspace is not null);
