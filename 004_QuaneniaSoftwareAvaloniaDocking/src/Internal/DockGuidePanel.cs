@@ -58,7 +58,7 @@ namespace QuaneniaSoftware.Internal {
             this.IsDirectlyDocking = supportsDocking;
             this.IsFullDockingAllowed = supportsFullDocking;
 
-            this.DraggedTarget = draggedDockHost.ej6() as DockGuide;
+            this.DraggedTarget = draggedDockHost.GetDeferredContent() as DockGuide;
 
             // The first element of the Children collection should be a Canvas that should hold
             // the dock guide cross, and allows adding geometry that shows the final target area

@@ -32,10 +32,10 @@ internal abstract class DockHostWindowBase : DockHostObserver
 		if (this.GetWindow() is not { } w || this.DockHost is not { } dockHost)
 			return;
 
-		var size = dockHost.JTJ();
+		var size = dockHost.GetFloatingSize();
 		w.Width = size.Width;
 		w.Height = size.Height;
-		var location = dockHost.FTh();
+		var location = dockHost.GetFloatingLocation();
 		w.Position = this.GetSavedPosition() ?? new PixelPoint((int)location.X, (int)location.Y);
 	}
 

@@ -256,7 +256,7 @@ internal class DockLayoutManager
 			return;
 		}
 
-		if (dockHost.Djt() && !candidates.Any() && dockSite.PrimaryDockHost is not null)
+		if (dockHost.IsFloating() && !candidates.Any() && dockSite.PrimaryDockHost is not null)
 			dockHost = dockSite.PrimaryDockHost;
 
 		dockHost.Focus(NavigationMethod.Unspecified, KeyModifiers.None);
@@ -563,9 +563,9 @@ internal class DockLayoutManager
 		}
 
 		var floatingDockHost = dockSite.WPP();
-		floatingDockHost.rTe(floatingSize.Value);
+		floatingDockHost.SetFloatingSize(floatingSize.Value);
 		if (locationOnScreen.HasValue)
-			floatingDockHost.XTI(locationOnScreen.Value);
+			floatingDockHost.SetFloatingLocation(locationOnScreen.Value);
 
 		ProcessDockHost(floatingDockHost);
 		var floatingWindow = dockSite.wPm(floatingDockHost, null, default(Vector), false);
@@ -690,7 +690,7 @@ internal class DockLayoutManager
 		if (dockHost is null)
 			yield break;
 
-		IDockNode rootNode = (dockHost.ljD() ? dockHost.ej6() : null) ?? dockHost;
+		IDockNode rootNode = (dockHost.HasDeferredContent() ? dockHost.GetDeferredContent() : null) ?? dockHost;
 		if (rootNode is DockingWindow rootWindow)
 		{
 			yield return rootWindow.UniqueId;
@@ -1060,7 +1060,7 @@ internal class DockLayoutManager
 		IList<NodeEntry<OrderedDockWindow>> entries;
 		if (dockHost is not null)
 		{
-			entries = dockHost.ujR()
+			entries = dockHost.IsNotFloating()
 				? DockTreeHelper.GetDescendantNodes<OrderedDockWindow>(dockHost, x => x.UniqueId == uniqueId)
 				: DockTreeHelper.GetDescendantNodesOfRoots<OrderedDockWindow>(dockSite.FloatingDockHosts, x => x.UniqueId == uniqueId);
 		}
@@ -1298,7 +1298,7 @@ internal class DockLayoutManager
 					continue;
 				}
 
-				if (state != DockingWindowState.Docked || containerDockHost is null || containerDockHost.Djt())
+				if (state != DockingWindowState.Docked || containerDockHost is null || containerDockHost.IsFloating())
 					toolWindowContainer.zdZ(entry.GetNode());
 			}
 			else if (state == DockingWindowState.Document)
@@ -1332,11 +1332,11 @@ internal class DockLayoutManager
 
 			dockHost.GetMdiHost()?.NotifyDockHostInvalidated();
 
-			if (!dockHost.ljD())
+			if (!dockHost.HasDeferredContent())
 				dockHost.UpdateTitleAndIcon();
 
 			dockHost.UpdateLayoutKind();
-			if (dockHost.cjc())
+			if (dockHost.IsFloatingWindowShown())
 				dockHost.NotifyStateChanged(true);
 		}
 
@@ -1383,7 +1383,7 @@ internal class DockLayoutManager
 		var wasOpen = window.IsCurrentlyOpen;
 		if (wasOpen)
 		{
-			if (window.DockHost?.cjc() ?? false)
+			if (window.DockHost?.IsFloatingWindowShown() ?? false)
 				InvalidateDockHost(window.DockHost);
 		}
 		else
@@ -1586,7 +1586,7 @@ internal class DockLayoutManager
 			if (result)
 			{
 				// Move focus away from an empty floating dock host
-				if (FocusHelper.GetFocusedElement(dockSite) is DockHost focusedDockHost && focusedDockHost.Djt() && focusedDockHost.IsEmpty)
+				if (FocusHelper.GetFocusedElement(dockSite) is DockHost focusedDockHost && focusedDockHost.IsFloating() && focusedDockHost.IsEmpty)
 				{
 					var primaryDockHost = dockSite.PrimaryDockHost;
 					if (primaryDockHost is not null)
@@ -1637,7 +1637,7 @@ internal class DockLayoutManager
 		if (dockHost is null || target is null)
 			return false;
 
-		var content = dockHost.ej6();
+		var content = dockHost.GetDeferredContent();
 		if (content is null)
 			content = dockHost.Child as ContainerDockNode;
 
@@ -1652,10 +1652,10 @@ internal class DockLayoutManager
 				var windows = entries.Select(x => x.GetNode());
 				TakeSnapshots(windows);
 
-				if (dockHost.ljD())
+				if (dockHost.HasDeferredContent())
 				{
-					dockHost.VjU(null);
-					dockHost.Ajp = null;
+					dockHost.SetDeferredContent(null);
+					dockHost.DeferredMoveContents = null;
 				}
 
 				ProcessDockHost(dockHost);
@@ -1683,7 +1683,7 @@ internal class DockLayoutManager
 				var state = target.GetState(side);
 				var windowIds = GetWindowIds(dockHost).ToArray();
 
-				if (content is ToolWindowContainer toolWindowContainer && !dockHost.ljD())
+				if (content is ToolWindowContainer toolWindowContainer && !dockHost.HasDeferredContent())
 				{
 					// Move the windows and breadcrumbs into a new container
 					var newToolWindowContainer = dockSite.GP5(targetDockHost);
@@ -1710,13 +1710,13 @@ internal class DockLayoutManager
 					dockHost.Child = null;
 					dockHost.SetChildChangeSuppressed(false);
 
-					if (dockHost.ljD())
+					if (dockHost.HasDeferredContent())
 					{
-						dockHost.VjU(null);
-						if (dockHost.Ajp is not null)
+						dockHost.SetDeferredContent(null);
+						if (dockHost.DeferredMoveContents is not null)
 						{
-							content = dockHost.Ajp(this, targetDockHost, true);
-							dockHost.Ajp = null;
+							content = dockHost.DeferredMoveContents(this, targetDockHost, true);
+							dockHost.DeferredMoveContents = null;
 						}
 					}
 				}
@@ -1784,7 +1784,7 @@ internal class DockLayoutManager
 			if (window.IsCurrentlyOpen && window.eRG() == state)
 			{
 				var dockHost = window.DockHost;
-				if ((dockHost is null || dockHost.ujR()) && (target is null || ReferenceEquals(window.ORp, target)))
+				if ((dockHost is null || dockHost.IsNotFloating()) && (target is null || ReferenceEquals(window.ORp, target)))
 					continue;
 
 				if (target is null)
@@ -1860,7 +1860,7 @@ internal class DockLayoutManager
 		{
 			// Already in the requested state, so only redirect windows of floating hosts to the primary dock host
 			var currentDockHost = window.DockHost;
-			if (currentDockHost is null || currentDockHost.ujR())
+			if (currentDockHost is null || currentDockHost.IsNotFloating())
 				return;
 
 			if (currentDockHost.LayoutKind is not (DockHostLayoutKind.FloatingToolWindow or DockHostLayoutKind.FloatingWorkspace))
@@ -1943,7 +1943,7 @@ internal class DockLayoutManager
 			{
 				if (entry.GetParentNode() is DockHostItem hostItem && hostItem.State == DockingWindowState.Docked)
 				{
-					if (hostItem.DockHost?.Djt() ?? false)
+					if (hostItem.DockHost?.IsFloating() ?? false)
 					{
 						PlaceWindowDefault(primaryWindow);
 						return;
@@ -1980,8 +1980,8 @@ internal class DockLayoutManager
 		var sourceDockHost = toolWindowContainer.DockHost;
 
 		var floatHost = dockSite.WPP();
-		floatHost.sTY(sourceDockHost);
-		floatHost.wTW(toolWindowContainer.State);
+		floatHost.SetSourceDockHost(sourceDockHost);
+		floatHost.SetFloatingState(toolWindowContainer.State);
 		ProcessDockHost(floatHost);
 		dockSite.wPm(floatHost, toolWindowContainer, offset, deferFloat);
 
@@ -2001,7 +2001,7 @@ internal class DockLayoutManager
 					TakeSnapshot(window);
 					processor.RemoveFromLayout(window);
 					if (onlyRemove & deferFloat)
-						window.ContainerDockedSize = floatHost.JTJ();
+						window.ContainerDockedSize = floatHost.GetFloatingSize();
 
 					newToolWindowContainer.Windows.Add(window);
 					if (!onlyRemove)
@@ -2024,14 +2024,14 @@ internal class DockLayoutManager
 
 		if (deferFloat)
 		{
-			floatHost.VjU(toolWindowContainer);
-			floatHost.Ajp = moveToolWindows;
+			floatHost.SetDeferredContent(toolWindowContainer);
+			floatHost.DeferredMoveContents = moveToolWindows;
 		}
 		else
 			moveToolWindows(this, floatHost, false);
 
 		CompleteOperation();
-		floatHost.cSH(Vector.Zero, e, screenPoint);
+		floatHost.BeginDrag(Vector.Zero, e, screenPoint);
 	}
 
 	[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
@@ -2064,8 +2064,8 @@ internal class DockLayoutManager
 			ActivateWindow(dockingWindow);
 
 		var floatHost = dockSite.WPP();
-		floatHost.sTY(sourceDockHost);
-		floatHost.wTW(dockingWindow.eRG());
+		floatHost.SetSourceDockHost(sourceDockHost);
+		floatHost.SetFloatingState(dockingWindow.eRG());
 		ProcessDockHost(floatHost);
 		dockSite.wPm(floatHost, sourceContainer, offset, deferFloat);
 
@@ -2080,7 +2080,7 @@ internal class DockLayoutManager
 				if (onlyRemove)
 				{
 					if (deferFloat)
-						dockingWindow.ContainerDockedSize = floatHost.JTJ();
+						dockingWindow.ContainerDockedSize = floatHost.GetFloatingSize();
 
 					return dockingWindow;
 				}
@@ -2111,7 +2111,7 @@ internal class DockLayoutManager
 				if (onlyRemove || mdiHost is null)
 				{
 					if (deferFloat)
-						dockingWindow.ContainerDockedSize = floatHost.JTJ();
+						dockingWindow.ContainerDockedSize = floatHost.GetFloatingSize();
 
 					return dockingWindow;
 				}
@@ -2144,8 +2144,8 @@ internal class DockLayoutManager
 
 		if (deferFloat)
 		{
-			floatHost.VjU(dockingWindow);
-			floatHost.Ajp = moveWindow;
+			floatHost.SetDeferredContent(dockingWindow);
+			floatHost.DeferredMoveContents = moveWindow;
 		}
 		else
 		{
@@ -2154,7 +2154,7 @@ internal class DockLayoutManager
 		}
 
 		CompleteOperation();
-		floatHost.cSH(Vector.Zero, e, screenPoint);
+		floatHost.BeginDrag(Vector.Zero, e, screenPoint);
 	}
 
 	public bool FloatHost(DockHost dockHost)
@@ -2169,17 +2169,17 @@ internal class DockLayoutManager
 		ProcessDockHost(dockHost);
 
 		var floatingDockHost = dockSite.WPP();
-		floatingDockHost.XTI(dockHost.FTh());
-		floatingDockHost.rTe(dockHost.JTJ());
+		floatingDockHost.SetFloatingLocation(dockHost.GetFloatingLocation());
+		floatingDockHost.SetFloatingSize(dockHost.GetFloatingSize());
 		ProcessDockHost(floatingDockHost);
 
 		var floatingWindow = dockSite.wPm(floatingDockHost, null, default(Vector), false);
-		dockHost.VjU(null);
-		var moveContents = dockHost.Ajp;
+		dockHost.SetDeferredContent(null);
+		var moveContents = dockHost.DeferredMoveContents;
 		if (moveContents is not null)
 		{
 			moveContents(this, floatingDockHost, false);
-			dockHost.Ajp = null;
+			dockHost.DeferredMoveContents = null;
 		}
 
 		floatingWindow.FBc(false, true, false);

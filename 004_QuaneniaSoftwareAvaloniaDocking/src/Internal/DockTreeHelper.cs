@@ -167,7 +167,7 @@ internal abstract class DockTreeHelper
 			if (node is DockHost dockHost)
 			{
 				stringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}DockHost ({1})", indent,
-					(dockHost == dockSite.PrimaryDockHost) ? "primary" : string.Format(CultureInfo.InvariantCulture, (dockHost.cjc() ? "floating" : "hidden") + " at {0}", dockHost.FTh())));
+					(dockHost == dockSite.PrimaryDockHost) ? "primary" : string.Format(CultureInfo.InvariantCulture, (dockHost.IsFloatingWindowShown() ? "floating" : "hidden") + " at {0}", dockHost.GetFloatingLocation())));
 			}
 			else if (node is SplitContainer splitContainer)
 			{

@@ -19,7 +19,7 @@ internal class FloatingDockHostAdapter : FloatingWindowBase {
 			FloatingWindowControl floatingWindow = GetFloatingWindow();
 			if (floatingWindow != null) {
 				floatingWindow.IsCloseButtonAllowed = dockHost.CanClose;
-				floatingWindow.HasTitleBar = dockHost.ije();
+				floatingWindow.HasTitleBar = dockHost.HasTitleBar();
 				floatingWindow.IsMinimizeButtonAllowed = false;
 				floatingWindow.IsRestoreButtonAllowed = true;
 				floatingWindow.IsMaximizeButtonAllowed = false;

@@ -144,7 +144,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	public Point? TemporaryFloatingWindowLocation { get; set; }
 
 	/// <summary>The deferred "move content into host" action of a drag-created floating host.</summary>
-	internal Func<DockLayoutManager, DockHost, bool, IDockNode> Ajp { get; set; }
+	internal Func<DockLayoutManager, DockHost, bool, IDockNode> DeferredMoveContents { get; set; }
 
 	/// <inheritdoc />
 	IEnumerable<IDockNode> IDockNode.ChildNodes
@@ -202,7 +202,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	internal void SetLayoutUpdatePending(bool value) => this.isLayoutUpdatePending = value;
 
 	/// <summary>Whether the host is still valid (a floating host must hold something).</summary>
-	internal bool IsValid() => !this.IsFloating() || !this.IsEmpty || this.ljD();
+	internal bool IsValid() => !this.IsFloating() || !this.IsEmpty || this.HasDeferredContent();
 
 	/// <summary>Closes an invalid (empty) floating host.</summary>
 	internal void CloseInvalid() => this.Close(true);
@@ -334,44 +334,32 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// <summary>Whether the host is floating.</summary>
 	public bool IsFloating() => this.dockSite is not null && this.dockSite.PrimaryDockHost != this;
 
-	/// <summary>Whether the host is floating.</summary>
-	internal bool Djt() => this.IsFloating();
-
 	/// <summary>Whether the host is not floating.</summary>
-	internal bool ujR() => !this.IsFloating();
+	internal bool IsNotFloating() => !this.IsFloating();
 
 	/// <summary>Whether the floating window is shown.</summary>
-	internal bool cjc() => this.IsFloating() && this.IsVisible && !this.IsEmpty;
+	internal bool IsFloatingWindowShown() => this.IsFloating() && this.IsVisible && !this.IsEmpty;
 
 	/// <summary>The floating location.</summary>
-	internal Point FTh() => this.floatingLocation;
-
-	/// <summary>Sets the floating location.</summary>
-	internal void XTI(Point location) => this.floatingLocation = location;
+	internal Point GetFloatingLocation() => this.floatingLocation;
 
 	/// <summary>The floating size.</summary>
-	internal Size JTJ() => this.floatingSize;
-
-	/// <summary>Sets the floating size.</summary>
-	internal void rTe(Size size) => this.floatingSize = size;
+	internal Size GetFloatingSize() => this.floatingSize;
 
 	/// <summary>Remembers the host a floating host was torn from.</summary>
-	internal void sTY(DockHost source) => this.sourceDockHost = source;
+	internal void SetSourceDockHost(DockHost source) => this.sourceDockHost = source;
 
 	/// <summary>Sets the state of the floating host's windows.</summary>
-	internal void wTW(DockingWindowState state) => this.floatingState = state;
+	internal void SetFloatingState(DockingWindowState state) => this.floatingState = state;
 
 	/// <summary>Whether the host has deferred content.</summary>
-	internal bool ljD() => this.deferredContent is not null || this.Ajp is not null;
+	internal bool HasDeferredContent() => this.deferredContent is not null || this.DeferredMoveContents is not null;
 
 	/// <summary>The deferred content.</summary>
-	internal IDockNode ej6() => this.deferredContent;
+	internal IDockNode GetDeferredContent() => this.deferredContent;
 
 	/// <summary>Sets or clears the deferred content.</summary>
-	internal void VjU(IDockNode node) => this.deferredContent = node;
-
-	/// <summary>Starts moving the floating host.</summary>
-	internal void cSH(Vector offset, PointerPressedEventArgs e, PixelPoint? screenPoint) => this.BeginDrag(offset, e, screenPoint);
+	internal void SetDeferredContent(IDockNode node) => this.deferredContent = node;
 
 	/// <summary>Starts moving the floating host (raises the drag request the floating window handles).</summary>
 	internal void BeginDrag(Vector offset, PointerPressedEventArgs e, PixelPoint? screenPoint)
@@ -385,9 +373,6 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 
 	/// <summary>Whether a floating host shows its own title bar.</summary>
 	internal bool HasTitleBar() => this.LayoutKind != DockHostLayoutKind.FloatingTool;
-
-	/// <summary>Whether a floating host shows its own title bar.</summary>
-	internal bool ije() => this.HasTitleBar();
 
 	/// <summary>Whether the floating window has an owner window.</summary>
 	internal bool HasOwnerWindow() => true;
