@@ -224,7 +224,7 @@ public class DockingFloatDragTests
 		var (window, dockSite, docs) = (site.Window, site.DockSite, site.Docs);
 		// A native floating window (as a desktop app gets) holding Output, as the layout manager makes one for a floating host
 		var output = new ToolWindow { Title = "Output" };
-		var host = dockSite.WPP();
+		var host = dockSite.CreateFloatingDockHost();
 		host.Child = new ToolWindowContainer { Windows = { output } };
 		dockSite.ToolWindows.Add(output);
 		new DockHostWindowManager(host).ShowWindow(false, true, false);

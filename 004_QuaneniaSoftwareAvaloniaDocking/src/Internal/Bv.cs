@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.Internal
 				return;
 			}
 			originalFloatingLocation = new Point(floatingWindow.Left, floatingWindow.Top);
-			dockSite.DDk(floatingWindow);
+			dockSite.BringFloatingWindowToFront(floatingWindow);
 		}
 		private Dictionary<DockHost, Tuple<DockSite, FloatingWindowControl>> TargetHosts
 		{
@@ -41,7 +41,7 @@ namespace QuaneniaSoftware.Internal
 					if (((object)dockSite) != null)
 					{
 						DockHost draggedHost = N0C;
-						foreach (DockHost host in dockSite.Vxu())
+						foreach (DockHost host in dockSite.GetDockHosts())
 						{
 							if (((object)host != null) && ((object)host != (object)draggedHost))
 							{
@@ -55,7 +55,7 @@ namespace QuaneniaSoftware.Internal
 									else
 									{
 										FloatingWindowControl hostWindow = host.FindAncestorOfType<FloatingWindowControl>();
-										if (((object)hostWindow != null) && (hostSite.dD3(hostWindow)))
+										if (((object)hostWindow != null) && (hostSite.IsFloatingWindowVisible(hostWindow)))
 										{
 											targetHosts[host] = Tuple.Create(hostSite, hostWindow);
 										}
@@ -130,7 +130,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			if ((object)guideDockSite != null)
 			{
-				guideDockSite.XxA = null;
+				guideDockSite.GuidePanel = null;
 				guideDockSite = null;
 			}
 
@@ -139,7 +139,7 @@ namespace QuaneniaSoftware.Internal
 		protected override Point ToGuideSpace(Control e, Point l)
 		{
 			DockGuidePanel guidePanel;
-			if ((((object)guideDockSite) == null) || ((object)(guidePanel = guideDockSite.XxA) == null))
+			if ((((object)guideDockSite) == null) || ((object)(guidePanel = guideDockSite.GuidePanel) == null))
 			{
 				return l;
 			}
@@ -167,7 +167,7 @@ namespace QuaneniaSoftware.Internal
 			}
 			if (((object)guideDockSite) != null)
 			{
-				guideDockSite.XxA = null;
+				guideDockSite.GuidePanel = null;
 				guideDockSite = null;
 			}
 			DockHost targetHost;
@@ -178,7 +178,7 @@ namespace QuaneniaSoftware.Internal
 			guideDockSite = targetHost.DockSite;
 			if ((((object)guideDockSite) != null))
 			{
-				guideDockSite.XxA = dockGuidePanel;
+				guideDockSite.GuidePanel = dockGuidePanel;
 			}
 		}
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
@@ -325,7 +325,7 @@ namespace QuaneniaSoftware.Internal
 			{
 				return;
 			}
-			targetSite.yD2(targetWindow, floatingWindow);
+			targetSite.KeepDraggedWindowAbove(targetWindow, floatingWindow);
 		}
 		private bool IsOnDockSite(Tuple<Rect, DockHost> x)
 		{

@@ -99,7 +99,7 @@ namespace QuaneniaSoftware.Internal {
                             var kinds = DockGuideKinds.Outer;
                             var dockSite = target.DockSite;
                             if ((draggedDockHost is not null) && (dockSite is not null)) {
-                                kinds = dockSite.KPs(draggedDockHost, target, kinds);
+                                kinds = dockSite.FilterDockGuideKinds(draggedDockHost, target, kinds);
                             }
 
                             if (kinds.HasFlag(DockGuideKinds.OuterLeft)) {
@@ -463,7 +463,7 @@ namespace QuaneniaSoftware.Internal {
 
                 var dockSite = target.DockSite;
                 if ((this.DraggedDockHost is not null) && (dockSite is not null)) {
-                    kinds = dockSite.KPs(this.DraggedDockHost, target, kinds);
+                    kinds = dockSite.FilterDockGuideKinds(this.DraggedDockHost, target, kinds);
                 }
             }
 
@@ -672,7 +672,7 @@ namespace QuaneniaSoftware.Internal {
                     if (this.DraggedDockHost is not null) {
                         var dockSite = ((IDockTarget)tabStripTarget).DockSite;
                         if (dockSite is not null) {
-                            kinds = dockSite.KPs(this.DraggedDockHost, tabStripTarget, kinds);
+                            kinds = dockSite.FilterDockGuideKinds(this.DraggedDockHost, tabStripTarget, kinds);
                         }
                     }
 

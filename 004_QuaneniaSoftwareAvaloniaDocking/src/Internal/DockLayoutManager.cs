@@ -153,7 +153,7 @@ internal class DockLayoutManager
 			var closingWindows = windows.Where(IsOpenInThisSite).ToArray();
 			if (closingWindows.Length != 0)
 			{
-				if (!dockSite.nPK(closingWindows) | force)
+				if (!dockSite.RaiseWindowsClosing(closingWindows) | force)
 				{
 					allowDocumentDestroy &= dockSite.AreDocumentWindowsDestroyedOnClose;
 
@@ -165,7 +165,7 @@ internal class DockLayoutManager
 
 						if (dockSite.PrimaryDocument == window)
 						{
-							var nextDocument = dockSite.Lmt()
+							var nextDocument = dockSite.GetOpenDocuments()
 								.Where(x => !closingWindows.Contains(x))
 								.OrderByDescending(x => x.LastActiveDateTime)
 								.FirstOrDefault();
@@ -177,7 +177,7 @@ internal class DockLayoutManager
 							dockSite.ActiveWindow = null;
 					}
 
-					dockSite.OPc(closingWindows);
+					dockSite.RaiseWindowsClosed(closingWindows);
 
 					if (allowDocumentDestroy)
 					{
@@ -289,13 +289,13 @@ internal class DockLayoutManager
 
 		if (window is ToolWindow toolWindow && target is not TabbedMdiContainer)
 		{
-			var toolWindowContainer = dockSite.GP5(dockHost);
+			var toolWindowContainer = dockSite.CreateToolWindowContainer(dockHost);
 			toolWindowContainer.Windows.Add(toolWindow);
 			InsertNode(toolWindowContainer, target, side);
 		}
 		else
 		{
-			var tabbedMdiContainer = dockSite.gPI(dockHost);
+			var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(dockHost);
 			tabbedMdiContainer.Windows.Add(window);
 			InsertNode(tabbedMdiContainer, target, side);
 		}
@@ -327,7 +327,7 @@ internal class DockLayoutManager
 					if (isDocumentTarget)
 					{
 						// Documents are moved into a tabbed container
-						var tabbedMdiContainer = dockSite.gPI(dockHost);
+						var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(dockHost);
 						var dockedSize = node is ContainerDockNode containerNode ? containerNode.DockedSize : tabbedMdiContainer.GqK();
 						foreach (var window in DockTreeHelper.GetDescendantNodes<DockingWindow>(node, null).Select(x => x.GetNode()).ToArray())
 						{
@@ -354,7 +354,7 @@ internal class DockLayoutManager
 							if ((splitContainer.Orientation == Orientation.Horizontal && side is Dock.Top or Dock.Bottom)
 								|| (splitContainer.Orientation == Orientation.Vertical && side is Dock.Left or Dock.Right))
 							{
-								var nestedSplitContainer = DockSite.HPh(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
+								var nestedSplitContainer = DockSite.CreateSplitContainer(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 								splitContainer.Qoh(index, nestedSplitContainer);
 								nestedSplitContainer.Children.Add(child);
 								nestedSplitContainer.ApplyTemplate();
@@ -378,7 +378,7 @@ internal class DockLayoutManager
 							var existingChild = tabbedMdiHost.Child;
 							if (existingChild is not null)
 							{
-								var splitContainer = DockSite.HPh(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
+								var splitContainer = DockSite.CreateSplitContainer(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 								try
 								{
 									tabbedMdiHost.iIG(true);
@@ -423,7 +423,7 @@ internal class DockLayoutManager
 				|| (rootSplitContainer.Orientation == Orientation.Horizontal && side is Dock.Top or Dock.Bottom)
 				|| (rootSplitContainer.Orientation == Orientation.Vertical && side is Dock.Left or Dock.Right))
 			{
-				var newSplitContainer = DockSite.HPh(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
+				var newSplitContainer = DockSite.CreateSplitContainer(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 				try
 				{
 					dockHost.SetChildChangeSuppressed(true);
@@ -453,7 +453,7 @@ internal class DockLayoutManager
 		UpdateWindowStates();
 		RaiseStateChanged();
 		FlushDockHostUpdates();
-		dockSite.lPu();
+		dockSite.InvalidateMeasure();
 		EnsureActiveWindow();
 		SyncPrimaryDocument();
 		RaiseDockHostChanged();
@@ -469,11 +469,11 @@ internal class DockLayoutManager
 		DockingWindow replacementWindow = null;
 		if (activeWindow == dockSite.PrimaryDocument)
 		{
-			replacementWindow = dockSite.Lmt().OrderByDescending(x => x.LastActiveDateTime).FirstOrDefault();
+			replacementWindow = dockSite.GetOpenDocuments().OrderByDescending(x => x.LastActiveDateTime).FirstOrDefault();
 			dockSite.PrimaryDocument = replacementWindow;
 		}
 
-		replacementWindow ??= dockSite.sxM().OrderByDescending(x => x.LastActiveDateTime).FirstOrDefault();
+		replacementWindow ??= dockSite.GetOpenWindows().OrderByDescending(x => x.LastActiveDateTime).FirstOrDefault();
 
 		dockSite.ActiveWindow = replacementWindow;
 		if (replacementWindow is not null)
@@ -562,17 +562,17 @@ internal class DockLayoutManager
 			}
 		}
 
-		var floatingDockHost = dockSite.WPP();
+		var floatingDockHost = dockSite.CreateFloatingDockHost();
 		floatingDockHost.SetFloatingSize(floatingSize.Value);
 		if (locationOnScreen.HasValue)
 			floatingDockHost.SetFloatingLocation(locationOnScreen.Value);
 
 		ProcessDockHost(floatingDockHost);
-		var floatingWindow = dockSite.wPm(floatingDockHost, null, default(Vector), false);
+		var floatingWindow = dockSite.CreateFloatingWindow(floatingDockHost, null, default(Vector), false);
 
 		if (asTools)
 		{
-			var toolWindowContainer = dockSite.GP5(floatingDockHost);
+			var toolWindowContainer = dockSite.CreateToolWindowContainer(floatingDockHost);
 			floatingDockHost.Child = toolWindowContainer;
 			foreach (var window in windowArray)
 			{
@@ -583,7 +583,7 @@ internal class DockLayoutManager
 		}
 		else
 		{
-			var mdiHost = dockSite.amj;
+			var mdiHost = dockSite.MdiHost;
 			if (mdiHost is null)
 				return false;
 
@@ -597,7 +597,7 @@ internal class DockLayoutManager
 			workspace.Content = tabbedMdiHost;
 			floatingDockHost.Child = workspace;
 
-			var tabbedMdiContainer = dockSite.gPI(floatingDockHost);
+			var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(floatingDockHost);
 			tabbedMdiHost.Child = tabbedMdiContainer;
 			foreach (var window in windowArray)
 			{
@@ -777,7 +777,7 @@ internal class DockLayoutManager
 
 	private void CleanUpDockHosts()
 	{
-		foreach (var dockHost in dockSite.ixV())
+		foreach (var dockHost in dockSite.GetDockHosts())
 		{
 			if (dockHost is not null)
 				CleanUpDockHost(dockHost);
@@ -999,11 +999,11 @@ internal class DockLayoutManager
 			foreach (var window in windows)
 			{
 				if (window is not null)
-					dockSite.vPL(window);
+					dockSite.AttachWindow(window);
 			}
 		}
 
-		dockSite.TPR(windows);
+		dockSite.RaiseWindowsOpening(windows);
 	}
 
 	private void RaiseDockHostChanged()
@@ -1013,7 +1013,7 @@ internal class DockLayoutManager
 			.Select(x => x.Key)
 			.ToArray();
 		if (changedWindows.Length != 0)
-			dockSite.LPS(changedWindows);
+			dockSite.RaiseWindowsDockHostChanged(changedWindows);
 	}
 
 	private void RaiseStateChanged()
@@ -1023,7 +1023,7 @@ internal class DockLayoutManager
 			.Select(x => x.Key)
 			.ToArray();
 		if (changedWindows.Length != 0)
-			dockSite.CPn(changedWindows);
+			dockSite.RaiseWindowsStateChanged(changedWindows);
 	}
 
 	/// <summary>Removes breadcrumbs from the dock site.</summary>
@@ -1036,8 +1036,8 @@ internal class DockLayoutManager
 			if (item is null)
 				continue;
 
-			var window = dockSite.rPN(item.UniqueId);
-			if (includeDocuments || (window is not null ? window is ToolWindow : dockSite.oPl(item.UniqueId, DockingWindowItemKind.Tool)))
+			var window = dockSite.FindWindow(item.UniqueId);
+			if (includeDocuments || (window is not null ? window is ToolWindow : dockSite.IsKnownWindow(item.UniqueId, DockingWindowItemKind.Tool)))
 			{
 				if (entry.GetParentNode() is DockHostItem hostItem)
 				{
@@ -1102,7 +1102,7 @@ internal class DockLayoutManager
 					RemoveBreadcrumbs(window.UniqueId, window.eRG(), dockHost);
 
 					if (window.eRG() == DockingWindowState.AutoHide && dockSite.AutoHidePopupToolWindow == window)
-						dockSite.CDv(true);
+						dockSite.CloseAutoHidePopups(true);
 
 					var toolWindowContainer = toolWindow.mIv;
 					if (toolWindowContainer is not null)
@@ -1143,14 +1143,14 @@ internal class DockLayoutManager
 
 		if (targetDockHost is null)
 		{
-			targetDockHost = (state == DockingWindowState.Document ? dockSite.pmK : null)
+			targetDockHost = (state == DockingWindowState.Document ? dockSite.WorkspaceDockHost : null)
 				?? dockSite.PrimaryDockHost;
 		}
 
 		if (targetDockHost is null)
 		{
 			dockSite.ApplyTemplate();
-			targetDockHost = (state == DockingWindowState.Document ? dockSite.pmK : null)
+			targetDockHost = (state == DockingWindowState.Document ? dockSite.WorkspaceDockHost : null)
 				?? dockSite.PrimaryDockHost;
 		}
 
@@ -1176,7 +1176,7 @@ internal class DockLayoutManager
 			Side = eventArgs.Side,
 			Target = eventArgs.Target,
 		};
-		dockSite.uDz(eventArgs);
+		dockSite.RaiseWindowDefaultLocationRequested(eventArgs);
 
 		if (eventArgs.ShouldFloat)
 		{
@@ -1186,7 +1186,7 @@ internal class DockLayoutManager
 					return;
 			}
 
-			if (dockSite.amj is TabbedMdiHost)
+			if (dockSite.MdiHost is TabbedMdiHost)
 			{
 				if (FloatWindows(new SingleItemList<DockingWindow>(window), eventArgs.FloatingLocation, null, false))
 					return;
@@ -1232,7 +1232,7 @@ internal class DockLayoutManager
 				var autoHideContainers = targetDockHost.GetAutoHideContainers(dockSide);
 				if (autoHideContainers is not null)
 				{
-					var toolWindowContainer = dockSite.GP5(targetDockHost);
+					var toolWindowContainer = dockSite.CreateToolWindowContainer(targetDockHost);
 					toolWindowContainer.State = DockingWindowState.AutoHide;
 					toolWindowContainer.Windows.Add(toolWindow);
 					autoHideContainers.Add(toolWindowContainer);
@@ -1390,7 +1390,7 @@ internal class DockLayoutManager
 		{
 			PrepareWindowsForOpen(new SingleItemList<DockingWindow>(window));
 			PlaceWindow(window, null, null, null, 0);
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 		}
 
 		if (activate)
@@ -1416,7 +1416,7 @@ internal class DockLayoutManager
 		{
 			Side = side ?? CalculateDockSide(firstWindow),
 		};
-		dockSite.aPw(eventArgs);
+		dockSite.RaiseWindowsAutoHiding(eventArgs);
 		var dockSide = eventArgs.Side;
 		if (eventArgs.Cancel)
 			return;
@@ -1448,7 +1448,7 @@ internal class DockLayoutManager
 		}
 
 		if (closedWindows.Length != 0)
-			dockSite.nPG(closedWindows);
+			dockSite.RaiseWindowsOpened(closedWindows);
 
 		CompleteOperation();
 	}
@@ -1462,7 +1462,7 @@ internal class DockLayoutManager
 		{
 			Side = side ?? CalculateDockSide(window),
 		};
-		dockSite.aPw(eventArgs);
+		dockSite.RaiseWindowsAutoHiding(eventArgs);
 		var dockSide = eventArgs.Side;
 		if (eventArgs.Cancel)
 			return;
@@ -1482,14 +1482,14 @@ internal class DockLayoutManager
 		PlaceWindow(window, null, DockingWindowState.AutoHide, dockSide, 0);
 
 		if (!wasOpen)
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 
 		CompleteOperation();
 	}
 
 	public void ConsolidateMdiDocuments()
 	{
-		foreach (var dockHost in dockSite.ixV())
+		foreach (var dockHost in dockSite.GetDockHosts())
 		{
 			if (dockHost?.GetMdiHost() is not TabbedMdiHost tabbedMdiHost)
 				continue;
@@ -1510,7 +1510,7 @@ internal class DockLayoutManager
 			var tabbedMdiContainer = tabbedMdiHost.Child as TabbedMdiContainer;
 			if (tabbedMdiContainer is null)
 			{
-				tabbedMdiContainer = dockSite.gPI(dockHost);
+				tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(dockHost);
 				tabbedMdiHost.Child = tabbedMdiContainer;
 			}
 
@@ -1686,7 +1686,7 @@ internal class DockLayoutManager
 				if (content is ToolWindowContainer toolWindowContainer && !dockHost.HasDeferredContent())
 				{
 					// Move the windows and breadcrumbs into a new container
-					var newToolWindowContainer = dockSite.GP5(targetDockHost);
+					var newToolWindowContainer = dockSite.CreateToolWindowContainer(targetDockHost);
 					foreach (var childNode in ((IDockNode)toolWindowContainer).ChildNodes.ToArray())
 					{
 						if (childNode is DockingWindow childWindow)
@@ -1732,7 +1732,7 @@ internal class DockLayoutManager
 					InsertNode(content, target, side.Value);
 
 				if (closedWindows.Length != 0)
-					dockSite.nPG(closedWindows);
+					dockSite.RaiseWindowsOpened(closedWindows);
 
 				if (wasActive)
 					ActivateAndFocus(activeWindow, true);
@@ -1803,7 +1803,7 @@ internal class DockLayoutManager
 		}
 
 		if (closedWindows.Length != 0)
-			dockSite.nPG(closedWindows);
+			dockSite.RaiseWindowsOpened(closedWindows);
 
 		if (focusWindow is not null)
 			ActivateAndFocus(focusWindow, wasActive);
@@ -1841,7 +1841,7 @@ internal class DockLayoutManager
 		DockToTarget(window, target, side);
 
 		if (!wasOpen)
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 
 		if (wasActive)
 			ActivateAndFocus(activeWindow, true);
@@ -1881,7 +1881,7 @@ internal class DockLayoutManager
 		PlaceWindow(window, target, state, window.rI3(), 0);
 
 		if (!wasOpen)
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 
 		if (wasSelected)
 			ActivateAndFocus(window, wasActive);
@@ -1903,7 +1903,7 @@ internal class DockLayoutManager
 
 	public void FloatDocument(DocumentWindow window, Point? locationOnScreen, Size? size)
 	{
-		var mdiHost = dockSite.amj;
+		var mdiHost = dockSite.MdiHost;
 		if (window is not null && mdiHost is TabbedMdiHost)
 		{
 			TakeSnapshot(window);
@@ -1914,7 +1914,7 @@ internal class DockLayoutManager
 			FloatWindows(new SingleItemList<DockingWindow>(window), locationOnScreen, size, false);
 
 			if (!wasOpen)
-				dockSite.nPG(new SingleItemList<DockingWindow>(window));
+				dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 
 			ActivateAndFocus(window, true);
 			CompleteOperation();
@@ -1964,7 +1964,7 @@ internal class DockLayoutManager
 		FloatWindows(windows, locationOnScreen, size, allTools);
 
 		if (closedWindows.Length != 0)
-			dockSite.nPG(closedWindows);
+			dockSite.RaiseWindowsOpened(closedWindows);
 
 		ActivateAndFocus(primaryWindow, true);
 		CompleteOperation();
@@ -1975,22 +1975,22 @@ internal class DockLayoutManager
 		if (toolWindowContainer is null || toolWindowContainer.Windows.Count <= 0)
 			return;
 
-		var deferFloat = dockSite.WxF() || toolWindowContainer.Windows.Any(x => !x.CanFloatResolved);
+		var deferFloat = dockSite.IsFloatDeferredDuringDrag() || toolWindowContainer.Windows.Any(x => !x.CanFloatResolved);
 		var selectedWindow = toolWindowContainer.SelectedWindow;
 		var sourceDockHost = toolWindowContainer.DockHost;
 
-		var floatHost = dockSite.WPP();
+		var floatHost = dockSite.CreateFloatingDockHost();
 		floatHost.SetSourceDockHost(sourceDockHost);
 		floatHost.SetFloatingState(toolWindowContainer.State);
 		ProcessDockHost(floatHost);
-		dockSite.wPm(floatHost, toolWindowContainer, offset, deferFloat);
+		dockSite.CreateFloatingWindow(floatHost, toolWindowContainer, offset, deferFloat);
 
 		if (selectedWindow is not null && !deferFloat)
 			ActivateNextWindow(selectedWindow, toolWindowContainer.Windows);
 
 		Func<DockLayoutManager, DockHost, bool, IDockNode> moveToolWindows = (processor, targetDockHost, onlyRemove) =>
 		{
-			var newToolWindowContainer = dockSite.GP5(targetDockHost);
+			var newToolWindowContainer = dockSite.CreateToolWindowContainer(targetDockHost);
 			if (!onlyRemove)
 				targetDockHost.Child = newToolWindowContainer;
 
@@ -2041,7 +2041,7 @@ internal class DockLayoutManager
 			return;
 
 		var wasOpen = dockingWindow.IsCurrentlyOpen;
-		var deferFloat = !wasOpen || dockSite.WxF() || !dockingWindow.CanFloatResolved;
+		var deferFloat = !wasOpen || dockSite.IsFloatDeferredDuringDrag() || !dockingWindow.CanFloatResolved;
 
 		DockHost sourceDockHost = null;
 		Control sourceContainer = null;
@@ -2063,11 +2063,11 @@ internal class DockLayoutManager
 		if (!deferFloat)
 			ActivateWindow(dockingWindow);
 
-		var floatHost = dockSite.WPP();
+		var floatHost = dockSite.CreateFloatingDockHost();
 		floatHost.SetSourceDockHost(sourceDockHost);
 		floatHost.SetFloatingState(dockingWindow.eRG());
 		ProcessDockHost(floatHost);
-		dockSite.wPm(floatHost, sourceContainer, offset, deferFloat);
+		dockSite.CreateFloatingWindow(floatHost, sourceContainer, offset, deferFloat);
 
 		Func<DockLayoutManager, DockHost, bool, IDockNode> moveWindow;
 		if (dockingWindow is ToolWindow toolWindow)
@@ -2088,14 +2088,14 @@ internal class DockLayoutManager
 				if (!wasOpen)
 					PrepareWindowsForOpen(new SingleItemList<DockingWindow>(dockingWindow));
 
-				var newToolWindowContainer = dockSite.GP5(targetDockHost);
+				var newToolWindowContainer = dockSite.CreateToolWindowContainer(targetDockHost);
 				targetDockHost.Child = newToolWindowContainer;
 				newToolWindowContainer.Windows.Add(toolWindow);
 				RemoveBreadcrumbs(toolWindow.UniqueId, toolWindow.eRG(), targetDockHost);
 				dockingWindow.wGp();
 
 				if (!wasOpen)
-					dockSite.nPG(new SingleItemList<DockingWindow>(dockingWindow));
+					dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(dockingWindow));
 
 				return dockingWindow;
 			};
@@ -2107,7 +2107,7 @@ internal class DockLayoutManager
 				TakeSnapshot(dockingWindow);
 				processor.RemoveFromLayout(dockingWindow);
 
-				var mdiHost = dockSite.amj;
+				var mdiHost = dockSite.MdiHost;
 				if (onlyRemove || mdiHost is null)
 				{
 					if (deferFloat)
@@ -2129,14 +2129,14 @@ internal class DockLayoutManager
 				workspace.Content = tabbedMdiHost;
 				targetDockHost.Child = workspace;
 
-				var tabbedMdiContainer = dockSite.gPI(targetDockHost);
+				var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(targetDockHost);
 				tabbedMdiHost.Child = tabbedMdiContainer;
 				tabbedMdiContainer.Windows.Add(dockingWindow);
 				RemoveBreadcrumbs(dockingWindow.UniqueId, dockingWindow.eRG(), targetDockHost);
 				dockingWindow.wGp();
 
 				if (!wasOpen)
-					dockSite.nPG(new SingleItemList<DockingWindow>(dockingWindow));
+					dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(dockingWindow));
 
 				return dockingWindow;
 			};
@@ -2168,12 +2168,12 @@ internal class DockLayoutManager
 
 		ProcessDockHost(dockHost);
 
-		var floatingDockHost = dockSite.WPP();
+		var floatingDockHost = dockSite.CreateFloatingDockHost();
 		floatingDockHost.SetFloatingLocation(dockHost.GetFloatingLocation());
 		floatingDockHost.SetFloatingSize(dockHost.GetFloatingSize());
 		ProcessDockHost(floatingDockHost);
 
-		var floatingWindow = dockSite.wPm(floatingDockHost, null, default(Vector), false);
+		var floatingWindow = dockSite.CreateFloatingWindow(floatingDockHost, null, default(Vector), false);
 		dockHost.SetDeferredContent(null);
 		var moveContents = dockHost.DeferredMoveContents;
 		if (moveContents is not null)
@@ -2246,7 +2246,7 @@ internal class DockLayoutManager
 		PlaceWindow(window, target, DockingWindowState.Document, null, 0);
 
 		if (!wasOpen)
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 
 		if (wasSelected)
 			ActivateAndFocus(window, wasActive);
@@ -2265,7 +2265,7 @@ internal class DockLayoutManager
 			TakeSnapshot(window);
 			PrepareWindowsForOpen(new SingleItemList<DockingWindow>(window));
 			PlaceWindow(window, null, null, null, 0);
-			dockSite.nPG(new SingleItemList<DockingWindow>(window));
+			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));
 		}
 
 		CompleteOperation();
@@ -2313,7 +2313,7 @@ internal class DockLayoutManager
 		}
 
 		if (closedWindows.Length != 0)
-			dockSite.nPG(closedWindows);
+			dockSite.RaiseWindowsOpened(closedWindows);
 
 		if (focusWindow is not null)
 			ActivateAndFocus(focusWindow, wasActive);
@@ -2323,7 +2323,7 @@ internal class DockLayoutManager
 
 	public void ArrangeDocumentsInGrid(Orientation orientation, int maxGroupCount)
 	{
-		foreach (var dockHost in dockSite.ixV())
+		foreach (var dockHost in dockSite.GetDockHosts())
 		{
 			if (dockHost?.GetMdiHost() is not TabbedMdiHost tabbedMdiHost)
 				continue;
@@ -2346,7 +2346,7 @@ internal class DockLayoutManager
 			var shortGroupCount = groupCount * itemsPerGroup - documents.Count;
 			var innerOrientation = orientation == Orientation.Horizontal ? Orientation.Vertical : Orientation.Horizontal;
 
-			var outerSplitContainer = DockSite.HPh(dockHost, orientation);
+			var outerSplitContainer = DockSite.CreateSplitContainer(dockHost, orientation);
 			SplitContainer innerSplitContainer = null;
 			tabbedMdiHost.Child = outerSplitContainer;
 
@@ -2356,7 +2356,7 @@ internal class DockLayoutManager
 			{
 				if (countInGroup >= groupSize)
 				{
-					innerSplitContainer = DockSite.HPh(dockHost, innerOrientation);
+					innerSplitContainer = DockSite.CreateSplitContainer(dockHost, innerOrientation);
 					outerSplitContainer.Children.Add(innerSplitContainer);
 					countInGroup = 0;
 					groupSize = itemsPerGroup - (shortGroupCount > 0 ? 1 : 0);
@@ -2366,7 +2366,7 @@ internal class DockLayoutManager
 
 				if (innerSplitContainer is not null)
 				{
-					var tabbedMdiContainer = dockSite.gPI(dockHost);
+					var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(dockHost);
 					tabbedMdiContainer.Windows.Add(document);
 					innerSplitContainer.Children.Add(tabbedMdiContainer);
 				}

@@ -193,7 +193,7 @@ internal abstract class DockTreeHelper
 			}
 			else if (node is OrderedDockWindow orderedWindow)
 			{
-				DockingWindow? breadcrumbWindow = dockSite.rPN(orderedWindow.UniqueId);
+				DockingWindow? breadcrumbWindow = dockSite.FindWindow(orderedWindow.UniqueId);
 				if (breadcrumbWindow != null)
 				{
 					stringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}Breadcrumb for {1} ({2})", indent, breadcrumbWindow.GetType().Name, breadcrumbWindow.Title));

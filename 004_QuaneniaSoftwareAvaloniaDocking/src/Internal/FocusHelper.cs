@@ -299,6 +299,6 @@ internal abstract class FocusHelper {
 			return;
 		}
 
-		canActivate.fDU(container, isActive);
+		canActivate.SetActiveContainer(container, isActive);
 	}
 }

@@ -61,7 +61,7 @@ public partial class DockSite
 
 	private void OpenSwitcher(bool forward)
 	{
-		var windows = this.sxM().ToArray();
+		var windows = this.GetOpenWindows().ToArray();
 		if (windows.Length == 0)
 			return;
 

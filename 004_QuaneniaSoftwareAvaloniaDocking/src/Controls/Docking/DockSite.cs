@@ -196,12 +196,12 @@ public partial class DockSite : TemplatedControl, IDockNode
 				value.SetCurrentValue(DockingWindow.IsActiveProperty, true);
 				value.LastActiveDateTime = DateTime.Now;
 				if (value.ORp is DockContainer container)
-					this.fDU(container, true);
+					this.SetActiveContainer(container, true);
 				if (value is DocumentWindow && value.IsCurrentlyOpen)
 					this.PrimaryDocument = value;
 			}
 			else if (this.activeContainer is not null)
-				this.fDU(this.activeContainer, false);
+				this.SetActiveContainer(this.activeContainer, false);
 		}
 	}
 
@@ -212,13 +212,13 @@ public partial class DockSite : TemplatedControl, IDockNode
 	public ToolWindow AutoHidePopupToolWindow => this.primaryDockHost?.AutoHidePopupToolWindow;
 
 	/// <summary>The site's MDI host.</summary>
-	internal DockTabGroup amj => this.pmK?.GetMdiHost();
+	internal DockTabGroup MdiHost => this.WorkspaceDockHost?.GetMdiHost();
 
 	/// <summary>The dock host that holds the workspace.</summary>
-	internal DockHost pmK => this.ixV().FirstOrDefault(x => x.Workspace is not null);
+	internal DockHost WorkspaceDockHost => this.GetDockHosts().FirstOrDefault(x => x.Workspace is not null);
 
 	/// <summary>The guide overlay shown on this site, over its target host (on top of the floating windows; over a native floating window, in its overlay layer).</summary>
-	internal DockGuidePanel XxA
+	internal DockGuidePanel GuidePanel
 	{
 		get => this.guidePanel;
 		set
@@ -241,7 +241,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <inheritdoc />
-	IEnumerable<IDockNode> IDockNode.ChildNodes => this.ixV().ToArray();
+	IEnumerable<IDockNode> IDockNode.ChildNodes => this.GetDockHosts().ToArray();
 
 	#endregion // Properties
 
@@ -311,34 +311,28 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Registers the window with the site.</summary>
-	internal void vPL(DockingWindow window) => window.DockSite = this;
+	internal void AttachWindow(DockingWindow window) => window.DockSite = this;
 
 	/// <summary>Finds a registered window by its unique id.</summary>
-	internal DockingWindow rPN(Guid uniqueId)
+	internal DockingWindow FindWindow(Guid uniqueId)
 		=> this.ToolWindows.Cast<DockingWindow>().Concat(this.DocumentWindows).FirstOrDefault(x => x.UniqueId == uniqueId);
 
 	/// <summary>Whether the id is known as a window of the kind (no remembered layout exists, so only registered windows are known).</summary>
-	internal bool oPl(Guid uniqueId, DockingWindowItemKind kind)
+	internal bool IsKnownWindow(Guid uniqueId, DockingWindowItemKind kind)
 		=> kind == DockingWindowItemKind.Tool ? this.ToolWindows.Any(x => x.UniqueId == uniqueId) : this.DocumentWindows.Any(x => x.UniqueId == uniqueId);
 
 	/// <summary>The open documents.</summary>
-	internal IEnumerable<DockingWindow> Lmt() => this.DocumentWindows.Where(x => x.IsCurrentlyOpen).ToArray();
+	internal IEnumerable<DockingWindow> GetOpenDocuments() => this.DocumentWindows.Where(x => x.IsCurrentlyOpen).ToArray();
 
 	/// <summary>The open windows.</summary>
-	internal IEnumerable<DockingWindow> sxM() => this.ToolWindows.Cast<DockingWindow>().Concat(this.DocumentWindows).Where(x => x.IsCurrentlyOpen).ToArray();
-
-	/// <summary>All dock hosts.</summary>
-	internal IEnumerable<DockHost> ixV() => this.GetDockHosts();
-
-	/// <summary>The dock hosts that can be drop targets.</summary>
-	internal IEnumerable<DockHost> Vxu() => this.GetDockHosts();
+	internal IEnumerable<DockingWindow> GetOpenWindows() => this.ToolWindows.Cast<DockingWindow>().Concat(this.DocumentWindows).Where(x => x.IsCurrentlyOpen).ToArray();
 
 	/// <summary>All dock hosts: the primary one and the floating ones.</summary>
 	internal IEnumerable<DockHost> GetDockHosts()
 		=> (this.primaryDockHost is null ? this.floatingDockHosts : this.floatingDockHosts.Prepend(this.primaryDockHost)).ToArray();
 
 	/// <summary>Sets the active container (only one is active).</summary>
-	internal void fDU(DockContainer container, bool isActive)
+	internal void SetActiveContainer(DockContainer container, bool isActive)
 	{
 		if (isActive && this.activeContainer != container && this.activeContainer is not null)
 			this.activeContainer.IsActive = false;
@@ -348,7 +342,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Closes the auto-hide popup.</summary>
-	internal void CDv(bool value)
+	internal void CloseAutoHidePopups(bool value)
 	{
 		foreach (var host in this.GetDockHosts())
 			host.CloseAutoHidePopup(false, false);
@@ -362,7 +356,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	#region Factories
 
 	/// <summary>Creates a split container.</summary>
-	internal static SplitContainer HPh(DockHost dockHost, Orientation orientation)
+	internal static SplitContainer CreateSplitContainer(DockHost dockHost, Orientation orientation)
 	{
 		var splitContainer = new SplitContainer { Orientation = orientation };
 		splitContainer.SetDockHost(dockHost);
@@ -370,7 +364,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Creates a tool container.</summary>
-	internal ToolWindowContainer GP5(DockHost dockHost)
+	internal ToolWindowContainer CreateToolWindowContainer(DockHost dockHost)
 	{
 		var container = new ToolWindowContainer();
 		container.SetDockHost(dockHost);
@@ -378,7 +372,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Creates a document container.</summary>
-	internal TabbedMdiContainer gPI(DockHost dockHost)
+	internal TabbedMdiContainer CreateTabbedMdiContainer(DockHost dockHost)
 	{
 		var container = new TabbedMdiContainer();
 		container.SetDockHost(dockHost);
@@ -386,7 +380,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Creates and registers a floating dock host.</summary>
-	internal DockHost WPP()
+	internal DockHost CreateFloatingDockHost()
 	{
 		var dockHost = new DockHost();
 		this.floatingDockHosts.Add(dockHost);
@@ -398,7 +392,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	internal void RemoveFloatingDockHost(DockHost dockHost) => this.floatingDockHosts.Remove(dockHost);
 
 	/// <summary>Creates the floating window of a floating dock host.</summary>
-	internal IDockHostOwner wPm(DockHost dockHost, Control sourceContainer, Vector offset, bool deferFloat)
+	internal IDockHostOwner CreateFloatingWindow(DockHost dockHost, Control sourceContainer, Vector offset, bool deferFloat)
 	{
 		// A host torn from a container floats where the container was (moved by the offset, which its drag then takes off), at its size
 		if (sourceContainer is not null && sourceContainer.TransformToVisual(this) is { } transform)
@@ -428,7 +422,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	#region Event Raisers
 
 	/// <summary>Raises <see cref="WindowsClosing"/>; returns whether it was canceled.</summary>
-	internal bool nPK(IEnumerable<DockingWindow> windows)
+	internal bool RaiseWindowsClosing(IEnumerable<DockingWindow> windows)
 	{
 		var e = new DockingWindowsCancelEventArgs(windows);
 		this.WindowsClosing?.Invoke(this, e);
@@ -436,31 +430,28 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Raises <see cref="WindowsClosed"/>.</summary>
-	internal void OPc(IEnumerable<DockingWindow> windows) => this.WindowsClosed?.Invoke(this, new DockingWindowsEventArgs(windows));
+	internal void RaiseWindowsClosed(IEnumerable<DockingWindow> windows) => this.WindowsClosed?.Invoke(this, new DockingWindowsEventArgs(windows));
 
 	/// <summary>Raises <see cref="WindowsOpened"/>.</summary>
-	internal void nPG(IEnumerable<DockingWindow> windows) => this.WindowsOpened?.Invoke(this, new DockingWindowsEventArgs(windows));
+	internal void RaiseWindowsOpened(IEnumerable<DockingWindow> windows) => this.WindowsOpened?.Invoke(this, new DockingWindowsEventArgs(windows));
 
 	/// <summary>Raises <see cref="WindowsOpening"/>.</summary>
-	internal void TPR(IEnumerable<DockingWindow> windows) => this.WindowsOpening?.Invoke(this, new DockingWindowsEventArgs(windows));
+	internal void RaiseWindowsOpening(IEnumerable<DockingWindow> windows) => this.WindowsOpening?.Invoke(this, new DockingWindowsEventArgs(windows));
 
 	/// <summary>Raises <see cref="WindowsDockHostChanged"/>.</summary>
-	internal void LPS(IEnumerable<DockingWindow> windows) => this.WindowsDockHostChanged?.Invoke(this, new DockingWindowsEventArgs(windows));
+	internal void RaiseWindowsDockHostChanged(IEnumerable<DockingWindow> windows) => this.WindowsDockHostChanged?.Invoke(this, new DockingWindowsEventArgs(windows));
 
 	/// <summary>Raises <see cref="WindowsStateChanged"/>.</summary>
-	internal void CPn(IEnumerable<DockingWindow> windows) => this.WindowsStateChanged?.Invoke(this, new DockingWindowsEventArgs(windows));
+	internal void RaiseWindowsStateChanged(IEnumerable<DockingWindow> windows) => this.WindowsStateChanged?.Invoke(this, new DockingWindowsEventArgs(windows));
 
 	/// <summary>Raises <see cref="WindowDefaultLocationRequested"/>.</summary>
-	internal void uDz(DockingWindowDefaultLocationEventArgs e) => this.WindowDefaultLocationRequested?.Invoke(this, e);
+	internal void RaiseWindowDefaultLocationRequested(DockingWindowDefaultLocationEventArgs e) => this.WindowDefaultLocationRequested?.Invoke(this, e);
 
 	/// <summary>Raises <see cref="WindowsAutoHiding"/>.</summary>
-	internal void aPw(DockingWindowsAutoHidingEventArgs e) => this.WindowsAutoHiding?.Invoke(this, e);
-
-	/// <summary>Refreshes after a layout operation.</summary>
-	internal void lPu() => this.InvalidateMeasure();
+	internal void RaiseWindowsAutoHiding(DockingWindowsAutoHidingEventArgs e) => this.WindowsAutoHiding?.Invoke(this, e);
 
 	/// <summary>Filters the dock guides shown for the dragged host over the target.</summary>
-	internal DockGuideKinds KPs(DockHost draggedDockHost, DockGuide target, DockGuideKinds kinds) => kinds;
+	internal DockGuideKinds FilterDockGuideKinds(DockHost draggedDockHost, DockGuide target, DockGuideKinds kinds) => kinds;
 
 	/// <summary>Raises <see cref="FloatingWindowOpening"/>.</summary>
 	internal void OnFloatingWindowOpening(FloatingWindowOpeningEventArgs e) => this.FloatingWindowOpening?.Invoke(this, e);
@@ -487,7 +478,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 		Add("Dock", "_Dock", new Input.DelegateCommand<object>(_ => manager.PlaceWindows([window], DockingWindowState.Docked, null), _ => window is ToolWindow && window.CanDockResolved && (isFloating || state != DockingWindowState.Docked)));
 		if (window is ToolWindow toolWindow)
 			Add("AutoHide", "_Auto Hide", new Input.DelegateCommand<object>(_ => manager.AutoHideTool(toolWindow, null), _ => toolWindow.CanAutoHideResolved && state == DockingWindowState.Docked && !isFloating));
-		Add("DockAsDocument", "Dock as Documen_t", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, null), _ => state != DockingWindowState.Document && this.amj is not null));
+		Add("DockAsDocument", "Dock as Documen_t", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, null), _ => state != DockingWindowState.Document && this.MdiHost is not null));
 		if (window is DocumentWindow && window.ORp is TabbedMdiContainer group && group.MdiHost is TabbedMdiHost mdiHost)
 		{
 			// Tab groups: move the document to the previous or next group, split all into a grid, merge them back
@@ -526,7 +517,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	internal bool UseHostedFloatingWindows() => Application.Current?.ApplicationLifetime is not global::Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime;
 
 	/// <summary>Whether floating is deferred during drags.</summary>
-	internal bool WxF() => false;
+	internal bool IsFloatDeferredDuringDrag() => false;
 
 	/// <summary>Begins a drag of a hosted floating window.</summary>
 	internal DragContext BeginDragContext(FloatingWindowBase floatingWindow)
@@ -584,10 +575,10 @@ public partial class DockSite : TemplatedControl, IDockNode
 	internal IDockPreviewProvider GetPreviewProvider() => new NoDockPreviewProvider();
 
 	/// <summary>Brings the dragged floating window to the front.</summary>
-	internal void DDk(FloatingWindowControl window) => window.ZIndex = this.floatingWindows.Count == 0 ? 0 : this.floatingWindows.Max(x => x.ZIndex) + 1;
+	internal void BringFloatingWindowToFront(FloatingWindowControl window) => window.ZIndex = this.floatingWindows.Count == 0 ? 0 : this.floatingWindows.Max(x => x.ZIndex) + 1;
 
 	/// <summary>Whether the floating window is registered with this site and visible.</summary>
-	internal bool dD3(FloatingWindowControl window) => this.floatingWindows.Contains(window) && window.IsVisible;
+	internal bool IsFloatingWindowVisible(FloatingWindowControl window) => this.floatingWindows.Contains(window) && window.IsVisible;
 
 	/// <summary>The dock host of the topmost visible native floating window under the screen point, other than the dragged one.</summary>
 	internal DockHost GetNativeFloatingDockHostAt(PixelPoint point, DockHost draggedDockHost)
@@ -599,7 +590,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 	}
 
 	/// <summary>Keeps the dragged window above the target window.</summary>
-	internal void yD2(FloatingWindowControl target, FloatingWindowControl dragged)
+	internal void KeepDraggedWindowAbove(FloatingWindowControl target, FloatingWindowControl dragged)
 	{
 		if (dragged.ZIndex <= target.ZIndex)
 			dragged.ZIndex = target.ZIndex + 1;

@@ -71,7 +71,7 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 			if (this.Child is not null)
 				return false;
 
-			container = this.DockHost?.DockSite?.gPI(this.DockHost) ?? new TabbedMdiContainer();
+			container = this.DockHost?.DockSite?.CreateTabbedMdiContainer(this.DockHost) ?? new TabbedMdiContainer();
 			this.Child = container;
 		}
 
