@@ -52,7 +52,7 @@ internal class DockLayoutManager
 		var targetWindow = target is DockingWindow dockingWindowTarget
 			? dockingWindowTarget
 			: (target as TabbedMdiContainer)?.Windows.FirstOrDefault();
-		if (targetWindow is not null && targetWindow.IsCurrentlyOpen && targetWindow.ORp is TabbedMdiContainer tabbedMdiContainer)
+		if (targetWindow is not null && targetWindow.IsCurrentlyOpen && targetWindow.ParentContainer is TabbedMdiContainer tabbedMdiContainer)
 		{
 			window.ContainerDockedSize = tabbedMdiContainer.GqK();
 			if (index == 0 && !dockSite.AreNewTabsInsertedBeforeExistingTabs)
@@ -62,7 +62,7 @@ internal class DockLayoutManager
 			tabbedMdiContainer.Windows.Insert(index, window);
 
 			var tabbedDockHost = tabbedMdiContainer.DockHost;
-			RemoveBreadcrumbs(window.UniqueId, window.eRG(), tabbedDockHost);
+			RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), tabbedDockHost);
 			if (tabbedDockHost is not null)
 				ProcessDockHost(tabbedDockHost);
 
@@ -90,7 +90,7 @@ internal class DockLayoutManager
 		toolWindowContainer.Windows.Insert(index, toolWindow);
 
 		var toolDockHost = toolWindowContainer.DockHost;
-		RemoveBreadcrumbs(window.UniqueId, window.eRG(), toolDockHost);
+		RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), toolDockHost);
 		if (toolDockHost is not null)
 			ProcessDockHost(toolDockHost);
 
@@ -105,7 +105,7 @@ internal class DockLayoutManager
 		if (window is null)
 			return;
 
-		if (window.ORp is DockGroupContainer groupContainer)
+		if (window.ParentContainer is DockGroupContainer groupContainer)
 		{
 			groupContainer.MdiHost?.BringToFront(window);
 		}
@@ -159,7 +159,7 @@ internal class DockLayoutManager
 
 					foreach (var window in closingWindows)
 					{
-						window.SetCurrentValue(DockingWindow.tRl, closeReason);
+						window.SetCurrentValue(DockingWindow.CloseReasonProperty, closeReason);
 						ActivateNextWindow(window, closingWindows);
 						RemoveFromLayout(window);
 
@@ -190,7 +190,7 @@ internal class DockLayoutManager
 					foreach (var window in closingWindows)
 					{
 						if (!window.IsOpen)
-							window.XGU(true);
+							window.SetIsOpenSilently(true);
 					}
 
 					return false;
@@ -216,7 +216,7 @@ internal class DockLayoutManager
 		var ignoredWindows = windowsToIgnore?.ToArray() ?? Array.Empty<DockingWindow>();
 
 		bool IsCandidate(DockingWindow x)
-			=> x != window && !ignoredWindows.Contains(x) && x.eRG() != DockingWindowState.AutoHide;
+			=> x != window && !ignoredWindows.Contains(x) && x.GetStateValue() != DockingWindowState.AutoHide;
 
 		var candidates = DockTreeHelper.GetDescendantNodes<DockingWindow>(dockHost, IsCandidate)
 			.Select(x => x.GetNode())
@@ -235,7 +235,7 @@ internal class DockLayoutManager
 			// Resolve ties in last active time
 			if (candidates.TakeWhile(x => x.LastActiveDateTime == nextWindow.LastActiveDateTime).ToArray().Length > 1)
 			{
-				var sameContainerWindows = candidates.Where(x => ReferenceEquals(x.ORp, window.ORp));
+				var sameContainerWindows = candidates.Where(x => ReferenceEquals(x.ParentContainer, window.ParentContainer));
 				if (sameContainerWindows.Any())
 				{
 					nextWindow = sameContainerWindows.FirstOrDefault();
@@ -317,7 +317,7 @@ internal class DockLayoutManager
 		var dockHost = target as DockHost;
 		if (dockHost is null)
 		{
-			var targetContainer = target as ContainerDockNode ?? (target as DockingWindow)?.ORp as ContainerDockNode;
+			var targetContainer = target as ContainerDockNode ?? (target as DockingWindow)?.ParentContainer as ContainerDockNode;
 			if (targetContainer is not null)
 			{
 				dockHost = targetContainer.DockHost;
@@ -331,7 +331,7 @@ internal class DockLayoutManager
 						var dockedSize = node is ContainerDockNode containerNode ? containerNode.DockedSize : tabbedMdiContainer.GqK();
 						foreach (var window in DockTreeHelper.GetDescendantNodes<DockingWindow>(node, null).Select(x => x.GetNode()).ToArray())
 						{
-							if (window is not null && (window.ORp?.RemoveWindow(window) ?? false))
+							if (window is not null && (window.ParentContainer?.RemoveWindow(window) ?? false))
 							{
 								window.ContainerDockedSize = dockedSize;
 								tabbedMdiContainer.Windows.Add(window);
@@ -553,7 +553,7 @@ internal class DockLayoutManager
 			}
 
 			if (!floatingSize.HasValue)
-				floatingSize = primaryWindow.ERj();
+				floatingSize = primaryWindow.ContainerDockedSize;
 
 			if (asTools)
 			{
@@ -578,7 +578,7 @@ internal class DockLayoutManager
 			{
 				RemoveFromLayout(window);
 				toolWindowContainer.Windows.Add(window);
-				RemoveBreadcrumbs(window.UniqueId, window.eRG(), floatingDockHost);
+				RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), floatingDockHost);
 			}
 		}
 		else
@@ -603,7 +603,7 @@ internal class DockLayoutManager
 			{
 				RemoveFromLayout(window);
 				tabbedMdiContainer.Windows.Add(window);
-				RemoveBreadcrumbs(window.UniqueId, window.eRG(), floatingDockHost);
+				RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), floatingDockHost);
 			}
 		}
 
@@ -748,11 +748,11 @@ internal class DockLayoutManager
 		if (window is null)
 			return;
 
-		var targetState = state ?? window.eRG();
+		var targetState = state ?? window.GetStateValue();
 		var targetDockHost = target as DockHost;
 		if (window.IsCurrentlyOpen)
 		{
-			if (targetDockHost is null && window.eRG() != targetState)
+			if (targetDockHost is null && window.GetStateValue() != targetState)
 			{
 				var currentDockHost = window.DockHost;
 				if (currentDockHost is not null)
@@ -1019,7 +1019,7 @@ internal class DockLayoutManager
 	private void RaiseStateChanged()
 	{
 		var changedWindows = dockingWindowRecords
-			.Where(x => x.Key.eRG() != x.Value.GetState())
+			.Where(x => x.Key.GetStateValue() != x.Value.GetState())
 			.Select(x => x.Key)
 			.ToArray();
 		if (changedWindows.Length != 0)
@@ -1093,15 +1093,15 @@ internal class DockLayoutManager
 		var dockHost = window.DockHost;
 		ProcessDockHost(dockHost);
 
-		switch (window.eRG())
+		switch (window.GetStateValue())
 		{
 			case DockingWindowState.Docked:
 			case DockingWindowState.AutoHide:
 				if (window is ToolWindow toolWindow)
 				{
-					RemoveBreadcrumbs(window.UniqueId, window.eRG(), dockHost);
+					RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), dockHost);
 
-					if (window.eRG() == DockingWindowState.AutoHide && dockSite.AutoHidePopupToolWindow == window)
+					if (window.GetStateValue() == DockingWindowState.AutoHide && dockSite.AutoHidePopupToolWindow == window)
 						dockSite.CloseAutoHidePopups(true);
 
 					var toolWindowContainer = toolWindow.mIv;
@@ -1114,12 +1114,12 @@ internal class DockLayoutManager
 				break;
 
 			case DockingWindowState.Document:
-				if (window.ORp is DockGroupContainer groupContainer)
+				if (window.ParentContainer is DockGroupContainer groupContainer)
 				{
 					var mdiHost = groupContainer.MdiHost;
 					if (mdiHost is not null)
 					{
-						RemoveBreadcrumbs(window.UniqueId, window.eRG(), dockHost);
+						RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), dockHost);
 						mdiHost.Remove(window, true);
 						(mdiHost as Layoutable)?.UpdateLayout();
 					}
@@ -1127,7 +1127,7 @@ internal class DockLayoutManager
 				break;
 		}
 
-		window.SetCurrentValue(DockingWindow.HRM, false);
+		window.SetCurrentValue(DockingWindow.IsOpenProperty, false);
 	}
 
 	/// <summary>Places a window at its default location.</summary>
@@ -1162,13 +1162,13 @@ internal class DockLayoutManager
 		if (!string.IsNullOrEmpty(windowGroupName))
 		{
 			eventArgs.Target = DockTreeHelper.GetDescendantNodes<DockingWindow>(dockSite,
-					x => x != window && x.IsCurrentlyOpen && x.eRG() == state && x.WindowGroupName == windowGroupName)
+					x => x != window && x.IsCurrentlyOpen && x.GetStateValue() == state && x.WindowGroupName == windowGroupName)
 				.OrderByDescending(x => x.GetNode().LastActiveDateTime)
 				.Select(x => x.GetNode())
 				.FirstOrDefault();
 		}
 		eventArgs.ShouldFloat = !windowSuppliedHost && window.IsFloating;
-		window.OGr(eventArgs);
+		window.RaiseDefaultLocationRequested(eventArgs);
 
 		eventArgs = new DockingWindowDefaultLocationEventArgs(eventArgs.Window ?? window, eventArgs.State)
 		{
@@ -1351,7 +1351,7 @@ internal class DockLayoutManager
 			window.UpdateCanAttachResolved();
 			window.UpdateCanDockResolved();
 			window.UpdateCanDragTabResolved();
-			window.wGp();
+			window.UpdateStateFromContainer();
 
 			if (!window.IsCurrentlyOpen && window.IsActive)
 				window.SetCurrentValue(DockingWindow.IsActiveProperty, false);
@@ -1364,7 +1364,7 @@ internal class DockLayoutManager
 		if (activeWindow is not null
 			&& dockSite.PrimaryDocument != activeWindow
 			&& activeWindow.IsCurrentlyOpen
-			&& activeWindow.eRG() == DockingWindowState.Document)
+			&& activeWindow.GetStateValue() == DockingWindowState.Document)
 		{
 			dockSite.PrimaryDocument = activeWindow;
 		}
@@ -1694,7 +1694,7 @@ internal class DockLayoutManager
 							TakeSnapshot(childWindow);
 							RemoveFromLayout(childWindow);
 							newToolWindowContainer.Windows.Add(childWindow);
-							childWindow.wGp();
+							childWindow.UpdateStateFromContainer();
 						}
 						else if (childNode is OrderedDockWindow item)
 						{
@@ -1781,10 +1781,10 @@ internal class DockLayoutManager
 		var index = 0;
 		foreach (var window in windowArray)
 		{
-			if (window.IsCurrentlyOpen && window.eRG() == state)
+			if (window.IsCurrentlyOpen && window.GetStateValue() == state)
 			{
 				var dockHost = window.DockHost;
-				if ((dockHost is null || dockHost.IsNotFloating()) && (target is null || ReferenceEquals(window.ORp, target)))
+				if ((dockHost is null || dockHost.IsNotFloating()) && (target is null || ReferenceEquals(window.ParentContainer, target)))
 					continue;
 
 				if (target is null)
@@ -1856,7 +1856,7 @@ internal class DockLayoutManager
 			return;
 
 		var wasOpen = window.IsCurrentlyOpen;
-		if (wasOpen && window.eRG() == state && target is null)
+		if (wasOpen && window.GetStateValue() == state && target is null)
 		{
 			// Already in the requested state, so only redirect windows of floating hosts to the primary dock host
 			var currentDockHost = window.DockHost;
@@ -1935,7 +1935,7 @@ internal class DockLayoutManager
 		if (!locationOnScreen.HasValue
 			&& !size.HasValue
 			&& !primaryWindow.IsCurrentlyOpen
-			&& primaryWindow.eRG() == DockingWindowState.Docked
+			&& primaryWindow.GetStateValue() == DockingWindowState.Docked
 			&& windows.Count() == 1)
 		{
 			var uniqueId = primaryWindow.UniqueId;
@@ -2005,9 +2005,9 @@ internal class DockLayoutManager
 
 					newToolWindowContainer.Windows.Add(window);
 					if (!onlyRemove)
-						RemoveBreadcrumbs(window.UniqueId, window.eRG(), targetDockHost);
+						RemoveBreadcrumbs(window.UniqueId, window.GetStateValue(), targetDockHost);
 
-					window.wGp();
+					window.UpdateStateFromContainer();
 				}
 				else if (childNode is OrderedDockWindow item)
 				{
@@ -2045,7 +2045,7 @@ internal class DockLayoutManager
 
 		DockHost sourceDockHost = null;
 		Control sourceContainer = null;
-		var container = dockingWindow.ORp;
+		var container = dockingWindow.ParentContainer;
 		if (container is ToolWindowContainer sourceToolWindowContainer)
 		{
 			sourceContainer = sourceToolWindowContainer;
@@ -2065,7 +2065,7 @@ internal class DockLayoutManager
 
 		var floatHost = dockSite.CreateFloatingDockHost();
 		floatHost.SetSourceDockHost(sourceDockHost);
-		floatHost.SetFloatingState(dockingWindow.eRG());
+		floatHost.SetFloatingState(dockingWindow.GetStateValue());
 		ProcessDockHost(floatHost);
 		dockSite.CreateFloatingWindow(floatHost, sourceContainer, offset, deferFloat);
 
@@ -2091,8 +2091,8 @@ internal class DockLayoutManager
 				var newToolWindowContainer = dockSite.CreateToolWindowContainer(targetDockHost);
 				targetDockHost.Child = newToolWindowContainer;
 				newToolWindowContainer.Windows.Add(toolWindow);
-				RemoveBreadcrumbs(toolWindow.UniqueId, toolWindow.eRG(), targetDockHost);
-				dockingWindow.wGp();
+				RemoveBreadcrumbs(toolWindow.UniqueId, toolWindow.GetStateValue(), targetDockHost);
+				dockingWindow.UpdateStateFromContainer();
 
 				if (!wasOpen)
 					dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(dockingWindow));
@@ -2132,8 +2132,8 @@ internal class DockLayoutManager
 				var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(targetDockHost);
 				tabbedMdiHost.Child = tabbedMdiContainer;
 				tabbedMdiContainer.Windows.Add(dockingWindow);
-				RemoveBreadcrumbs(dockingWindow.UniqueId, dockingWindow.eRG(), targetDockHost);
-				dockingWindow.wGp();
+				RemoveBreadcrumbs(dockingWindow.UniqueId, dockingWindow.GetStateValue(), targetDockHost);
+				dockingWindow.UpdateStateFromContainer();
 
 				if (!wasOpen)
 					dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(dockingWindow));
@@ -2225,7 +2225,7 @@ internal class DockLayoutManager
 
 		var targetDockHost = target as DockHost ?? target?.DockHost;
 		var wasOpen = window.IsCurrentlyOpen;
-		if (wasOpen && window.eRG() == DockingWindowState.Document)
+		if (wasOpen && window.GetStateValue() == DockingWindowState.Document)
 		{
 			if (target is null)
 				return false;
@@ -2419,7 +2419,7 @@ internal class DockLayoutManager
 				throw new ArgumentNullException(nameof(window));
 
 			dockHost = window.DockHost;
-			state = window.eRG();
+			state = window.GetStateValue();
 		}
 
 		public DockHost GetDockHost() => dockHost;

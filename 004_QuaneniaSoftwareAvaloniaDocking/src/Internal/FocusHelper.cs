@@ -137,7 +137,7 @@ internal abstract class FocusHelper {
 	private static bool TryFocusDockingWindow(DockingWindow window) {
 		if (window == null) throw new ArgumentNullException(nameof(window));
 
-		InputElement? el = window.ORd as InputElement;
+		InputElement? el = window.LastFocusedElement as InputElement;
 		if (el != null && !Object.ReferenceEquals(window, el) && window.IsVisualAncestorOf(el)) {
 			el = ResolveItemsControlFocusTarget(el);
 			if (el != null && el.IsVisible) {

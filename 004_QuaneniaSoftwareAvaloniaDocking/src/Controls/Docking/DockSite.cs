@@ -195,7 +195,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 			{
 				value.SetCurrentValue(DockingWindow.IsActiveProperty, true);
 				value.LastActiveDateTime = DateTime.Now;
-				if (value.ORp is DockContainer container)
+				if (value.ParentContainer is DockContainer container)
 					this.SetActiveContainer(container, true);
 				if (value is DocumentWindow && value.IsCurrentlyOpen)
 					this.PrimaryDocument = value;
@@ -473,13 +473,13 @@ public partial class DockSite : TemplatedControl, IDockNode
 
 		var manager = this.GetLayoutManager();
 		var isFloating = window.IsFloating;
-		var state = window.eRG();
+		var state = window.GetStateValue();
 		Add("Float", "_Float", new Input.DelegateCommand<object>(_ => manager.FloatWindowGroup([window], null, null), _ => window.CanFloatResolved && !isFloating));
 		Add("Dock", "_Dock", new Input.DelegateCommand<object>(_ => manager.PlaceWindows([window], DockingWindowState.Docked, null), _ => window is ToolWindow && window.CanDockResolved && (isFloating || state != DockingWindowState.Docked)));
 		if (window is ToolWindow toolWindow)
 			Add("AutoHide", "_Auto Hide", new Input.DelegateCommand<object>(_ => manager.AutoHideTool(toolWindow, null), _ => toolWindow.CanAutoHideResolved && state == DockingWindowState.Docked && !isFloating));
 		Add("DockAsDocument", "Dock as Documen_t", new Input.DelegateCommand<object>(_ => manager.DockAsDocument(window, null), _ => state != DockingWindowState.Document && this.MdiHost is not null));
-		if (window is DocumentWindow && window.ORp is TabbedMdiContainer group && group.MdiHost is TabbedMdiHost mdiHost)
+		if (window is DocumentWindow && window.ParentContainer is TabbedMdiContainer group && group.MdiHost is TabbedMdiHost mdiHost)
 		{
 			// Tab groups: move the document to the previous or next group, split all into a grid, merge them back
 			var groups = DockTreeHelper.GetDescendantNodes<TabbedMdiContainer>(mdiHost, x => x.ContainsDockingWindows).Select(x => x.GetNode()).ToList();

@@ -166,11 +166,8 @@ public abstract class DockingWindow : ContentControl, IDockNode, IDockTarget
 		set => this.SetValue(IsOpenProperty, value);
 	}
 
-	/// <summary>The in-layout flag: set to <see langword="false"/> when the window leaves the layout.</summary>
-	internal static StyledProperty<bool> HRM => IsOpenProperty;
-
 	/// <summary>Identifies the attached close reason, set before the window leaves the layout.</summary>
-	internal static readonly StyledProperty<CloseOptions> tRl = AvaloniaProperty.Register<DockingWindow, CloseOptions>("CloseReason");
+	internal static readonly StyledProperty<CloseOptions> CloseReasonProperty = AvaloniaProperty.Register<DockingWindow, CloseOptions>("CloseReason");
 
 	#endregion // Styled Properties
 
@@ -196,9 +193,6 @@ public abstract class DockingWindow : ContentControl, IDockNode, IDockTarget
 
 	/// <summary>The container that holds the window.</summary>
 	public DockingWindowContainerBase ParentContainer => this.parentContainer;
-
-	/// <summary>The parent container node.</summary>
-	internal DockingWindowContainerBase ORp => this.parentContainer;
 
 	/// <summary>Whether the window is in the layout now.</summary>
 	public bool IsCurrentlyOpen => this.parentContainer is not null;
@@ -240,7 +234,7 @@ public abstract class DockingWindow : ContentControl, IDockNode, IDockTarget
 	public SizeToContentModes SizeToContentModes { get; set; }
 
 	/// <summary>The last focused element inside the window (focus restore).</summary>
-	internal object ORd => this.lastFocusedElement;
+	internal object LastFocusedElement => this.lastFocusedElement;
 
 	/// <inheritdoc />
 	IEnumerable<IDockNode> IDockNode.ChildNodes => [];
@@ -275,9 +269,6 @@ public abstract class DockingWindow : ContentControl, IDockNode, IDockTarget
 	private DockLayoutManager GetLayoutManager()
 		=> (this.dockSite ?? throw new InvalidOperationException("The window must belong to a DockSite.")).GetLayoutManager();
 
-	/// <summary>Returns the current (or last) state.</summary>
-	internal DockingWindowState eRG() => this.state;
-
 	/// <summary>Returns the state value.</summary>
 	public DockingWindowState GetStateValue() => this.state;
 
@@ -294,28 +285,25 @@ public abstract class DockingWindow : ContentControl, IDockNode, IDockTarget
 		if (container is not null)
 		{
 			this.state = container.State;
-			this.XGU(true);
+			this.SetIsOpenSilently(true);
 			if (container.DockSite is { } site)
 				this.DockSite = site;
 		}
 	}
 
 	/// <summary>Resets <see cref="IsOpen"/> without opening or closing the window.</summary>
-	internal void XGU(bool value)
+	internal void SetIsOpenSilently(bool value)
 	{
 		this.isOpenSuppressed = true;
 		try { this.SetCurrentValue(IsOpenProperty, value); }
 		finally { this.isOpenSuppressed = false; }
 	}
 
-	/// <summary>The default floating size.</summary>
-	internal Size ERj() => this.ContainerDockedSize;
-
 	/// <summary>Raises <see cref="DefaultLocationRequested"/>.</summary>
-	internal void OGr(DockingWindowDefaultLocationEventArgs e) => this.DefaultLocationRequested?.Invoke(this, e);
+	internal void RaiseDefaultLocationRequested(DockingWindowDefaultLocationEventArgs e) => this.DefaultLocationRequested?.Invoke(this, e);
 
 	/// <summary>Refreshes the window after a move.</summary>
-	internal void wGp()
+	internal void UpdateStateFromContainer()
 	{
 		if (this.parentContainer is { } container)
 			this.state = container.State;

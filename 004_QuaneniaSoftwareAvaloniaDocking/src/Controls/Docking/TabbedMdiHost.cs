@@ -64,7 +64,7 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 	/// <inheritdoc />
 	public bool RestoreToDefaultLocation(DockingWindow window)
 	{
-		var container = (this.PrimaryWindow?.ORp as TabbedMdiContainer)
+		var container = (this.PrimaryWindow?.ParentContainer as TabbedMdiContainer)
 			?? DockTreeHelper.GetDescendantNodes<TabbedMdiContainer>(this).Select(x => x.GetNode()).FirstOrDefault();
 		if (container is null)
 		{
@@ -85,14 +85,14 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 	/// <inheritdoc />
 	public void BringToFront(DockingWindow window)
 	{
-		if (window.ORp is TabbedMdiContainer container)
+		if (window.ParentContainer is TabbedMdiContainer container)
 			container.SelectedWindow = window;
 	}
 
 	/// <inheritdoc />
 	public void Remove(DockingWindow window, bool leaveBreadcrumb)
 	{
-		if (window.ORp is not TabbedMdiContainer container)
+		if (window.ParentContainer is not TabbedMdiContainer container)
 			return;
 
 		if (leaveBreadcrumb)

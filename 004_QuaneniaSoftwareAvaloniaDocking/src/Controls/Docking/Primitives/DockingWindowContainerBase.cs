@@ -293,7 +293,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 
 		if (this.dockedSize is { } size)
 			window.ContainerDockedSize = size;
-		window.ORp?.RemoveWindow(window);
+		window.ParentContainer?.RemoveWindow(window);
 		this.slots[slot] = window;
 		this.windows.Insert(this.slots.Take(slot).Count(x => x is DockingWindow), window);
 		return true;
@@ -373,7 +373,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 			foreach (DockingWindow window in e.NewItems)
 			{
 				this.ValidateChildType(window);
-				if (window.ORp is { } old && old != this)
+				if (window.ParentContainer is { } old && old != this)
 					old.RemoveWindow(window);
 				window.SetParentContainer(this);
 			}
@@ -383,7 +383,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 		{
 			foreach (DockingWindow window in e.OldItems)
 			{
-				if (window.ORp == this && !this.windows.Contains(window))
+				if (window.ParentContainer == this && !this.windows.Contains(window))
 					window.SetParentContainer(null);
 			}
 		}
