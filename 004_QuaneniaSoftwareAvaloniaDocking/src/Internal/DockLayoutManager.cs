@@ -54,7 +54,7 @@ internal class DockLayoutManager
 			: (target as TabbedMdiContainer)?.Windows.FirstOrDefault();
 		if (targetWindow is not null && targetWindow.IsCurrentlyOpen && targetWindow.ParentContainer is TabbedMdiContainer tabbedMdiContainer)
 		{
-			window.ContainerDockedSize = tabbedMdiContainer.GqK();
+			window.ContainerDockedSize = tabbedMdiContainer.DockedSize;
 			if (index == 0 && !dockSite.AreNewTabsInsertedBeforeExistingTabs)
 				index = tabbedMdiContainer.Windows.Count;
 
@@ -82,7 +82,7 @@ internal class DockLayoutManager
 		if (toolWindowContainer is null)
 			return false;
 
-		window.ContainerDockedSize = toolWindowContainer.GqK();
+		window.ContainerDockedSize = toolWindowContainer.DockedSize;
 		if (index == 0 && !dockSite.AreNewTabsInsertedBeforeExistingTabs)
 			index = toolWindowContainer.Windows.Count;
 
@@ -328,7 +328,7 @@ internal class DockLayoutManager
 					{
 						// Documents are moved into a tabbed container
 						var tabbedMdiContainer = dockSite.CreateTabbedMdiContainer(dockHost);
-						var dockedSize = node is ContainerDockNode containerNode ? containerNode.DockedSize : tabbedMdiContainer.GqK();
+						var dockedSize = node is ContainerDockNode containerNode ? containerNode.DockedSize : tabbedMdiContainer.DockedSize;
 						foreach (var window in DockTreeHelper.GetDescendantNodes<DockingWindow>(node, null).Select(x => x.GetNode()).ToArray())
 						{
 							if (window is not null && (window.ParentContainer?.RemoveWindow(window) ?? false))
@@ -788,7 +788,7 @@ internal class DockLayoutManager
 	{
 		for (var i = containers.Count - 1; i >= 0; i--)
 		{
-			if (!containers[i].qda())
+			if (!containers[i].HasWindowsOrBreadcrumbs())
 				containers.RemoveAt(i);
 		}
 	}
@@ -839,7 +839,7 @@ internal class DockLayoutManager
 		}
 		else if (dockHost.Child is ToolWindowContainer toolWindowContainer)
 		{
-			if (!toolWindowContainer.qda())
+			if (!toolWindowContainer.HasWindowsOrBreadcrumbs())
 				dockHost.Child = null;
 		}
 		else if (dockHost.Child is Workspace workspace)
@@ -933,12 +933,12 @@ internal class DockLayoutManager
 			}
 			else if (child is ToolWindowContainer toolWindowContainer)
 			{
-				if (!toolWindowContainer.qda())
+				if (!toolWindowContainer.HasWindowsOrBreadcrumbs())
 					splitContainer.Children.RemoveAt(index);
 			}
 			else if (child is TabbedMdiContainer tabbedMdiContainer)
 			{
-				if (!tabbedMdiContainer.qda())
+				if (!tabbedMdiContainer.HasWindowsOrBreadcrumbs())
 					splitContainer.Children.RemoveAt(index);
 			}
 			else if (child is Workspace workspace)
@@ -981,7 +981,7 @@ internal class DockLayoutManager
 		}
 		else if (tabbedMdiHost.Child is TabbedMdiContainer tabbedMdiContainer)
 		{
-			if (!tabbedMdiContainer.qda())
+			if (!tabbedMdiContainer.HasWindowsOrBreadcrumbs())
 				tabbedMdiHost.Child = null;
 		}
 	}
@@ -1107,7 +1107,7 @@ internal class DockLayoutManager
 					var toolWindowContainer = toolWindow.mIv;
 					if (toolWindowContainer is not null)
 					{
-						toolWindowContainer.gdk(toolWindow);
+						toolWindowContainer.RemoveWindowLeavingBreadcrumb(toolWindow);
 						toolWindowContainer.UpdateLayout();
 					}
 				}
@@ -1293,13 +1293,13 @@ internal class DockLayoutManager
 					&& window is ToolWindow toolWindow
 					&& !(side.HasValue && state == DockingWindowState.AutoHide && toolWindowContainer.GetDockLocation() != side))
 				{
-					restored = toolWindowContainer.XdF(entry.GetNode(), toolWindow);
+					restored = toolWindowContainer.InsertWindowAtBreadcrumb(entry.GetNode(), toolWindow);
 					InvalidateDockHost(containerDockHost);
 					continue;
 				}
 
 				if (state != DockingWindowState.Docked || containerDockHost is null || containerDockHost.IsFloating())
-					toolWindowContainer.zdZ(entry.GetNode());
+					toolWindowContainer.RemoveBreadcrumb(entry.GetNode());
 			}
 			else if (state == DockingWindowState.Document)
 			{
@@ -1309,11 +1309,11 @@ internal class DockLayoutManager
 					if (!restored && containerDockHost is not null)
 					{
 						ProcessDockHost(containerDockHost);
-						restored = tabbedMdiContainer.XdF(entry.GetNode(), window);
+						restored = tabbedMdiContainer.InsertWindowAtBreadcrumb(entry.GetNode(), window);
 						InvalidateDockHost(containerDockHost);
 					}
 					else
-						tabbedMdiContainer.zdZ(entry.GetNode());
+						tabbedMdiContainer.RemoveBreadcrumb(entry.GetNode());
 				}
 			}
 		}
@@ -1698,8 +1698,8 @@ internal class DockLayoutManager
 						}
 						else if (childNode is OrderedDockWindow item)
 						{
-							toolWindowContainer.zdZ(item);
-							newToolWindowContainer.odo(new OrderedDockWindow(item));
+							toolWindowContainer.RemoveBreadcrumb(item);
+							newToolWindowContainer.AddBreadcrumb(new OrderedDockWindow(item));
 						}
 					}
 					content = newToolWindowContainer;
@@ -1897,7 +1897,7 @@ internal class DockLayoutManager
 		if (entries is not null)
 		{
 			foreach (var entry in entries)
-				entry.GetNode().ed2();
+				entry.GetNode().Refresh();
 		}
 	}
 
@@ -2011,8 +2011,8 @@ internal class DockLayoutManager
 				}
 				else if (childNode is OrderedDockWindow item)
 				{
-					toolWindowContainer.zdZ(item);
-					newToolWindowContainer.odo(new OrderedDockWindow(item));
+					toolWindowContainer.RemoveBreadcrumb(item);
+					newToolWindowContainer.AddBreadcrumb(new OrderedDockWindow(item));
 				}
 			}
 

@@ -110,8 +110,8 @@ internal class ToolWindowSplitter : SplitterBase
 			Size size = ((Visual)GetTargetControl()).Bounds.Size;
 			Rect bounds = S05().GetBounds();
 			DockingWindow selectedWindow = toolWindowContainer.SelectedWindow;
-			Size resolvedMinSize = selectedWindow?.ContainerMinSizeResolved ?? toolWindowContainer.gqG();
-			Size maxSize = selectedWindow?.ContainerMaxSizeResolved ?? toolWindowContainer.Bqj();
+			Size resolvedMinSize = selectedWindow?.ContainerMinSizeResolved ?? toolWindowContainer.GetDefaultMinSize();
+			Size maxSize = selectedWindow?.ContainerMaxSizeResolved ?? toolWindowContainer.GetDefaultMaxSize();
 			double minPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), resolvedMinSize)));
 			double maxPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), maxSize)));
 			switch (dock)

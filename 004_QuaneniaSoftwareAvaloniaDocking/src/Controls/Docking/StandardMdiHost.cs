@@ -68,7 +68,7 @@ public class StandardMdiHost : TemplatedControl, DockTabGroup
 	public void Remove(DockingWindow window, bool leaveBreadcrumb)
 	{
 		if (leaveBreadcrumb)
-			this.container.gdk(window);
+			this.container.RemoveWindowLeavingBreadcrumb(window);
 		else
 			this.container.RemoveWindow(window);
 	}

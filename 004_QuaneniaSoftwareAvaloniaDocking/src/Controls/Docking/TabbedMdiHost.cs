@@ -96,7 +96,7 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 			return;
 
 		if (leaveBreadcrumb)
-			container.gdk(window);
+			container.RemoveWindowLeavingBreadcrumb(window);
 		else
 			container.RemoveWindow(window);
 	}

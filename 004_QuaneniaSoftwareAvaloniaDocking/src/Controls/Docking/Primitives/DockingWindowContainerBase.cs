@@ -207,10 +207,10 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	}
 
 	/// <inheritdoc />
-	public Size MinSize => this.SelectedWindow?.ContainerMinSizeResolved ?? this.gqG();
+	public Size MinSize => this.SelectedWindow?.ContainerMinSizeResolved ?? this.GetDefaultMinSize();
 
 	/// <inheritdoc />
-	public Size MaxSize => this.SelectedWindow?.ContainerMaxSizeResolved ?? this.Bqj();
+	public Size MaxSize => this.SelectedWindow?.ContainerMaxSizeResolved ?? this.GetDefaultMaxSize();
 
 	/// <inheritdoc />
 	public bool ContainsDockingWindows => this.windows.Count != 0;
@@ -259,20 +259,17 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	/// <summary>Removes the window without leaving a breadcrumb; returns whether it was in the container.</summary>
 	public bool RemoveWindow(DockingWindow window) => this.windows.Remove(window);
 
-	/// <summary>The docked size.</summary>
-	internal Size GqK() => this.DockedSize;
-
 	/// <summary>The minimum size when no window is selected.</summary>
-	internal Size gqG() => new Size(40, 40);
+	internal Size GetDefaultMinSize() => new Size(40, 40);
 
 	/// <summary>The maximum size when no window is selected.</summary>
-	internal Size Bqj() => new Size(double.PositiveInfinity, double.PositiveInfinity);
+	internal Size GetDefaultMaxSize() => new Size(double.PositiveInfinity, double.PositiveInfinity);
 
 	/// <summary>Whether the container has windows or breadcrumbs (and so stays in the layout).</summary>
-	internal bool qda() => this.slots.Count != 0;
+	internal bool HasWindowsOrBreadcrumbs() => this.slots.Count != 0;
 
 	/// <summary>Removes the window and leaves a breadcrumb at its place.</summary>
-	internal void gdk(DockingWindow window)
+	internal void RemoveWindowLeavingBreadcrumb(DockingWindow window)
 	{
 		var index = this.windows.IndexOf(window);
 		if (index < 0)
@@ -285,7 +282,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	}
 
 	/// <summary>Inserts the window at the breadcrumb's place, replacing the breadcrumb.</summary>
-	internal bool XdF(OrderedDockWindow breadcrumb, DockingWindow window)
+	internal bool InsertWindowAtBreadcrumb(OrderedDockWindow breadcrumb, DockingWindow window)
 	{
 		var slot = this.slots.IndexOf(breadcrumb);
 		if (slot < 0)
@@ -300,13 +297,13 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	}
 
 	/// <summary>Removes a breadcrumb.</summary>
-	internal void zdZ(OrderedDockWindow breadcrumb) => this.slots.Remove(breadcrumb);
+	internal void RemoveBreadcrumb(OrderedDockWindow breadcrumb) => this.slots.Remove(breadcrumb);
 
 	/// <summary>Adds a breadcrumb (at the end).</summary>
-	internal void odo(OrderedDockWindow breadcrumb) => this.slots.Add(breadcrumb);
+	internal void AddBreadcrumb(OrderedDockWindow breadcrumb) => this.slots.Add(breadcrumb);
 
 	/// <summary>Refreshes the container.</summary>
-	internal void ed2()
+	internal void Refresh()
 	{
 		this.UpdateDockingWindowStates();
 		this.UpdateIsTabStripVisible();
@@ -315,7 +312,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, ContainerDo
 	}
 
 	/// <inheritdoc />
-	void DockHostItem.RemoveBreadcrumb(OrderedDockWindow breadcrumb) => this.zdZ(breadcrumb);
+	void DockHostItem.RemoveBreadcrumb(OrderedDockWindow breadcrumb) => this.RemoveBreadcrumb(breadcrumb);
 
 	/// <inheritdoc />
 	DockingWindowState IDockTarget.GetState(Dock? side) => this.State;
