@@ -549,9 +549,9 @@ namespace QuaneniaSoftware.Internal {
                 };
 
                 var orientation = isVerticalGuide ? Orientation.Horizontal : Orientation.Vertical;
-                var splitContainer = SplitContainer.foB(targetSplitContainerChild)?.Item1;
+                var splitContainer = SplitContainer.FindSplitContainerAndChild(targetSplitContainerChild)?.Item1;
                 var isDropTargetSplitContainer = (splitContainer is not null) && splitContainer.Orientation == orientation;
-                var info = (isDropTargetSplitContainer) ? splitContainer!.Bom(targetSplitContainerChild) : new Tuple<Int32, Int32, ContainerDockNode, ContainerDockNode>(-1, 0, null, null);
+                var info = (isDropTargetSplitContainer) ? splitContainer!.GetDockedChildPosition(targetSplitContainerChild) : new Tuple<Int32, Int32, ContainerDockNode, ContainerDockNode>(-1, 0, null, null);
                 var dropTargetSplitContainerChildIndex = info.Item1;
                 var dropTargetSplitContainerColumnCount = info.Item2;
                 var detailedInfo1 = info.Item3;

@@ -340,7 +340,7 @@ internal class DockLayoutManager
 						control = tabbedMdiContainer;
 					}
 
-					var location = SplitContainer.foB(targetContainer as Control);
+					var location = SplitContainer.FindSplitContainerAndChild(targetContainer as Control);
 					if (location is not null)
 					{
 						var splitContainer = location.Item1;
@@ -355,7 +355,7 @@ internal class DockLayoutManager
 								|| (splitContainer.Orientation == Orientation.Vertical && side is Dock.Left or Dock.Right))
 							{
 								var nestedSplitContainer = DockSite.CreateSplitContainer(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
-								splitContainer.Qoh(index, nestedSplitContainer);
+								splitContainer.ReplaceChild(index, nestedSplitContainer);
 								nestedSplitContainer.Children.Add(child);
 								nestedSplitContainer.ApplyTemplate();
 								splitContainer = nestedSplitContainer;
@@ -365,7 +365,7 @@ internal class DockLayoutManager
 							if (side is Dock.Right or Dock.Bottom)
 								index++;
 
-							splitContainer.Roo(index, control);
+							splitContainer.InsertChild(index, control);
 							handled = true;
 						}
 					}
@@ -394,7 +394,7 @@ internal class DockLayoutManager
 								if (side is Dock.Right or Dock.Bottom)
 									index++;
 
-								splitContainer.Roo(index, control);
+								splitContainer.InsertChild(index, control);
 								splitContainer.ApplyTemplate();
 							}
 							else
@@ -442,7 +442,7 @@ internal class DockLayoutManager
 			}
 
 			var insertIndex = side is Dock.Left or Dock.Top ? 0 : rootSplitContainer.Children.Count;
-			rootSplitContainer.Roo(insertIndex, control);
+			rootSplitContainer.InsertChild(insertIndex, control);
 		}
 	}
 
@@ -633,7 +633,7 @@ internal class DockLayoutManager
 			var splitContainer = dockHost.Child as SplitContainer;
 
 			// Verify the tool halo has the correct orientation, otherwise pop out one level
-			if (splitContainer?.vo1() == true)
+			if (splitContainer?.ContainsWorkspace == true)
 			{
 				var orientation = side is Dock.Left or Dock.Right
 					? Orientation.Horizontal
@@ -642,7 +642,7 @@ internal class DockLayoutManager
 				{
 					splitContainer = splitContainer.Children
 						.OfType<SplitContainer>()
-						.FirstOrDefault(x => x.Orientation == orientation && x.vo1());
+						.FirstOrDefault(x => x.Orientation == orientation && x.ContainsWorkspace);
 				}
 			}
 
@@ -826,12 +826,12 @@ internal class DockLayoutManager
 
 				try
 				{
-					splitContainer.ooX(true);
+					splitContainer.SetTeardownSuppressed(true);
 					splitContainer.Children.RemoveAt(0);
 				}
 				finally
 				{
-					splitContainer.ooX(false);
+					splitContainer.SetTeardownSuppressed(false);
 				}
 
 				dockHost.Child = onlyChild;
@@ -881,22 +881,22 @@ internal class DockLayoutManager
 
 					try
 					{
-						splitContainer.ooX(true);
+						splitContainer.SetTeardownSuppressed(true);
 						splitContainer.Children.RemoveAt(index);
 					}
 					finally
 					{
-						splitContainer.ooX(false);
+						splitContainer.SetTeardownSuppressed(false);
 					}
 
 					try
 					{
-						childSplitContainer.ooX(true);
+						childSplitContainer.SetTeardownSuppressed(true);
 						childSplitContainer.Children.RemoveAt(0);
 					}
 					finally
 					{
-						childSplitContainer.ooX(false);
+						childSplitContainer.SetTeardownSuppressed(false);
 					}
 
 					splitContainer.Children.Insert(index, onlyChild);
@@ -907,24 +907,24 @@ internal class DockLayoutManager
 					var grandChildren = childSplitContainer.Children.ToArray();
 					try
 					{
-						splitContainer.ooX(true);
+						splitContainer.SetTeardownSuppressed(true);
 						splitContainer.Children.RemoveAt(index);
 					}
 					finally
 					{
-						splitContainer.ooX(false);
+						splitContainer.SetTeardownSuppressed(false);
 					}
 
 					foreach (var grandChild in grandChildren)
 					{
 						try
 						{
-							childSplitContainer.ooX(true);
+							childSplitContainer.SetTeardownSuppressed(true);
 							childSplitContainer.Children.Remove(grandChild);
 						}
 						finally
 						{
-							childSplitContainer.ooX(false);
+							childSplitContainer.SetTeardownSuppressed(false);
 						}
 
 						splitContainer.Children.Insert(index++, grandChild);
@@ -972,9 +972,9 @@ internal class DockLayoutManager
 						: new Size(containerNode.DockedSize.Width, splitContainer.Bounds.Height);
 				}
 
-				splitContainer.ooX(true);
+				splitContainer.SetTeardownSuppressed(true);
 				splitContainer.Children.RemoveAt(0);
-				splitContainer.ooX(false);
+				splitContainer.SetTeardownSuppressed(false);
 
 				tabbedMdiHost.Child = onlyChild;
 			}

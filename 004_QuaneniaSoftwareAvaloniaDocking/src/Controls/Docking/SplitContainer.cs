@@ -104,7 +104,7 @@ public class SplitContainer : TemplatedControl, ContainerDockNode
 	internal void SetDockHost(DockHost dockHost) => this.assignedDockHost = dockHost;
 
 	/// <summary>Returns the nearest ancestor split container and its direct child that holds the control.</summary>
-	internal static Tuple<SplitContainer, Control> foB(Control control)
+	internal static Tuple<SplitContainer, Control> FindSplitContainerAndChild(Control control)
 	{
 		for (var child = control; child is not null; child = child.Parent as Control)
 		{
@@ -129,7 +129,7 @@ public class SplitContainer : TemplatedControl, ContainerDockNode
 	}
 
 	/// <summary>Returns the position of the child for the drop preview: index, count and the nodes before and after it.</summary>
-	internal Tuple<int, int, ContainerDockNode, ContainerDockNode> Bom(Control child)
+	internal Tuple<int, int, ContainerDockNode, ContainerDockNode> GetDockedChildPosition(Control child)
 	{
 		var docked = this.children.Where(x => x is ContainerDockNode node && (node.ContainsDockingWindows || node.ContainsWorkspace)).ToList();
 		var index = docked.IndexOf(child);
@@ -139,7 +139,7 @@ public class SplitContainer : TemplatedControl, ContainerDockNode
 	}
 
 	/// <summary>Replaces the child at the index.</summary>
-	internal void Qoh(int index, Control child)
+	internal void ReplaceChild(int index, Control child)
 	{
 		try
 		{
@@ -155,13 +155,10 @@ public class SplitContainer : TemplatedControl, ContainerDockNode
 	}
 
 	/// <summary>Inserts a child at the index.</summary>
-	internal void Roo(int index, Control child) => this.children.Insert(Math.Clamp(index, 0, this.children.Count), child);
-
-	/// <summary>Whether the split is a "tool halo": a split that holds the workspace branch.</summary>
-	internal bool vo1() => this.ContainsWorkspace;
+	internal void InsertChild(int index, Control child) => this.children.Insert(Math.Clamp(index, 0, this.children.Count), child);
 
 	/// <summary>Suppresses the teardown of removed children while they are re-parented.</summary>
-	internal void ooX(bool value) => this.isTeardownSuppressed = value;
+	internal void SetTeardownSuppressed(bool value) => this.isTeardownSuppressed = value;
 
 	private void OnChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)
 	{
