@@ -78,7 +78,7 @@ internal class DockLayoutManager
 		if (targetToolWindow is null || !targetToolWindow.IsCurrentlyOpen)
 			return false;
 
-		var toolWindowContainer = targetToolWindow.mIv;
+		var toolWindowContainer = targetToolWindow.ParentToolWindowContainer;
 		if (toolWindowContainer is null)
 			return false;
 
@@ -109,7 +109,7 @@ internal class DockLayoutManager
 		{
 			groupContainer.MdiHost?.BringToFront(window);
 		}
-		else if (window is ToolWindow toolWindow && toolWindow.mIv is ToolWindowContainer toolWindowContainer)
+		else if (window is ToolWindow toolWindow && toolWindow.ParentToolWindowContainer is ToolWindowContainer toolWindowContainer)
 		{
 			var dockHost = toolWindowContainer.DockHost;
 			if (toolWindowContainer.SelectedWindow != toolWindow)
@@ -1104,7 +1104,7 @@ internal class DockLayoutManager
 					if (window.GetStateValue() == DockingWindowState.AutoHide && dockSite.AutoHidePopupToolWindow == window)
 						dockSite.CloseAutoHidePopups(true);
 
-					var toolWindowContainer = toolWindow.mIv;
+					var toolWindowContainer = toolWindow.ParentToolWindowContainer;
 					if (toolWindowContainer is not null)
 					{
 						toolWindowContainer.RemoveWindowLeavingBreadcrumb(toolWindow);
@@ -1430,7 +1430,7 @@ internal class DockLayoutManager
 		var index = 0;
 		foreach (var toolWindow in windowArray)
 		{
-			var toolWindowContainer = toolWindow.mIv;
+			var toolWindowContainer = toolWindow.ParentToolWindowContainer;
 			if (toolWindowContainer is not null && toolWindowContainer.GetDockLocation() == dockSide)
 				continue;
 
@@ -1467,7 +1467,7 @@ internal class DockLayoutManager
 		if (eventArgs.Cancel)
 			return;
 
-		var toolWindowContainer = window.mIv;
+		var toolWindowContainer = window.ParentToolWindowContainer;
 		if (toolWindowContainer is not null && toolWindowContainer.GetDockLocation() == dockSide)
 			return;
 
@@ -1793,7 +1793,7 @@ internal class DockLayoutManager
 
 			if (anchorWindow is null)
 			{
-				var side = (window as ToolWindow)?.rI3();
+				var side = (window as ToolWindow)?.GetCurrentOrLastDockSide();
 				PlaceWindow(window, target, state, side, 0);
 				index = window.GetIndexInContainer() + 1;
 				anchorWindow = window;
@@ -1878,7 +1878,7 @@ internal class DockLayoutManager
 		if (wasActive)
 			ActivateWindow(window);
 
-		PlaceWindow(window, target, state, window.rI3(), 0);
+		PlaceWindow(window, target, state, window.GetCurrentOrLastDockSide(), 0);
 
 		if (!wasOpen)
 			dockSite.RaiseWindowsOpened(new SingleItemList<DockingWindow>(window));

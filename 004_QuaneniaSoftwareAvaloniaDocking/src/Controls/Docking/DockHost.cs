@@ -282,7 +282,7 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// </summary>
 	internal void OpenAutoHidePopup(ToolWindow toolWindow)
 	{
-		if (toolWindow?.mIv is not ToolWindowContainer container || this.GetAutoHideSide(container) is not Dock side || this.AutoHidePopup is not Border popup)
+		if (toolWindow?.ParentToolWindowContainer is not ToolWindowContainer container || this.GetAutoHideSide(container) is not Dock side || this.AutoHidePopup is not Border popup)
 			return;
 
 		this.CloseAutoHidePopup(false, false);

@@ -53,12 +53,12 @@ public class ToolWindow : DockingWindow
 	public Dock DefaultDockSide { get; set; } = Dock.Right;
 
 	/// <summary>The parent tool container.</summary>
-	internal ToolWindowContainer mIv => this.ParentContainer as ToolWindowContainer;
+	internal ToolWindowContainer ParentToolWindowContainer => this.ParentContainer as ToolWindowContainer;
 
 	/// <summary>Returns the side the window is on now: the auto-hide side, or the side of the dock host it is docked nearest to.</summary>
 	public Dock? GetCurrentSide()
 	{
-		var container = this.mIv;
+		var container = this.ParentToolWindowContainer;
 		var dockHost = container?.DockHost;
 		if (container is null || dockHost is null)
 			return null;
@@ -83,7 +83,7 @@ public class ToolWindow : DockingWindow
 	}
 
 	/// <summary>Returns the last docked side.</summary>
-	internal Dock? rI3() => this.GetCurrentSide() ?? this.lastDockSide;
+	internal Dock? GetCurrentOrLastDockSide() => this.GetCurrentSide() ?? this.lastDockSide;
 
 	/// <inheritdoc />
 	protected override AutomationPeer OnCreateAutomationPeer() => new ToolWindowAutomationPeer(this);
