@@ -12,20 +12,20 @@ internal abstract class WindowDragBase : WindowDragSession
 	/// <summary>Initializes the drag.</summary>
 	protected WindowDragBase(Window window, PointerPressedEventArgs e)
 	{
-		this.e2V = window;
+		this.DraggedWindow = window;
 		this.pressedEventArgs = e;
 	}
 
 	/// <summary>The window being moved.</summary>
-	protected Window e2V { get; }
+	protected Window DraggedWindow { get; }
 
 	/// <summary>The press that started the drag.</summary>
-	protected PointerPressedEventArgs M2b() => this.pressedEventArgs;
+	protected PointerPressedEventArgs GetPressedEventArgs() => this.pressedEventArgs;
 
 	/// <summary>The pointer position in screen pixels.</summary>
-	protected PixelPoint? A27(PointerEventArgs e)
+	protected PixelPoint? GetScreenPointerPosition(PointerEventArgs e)
 	{
-		var topLevel = TopLevel.GetTopLevel(this.e2V);
+		var topLevel = TopLevel.GetTopLevel(this.DraggedWindow);
 		return topLevel is null ? null : topLevel.PointToScreen(e.GetPosition(topLevel));
 	}
 }

@@ -30,10 +30,10 @@ namespace QuaneniaSoftware.Internal {
         }
 
         private void AttachHandlers() {
-            pointer = M2b().Pointer;
+            pointer = GetPressedEventArgs().Pointer;
             captureTarget = pointer.Captured as InputElement;
             if (captureTarget == null) {
-                Window e = e2V;
+                Window e = DraggedWindow;
                 if (e != null) {
                     captureTarget = e;
                     pointer.Capture(e);
@@ -70,7 +70,7 @@ namespace QuaneniaSoftware.Internal {
             }
             PixelPoint startWindow = windowPosition.GetValueOrDefault();
 
-            Window window = e2V;
+            Window window = DraggedWindow;
             if (window == null) {
                 return;
             }
@@ -86,7 +86,7 @@ namespace QuaneniaSoftware.Internal {
             }
 
             CurrentWindowScreenPosition = new PixelPoint?(@as);
-            Y2Y?.Invoke(this);
+            dragMovedCallback?.Invoke(this);
             window.Position = CurrentWindowScreenPosition.GetValueOrDefault(@as);
         }
 
@@ -122,7 +122,7 @@ namespace QuaneniaSoftware.Internal {
                 isRightShiftDown = true;
             }
             if (flag != IsCtrlKeyDown || flag1 != IsShiftKeyDown) {
-                Y2Y?.Invoke(this);
+                dragMovedCallback?.Invoke(this);
             }
         }
 
@@ -142,7 +142,7 @@ namespace QuaneniaSoftware.Internal {
                 isRightShiftDown = false;
             }
             if (flag != IsCtrlKeyDown || flag1 != IsShiftKeyDown) {
-                Y2Y?.Invoke(this);
+                dragMovedCallback?.Invoke(this);
             }
         }
 
@@ -164,11 +164,11 @@ namespace QuaneniaSoftware.Internal {
             if (!isDragging) {
                 isDragging = true;
                 if (!startPointerPosition.HasValue) {
-                    startPointerPosition       = A27(M2b());
+                    startPointerPosition       = GetScreenPointerPosition(GetPressedEventArgs());
                 }
                 Canceled  = false;
                 AttachHandlers();
-                startWindowPosition = (e2V != null ? new PixelPoint? (e2V.Position) : null);
+                startWindowPosition = (DraggedWindow != null ? new PixelPoint? (DraggedWindow.Position) : null);
             }
         }
 
@@ -177,16 +177,16 @@ namespace QuaneniaSoftware.Internal {
                 isDragging      = false;
                 Canceled = e;
                 DetachHandlers();
-                if (e2V != null && startWindowPosition.HasValue && e) {
+                if (DraggedWindow != null && startWindowPosition.HasValue && e) {
                     PixelPoint value = startWindowPosition.GetValueOrDefault();
-                    e2V.Position = value;
+                    DraggedWindow.Position = value;
                 }
-                s2A?.Invoke(this);
+                dragCompletedCallback?.Invoke(this);
             }
         }
 
         private PixelPoint? UpdatePointerPosition(PointerEventArgs e) {
-            currentPointerPosition = A27(e);
+            currentPointerPosition = GetScreenPointerPosition(e);
             return currentPointerPosition;
         }
 

@@ -7,10 +7,10 @@ namespace QuaneniaSoftware.Internal;
 internal abstract class WindowDragSession : IDisposable
 {
 	/// <summary>The drag-moved callback.</summary>
-	protected Action<WindowDragSession> Y2Y;
+	protected Action<WindowDragSession> dragMovedCallback;
 
 	/// <summary>The drag-completed callback.</summary>
-	protected Action<WindowDragSession> s2A;
+	protected Action<WindowDragSession> dragCompletedCallback;
 
 	/// <summary>The pointer position on the screen.</summary>
 	public virtual PixelPoint? CurrentPointerScreenPosition => null;
@@ -30,14 +30,14 @@ internal abstract class WindowDragSession : IDisposable
 	/// <summary>Sets the drag-moved callback.</summary>
 	public WindowDragSession OnDragMove(Action<WindowDragSession> callback)
 	{
-		this.Y2Y = callback;
+		this.dragMovedCallback = callback;
 		return this;
 	}
 
 	/// <summary>Sets the drag-completed callback.</summary>
 	public WindowDragSession OnDragComplete(Action<WindowDragSession> callback)
 	{
-		this.s2A = callback;
+		this.dragCompletedCallback = callback;
 		return this;
 	}
 
