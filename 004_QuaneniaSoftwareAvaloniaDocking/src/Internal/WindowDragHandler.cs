@@ -19,13 +19,13 @@ namespace QuaneniaSoftware.Internal {
         private PixelPoint? startPointerPosition;
         private PixelPoint? startWindowPosition;
 
-        internal WindowDragHandler(Window e, PointerPressedEventArgs l, PixelPoint? r) : base(e, l) {
+        internal WindowDragHandler(Window window, PointerPressedEventArgs pressedEventArgs, PixelPoint? startScreenPoint) : base(window, pressedEventArgs) {
 
-            if (e.WindowState == WindowState.Maximized) {
-                e.WindowState = WindowState.Normal;
+            if (window.WindowState == WindowState.Maximized) {
+                window.WindowState = WindowState.Normal;
             }
 
-            startPointerPosition = r;
+            startPointerPosition = startScreenPoint;
             StartDrag();
         }
 
@@ -33,10 +33,10 @@ namespace QuaneniaSoftware.Internal {
             pointer = GetPressedEventArgs().Pointer;
             captureTarget = pointer.Captured as InputElement;
             if (captureTarget == null) {
-                Window e = DraggedWindow;
-                if (e != null) {
-                    captureTarget = e;
-                    pointer.Capture(e);
+                Window window = DraggedWindow;
+                if (window != null) {
+                    captureTarget = window;
+                    pointer.Capture(window);
                 }
             }
 
@@ -75,19 +75,19 @@ namespace QuaneniaSoftware.Internal {
                 return;
             }
 
-            int  af = currentPointer.X - startPointer.X;
-            int  ak = currentPointer.Y - startPointer.Y;
-            PixelPoint @as = startWindow.WithX(startWindow.X + af);
-            @as = @as.WithY(startWindow.Y + ak);
+            int  deltaX = currentPointer.X - startPointer.X;
+            int  deltaY = currentPointer.Y - startPointer.Y;
+            PixelPoint newPosition = startWindow.WithX(startWindow.X + deltaX);
+            newPosition = newPosition.WithY(startWindow.Y + deltaY);
 
-            PixelPoint y = window.Position;
-            if (y.Equals(@as)) {
+            PixelPoint currentPosition = window.Position;
+            if (currentPosition.Equals(newPosition)) {
                 return;
             }
 
-            CurrentWindowScreenPosition = new PixelPoint?(@as);
+            CurrentWindowScreenPosition = new PixelPoint?(newPosition);
             dragMovedCallback?.Invoke(this);
-            window.Position = CurrentWindowScreenPosition.GetValueOrDefault(@as);
+            window.Position = CurrentWindowScreenPosition.GetValueOrDefault(newPosition);
         }
 
         private void OnPointerCaptureLost(object sender, Avalonia.Input.PointerCaptureLostEventArgs e) {
@@ -102,46 +102,46 @@ namespace QuaneniaSoftware.Internal {
             StopDrag(false);
         }
 
-        private void OnKeyDown(InputElement e, KeyEventArgs l) {
-            bool flag  = IsCtrlKeyDown;
-            bool flag1 = IsShiftKeyDown;
-            if (l.Key == Key.Escape) {
-                l.Handled = true;
+        private void OnKeyDown(InputElement sender, KeyEventArgs e) {
+            bool wasCtrlKeyDown  = IsCtrlKeyDown;
+            bool wasShiftKeyDown = IsShiftKeyDown;
+            if (e.Key == Key.Escape) {
+                e.Handled = true;
                 StopDrag(true);
             }
-            else if (l.Key == Key.LeftCtrl) {
+            else if (e.Key == Key.LeftCtrl) {
                 isLeftCtrlDown = true;
             }
-            else if (l.Key == Key.RightCtrl) {
+            else if (e.Key == Key.RightCtrl) {
                 isRightCtrlDown = true;
             }
-            else if (l.Key == Key.LeftShift) {
+            else if (e.Key == Key.LeftShift) {
                 isLeftShiftDown = true;
             }
-            else if (l.Key == Key.RightShift) {
+            else if (e.Key == Key.RightShift) {
                 isRightShiftDown = true;
             }
-            if (flag != IsCtrlKeyDown || flag1 != IsShiftKeyDown) {
+            if (wasCtrlKeyDown != IsCtrlKeyDown || wasShiftKeyDown != IsShiftKeyDown) {
                 dragMovedCallback?.Invoke(this);
             }
         }
 
-        private void OnKeyUp(InputElement e, KeyEventArgs l) {
-            bool flag  = IsCtrlKeyDown;
-            bool flag1 = IsShiftKeyDown;
-            if (l.Key == Key.LeftCtrl) {
+        private void OnKeyUp(InputElement sender, KeyEventArgs e) {
+            bool wasCtrlKeyDown  = IsCtrlKeyDown;
+            bool wasShiftKeyDown = IsShiftKeyDown;
+            if (e.Key == Key.LeftCtrl) {
                 isLeftCtrlDown = false;
             }
-            else if (l.Key == Key.RightCtrl) {
+            else if (e.Key == Key.RightCtrl) {
                 isRightCtrlDown = false;
             }
-            else if (l.Key == Key.LeftShift) {
+            else if (e.Key == Key.LeftShift) {
                 isLeftShiftDown = false;
             }
-            else if (l.Key == Key.RightShift) {
+            else if (e.Key == Key.RightShift) {
                 isRightShiftDown = false;
             }
-            if (flag != IsCtrlKeyDown || flag1 != IsShiftKeyDown) {
+            if (wasCtrlKeyDown != IsCtrlKeyDown || wasShiftKeyDown != IsShiftKeyDown) {
                 dragMovedCallback?.Invoke(this);
             }
         }
@@ -172,12 +172,12 @@ namespace QuaneniaSoftware.Internal {
             }
         }
 
-        private void StopDrag(bool e) {
+        private void StopDrag(bool cancel) {
             if (isDragging) {
                 isDragging      = false;
-                Canceled = e;
+                Canceled = cancel;
                 DetachHandlers();
-                if (DraggedWindow != null && startWindowPosition.HasValue && e) {
+                if (DraggedWindow != null && startWindowPosition.HasValue && cancel) {
                     PixelPoint value = startWindowPosition.GetValueOrDefault();
                     DraggedWindow.Position = value;
                 }
@@ -196,11 +196,11 @@ namespace QuaneniaSoftware.Internal {
             }
         }
 
-        protected override void Dispose(bool e) {
-            if (e) {
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
                 StopDrag(true);
             }
-            base.Dispose(e);
+            base.Dispose(disposing);
         }
 
         public override bool IsCtrlKeyDown {
