@@ -22,7 +22,7 @@ namespace QuaneniaSoftware.Internal
 		private readonly Point originalFloatingLocation;
 		public DockGuideLayer(DockSite dockSite, GS dragInfo) : base(dockSite, dragInfo)
 		{
-			floatingWindow = (((object)dragInfo) == null) ? (null) : (dragInfo.PBu());
+			floatingWindow = (((object)dragInfo) == null) ? (null) : (dragInfo.GetFloatingWindow());
 			if (floatingWindow == null)
 			{
 				return;
@@ -40,7 +40,7 @@ namespace QuaneniaSoftware.Internal
 					DockSite dockSite = DockSite;
 					if (((object)dockSite) != null)
 					{
-						DockHost draggedHost = N0C;
+						DockHost draggedHost = DraggedDockHost;
 						foreach (DockHost host in dockSite.GetDockHosts())
 						{
 							if (((object)host != null) && ((object)host != (object)draggedHost))
@@ -95,17 +95,17 @@ namespace QuaneniaSoftware.Internal
 				case Key.LeftCtrl:
 				case Key.RightCtrl:
 					e.Handled = true;
-					g0A(true);
-					x0k();
+					SetCtrlDown(true);
+					UpdateTarget();
 					break;
 				case Key.LeftShift:
 				case Key.RightShift:
 					e.Handled = true;
-					v0Y(true);
+					SetShiftDown(true);
 					break;
 				case Key.Escape:
 					e.Handled = true;
-					u01(originalFloatingLocation);
+					CancelDrag(originalFloatingLocation);
 					break;
 			}
 		}
@@ -116,13 +116,13 @@ namespace QuaneniaSoftware.Internal
 				case Key.LeftCtrl:
 				case Key.RightCtrl:
 					e.Handled = true;
-					g0A(false);
-					x0k();
+					SetCtrlDown(false);
+					UpdateTarget();
 					break;
 				case Key.LeftShift:
 				case Key.RightShift:
 					e.Handled = true;
-					v0Y(false);
+					SetShiftDown(false);
 					break;
 			}
 		}
@@ -171,7 +171,7 @@ namespace QuaneniaSoftware.Internal
 				guideDockSite = null;
 			}
 			DockHost targetHost;
-			if (((object)(targetHost = X0N()) == null))
+			if (((object)(targetHost = GetTargetHost()) == null))
 			{
 				return;
 			}
@@ -275,7 +275,7 @@ namespace QuaneniaSoftware.Internal
 			}
 			if (index != -1)
 			{
-				if (!y0a())
+				if (!IsShiftDown())
 				{
 					return candidates[index].Item2;
 				}
@@ -285,7 +285,7 @@ namespace QuaneniaSoftware.Internal
 				}
 				return candidates[Math.Max(0, index - 1)].Item2;
 			}
-			return candidates[Math.Max(0, candidates.Count - (y0a() ? 2 : 1))].Item2;
+			return candidates[Math.Max(0, candidates.Count - (IsShiftDown() ? 2 : 1))].Item2;
 		}
 		public override void ResetTargetMap()
 		{
@@ -294,10 +294,10 @@ namespace QuaneniaSoftware.Internal
 		protected override void AttachToTopLevel()
 		{
 			base.AttachToTopLevel();
-			TopLevel topLevel = TopLevel.GetTopLevel(N0C);
+			TopLevel topLevel = TopLevel.GetTopLevel(DraggedDockHost);
 			if ((topLevel == null))
 			{
-				DockSite dockSite = N0C.DockSite;
+				DockSite dockSite = DraggedDockHost.DockSite;
 				if ((dockSite != null))
 				{
 					topLevel = TopLevel.GetTopLevel(dockSite);
@@ -316,7 +316,7 @@ namespace QuaneniaSoftware.Internal
 			Tuple<DockSite, FloatingWindowControl> entry;
 			DockHost targetHost;
 			DockSite targetSite;
-			if ((((object)floatingWindow) == null) || ((object)(targetHost = X0N()) == null) || ((object)(targetSite = targetHost.DockSite) == null) || (false == TargetHosts.TryGetValue(targetHost, out entry)))
+			if ((((object)floatingWindow) == null) || ((object)(targetHost = GetTargetHost()) == null) || ((object)(targetSite = targetHost.DockSite) == null) || (false == TargetHosts.TryGetValue(targetHost, out entry)))
 			{
 				return;
 			}

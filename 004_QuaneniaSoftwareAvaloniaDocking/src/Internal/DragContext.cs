@@ -34,34 +34,34 @@ internal class DragContext
 	public DockSite DockSite { get; }
 
 	/// <summary>The dragged dock host.</summary>
-	protected DockHost N0C => this.dragInfo?.DockHost ?? this.dragInfo?.PBu()?.FindLogicalDescendantOfType<DockHost>();
+	protected DockHost DraggedDockHost => this.dragInfo?.DockHost ?? this.dragInfo?.GetFloatingWindow()?.FindLogicalDescendantOfType<DockHost>();
 
 	/// <summary>The current target dock host.</summary>
-	protected DockHost X0N() => this.targetHost;
+	protected DockHost GetTargetHost() => this.targetHost;
 
 	/// <summary>Whether Shift is held (pick the alternate nested host).</summary>
-	protected bool y0a() => this.isShiftDown;
+	protected bool IsShiftDown() => this.isShiftDown;
 
 	/// <summary>Ctrl pressed or released (Ctrl suppresses docking).</summary>
-	protected void g0A(bool value) => this.isCtrlDown = value;
+	protected void SetCtrlDown(bool value) => this.isCtrlDown = value;
 
 	/// <summary>Shift pressed or released.</summary>
-	protected void v0Y(bool value)
+	protected void SetShiftDown(bool value)
 	{
 		if (this.isShiftDown == value)
 			return;
 
 		this.isShiftDown = value;
-		this.x0k();
+		this.UpdateTarget();
 	}
 
 	/// <summary>Re-evaluates the target after a modifier change.</summary>
-	protected void x0k() => this.Update();
+	protected void UpdateTarget() => this.Update();
 
 	/// <summary>Cancels the drag (Escape), restoring the floating window location.</summary>
-	protected void u01(Point originalLocation)
+	protected void CancelDrag(Point originalLocation)
 	{
-		if (this.dragInfo?.PBu() is { } window)
+		if (this.dragInfo?.GetFloatingWindow() is { } window)
 		{
 			window.Left = originalLocation.X;
 			window.Top = originalLocation.Y;
@@ -118,7 +118,7 @@ internal class DragContext
 
 		Point? point = this.pointerPosition is { } screen && TopLevel.GetTopLevel(this.DockSite) is not null ? this.DockSite.PointToClient(screen) : null;
 		// Native floating windows lie above the site: the one under the pointer is the target
-		this.SetTarget(point is { } p && !this.isCtrlDown ? this.DockSite.GetNativeFloatingDockHostAt(this.pointerPosition.Value, this.N0C) ?? this.FindDockHostAtPoint(p) : null);
+		this.SetTarget(point is { } p && !this.isCtrlDown ? this.DockSite.GetNativeFloatingDockHostAt(this.pointerPosition.Value, this.DraggedDockHost) ?? this.FindDockHostAtPoint(p) : null);
 		if (this.guidePanel is { } panel && point is { } sitePoint && this.targetHost?.DockSite is { } targetSite)
 		{
 			var targetPoint = this.TransformPointBetweenSites(targetSite, sitePoint);
@@ -137,10 +137,10 @@ internal class DragContext
 		this.ResetTargetSite();
 		this.guidePanel = null;
 		this.targetHost = host;
-		if (host is null || this.N0C is not { } dragged)
+		if (host is null || this.DraggedDockHost is not { } dragged)
 			return;
 
-		var size = this.dragInfo?.PBu()?.Bounds.Size ?? dragged.Bounds.Size;
+		var size = this.dragInfo?.GetFloatingWindow()?.Bounds.Size ?? dragged.Bounds.Size;
 		this.guidePanel = new DockGuidePanel(dragged, host, size, true, true, true);
 		this.SetGuidePanel(this.guidePanel);
 		this.guidePanel.UpdateLayout();

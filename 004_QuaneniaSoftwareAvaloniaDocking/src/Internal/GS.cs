@@ -19,5 +19,5 @@ internal class GS
 	public DockHost DockHost { get; }
 
 	/// <summary>The hosted floating window (null for native windows).</summary>
-	public FloatingWindowControl PBu() => this.floatingWindow;
+	public FloatingWindowControl GetFloatingWindow() => this.floatingWindow;
 }
