@@ -20,7 +20,7 @@ namespace QuaneniaSoftware.Internal
 		private DockSite guideDockSite;
 		private readonly FloatingWindowControl floatingWindow;
 		private readonly Point originalFloatingLocation;
-		public DockGuideLayer(DockSite dockSite, GS dragInfo) : base(dockSite, dragInfo)
+		public DockGuideLayer(DockSite dockSite, DragSourceInfo dragInfo) : base(dockSite, dragInfo)
 		{
 			floatingWindow = (((object)dragInfo) == null) ? (null) : (dragInfo.GetFloatingWindow());
 			if (floatingWindow == null)
@@ -68,9 +68,9 @@ namespace QuaneniaSoftware.Internal
 				return targetHosts;
 			}
 		}
-		private void SetTopLevel(TopLevel e)
+		private void SetTopLevel(TopLevel topLevel)
 		{
-			if ((object)(attachedTopLevel) == (object)(e))
+			if ((object)(attachedTopLevel) == (object)(topLevel))
 			{
 				return;
 			}
@@ -80,7 +80,7 @@ namespace QuaneniaSoftware.Internal
 				((Interactive)attachedTopLevel).RemoveHandler(InputElement.KeyDownEvent, OnTopLevelKeyDown);
 			}
 
-			if ((object)(attachedTopLevel = e) == null)
+			if ((object)(attachedTopLevel = topLevel) == null)
 			{
 				return;
 			}
@@ -136,28 +136,28 @@ namespace QuaneniaSoftware.Internal
 
 			base.ResetTargetSite();
 		}
-		protected override Point ToGuideSpace(Control e, Point l)
+		protected override Point ToGuideSpace(Control control, Point point)
 		{
 			DockGuidePanel guidePanel;
 			if ((((object)guideDockSite) == null) || ((object)(guidePanel = guideDockSite.GuidePanel) == null))
 			{
-				return l;
+				return point;
 			}
-			return guideDockSite.TransformToVisual(guidePanel)?.Transform(l) ?? l;
+			return guideDockSite.TransformToVisual(guidePanel)?.Transform(point) ?? point;
 		}
-		protected override Point TransformPointBetweenSites(DockSite e, Point l)
+		protected override Point TransformPointBetweenSites(DockSite dockSite, Point point)
 		{
 			DockSite sourceSite;
 			Matrix? transform;
-			if ((((object)(sourceSite = DockSite)) == null) || ((object)e == null) || ((object)sourceSite == (object)e))
+			if ((((object)(sourceSite = DockSite)) == null) || ((object)dockSite == null) || ((object)sourceSite == (object)dockSite))
 			{
-				return l;
+				return point;
 			}
-			if ((transform = sourceSite.TransformToVisual(e)).HasValue == false)
+			if ((transform = sourceSite.TransformToVisual(dockSite)).HasValue == false)
 			{
-				return l;
+				return point;
 			}
-			return transform.GetValueOrDefault().Transform(l);
+			return transform.GetValueOrDefault().Transform(point);
 		}
 		protected override void SetGuidePanel(DockGuidePanel dockGuidePanel)
 		{
@@ -182,7 +182,7 @@ namespace QuaneniaSoftware.Internal
 			}
 		}
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-		protected override DockHost FindDockHostAtPoint(Point e)
+		protected override DockHost FindDockHostAtPoint(Point point)
 		{
 			List<Tuple<Rect, DockHost>> candidates = null;
 			FloatingWindowControl hitWindow = null;
@@ -196,7 +196,7 @@ namespace QuaneniaSoftware.Internal
 					{
 						continue;
 					}
-					Point sitePoint = TransformPointBetweenSites(site, e);
+					Point sitePoint = TransformPointBetweenSites(site, point);
 					FloatingWindowControl window = entry.Item2;
 					if ((object)window == null)
 					{
@@ -234,7 +234,7 @@ namespace QuaneniaSoftware.Internal
 					{
 						continue;
 					}
-					Point sitePoint = TransformPointBetweenSites(site, e);
+					Point sitePoint = TransformPointBetweenSites(site, point);
 					DockHost host = pair.Key;
 					Point hostPosition = host.TransformToVisual(site)?.Transform(default(Point)) ?? default(Point);
 					Rect hostBounds = new Rect(hostPosition, host.Bounds.Size);

@@ -12,7 +12,7 @@ namespace QuaneniaSoftware.Internal;
 /// </summary>
 internal class DragContext
 {
-	private readonly GS dragInfo;
+	private readonly DragSourceInfo dragInfo;
 	private EventHandler changed;
 	private bool isDragging = true;
 	private bool isAttached;
@@ -24,7 +24,7 @@ internal class DragContext
 	private DockGuidePanel guidePanel;
 
 	/// <summary>Initializes the context.</summary>
-	public DragContext(DockSite dockSite, GS dragInfo)
+	public DragContext(DockSite dockSite, DragSourceInfo dragInfo)
 	{
 		this.DockSite = dockSite;
 		this.dragInfo = dragInfo;

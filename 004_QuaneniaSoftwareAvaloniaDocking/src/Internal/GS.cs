@@ -4,12 +4,12 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>The drag-source info passed to a <see cref="DragContext"/>.</summary>
-internal class GS
+internal class DragSourceInfo
 {
 	private readonly FloatingWindowControl floatingWindow;
 
 	/// <summary>Initializes the info for a hosted floating window, or a native one's dock host.</summary>
-	public GS(FloatingWindowControl floatingWindow, DockHost dockHost = null)
+	public DragSourceInfo(FloatingWindowControl floatingWindow, DockHost dockHost = null)
 	{
 		this.floatingWindow = floatingWindow;
 		this.DockHost = dockHost;

@@ -521,7 +521,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 
 	/// <summary>Begins a drag of a hosted floating window.</summary>
 	internal DragContext BeginDragContext(FloatingWindowBase floatingWindow)
-		=> this.dragContext = new DockGuideLayer(this, new GS(floatingWindow.GetFloatingWindowControl()));
+		=> this.dragContext = new DockGuideLayer(this, new DragSourceInfo(floatingWindow.GetFloatingWindowControl()));
 
 	/// <summary>Ends a drag of a hosted floating window: a release over a guide docks it there.</summary>
 	internal void EndDragContext(FloatingWindowBase floatingWindow, bool isReleased, Action completed)
@@ -532,7 +532,7 @@ public partial class DockSite : TemplatedControl, IDockNode
 
 	/// <summary>Begins a drag of a native floating window.</summary>
 	internal DragContext BeginFloatingWindowDrag(DockHostWindowBase floatingWindow)
-		=> this.dragContext = new DockGuideLayer(this, new GS(null, floatingWindow.DockHost));
+		=> this.dragContext = new DockGuideLayer(this, new DragSourceInfo(null, floatingWindow.DockHost));
 
 	/// <summary>Applies the dock of a native floating window at the end of a drag.</summary>
 	internal void ApplyFloatingWindowDock(DockHostWindowBase floatingWindow, bool commit, object target) => this.CompleteDrag(floatingWindow.DockHost, commit);
