@@ -479,7 +479,7 @@ namespace QuaneniaSoftware.Internal {
                 outerTarget = container.MdiHost as DockGuide;
             }
 
-            this.DockGuideCross.RUP(outerTarget, innerTarget, centerTarget, kinds);
+            this.DockGuideCross.ConfigureGuides(outerTarget, innerTarget, centerTarget, kinds);
             return hasOuter || hasInner || hasCenter;
         }
 
@@ -648,7 +648,7 @@ namespace QuaneniaSoftware.Internal {
             if (hitDockGuide is not null) {
                 var transform = this.TransformToVisual(hitDockGuide);
                 var guidePoint = transform.HasValue ? transform.Value.Transform(point) : point;
-                newGuideContext = hitDockGuide.SUG(guidePoint);
+                newGuideContext = hitDockGuide.GetGuideKey(guidePoint);
             }
             else {
                 var target = DockTreeHelper.FindDockGuide(this.GetTargetDockHost(), point);

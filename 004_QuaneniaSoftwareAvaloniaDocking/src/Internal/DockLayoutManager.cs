@@ -381,12 +381,12 @@ internal class DockLayoutManager
 								var splitContainer = DockSite.CreateSplitContainer(dockHost, side is Dock.Left or Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 								try
 								{
-									tabbedMdiHost.iIG(true);
+									tabbedMdiHost.SetChildChangeSuppressed(true);
 									tabbedMdiHost.Child = splitContainer;
 								}
 								finally
 								{
-									tabbedMdiHost.iIG(false);
+									tabbedMdiHost.SetChildChangeSuppressed(false);
 								}
 
 								splitContainer.Children.Add(existingChild);
@@ -609,7 +609,7 @@ internal class DockLayoutManager
 
 		// Auto-size floating windows that have SizeToContentModes.Floating turned on
 		var autoSize = !size.HasValue && primaryWindow.SizeToContentModes.HasFlag(SizeToContentModes.Floating);
-		floatingWindow.FBc(true, true, autoSize);
+		floatingWindow.SetDragState(true, true, autoSize);
 
 		return true;
 	}
@@ -2182,7 +2182,7 @@ internal class DockLayoutManager
 			dockHost.DeferredMoveContents = null;
 		}
 
-		floatingWindow.FBc(false, true, false);
+		floatingWindow.SetDragState(false, true, false);
 		FocusHelper.IsFocused(floatingDockHost);
 		CompleteOperation();
 		return true;

@@ -64,12 +64,12 @@ internal class ToolWindowSplitter : SplitterBase
 			resizeAmount *= -1.0;
 			break;
 		}
-		double sizeExtent = QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), S05().GetBounds());
+		double sizeExtent = QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), GetElement().GetBounds());
 		double extentResized = Math.Max(0.0, GetInitialExtent() + resizeAmount);
-		toolWindowContainer.SetAutoHideContainerSize(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.CreateSize(S05(), extentResized, QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeAscent(S05(), toolWindowContainer.GetAutoHideContainerSize())));
+		toolWindowContainer.SetAutoHideContainerSize(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.CreateSize(GetElement(), extentResized, QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeAscent(GetElement(), toolWindowContainer.GetAutoHideContainerSize())));
 		if (toolWindowContainer.Parent is Layoutable parent)
 		{
-			if (S05().Orientation == Orientation.Horizontal)
+			if (GetElement().Orientation == Orientation.Horizontal)
 			{
 				parent.Width = sizeExtent + extentResized;
 			}
@@ -106,14 +106,14 @@ internal class ToolWindowSplitter : SplitterBase
 	{
 		if (!startSize.HasValue)
 		{
-			initialExtent = QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), ((Visual)toolWindowContainer).Bounds.Size);
+			initialExtent = QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), ((Visual)toolWindowContainer).Bounds.Size);
 			Size size = ((Visual)GetTargetControl()).Bounds.Size;
-			Rect bounds = S05().GetBounds();
+			Rect bounds = GetElement().GetBounds();
 			DockingWindow selectedWindow = toolWindowContainer.SelectedWindow;
 			Size resolvedMinSize = selectedWindow?.ContainerMinSizeResolved ?? toolWindowContainer.GetDefaultMinSize();
 			Size maxSize = selectedWindow?.ContainerMaxSizeResolved ?? toolWindowContainer.GetDefaultMaxSize();
-			double minPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), resolvedMinSize)));
-			double maxPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(S05(), maxSize)));
+			double minPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), resolvedMinSize)));
+			double maxPanelSize = Math.Max(0.0, Math.Min(QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), size) - 15.0 - QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), bounds), QuaneniaSoftware.UI.Avalonia.Controls.OrientedElementExtensions.GetSizeExtent(GetElement(), maxSize)));
 			switch (dock)
 			{
 			case Dock.Left:

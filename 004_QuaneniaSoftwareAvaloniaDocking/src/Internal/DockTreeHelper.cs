@@ -88,7 +88,7 @@ internal abstract class DockTreeHelper
 			{
 				if (x.GetNode() is OrderedDockWindow first && y.GetNode() is OrderedDockWindow second)
 				{
-					return second.BnH.CompareTo(first.BnH);
+					return second.OrderStamp.CompareTo(first.OrderStamp);
 				}
 				return 0;
 			});

@@ -24,7 +24,4 @@ internal interface IDockHostOwner
 
 	/// <summary>The hosted floating window control, if any.</summary>
 	FloatingWindowControl? GetFloatingWindowControl();
-
-	/// <summary>Shows the window.</summary>
-	void FBc(bool snapToScreen, bool activate, bool sizeToContent) => this.SetDragState(snapToScreen, activate, sizeToContent);
 }

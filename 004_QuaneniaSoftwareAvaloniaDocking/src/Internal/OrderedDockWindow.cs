@@ -12,21 +12,21 @@ internal class OrderedDockWindow : IDockNode
 	public OrderedDockWindow(Guid uniqueId)
 	{
 		this.UniqueId = uniqueId;
-		this.BnH = ++stamp;
+		this.OrderStamp = ++stamp;
 	}
 
 	/// <summary>Initializes a copy of a breadcrumb.</summary>
 	public OrderedDockWindow(OrderedDockWindow source)
 	{
 		this.UniqueId = source.UniqueId;
-		this.BnH = source.BnH;
+		this.OrderStamp = source.OrderStamp;
 	}
 
 	/// <summary>The unique id of the window.</summary>
 	public Guid UniqueId { get; }
 
 	/// <summary>The order stamp (newest highest).</summary>
-	public int BnH { get; }
+	public int OrderStamp { get; }
 
 	/// <inheritdoc />
 	public IEnumerable<IDockNode> ChildNodes => [];

@@ -58,7 +58,7 @@ internal abstract class SplitterBase
 	protected bool UseHostedPopups { get; }
 
 	/// <summary>The splitter element being dragged.</summary>
-	protected SplitterElement S05() => this.element;
+	protected SplitterElement GetElement() => this.element;
 
 	/// <summary>The control whose bounds limit the resize (pointer positions are taken relative to it).</summary>
 	public virtual Control GetTargetControl() => this.element.ElementBefore;

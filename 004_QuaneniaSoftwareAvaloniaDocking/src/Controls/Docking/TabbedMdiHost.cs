@@ -51,7 +51,7 @@ public class TabbedMdiHost : TemplatedControl, DockTabGroup
 		=> DockTreeHelper.GetDescendantNodes<DockingWindow>(this).Select(x => x.GetNode()).ToList();
 
 	/// <summary>Suspends the processing of <see cref="Child"/> changes (only the logical tree follows them here, so nothing waits).</summary>
-	internal void iIG(bool value) { }
+	internal void SetChildChangeSuppressed(bool value) { }
 
 	/// <inheritdoc />
 	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)

@@ -36,7 +36,7 @@ public class DockGuideBase : ContentControl
 	internal DockGuide Target { get; set; }
 
 	/// <summary>Returns the key for the point inside the guide.</summary>
-	internal DockGuideKey SUG(Point point) => new DockGuideKey(this, this.Target, this.Side);
+	internal DockGuideKey GetGuideKey(Point point) => new DockGuideKey(this, this.Target, this.Side);
 
 	/// <inheritdoc />
 	protected override AutomationPeer OnCreateAutomationPeer() => new DockGuideBaseAutomationPeer(this);

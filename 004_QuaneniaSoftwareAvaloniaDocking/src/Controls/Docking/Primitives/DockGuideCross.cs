@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 public class DockGuideCross : TemplatedControl
 {
 	/// <summary>Configures the guides' targets and visibility.</summary>
-	internal void RUP(DockGuide outer, DockGuide inner, DockGuide center, DockGuideKinds kinds)
+	internal void ConfigureGuides(DockGuide outer, DockGuide inner, DockGuide center, DockGuideKinds kinds)
 	{
 		foreach (var guide in this.GetVisualDescendants().OfType<DockGuideBase>())
 		{

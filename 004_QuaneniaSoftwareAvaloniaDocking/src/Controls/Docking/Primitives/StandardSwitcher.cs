@@ -22,7 +22,7 @@ public class StandardSwitcher : TemplatedControl
 	internal Panel GetGrid() => this.grid;
 
 	/// <summary>The window of the selected item.</summary>
-	internal DockingWindow SelectedWindow => this.items.ElementAtOrDefault(this.selectedIndex)?.xpf;
+	internal DockingWindow SelectedWindow => this.items.ElementAtOrDefault(this.selectedIndex)?.RepresentedWindow;
 
 	/// <summary>Lists the windows (tools first, then documents) and selects the item after the window given.</summary>
 	internal void SetWindows(IEnumerable<DockingWindow> windows, DockingWindow current)
@@ -44,7 +44,7 @@ public class StandardSwitcher : TemplatedControl
 			this.grid.Children.Add(item);
 		}
 
-		this.selectedIndex = this.items.FindIndex(x => x.xpf == current);
+		this.selectedIndex = this.items.FindIndex(x => x.RepresentedWindow == current);
 		this.MoveSelection(true);
 	}
 

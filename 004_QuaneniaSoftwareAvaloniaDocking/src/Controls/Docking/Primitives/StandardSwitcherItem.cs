@@ -19,7 +19,7 @@ public class StandardSwitcherItem : ContentControl
 	}
 
 	/// <summary>The window the item represents.</summary>
-	internal DockingWindow xpf => this.Content as DockingWindow;
+	internal DockingWindow RepresentedWindow => this.Content as DockingWindow;
 
 	/// <inheritdoc />
 	protected override AutomationPeer OnCreateAutomationPeer() => new StandardSwitcherItemAutomationPeer(this);

@@ -29,7 +29,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers
 		{
 			if (this.Owner is global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives.StandardSwitcherItem standardSwitcherItem)
 			{
-				global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.DocumentWindow documentWindow = standardSwitcherItem.xpf as global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.DocumentWindow;
+				global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.DocumentWindow documentWindow = standardSwitcherItem.RepresentedWindow as global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.DocumentWindow;
 				if (((documentWindow != null) && !string.IsNullOrEmpty(documentWindow.FileName)) && (documentWindow.Title != documentWindow.FileName))
 				{
 					return documentWindow.FileName;
@@ -47,7 +47,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers
 		{
 			if (this.Owner is global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives.StandardSwitcherItem standardSwitcherItem)
 			{
-				string title = standardSwitcherItem.xpf?.Title;
+				string title = standardSwitcherItem.RepresentedWindow?.Title;
 				if (title != null)
 				{
 					return title;
@@ -104,7 +104,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers
 		{
 			if (this.Owner is global::QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives.StandardSwitcherItem standardSwitcherItem)
 			{
-				standardSwitcherItem.xpf?.Activate(true);
+				standardSwitcherItem.RepresentedWindow?.Activate(true);
 			}
 		}
 
