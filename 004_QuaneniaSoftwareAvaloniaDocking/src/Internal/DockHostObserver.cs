@@ -16,11 +16,11 @@ namespace QuaneniaSoftware.Internal {
         protected abstract void OnWindowStateChanged();
         protected abstract void OnPanelsChanged();
         protected abstract void OnGuidesChanged();
-        public abstract void SetDragState(bool e, bool l, bool r);
+        public abstract void SetDragState(bool snapToScreen, bool activate, bool sizeToContent);
         protected abstract void OnReset();
-        protected DockHostObserver(DockHost e) {
+        protected DockHostObserver(DockHost dockHost) {
             Logger = LoggerFactory.DefaultInstance.CreateLogger(GetType());
-            DockHost = e ?? throw new ArgumentNullException("dockHost");
+            DockHost = dockHost ?? throw new ArgumentNullException("dockHost");
         }
 
         private void HandleStateChanged(object sender, EventArgs e) {
@@ -80,51 +80,51 @@ namespace QuaneniaSoftware.Internal {
             }
         }
 
-        public static Rect KeepRectInBounds(Rect e, Rect l, double r) {
-            if (l.Width > 0d && l.Height > 0d) {
-                r = Math.Max(20d, r);
-                if (e.Right > l.Right) {
-                    if (e.Left < l.Right) {
-                        if (e.Left + r > l.Right) {
-                            e = e.WithX(e.X + (l.Right - e.Left - r));
+        public static Rect KeepRectInBounds(Rect rect, Rect bounds, double minVisibleExtent) {
+            if (bounds.Width > 0d && bounds.Height > 0d) {
+                minVisibleExtent = Math.Max(20d, minVisibleExtent);
+                if (rect.Right > bounds.Right) {
+                    if (rect.Left < bounds.Right) {
+                        if (rect.Left + minVisibleExtent > bounds.Right) {
+                            rect = rect.WithX(rect.X + (bounds.Right - rect.Left - minVisibleExtent));
                         }
                     }
                     else {
-                        e = e.WithX(e.X + (l.Right - e.Right));
+                        rect = rect.WithX(rect.X + (bounds.Right - rect.Right));
                     }
                 }
-                if (e.Left < l.Left) {
-                    if (e.Right > l.Left) {
-                        if (e.Right - r < l.Left) {
-                            e = e.WithX(e.X + (l.Left - e.Right + r));
+                if (rect.Left < bounds.Left) {
+                    if (rect.Right > bounds.Left) {
+                        if (rect.Right - minVisibleExtent < bounds.Left) {
+                            rect = rect.WithX(rect.X + (bounds.Left - rect.Right + minVisibleExtent));
                         }
                     }
                     else {
-                        e = e.WithX(e.X + (l.Left - e.Left));
+                        rect = rect.WithX(rect.X + (bounds.Left - rect.Left));
                     }
                 }
-                if (e.Bottom > l.Bottom) {
-                    if (e.Top < l.Bottom) {
-                        if (e.Top + r > l.Bottom) {
-                            e = e.WithY(e.Y + (l.Bottom - e.Top - r));
+                if (rect.Bottom > bounds.Bottom) {
+                    if (rect.Top < bounds.Bottom) {
+                        if (rect.Top + minVisibleExtent > bounds.Bottom) {
+                            rect = rect.WithY(rect.Y + (bounds.Bottom - rect.Top - minVisibleExtent));
                         }
                     }
                     else {
-                        e = e.WithY(e.Y + (l.Bottom - e.Bottom));
+                        rect = rect.WithY(rect.Y + (bounds.Bottom - rect.Bottom));
                     }
                 }
-                if (e.Top < l.Top) {
-                    if (e.Bottom > l.Top) {
-                        if (e.Bottom - r < l.Top) {
-                            e = e.WithY(e.Y + (l.Top - e.Bottom + r));
+                if (rect.Top < bounds.Top) {
+                    if (rect.Bottom > bounds.Top) {
+                        if (rect.Bottom - minVisibleExtent < bounds.Top) {
+                            rect = rect.WithY(rect.Y + (bounds.Top - rect.Bottom + minVisibleExtent));
                         }
                     }
                     else {
-                        e = e.WithY(e.Y + (l.Top - e.Top));
+                        rect = rect.WithY(rect.Y + (bounds.Top - rect.Top));
                     }
                 }
             }
-            return e;
+            return rect;
         }
 
         protected virtual void OnStateChanged() {}
