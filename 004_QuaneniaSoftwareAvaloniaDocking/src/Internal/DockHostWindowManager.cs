@@ -120,7 +120,7 @@ internal class DockHostWindowManager : DockHostWindowBase
 			{
 				var dockHost = this.DockHost;
 				if (dockHost != null)
-					FocusHelper.IsFocused(dockHost);
+					FocusHelper.Focus(dockHost);
 			}
 		}, DispatcherPriority.Input);
 	}

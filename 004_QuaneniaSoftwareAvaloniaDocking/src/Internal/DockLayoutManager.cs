@@ -133,7 +133,7 @@ internal class DockLayoutManager
 		if (OperatingSystem.IsWindows())
 			Dispatcher.UIThread.Post(() => (TopLevel.GetTopLevel(window) as WindowBase)?.Activate());
 
-		FocusHelper.IsFocused(window);
+		FocusHelper.Focus(window);
 	}
 
 	/// <summary>Closes the specified windows.</summary>
@@ -1590,7 +1590,7 @@ internal class DockLayoutManager
 				{
 					var primaryDockHost = dockSite.PrimaryDockHost;
 					if (primaryDockHost is not null)
-						FocusHelper.IsFocused(primaryDockHost);
+						FocusHelper.Focus(primaryDockHost);
 				}
 			}
 
@@ -2150,7 +2150,7 @@ internal class DockLayoutManager
 		else
 		{
 			moveWindow(this, floatHost, false);
-			FocusHelper.IsFocused(dockingWindow);
+			FocusHelper.Focus(dockingWindow);
 		}
 
 		CompleteOperation();
@@ -2183,7 +2183,7 @@ internal class DockLayoutManager
 		}
 
 		floatingWindow.SetDragState(false, true, false);
-		FocusHelper.IsFocused(floatingDockHost);
+		FocusHelper.Focus(floatingDockHost);
 		CompleteOperation();
 		return true;
 	}

@@ -251,7 +251,7 @@ internal abstract class FocusHelper {
 	/// <summary>
 	/// Tries to focus the specified <see cref="InputElement"/> or a suitable element within it.
 	/// </summary>
-	public static Boolean IsFocused(InputElement e) => TryFocusCore(e, null);
+	public static Boolean Focus(InputElement e) => TryFocusCore(e, null);
 
 	/// <summary>
 	/// Returns the focused element for the <see cref="TopLevel"/>

@@ -1377,7 +1377,7 @@ public class AdvancedTabControl : TabControl
     if ((inputElement is not null) && presenter.IsVisualAncestorOf(inputElement) && inputElement.Focus())
       return;
 
-    FocusHelper.IsFocused(presenter);
+    FocusHelper.Focus(presenter);
   }
 
   internal AdvancedTabItem? GetTabItemAt(int index)

@@ -1079,7 +1079,7 @@ public class ToolWindowContainer : DockingWindowContainerBase, IDockTabStripTarg
 	private bool IsSelectedWindowFocused()
 	{
 		var selectedWindow = this.SelectedWindow;
-		return selectedWindow is not null && FocusHelper.IsFocused(selectedWindow);
+		return selectedWindow is not null && FocusHelper.Focus(selectedWindow);
 	}
 
 	/// <summary>
