@@ -24,37 +24,37 @@ internal abstract class FocusHelper {
 	/// <summary>
 	/// Resolves the element that should receive focus when the specified element is an item within an items control.
 	/// </summary>
-	private static InputElement ResolveItemsControlFocusTarget(InputElement e) {
-		if (e == null) {
-			return e;
+	private static InputElement ResolveItemsControlFocusTarget(InputElement element) {
+		if (element == null) {
+			return element;
 		}
 
-		if (e.GetVisualParent() is not Panel parentPanel) {
-			return e;
+		if (element.GetVisualParent() is not Panel parentPanel) {
+			return element;
 		}
 
 		if (parentPanel.GetVisualParent() is not ItemsPresenter itemsPresenter) {
-			return e;
+			return element;
 		}
 
 		var itemsControl = itemsPresenter.FindAncestorOfType<ItemsControl>();
 		if (itemsControl == null) {
-			return e;
+			return element;
 		}
 
 		if (itemsControl is SelectingItemsControl) {
-			if (e is Control control && !SelectingItemsControl.GetIsSelected(control)) {
-				e = itemsControl;
+			if (element is Control control && !SelectingItemsControl.GetIsSelected(control)) {
+				element = itemsControl;
 			}
-			return e;
+			return element;
 		}
 
 		try {
 			if (ControlAutomationPeer.CreatePeerForElement(itemsControl) is ISelectionProvider selectionProvider) {
 				var selection = selectionProvider.GetSelection();
 				if (selection != null) {
-					var contentControl = e as ContentControl;
-					Object content = contentControl?.Content ?? e;
+					var contentControl = element as ContentControl;
+					Object content = contentControl?.Content ?? element;
 
 					if (selection.OfType<ControlAutomationPeer>().Any(x => Object.ReferenceEquals(x.Owner, content))) {
 						var container = GetTabOnceActiveElement(itemsControl) as ContentControl;
@@ -63,7 +63,7 @@ internal abstract class FocusHelper {
 							&& !Object.ReferenceEquals(container, contentControl)
 							&& Object.ReferenceEquals(ItemsControl.ItemsControlFromItemContainer(container), itemsControl)
 							&& selection.OfType<ControlAutomationPeer>().Any(x => Object.ReferenceEquals(x.Owner, container.Content))) {
-							e = container;
+							element = container;
 						}
 					}
 				}
@@ -72,7 +72,7 @@ internal abstract class FocusHelper {
 		catch {
 		}
 
-		return e;
+		return element;
 	}
 
 	/// <summary>
@@ -137,16 +137,16 @@ internal abstract class FocusHelper {
 	private static bool TryFocusDockingWindow(DockingWindow window) {
 		if (window == null) throw new ArgumentNullException(nameof(window));
 
-		InputElement? el = window.LastFocusedElement as InputElement;
-		if (el != null && !Object.ReferenceEquals(window, el) && window.IsVisualAncestorOf(el)) {
-			el = ResolveItemsControlFocusTarget(el);
-			if (el != null && el.IsVisible) {
-				return TryFocusCore(el, window);
+		InputElement? lastFocusedElement = window.LastFocusedElement as InputElement;
+		if (lastFocusedElement != null && !Object.ReferenceEquals(window, lastFocusedElement) && window.IsVisualAncestorOf(lastFocusedElement)) {
+			lastFocusedElement = ResolveItemsControlFocusTarget(lastFocusedElement);
+			if (lastFocusedElement != null && lastFocusedElement.IsVisible) {
+				return TryFocusCore(lastFocusedElement, window);
 			}
 		}
 
-		if (window.Content is InputElement r) {
-			return TryFocusCore(r, window);
+		if (window.Content is InputElement content) {
+			return TryFocusCore(content, window);
 		}
 
 		return TryFocusOrQueue(window, null);
@@ -226,39 +226,39 @@ internal abstract class FocusHelper {
 		return false;
 	}
 
-	private static Control? GetTabOnceActiveElement(Control e) {
-		if (e == null) return null;
-		return KeyboardNavigation.GetTabOnceActiveElement(e) as Control;
+	private static Control? GetTabOnceActiveElement(Control control) {
+		if (control == null) return null;
+		return KeyboardNavigation.GetTabOnceActiveElement(control) as Control;
 	}
 
-	private static InputElement UnwrapContent(InputElement e) {
-		if (e is WindowControl windowControl) {
+	private static InputElement UnwrapContent(InputElement element) {
+		if (element is WindowControl windowControl) {
 			if (windowControl.Content is InputElement content) {
-				e = content;
+				element = content;
 			}
-			return e;
+			return element;
 		}
 
-		if (e is ContentPresenter contentPresenter) {
+		if (element is ContentPresenter contentPresenter) {
 			if (contentPresenter.Content is InputElement presentedInputElement) {
-				e = presentedInputElement;
+				element = presentedInputElement;
 			}
 		}
 
-		return e;
+		return element;
 	}
 
 	/// <summary>
 	/// Tries to focus the specified <see cref="InputElement"/> or a suitable element within it.
 	/// </summary>
-	public static Boolean Focus(InputElement e) => TryFocusCore(e, null);
+	public static Boolean Focus(InputElement element) => TryFocusCore(element, null);
 
 	/// <summary>
 	/// Returns the focused element for the <see cref="TopLevel"/>
 	/// of the specified <see cref="Avalonia.Visual"/>; otherwise, <see langword="null"/>.
 	/// </summary>
-	public static IInputElement? GetFocusedElement(Avalonia.Visual e) {
-		var topLevel = TopLevel.GetTopLevel(e);
+	public static IInputElement? GetFocusedElement(Avalonia.Visual visual) {
+		var topLevel = TopLevel.GetTopLevel(visual);
 		if (topLevel == null) {
 			return null;
 		}
@@ -269,18 +269,18 @@ internal abstract class FocusHelper {
 	/// Returns a task containing the focused element for the <see cref="TopLevel"/>
 	/// of the specified <see cref="Avalonia.Visual"/>; otherwise, <see langword="null"/>.
 	/// </summary>
-	public static Task<IInputElement?> GetFocusedElementAsync(Avalonia.Visual e) {
-		return Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => GetFocusedElement(e)).GetTask();
+	public static Task<IInputElement?> GetFocusedElementAsync(Avalonia.Visual visual) {
+		return Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => GetFocusedElement(visual)).GetTask();
 	}
 
 	/// <summary>
 	/// Tries to focus the specified element.
 	/// </summary>
-	public static Boolean TryFocus(InputElement e) {
-		if (e.Focus())
+	public static Boolean TryFocus(InputElement element) {
+		if (element.Focus())
 			return true;
 
-		if (e.IsKeyboardFocusWithin)
+		if (element.IsKeyboardFocusWithin)
 			return true;
 
 		return false;
@@ -292,13 +292,13 @@ internal abstract class FocusHelper {
 	public static void UpdateActiveState(DockContainer container) {
 		if (container == null) throw new ArgumentNullException(nameof(container));
 
-		var canActivate = container.DockHost?.DockSite;
+		var dockSite = container.DockHost?.DockSite;
 		var isActive = (container as InputElement)?.IsKeyboardFocusWithin ?? false;
-		if (canActivate is null) {
+		if (dockSite is null) {
 			container.IsActive = isActive;
 			return;
 		}
 
-		canActivate.SetActiveContainer(container, isActive);
+		dockSite.SetActiveContainer(container, isActive);
 	}
 }
