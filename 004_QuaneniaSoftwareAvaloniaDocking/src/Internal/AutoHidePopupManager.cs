@@ -137,22 +137,22 @@ internal class AutoHidePopupController
 	private double GetCloseDelay()
 	{
 		double? autoHidePopupCloseDelay = dockHost.DockSite?.AutoHidePopupCloseDelay;
-		double a = autoHidePopupCloseDelay.GetValueOrDefault();
+		double delay = autoHidePopupCloseDelay.GetValueOrDefault();
 		if (!autoHidePopupCloseDelay.HasValue)
 		{
-			a = 500.0;
+			delay = 500.0;
 		}
-		return global::System.Math.Max(100.0, a);
+		return global::System.Math.Max(100.0, delay);
 	}
 
 	private double GetOpenDelay()
 	{
 		double? autoHidePopupOpenDelay = dockHost.DockSite?.AutoHidePopupOpenDelay;
-		double a = autoHidePopupOpenDelay.GetValueOrDefault();
+		double delay = autoHidePopupOpenDelay.GetValueOrDefault();
 		if (!autoHidePopupOpenDelay.HasValue)
 		{
-			a = 200.0;
+			delay = 200.0;
 		}
-		return global::System.Math.Max(100.0, a);
+		return global::System.Math.Max(100.0, delay);
 	}
 }

@@ -9,10 +9,10 @@ namespace QuaneniaSoftware.Internal {
         private readonly Dock?         dockSide;
         private readonly DockGuide     target;
 
-        public DockGuideKey(DockGuideBase dockGuide, DockGuide e, Dock? l) {
+        public DockGuideKey(DockGuideBase dockGuide, DockGuide guideTarget, Dock? side) {
             guide = dockGuide;
-            target = e ?? throw new ArgumentNullException("target");
-            dockSide = l;
+            target = guideTarget ?? throw new ArgumentNullException("target");
+            dockSide = side;
         }
 
         public DockGuideBase DockGuide {
@@ -21,14 +21,14 @@ namespace QuaneniaSoftware.Internal {
             }
         }
 
-        public override bool Equals(object e) {
-            DockGuideKey l = e as DockGuideKey;
-            if (l == null) {
+        public override bool Equals(object obj) {
+            DockGuideKey other = obj as DockGuideKey;
+            if (other == null) {
                 return false;
             }
             Dock dock = GetDock().GetValueOrDefault();
-            Dock nullable = l.GetDock().GetValueOrDefault();
-            if (dock == nullable & GetDock().HasValue == l.GetDock().HasValue && DockGuide == l.DockGuide && GetTarget() == l.GetTarget()) {
+            Dock otherDock = other.GetDock().GetValueOrDefault();
+            if (dock == otherDock & GetDock().HasValue == other.GetDock().HasValue && DockGuide == other.DockGuide && GetTarget() == other.GetTarget()) {
                 return true;
             }
             return false;
@@ -36,11 +36,11 @@ namespace QuaneniaSoftware.Internal {
 
         public override int GetHashCode() {
             int hashCode = GetTarget().GetHashCode();
-            Dock? nullable = GetDock();
-            if (nullable.HasValue) {
+            Dock? dock = GetDock();
+            if (dock.HasValue) {
                 int hash  = hashCode;
-                nullable = GetDock();
-                hashCode = HashCode.Combine(hash, nullable.GetHashCode());
+                dock = GetDock();
+                hashCode = HashCode.Combine(hash, dock.GetHashCode());
             }
             return hashCode;
         }

@@ -8,8 +8,8 @@ using UI.Avalonia.Controls.Docking.Primitives;
 /// </summary>
 internal class FloatingDockHostAdapter : FloatingWindowBase {
 
-	public FloatingDockHostAdapter(DockHost e) : base(e) {
-		GetFloatingWindow().Content = e;
+	public FloatingDockHostAdapter(DockHost dockHost) : base(dockHost) {
+		GetFloatingWindow().Content = dockHost;
 	}
 
 	/// <inheritdoc />

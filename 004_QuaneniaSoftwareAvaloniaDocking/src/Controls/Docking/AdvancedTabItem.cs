@@ -955,14 +955,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 	    set => this.SetValue(UnpinButtonContentTemplateProperty, value);
     }
 
-		private void OnCloseCommandExecute(object? e) {
+		private void OnCloseCommandExecute(object? parameter) {
 			AdvancedTabControl? tabControl = this.GetOwnerTabControl();
 			if (tabControl != null)
 				if (!tabControl.RaiseTabClosing(this))
 					this.Close();
 		}
 
-		private void OnToggleLayoutKindCommandExecute(object? e) => this.ToggleLayoutKind();
+		private void OnToggleLayoutKindCommandExecute(object? parameter) => this.ToggleLayoutKind();
 
 		/// <summary>
     /// Gets a value indicating whether the background property value is visible.
@@ -1180,8 +1180,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 	    this.UpdateIsSelectedPseudoClass();
     }
 
-	  private void OnAnyKeyboardFocusWithinChanged(bool e) {
-	    if (!e)
+	  private void OnAnyKeyboardFocusWithinChanged(bool isFocusWithin) {
+	    if (!isFocusWithin)
 		    this.UpdateFocusedContentElement();
     }
 

@@ -166,8 +166,8 @@ public class SplitContainerPanel : Panel, IOrientedElement
 	/// </returns>
 	internal IEnumerable<Control> GetDockedElements() => this.SlotElements.Where(e => isVisibleLeaf(e));
 
-	private static bool isVisibleLeaf(Control e) {
-		return e is ContainerDockNode child && (child.ContainsDockingWindows || child.ContainsWorkspace);
+	private static bool isVisibleLeaf(Control control) {
+		return control is ContainerDockNode child && (child.ContainsDockingWindows || child.ContainsWorkspace);
 	}
 
 	private void onOrientationChanged() {
