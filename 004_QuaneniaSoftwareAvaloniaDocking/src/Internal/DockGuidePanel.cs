@@ -554,9 +554,9 @@ namespace QuaneniaSoftware.Internal {
                 var info = (isDropTargetSplitContainer) ? splitContainer!.GetDockedChildPosition(targetSplitContainerChild) : new Tuple<Int32, Int32, ContainerDockNode, ContainerDockNode>(-1, 0, null, null);
                 var dropTargetSplitContainerChildIndex = info.Item1;
                 var dropTargetSplitContainerColumnCount = info.Item2;
-                var detailedInfo1 = info.Item3;
-                var isLeftIsDropTargetSplitContainer = detailedInfo1?.ContainsWorkspace ?? false;
-                var isDetailedInfo2Workspace = info.Item4?.ContainsWorkspace ?? false;
+                var previousNode = info.Item3;
+                var isPreviousWorkspace = previousNode?.ContainsWorkspace ?? false;
+                var isNextWorkspace = info.Item4?.ContainsWorkspace ?? false;
 
                 var draggedTabGroupActualSize = new Size(Math.Floor(targetSplitContainerChild.Bounds.Width / 2), Math.Floor(targetSplitContainerChild.Bounds.Height / 2));
                 var splitContainerActualSize = (isDropTargetSplitContainer ? new Size(Math.Floor(splitContainer!.Bounds.Width / 2), Math.Floor(splitContainer.Bounds.Height / 2)) : draggedTabGroupActualSize);
@@ -585,19 +585,19 @@ namespace QuaneniaSoftware.Internal {
                     switch (dock) {
                         case Dock.Bottom:
                             x = relativeBounds.X;
-                            y = Math.Max(splitContainerRelativeBounds.Y, Math.Min(splitContainerRelativeBounds.Bottom - height, relativeBounds.Bottom - height + (dropTargetSplitContainerChildIndex >= dropTargetSplitContainerColumnCount - 1 ? 0.0 : isDetailedInfo2Workspace ? dockHost.SplitterSize + height : Math.Round(height / 2))));
+                            y = Math.Max(splitContainerRelativeBounds.Y, Math.Min(splitContainerRelativeBounds.Bottom - height, relativeBounds.Bottom - height + (dropTargetSplitContainerChildIndex >= dropTargetSplitContainerColumnCount - 1 ? 0.0 : isNextWorkspace ? dockHost.SplitterSize + height : Math.Round(height / 2))));
                             break;
                         case Dock.Left:
-                            x = Math.Max(splitContainerRelativeBounds.X, Math.Min(splitContainerRelativeBounds.Right - width, relativeBounds.X - (dropTargetSplitContainerChildIndex == 0 ? 0.0 : isLeftIsDropTargetSplitContainer ? width + dockHost.SplitterSize : Math.Round(width / 2))));
+                            x = Math.Max(splitContainerRelativeBounds.X, Math.Min(splitContainerRelativeBounds.Right - width, relativeBounds.X - (dropTargetSplitContainerChildIndex == 0 ? 0.0 : isPreviousWorkspace ? width + dockHost.SplitterSize : Math.Round(width / 2))));
                             y = relativeBounds.Y;
                             break;
                         case Dock.Right:
-                            x = Math.Max(splitContainerRelativeBounds.X, Math.Min(splitContainerRelativeBounds.Right - width, relativeBounds.Right - width + (dropTargetSplitContainerChildIndex >= dropTargetSplitContainerColumnCount - 1 ? 0.0 : isDetailedInfo2Workspace ? dockHost.SplitterSize + width : Math.Round(width / 2))));
+                            x = Math.Max(splitContainerRelativeBounds.X, Math.Min(splitContainerRelativeBounds.Right - width, relativeBounds.Right - width + (dropTargetSplitContainerChildIndex >= dropTargetSplitContainerColumnCount - 1 ? 0.0 : isNextWorkspace ? dockHost.SplitterSize + width : Math.Round(width / 2))));
                             y = relativeBounds.Y;
                             break;
                         default:
                             x = relativeBounds.X;
-                            y = Math.Max(splitContainerRelativeBounds.Y, Math.Min(splitContainerRelativeBounds.Bottom - height, relativeBounds.Y - (dropTargetSplitContainerChildIndex == 0 ? 0.0 : isLeftIsDropTargetSplitContainer ? height + dockHost.SplitterSize : Math.Round(height / 2))));
+                            y = Math.Max(splitContainerRelativeBounds.Y, Math.Min(splitContainerRelativeBounds.Bottom - height, relativeBounds.Y - (dropTargetSplitContainerChildIndex == 0 ? 0.0 : isPreviousWorkspace ? height + dockHost.SplitterSize : Math.Round(height / 2))));
                             break;
                     }
                 }

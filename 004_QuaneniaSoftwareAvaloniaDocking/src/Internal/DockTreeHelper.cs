@@ -75,10 +75,10 @@ internal abstract class DockTreeHelper
 		}
 		foreach (IDockNode childNode in rootNode.ChildNodes)
 		{
-			T? val = childNode as T;
-			if (val != null && (condition == null || condition(val)))
+			T? node = childNode as T;
+			if (node != null && (condition == null || condition(node)))
 			{
-				results.Add(new NodeEntry<T>(depth, rootNode, val));
+				results.Add(new NodeEntry<T>(depth, rootNode, node));
 			}
 			GetDescendantNodes(results, condition, depth + 1, childNode);
 		}

@@ -76,9 +76,9 @@ internal abstract class BrushTinter
 			return (Color)tinted;
 		}
 		double opacityMix = (double)(int)tint.A / 255.0;
-		UIColor uIColor2 = UIColor.FromMix((UIColor)color, tinted, opacityMix, ColorInterpolationMode.Hsl);
-		uIColor2.RgbAlpha = (byte)((double)(int)color.A - (double)(color.A - uIColor2.RgbAlpha) * opacityMix);
-		tinted = (UIColor)uIColor2.ToRgb();
+		UIColor mixed = UIColor.FromMix((UIColor)color, tinted, opacityMix, ColorInterpolationMode.Hsl);
+		mixed.RgbAlpha = (byte)((double)(int)color.A - (double)(color.A - mixed.RgbAlpha) * opacityMix);
+		tinted = (UIColor)mixed.ToRgb();
 		return (Color)tinted;
 	}
 }

@@ -35,13 +35,13 @@ internal abstract class ViewTransitions
 			return;
 		}
 		bool isEntering = (animateOpacity && toOpacity > fromOpacity) || (animateScale && toScale > fromScale);
-		Setter[] setters = new Setter[3]
+		Setter[] fromSetters = new Setter[3]
 		{
 			new Setter((AvaloniaProperty)Visual.OpacityProperty, animateOpacity ? fromOpacity : control.Opacity),
 			new Setter((AvaloniaProperty)ScaleTransform.ScaleXProperty, animateScale ? fromScale : ((AvaloniaObject)control).GetValue<double>(ScaleTransform.ScaleXProperty)),
 			new Setter((AvaloniaProperty)ScaleTransform.ScaleYProperty, animateScale ? fromScale : ((AvaloniaObject)control).GetValue<double>(ScaleTransform.ScaleYProperty))
 		};
-		Setter[] setters2 = new Setter[3]
+		Setter[] toSetters = new Setter[3]
 		{
 			new Setter((AvaloniaProperty)Visual.OpacityProperty, animateOpacity ? toOpacity : control.Opacity),
 			new Setter((AvaloniaProperty)ScaleTransform.ScaleXProperty, animateScale ? toScale : ((AvaloniaObject)control).GetValue<double>(ScaleTransform.ScaleXProperty)),
@@ -49,7 +49,7 @@ internal abstract class ViewTransitions
 		};
 		global::System.Nullable<global::System.TimeSpan> delay = default(global::System.TimeSpan?);
 		global::System.Nullable<global::System.TimeSpan> duration2 = duration;
-		GetAnimationRunner(control).AnimateSetters(control, new ValueList<Setter>(setters), new ValueList<Setter>(setters2), duration2, isEntering ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, delay);
+		GetAnimationRunner(control).AnimateSetters(control, new ValueList<Setter>(fromSetters), new ValueList<Setter>(toSetters), duration2, isEntering ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, delay);
 	}
 
 	private static AnimationRunner GetAnimationRunner(Control control)
@@ -79,9 +79,9 @@ internal abstract class ViewTransitions
 		}
 		if (hashSet != null)
 		{
-			foreach (WeakReference<Control> item2 in hashSet)
+			foreach (WeakReference<Control> deadKey in hashSet)
 			{
-				runners.Remove(item2);
+				runners.Remove(deadKey);
 			}
 		}
 		if (runner == null)

@@ -1635,8 +1635,8 @@ public class ToolWindowContainer : DockingWindowContainerBase, IDockTabStripTarg
 	{
 		if (this.TitleBar is { } titleBar)
 		{
-			var location2 = titleBar.TransformToVisual(this)?.Transform(default) ?? default;
-			return new Rect(location2, titleBar.Bounds.Size).Contains(location);
+			var titleBarLocation = titleBar.TransformToVisual(this)?.Transform(default) ?? default;
+			return new Rect(titleBarLocation, titleBar.Bounds.Size).Contains(location);
 		}
 
 		return false;
