@@ -1291,7 +1291,7 @@ internal class DockLayoutManager
 
 				if (!restored
 					&& window is ToolWindow toolWindow
-					&& !(side.HasValue && state == DockingWindowState.AutoHide && toolWindowContainer.GetDockLocation() != side))
+					&& !(side.HasValue && state == DockingWindowState.AutoHide && toolWindowContainer.GetAutoHideSide() != side))
 				{
 					restored = toolWindowContainer.InsertWindowAtBreadcrumb(entry.GetNode(), toolWindow);
 					InvalidateDockHost(containerDockHost);
@@ -1431,7 +1431,7 @@ internal class DockLayoutManager
 		foreach (var toolWindow in windowArray)
 		{
 			var toolWindowContainer = toolWindow.ParentToolWindowContainer;
-			if (toolWindowContainer is not null && toolWindowContainer.GetDockLocation() == dockSide)
+			if (toolWindowContainer is not null && toolWindowContainer.GetAutoHideSide() == dockSide)
 				continue;
 
 			if (toolWindow.IsActive)
@@ -1468,7 +1468,7 @@ internal class DockLayoutManager
 			return;
 
 		var toolWindowContainer = window.ParentToolWindowContainer;
-		if (toolWindowContainer is not null && toolWindowContainer.GetDockLocation() == dockSide)
+		if (toolWindowContainer is not null && toolWindowContainer.GetAutoHideSide() == dockSide)
 			return;
 
 		TakeSnapshot(window);

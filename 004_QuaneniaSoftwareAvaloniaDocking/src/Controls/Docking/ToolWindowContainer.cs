@@ -132,10 +132,10 @@ public class ToolWindowContainer : DockingWindowContainerBase, IDockTabStripTarg
 	private bool AutoHidePerContainer => DockSite?.AutoHidePerContainer ?? true;
 
 	/// <summary>
-	/// Returns the dock location of the container within its dock host.
+	/// Returns the auto-hide side of the container within its dock host.
 	/// </summary>
-	/// <returns>The dock location, if any.</returns>
-	internal Dock? GetDockLocation() => DockHost?.GetAutoHideSide(this);
+	/// <returns>The auto-hide side, if the container is auto-hidden.</returns>
+	internal Dock? GetAutoHideSide() => DockHost?.GetAutoHideSide(this);
 
 	/// <summary>
 	/// Returns whether all windows in the container can be dragged.
