@@ -76,8 +76,8 @@ namespace QuaneniaSoftware.Internal
 			}
 			if ((object)(attachedTopLevel) != null)
 			{
-				((Interactive)attachedTopLevel).RemoveHandler(InputElement.KeyUpEvent, OnTopLevelKeyUp);
-				((Interactive)attachedTopLevel).RemoveHandler(InputElement.KeyDownEvent, OnTopLevelKeyDown);
+				attachedTopLevel.RemoveHandler(InputElement.KeyUpEvent, OnTopLevelKeyUp);
+				attachedTopLevel.RemoveHandler(InputElement.KeyDownEvent, OnTopLevelKeyDown);
 			}
 
 			if ((object)(attachedTopLevel = topLevel) == null)
@@ -85,8 +85,8 @@ namespace QuaneniaSoftware.Internal
 				return;
 			}
 
-			((Interactive)attachedTopLevel).AddHandler(InputElement.KeyUpEvent, OnTopLevelKeyUp, RoutingStrategies.Tunnel, false);
-			((Interactive)attachedTopLevel).AddHandler(InputElement.KeyDownEvent, OnTopLevelKeyDown, RoutingStrategies.Tunnel, false);
+			attachedTopLevel.AddHandler(InputElement.KeyUpEvent, OnTopLevelKeyUp, RoutingStrategies.Tunnel, false);
+			attachedTopLevel.AddHandler(InputElement.KeyDownEvent, OnTopLevelKeyDown, RoutingStrategies.Tunnel, false);
 		}
 		private void OnTopLevelKeyDown(object sender, KeyEventArgs e)
 		{

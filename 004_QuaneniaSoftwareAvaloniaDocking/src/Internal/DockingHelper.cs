@@ -75,7 +75,7 @@ internal abstract class BrushTinter
 		{
 			return (Color)tinted;
 		}
-		double opacityMix = (double)(int)tint.A / 255.0;
+		double opacityMix = tint.A / 255.0;
 		UIColor mixed = UIColor.FromMix((UIColor)color, tinted, opacityMix, ColorInterpolationMode.Hsl);
 		mixed.RgbAlpha = (byte)((double)(int)color.A - (double)(color.A - mixed.RgbAlpha) * opacityMix);
 		tinted = (UIColor)mixed.ToRgb();

@@ -48,8 +48,7 @@ internal abstract class ViewTransitions
 			new Setter((AvaloniaProperty)ScaleTransform.ScaleYProperty, animateScale ? toScale : ((AvaloniaObject)control).GetValue<double>(ScaleTransform.ScaleYProperty))
 		};
 		global::System.Nullable<global::System.TimeSpan> delay = default(global::System.TimeSpan?);
-		global::System.Nullable<global::System.TimeSpan> duration2 = duration;
-		GetAnimationRunner(control).AnimateSetters(control, new ValueList<Setter>(fromSetters), new ValueList<Setter>(toSetters), duration2, isEntering ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, delay);
+		GetAnimationRunner(control).AnimateSetters(control, new ValueList<Setter>(fromSetters), new ValueList<Setter>(toSetters), duration, isEntering ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, delay);
 	}
 
 	private static AnimationRunner GetAnimationRunner(Control control)
