@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Internal {
         protected abstract void OnWindowStateChanged();
         protected abstract void OnPanelsChanged();
         protected abstract void OnGuidesChanged();
-        public abstract void SetDragState(bool snapToScreen, bool activate, bool sizeToContent);
+        public abstract void ShowFloatingWindow(bool snapToScreen, bool activate, bool sizeToContent);
         protected abstract void OnReset();
         protected DockHostObserver(DockHost dockHost) {
             Logger = LoggerFactory.DefaultInstance.CreateLogger(GetType());

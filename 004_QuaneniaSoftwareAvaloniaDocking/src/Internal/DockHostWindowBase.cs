@@ -86,7 +86,7 @@ internal abstract class DockHostWindowBase : DockHostObserver
 	public override Window GetOwnerWindow() => this.window;
 
 	/// <inheritdoc />
-	public override void SetDragState(bool snapToScreen, bool activate, bool sizeToContent) => this.ShowWindow(snapToScreen, activate, sizeToContent);
+	public override void ShowFloatingWindow(bool snapToScreen, bool activate, bool sizeToContent) => this.ShowWindow(snapToScreen, activate, sizeToContent);
 
 	/// <inheritdoc />
 	public override void Refresh()

@@ -609,7 +609,7 @@ internal class DockLayoutManager
 
 		// Auto-size floating windows that have SizeToContentModes.Floating turned on
 		var autoSize = !size.HasValue && primaryWindow.SizeToContentModes.HasFlag(SizeToContentModes.Floating);
-		floatingWindow.SetDragState(true, true, autoSize);
+		floatingWindow.ShowFloatingWindow(true, true, autoSize);
 
 		return true;
 	}
@@ -2182,7 +2182,7 @@ internal class DockLayoutManager
 			dockHost.DeferredMoveContents = null;
 		}
 
-		floatingWindow.SetDragState(false, true, false);
+		floatingWindow.ShowFloatingWindow(false, true, false);
 		FocusHelper.Focus(floatingDockHost);
 		CompleteOperation();
 		return true;

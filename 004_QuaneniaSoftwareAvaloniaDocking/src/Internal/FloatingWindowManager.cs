@@ -345,7 +345,7 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 			return;
 
 		if (!window.IsActive)
-			this.SetDragState(false, true, false);
+			this.ShowFloatingWindow(false, true, false);
 
 		if (this.DockSite is not { } dockSite)
 			return;
@@ -416,7 +416,7 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 	}
 
 	/// <inheritdoc/>
-	public override void SetDragState(bool snapToScreen, bool isActive, bool sizeToContent) {
+	public override void ShowFloatingWindow(bool snapToScreen, bool isActive, bool sizeToContent) {
 		if (this.DockSite is not { } dockSite)
 			return;
 

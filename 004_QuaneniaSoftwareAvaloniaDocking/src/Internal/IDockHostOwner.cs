@@ -17,7 +17,7 @@ internal interface IDockHostOwner
 	void Refresh();
 
 	/// <summary>Shows the window.</summary>
-	void SetDragState(bool snapToScreen, bool activate, bool sizeToContent);
+	void ShowFloatingWindow(bool snapToScreen, bool activate, bool sizeToContent);
 
 	/// <summary>The owner window.</summary>
 	Window GetOwnerWindow();
