@@ -40,7 +40,7 @@ internal class DockHostWindowManager : DockHostWindowBase
 		}
 	}
 
-	private void OnDragMoved(object? sender, DragEventArgs2 e)
+	private void OnDragMoved(object? sender, WindowDragEventArgsBase e)
 	{
 		var dragContext = this.dragContext;
 		if (dragContext != null)
@@ -51,7 +51,7 @@ internal class DockHostWindowManager : DockHostWindowBase
 		this.dragPauseDockHostWindowPosition = e.GetPosition();
 	}
 
-	private void OnDragStarted(object? sender, DragEventArgs2 e)
+	private void OnDragStarted(object? sender, WindowDragEventArgsBase e)
 	{
 		var dockSite = this.DockSite;
 		if ((dockSite != null) && (this.DockHost != null))

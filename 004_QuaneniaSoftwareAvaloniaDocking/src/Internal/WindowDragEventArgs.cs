@@ -3,7 +3,7 @@ using Avalonia;
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>Event data of a native window drag.</summary>
-internal class WindowDragEventArgs : DragEventArgs2
+internal class WindowDragEventArgs : WindowDragEventArgsBase
 {
 	/// <summary>Whether Ctrl is down.</summary>
 	public bool IsCtrlKeyDown { get; init; }

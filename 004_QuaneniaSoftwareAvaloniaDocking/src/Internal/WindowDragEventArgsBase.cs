@@ -4,7 +4,7 @@ using Avalonia;
 namespace QuaneniaSoftware.Internal;
 
 /// <summary>The base of window drag event data.</summary>
-internal abstract class DragEventArgs2 : EventArgs
+internal abstract class WindowDragEventArgsBase : EventArgs
 {
 	/// <summary>The pointer position on the screen.</summary>
 	public abstract PixelPoint? GetPointerPosition();
