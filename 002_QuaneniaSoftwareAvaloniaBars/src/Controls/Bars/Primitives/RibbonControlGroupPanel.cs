@@ -235,10 +235,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 
 				if (index++ > 0)
 					totalWidth += Math.Max(2, Math.Max(previousTrailingSpacerExtent, leadingSpacerExtent));
-				if (starSizingChild != child)
+				if (starSizingChild != child) {
 					totalWidth += child.DesiredSize.Width;
-				if (starSizingChild != child)
 					maxHeight = Math.Max(maxHeight, child.DesiredSize.Height);
+				}
 				previousTrailingSpacerExtent = trailingSpacerExtent;
 			}
 
