@@ -40,9 +40,9 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 
 		// Set the default size based on the preferred size of the host
 		var window = this.GetFloatingWindow()!;
-		var itemSize = host.GetPreferredDockedItemSize();
+		var itemSize = host.GetFloatingSize();
 		window.Width = itemSize.Width.ClampToRange(this.GetFloatingWindow()!.MinWidth, this.GetFloatingWindow()!.MaxWidth);
-		itemSize = host.GetPreferredDockedItemSize();
+		itemSize = host.GetFloatingSize();
 		window.Height = itemSize.Height.ClampToRange(this.GetFloatingWindow()!.MinHeight, this.GetFloatingWindow()!.MaxHeight);
 
 		// Set the default location based on the preferred docked item location
@@ -267,7 +267,7 @@ internal abstract class FloatingWindowBase : DockHostObserver, IFloatingWindowHo
 		if (window.WindowState != WindowState.Normal)
 			return;
 
-		var size = dockHost.GetPreferredDockedItemSize();
+		var size = dockHost.GetFloatingSize();
 
 		// Raise an event so that the size can be adjusted
 		var eventArgs = new FloatingWindowOpeningEventArgs(dockHost) {

@@ -396,9 +396,6 @@ public class DockHost : TemplatedControl, IDockNode, DockGuide
 	/// <summary>Called when the floating window's state changed.</summary>
 	internal void OnFloatingWindowStateChanged(WindowState value) => this.windowState = value;
 
-	/// <summary>The preferred size of the docked items.</summary>
-	internal Size GetPreferredDockedItemSize() => this.floatingSize;
-
 	/// <summary>The preferred location of the docked items.</summary>
 	internal Point? GetPreferredDockedItemLocation() => this.floatingLocation;
 
