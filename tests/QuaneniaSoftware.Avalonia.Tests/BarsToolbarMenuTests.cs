@@ -121,6 +121,7 @@ public class BarsToolbarMenuTests
 		Assert.Equal(buttons[0].Bounds.X, buttons[1].Bounds.X);
 		Assert.True(buttons[1].Bounds.Y >= buttons[0].Bounds.Bottom);
 		Assert.Contains(":layout-orientation-vertical", buttons[0].Classes);
+		Assert.Contains(":horizontal", demo.FindControl<StandaloneToolBar>("ToolBar")!.Items.OfType<BarSeparator>().First().Classes);
 	}
 
 	[AvaloniaFact]

@@ -31,8 +31,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         private void OnItemLayoutOrientationChanged()
         {
             var isVertical = BarControlService.GetItemLayoutOrientation(this) == global::Avalonia.Layout.Orientation.Vertical;
-            this.PseudoClasses.SetWorkaround(":vertical", !isVertical);
-            this.PseudoClasses.SetWorkaround(":horizontal", isVertical);
+            this.PseudoClasses.SetWorkaround(":vertical", isVertical);
+            this.PseudoClasses.SetWorkaround(":horizontal", !isVertical);
         }
 
         /// <summary>
